@@ -1,0 +1,15 @@
+using ValmeRex.Data.DbContext;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace ValmeRex.Data.Migrations.SqlServer
+{
+    /// <inheritdoc />
+    [DbContext(typeof(ServerDbContext))]
+    [Migration("20260723071555_AddSubscriptionPastDueSince")]
+    public partial class AddSubscriptionPastDueSince : Migration
+    {
+    }
+}

@@ -1,0 +1,7 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace ValmeRex.Data.Migrations.SqlServer;
+
+partial class TeamChatSync
+{
+}

@@ -1,0 +1,8 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace ValmeRex.Data.Migrations.SqlServer;
+
+/// <inheritdoc />
+public partial class VisitOrderCharges : Migration
+{
+}

@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace ValmeRex.Data.Migrations.SqlServerClinic
+{
+    /// <inheritdoc />
+    public partial class OneCheckInChecklistPerBooking : Migration
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace ValmeRex.Data.Models;
+
+/// <summary>
+/// Mild is 0, so an unset severity reads as Mild.
+/// </summary>
+public enum AdverseEventSeverity { Mild, Moderate, Severe, Fatal }
+public enum AdverseEventCategory { AdverseReaction, SideEffect, AllergyReaction, DeviceMalfunction }

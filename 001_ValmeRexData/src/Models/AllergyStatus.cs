@@ -1,0 +1,11 @@
+namespace ValmeRex.Data.Models;
+
+/// <summary>
+/// Active is 0, so an unset status reads as Active.
+/// </summary>
+public enum AllergyStatus
+{
+    Active,
+    Inactive,
+    Resolved,
+}

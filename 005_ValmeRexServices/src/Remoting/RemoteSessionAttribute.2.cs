@@ -1,0 +1,11 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+
+namespace ValmeRex.Services.Remoting;
+
+/// <summary>
+/// Has no members, so it only marks the parameter it sits on.
+/// </summary>
+[AttributeUsage(AttributeTargets.Parameter, Inherited = false)]
+public sealed class RemoteSessionAttribute : Attribute {
+}

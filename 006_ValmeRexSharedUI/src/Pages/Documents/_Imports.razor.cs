@@ -1,0 +1,44 @@
+using System.Net.Http;
+using System.Net.Http.Json;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Routing;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
+using MudBlazor;
+using MudBlazor.Utilities;
+using ValmeRex.Services;
+using ValmeRex.Data.Navigation;
+using ValmeRex.Sync.Client;
+using ValmeRex.Reporting.Exports;
+using ValmeRex.Reporting.Services;
+using System.Collections.Concurrent;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components.Authorization;
+using ValmeRex.Shared.UI.Layout;
+using ValmeRex.Shared.UI.Pages.Treating.AttachmentsAndLabTests;
+using ValmeRex.Shared.UI.Pages.Retriving;
+using ValmeRex.Shared.UI.Pages.Treating;
+using ValmeRex.Shared.UI.Pages.Treating.Prescriptions;
+using ValmeRex.Shared.UI.Pages.Treating.Reports;
+using ValmeRex.Shared.UI.Pages.Treating.Tests;
+using ValmeRex.Shared.UI.Pages.Treating.Requests;
+using ValmeRex.Shared.UI.Pages.Treating.Referrals;
+using ValmeRex.Shared.UI.Pages.Treating.Bookings;
+using ValmeRex.Shared.UI.Pages.Documents;
+namespace ValmeRex.Shared.UI.Pages.Documents
+{
+    /// <summary>
+    /// Every page in this folder inherits this requirement, so an unauthenticated visitor is
+    /// refused before any document page renders. With no policy or roles named, any signed-in user
+    /// passes.
+    /// </summary>
+    [Microsoft.AspNetCore.Authorization.Authorize]
+    [Microsoft.AspNetCore.Authorization.Authorize]
+    public class _Imports
+    {
+        protected void Execute()
+        {
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using ValmeRex.Shared.UI.Components.Scheduling;
+using ValmeRex.Shared.UI.Services;
+using MudBlazor;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using static Microsoft.AspNetCore.Components.Web.RenderMode;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components.Authorization;
+using ValmeRex.Shared.UI.Layout;
+using ValmeRex.Shared.UI.Layout.Common;
+namespace ValmeRex.Shared.UI.Pages.Scheduling;
+
+/// <summary>
+/// Authorize with no policy or roles only requires an authenticated user, not any particular role.
+/// </summary>
+[Authorize]
+[Authorize]
+public class _Imports
+{
+}
