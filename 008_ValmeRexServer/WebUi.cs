@@ -1,0 +1,64 @@
+using ValmeRex.Reporting.Interfaces;
+using ValmeRex.Shared.UI;
+using ValmeRex.Shared.UI.Services;
+using ValmeRex.Sync.Client.Abstractions;
+using Microsoft.Extensions.Localization;
+using MudBlazor.Services;
+
+namespace ValmeRex.Server;
+
+/// <summary>
+/// The 006 pages served as a Blazor Server app (HostMode.IsHybrid = false): the same services the
+/// desktop window registers, with the web's own session bridge, printing and no-op device adapters.
+/// </summary>
+public static class WebUi
+{
+    public static IServiceCollection AddValmeRexWebUi(this IServiceCollection services)
+    {
+        services.AddRazorComponents().AddInteractiveServerComponents();
+        services.AddCascadingAuthenticationState();
+        services.AddHttpContextAccessor();
+        services.AddMudServices();
+        services.AddLocalization();
+        services.AddSingleton(new HostMode { IsHybrid = false });
+        services.AddSingleton<HybridRoutePolicy>();
+        services.AddScoped<CultureState>();
+        services.AddScoped<ThemeState>();
+        services.AddSingleton<WebSignInTickets>();
+        services.AddScoped<IHostSessionBridge, ServerHostSessionBridge>();
+        services.AddScoped<AppSessionState>();
+        services.AddScoped<CircuitDataGate>();
+        services.AddScoped<BackNavigation>();
+        services.AddScoped<BranchSelection>();
+        services.AddScoped<CurrencyFormatter>();
+        services.AddSingleton<IncomingCallNotifier>();
+        services.AddScoped<CallerIdLookup>();
+        services.AddSingleton<ICallerIdDevice, NoOpCallerIdDevice>();
+        services.AddSingleton<ISensorFolderImporter, NoOpSensorFolderImporter>();
+        services.AddSingleton<IZoomHostController, NoOpZoomHostController>();
+        services.AddSingleton<IAppUpdateChecker, NoOpAppUpdateChecker>();
+        services.AddSingleton<ISavedPasswordStore, NoOpSavedPasswordStore>();
+        services.AddSingleton<IClientConnectivity, ServerConnectivity>();
+        services.AddScoped<IStringLocalizer<AppStrings>, AppStringsLocalizer>();
+        services.AddClinicUiLocalization();
+        services.AddScoped<IReportPrintService, BrowserReportPrintService>();
+        services.AddSingleton<IReportDesignerAddressProvider, NoOpReportDesignerAddressProvider>();
+        return services;
+    }
+
+    public static WebApplication MapValmeRexWebUi(this WebApplication app)
+    {
+        app.MapWebSessionEndpoints();
+        app.MapRazorComponents<App>()
+            .AddInteractiveServerRenderMode()
+            .AddAdditionalAssemblies(typeof(HostMode).Assembly);
+        return app;
+    }
+}
+
+/// <summary>The server host is always connected to its own database.</summary>
+public sealed class ServerConnectivity : IClientConnectivity
+{
+    public bool IsOnline => true;
+    public event EventHandler<bool>? ConnectivityChanged { add { } remove { } }
+}
