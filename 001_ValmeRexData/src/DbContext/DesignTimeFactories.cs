@@ -1,4 +1,3 @@
-using ValmeRex.Data.Abstractions;
 using ValmeRex.Data.DbContext;
 using ValmeRex.Data.Tenancy;
 using Microsoft.EntityFrameworkCore;

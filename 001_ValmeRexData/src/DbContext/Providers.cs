@@ -1,6 +1,5 @@
 using System;
 using System.Data.Common;
-using ValmeRex.Data.SqlServer;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.EntityFrameworkCore.Infrastructure;

@@ -1,4 +1,3 @@
-using ValmeRex.Data.Enums;
 using ValmeRex.Data.Models;
 using ValmeRex.Data;
 using ValmeRex.Data.Migrations;

@@ -2,6 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using ValmeRex.Data.Models;
 
 namespace ValmeRex.Data.Repositories;
+using DbContext = Microsoft.EntityFrameworkCore.DbContext;
 
 public class PatientRelationshipRepository : Repository<PatientRelationship>, IPatientRelationshipRepository
 {

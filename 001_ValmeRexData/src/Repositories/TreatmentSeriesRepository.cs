@@ -4,6 +4,7 @@ using ValmeRex.Data.Models;
 using ValmeRex.Data.Repositories;
 
 namespace ValmeRex.Data.Repositories;
+using DbContext = Microsoft.EntityFrameworkCore.DbContext;
 
 public class TreatmentSeriesRepository : Repository<TreatmentSeries>, ITreatmentSeriesRepository
 {

@@ -2,6 +2,7 @@ using ValmeRex.Data.Models;
 using Microsoft.EntityFrameworkCore;
 
 namespace ValmeRex.Data.Repositories;
+using DbContext = Microsoft.EntityFrameworkCore.DbContext;
 
 /// <summary>
 /// Repository for <see cref="VaccinationRecord"/> data access.

@@ -1,0 +1,3 @@
+namespace ValmeRex.Data.Models;
+
+public enum SyncMutationOperation { Upsert, Delete }

@@ -1,0 +1,3 @@
+namespace ValmeRex.Data.Models;
+
+public enum TelehealthStatus { Pending, Scheduled, InProgress, Completed, Cancelled }

@@ -1,0 +1,3 @@
+namespace ValmeRex.Data.Models;
+
+public enum WhatsAppMessageSource { Api, PlatformApi, Cloud, Webhook, BusinessApp, AppEcho, CoexistenceEcho, History }

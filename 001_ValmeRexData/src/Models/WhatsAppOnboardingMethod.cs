@@ -1,0 +1,3 @@
+namespace ValmeRex.Data.Models;
+
+public enum WhatsAppOnboardingMethod { Manual, EmbeddedSignup, Coexistence, Migration }
