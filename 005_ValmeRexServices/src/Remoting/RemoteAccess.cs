@@ -9,7 +9,8 @@ namespace ValmeRex.Services.Remoting;
 /// </summary>
 public enum RemoteAccess
 {
-    ServerOnly, AnyClinicUser, Clinical, Patients, FrontDesk, Billing, Reports, Administration
+    ServerOnly, AnyClinicUser, Clinical, Patients, FrontDesk, Billing, Reports, Administration,
+    None = ServerOnly, Anonymous = AnyClinicUser
 }
 
 /// <summary>

@@ -3,11 +3,6 @@ using System.Text.Json;
 
 namespace ValmeRex.Services.Remoting;
 
-/// <summary>A fixed permission, or the fixed roles it was converted from.</summary>
-public sealed record RemotePermission(
-    string? Permission = null,
-    IReadOnlyList<string>? LegacyRoles = null);
-
 /// <summary>Server-side mapping from presentation groups to grantable operations.</summary>
 public static class RemoteAccessPolicies
 {

@@ -63,6 +63,7 @@ public sealed class RemoteServiceDescriptor {
         _methods.TryGetValue(name, out method);
 
     public static string NameFor(Type interfaceType) =>
+        interfaceType.Name.StartsWith("ValmeRex", StringComparison.Ordinal) ? "Clinic" + interfaceType.Name["ValmeRex".Length..] :
         interfaceType.Name.Length > 1 && interfaceType.Name[0] == 'I' && char.IsUpper(interfaceType.Name[1])
             ? interfaceType.Name[1..]
             : interfaceType.Name;
