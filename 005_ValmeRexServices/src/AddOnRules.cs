@@ -19,7 +19,7 @@ public static class AddOnRules
         !addOn.IsDeleted && addOn.Status switch
         {
             AddOnStatus.Trialing or AddOnStatus.Active => addOn.CurrentPeriodEnd is null
-                                                          || addOn.CurrentPeriodEnd + (addOn.Source == AddOnSource.Paid ? RenewalGrace : TimeSpan.Zero) > utcNow,
+                                                          || addOn.CurrentPeriodEnd + (addOn.Source == AddOnSource.Stripe ? RenewalGrace : TimeSpan.Zero) > utcNow,
             AddOnStatus.PastDue => addOn.PastDueSince is { } since && since + PastDueGrace > utcNow,
             _ => false,
         };

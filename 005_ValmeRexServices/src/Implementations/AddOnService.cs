@@ -266,7 +266,7 @@ namespace ValmeRex.Services.Implementations
                 if (!AddOnRules.IsActive(addOn, now))
                 {
                     // An inactive one that goes back to being paid for waits for the checkout.
-                    addOn.Status = AddOnStatus.Pending;
+                    addOn.Status = AddOnStatus.PendingPayment;
                     addOn.Source = AddOnSource.Stripe;
                 }
                 addOn.IsDeleted = false;

@@ -160,13 +160,13 @@ public class PaymobBillingService : IPaymobBillingService
             // already returned.
             var (first, last) = SplitName(owner!.DisplayName, tenant.Name);
 
-            // A clinic with no subscription row gets one as Incomplete; it is only written by the
+            // A clinic with no subscription row gets one as Suspended; it is only written by the
             // SaveChanges below, together with the invoice.
             subscription ??= _context.TenantSubscriptions.Add(new TenantSubscription
             {
                 ClinicTenantId = tenantId,
                 SubscriptionPlanId = plan.Id,
-                Status = SubscriptionStatus.Incomplete,
+                Status = SubscriptionStatus.Suspended,
             }).Entity;
 
             // The invoice id is fixed before the intention so the same reference goes to Paymob
@@ -180,7 +180,7 @@ public class PaymobBillingService : IPaymobBillingService
             var result = await _client.CreateIntentionAsync(new PaymobIntention(
                 AmountCents: MinorUnits(price),
                 Currency: Currency,
-                ItemName: $"ValmeRex {plan.Name} ({(interval == SubscriptionBillingInterval.Year ? "1 year" : "1 month")})",
+                ItemName: $"ValmeRex {plan.Name} ({(interval == SubscriptionBillingInterval.Annual ? "1 year" : "1 month")})",
                 Reference: reference,
                 FirstName: first,
                 LastName: last,
@@ -276,14 +276,14 @@ public class PaymobBillingService : IPaymobBillingService
             var providerTransactionId = transaction.TryGetProperty("id", out var txnId) ? txnId.ToString() : null;
 
             // Checked before "success", so a transaction flagged both successful and refunded
-            // counts as a refund. Only a Paid invoice changes; Open or already Refunded invoices
+            // counts as a refund. Only a Paid invoice changes; Open or already Void invoices
             // stay as they are, so repeats do nothing. The subscription's dates are left
             // untouched.
             if (Flag(transaction, "is_refunded") || Flag(transaction, "is_voided"))
             {
                 if (invoice.Status == SubscriptionInvoiceStatus.Paid)
                 {
-                    invoice.Status = SubscriptionInvoiceStatus.Refunded;
+                    invoice.Status = SubscriptionInvoiceStatus.Void;
                     invoice.ModifiedAt = DateTime.UtcNow;
                     await _context.SaveChangesAsync(cancellationToken);
 

@@ -5,6 +5,7 @@ using ValmeRex.Data.Models;
 using ValmeRex.Services.Interfaces;
 using Stripe;
 using Stripe.BillingPortal;
+using Events = Stripe.EventTypes;
 using Session = Stripe.Checkout.Session;
 using SessionCreateOptions = Stripe.Checkout.SessionCreateOptions;
 using SessionLineItemOptions = Stripe.Checkout.SessionLineItemOptions;
@@ -110,7 +111,7 @@ public class StripeBillingGatewayService : IBillingGatewayService
     {
         var productId = await EnsurePlanProductAsync(price.PlanCode, price.PlanName, cancellationToken);
         // Any interval other than Year is billed monthly.
-        var interval = price.Interval == SubscriptionBillingInterval.Year ? "year" : "month";
+        var interval = price.Interval == SubscriptionBillingInterval.Annual ? "year" : "month";
         // Stripe reports currencies in lower case, and the reuse check compares ignoring case.
         var currency = price.Currency.ToLowerInvariant();
 
@@ -375,7 +376,7 @@ public class StripeBillingGatewayService : IBillingGatewayService
             }
 
             addOn.StripeSubscriptionId = session.SubscriptionId;
-            addOn.Source = AddOnSource.Purchase;
+            addOn.Source = AddOnSource.Stripe;
             addOn.Status = AddOnStatus.Active;
             // Period end stays empty until a subscription.updated event supplies it.
             addOn.CurrentPeriodEnd = null;
@@ -416,7 +417,7 @@ public class StripeBillingGatewayService : IBillingGatewayService
                 var interval = session.Metadata.TryGetValue("billingInterval", out var intervalText)
                                && Enum.TryParse<SubscriptionBillingInterval>(intervalText, out var parsed)
                     ? parsed
-                    : SubscriptionBillingInterval.Month;
+                    : SubscriptionBillingInterval.Monthly;
 
                 await SubscriptionPlanChanges.ApplyAsync(_context, subscription, plan, interval, cancellationToken);
             }
@@ -510,8 +511,8 @@ public class StripeBillingGatewayService : IBillingGatewayService
             // The interval comes from the column that matched. If both columns hold this id, Year
             // wins.
             return (plan, plan.StripePriceIdAnnual == price.Id
-                ? SubscriptionBillingInterval.Year
-                : SubscriptionBillingInterval.Month);
+                ? SubscriptionBillingInterval.Annual
+                : SubscriptionBillingInterval.Monthly);
         }
 
         var productId = price.ProductId;
@@ -528,7 +529,7 @@ public class StripeBillingGatewayService : IBillingGatewayService
             {
                 // Any interval other than "year" counts as monthly.
                 var annual = price.Recurring?.Interval == "year";
-                return (plan, annual ? SubscriptionBillingInterval.Year : SubscriptionBillingInterval.Month);
+                return (plan, annual ? SubscriptionBillingInterval.Annual : SubscriptionBillingInterval.Monthly);
             }
         }
 
@@ -704,9 +705,9 @@ public class StripeBillingGatewayService : IBillingGatewayService
     private static AddOnStatus MapStripeAddOnStatus(string status) => status switch
     {
         "active" => AddOnStatus.Active,
-        "trialing" => AddOnStatus.Trial,
+        "trialing" => AddOnStatus.Trialing,
         "past_due" or "unpaid" => AddOnStatus.PastDue,
-        "incomplete" => AddOnStatus.Pending,
+        "incomplete" => AddOnStatus.PendingPayment,
         _ => AddOnStatus.Canceled
     };
 
@@ -716,7 +717,7 @@ public class StripeBillingGatewayService : IBillingGatewayService
     private static SubscriptionStatus MapStripeSubscriptionStatus(string status) => status switch
     {
         "active" => SubscriptionStatus.Active,
-        "trialing" => SubscriptionStatus.Trial,
+        "trialing" => SubscriptionStatus.Trialing,
         "past_due" => SubscriptionStatus.PastDue,
         "unpaid" => SubscriptionStatus.PastDue,
         "canceled" => SubscriptionStatus.Canceled,

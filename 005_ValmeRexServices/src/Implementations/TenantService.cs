@@ -227,7 +227,7 @@ public class TenantService : ITenantService
         {
             ClinicTenantId = tenant.Id,
             SubscriptionPlanId = plan.Id,
-            Status = SubscriptionStatus.Trial,
+            Status = SubscriptionStatus.Trialing,
             TrialEndsAt = trialEnd,
             CurrentPeriodEnd = trialEnd,
         });
