@@ -60,10 +60,16 @@ public static class ClinicDbContextOptionsExtensions
 
     /// <summary>
     /// With contextOwnsConnection true, the context disposes the connection. Pass false to keep a
-    /// shared connection, such as an in-memory one, alive beyond the context.
+    /// shared connection, such as an in-memory one, alive beyond the context. With
+    /// interceptPendingChanges true, saved changes are also journalled by SyncChangeJournalInterceptor
+    /// as on the server providers; the offline client leaves it false and adds its own interceptor.
     /// </summary>
-    public static DbContextOptionsBuilder UseClinicSqlite(this DbContextOptionsBuilder optionsBuilder, DbConnection connection, bool contextOwnsConnection = true)
-        => optionsBuilder.ConfigureClinicData().UseSqlite(connection, contextOwnsConnection, static sqlite => sqlite.MigrationsAssembly(typeof(ClientDbContext).Assembly.GetName().Name).MigrationsHistoryTable(HistoryRepository.DefaultTableName));
+    public static DbContextOptionsBuilder UseClinicSqlite(this DbContextOptionsBuilder optionsBuilder, DbConnection connection, bool contextOwnsConnection = true, bool interceptPendingChanges = false)
+    {
+        if (interceptPendingChanges)
+            optionsBuilder.AddInterceptors(new SyncChangeJournalInterceptor());
+        return optionsBuilder.ConfigureClinicData().UseSqlite(connection, contextOwnsConnection, static sqlite => sqlite.MigrationsAssembly(typeof(ClientDbContext).Assembly.GetName().Name).MigrationsHistoryTable(HistoryRepository.DefaultTableName));
+    }
 
     private static class ServerProviders
     {

@@ -100,7 +100,7 @@ public partial class ServerDbContext : Microsoft.EntityFrameworkCore.DbContext
 
         // Table names are assigned after the entity configuration, so they take precedence over
         // any names set earlier for the same entities.
-        ServerTableNames.Apply(modelBuilder, isSqlServer: true);
+        ServerTableNames.Apply(modelBuilder, keepExplicitNames: true);
 
         // Checked against the provider this context was configured with. Only PostgreSQL gets this
         // extra pass, and because it runs last its settings override the SQL Server-oriented ones
