@@ -1,3 +1,3 @@
 namespace ValmeRex.Data.Models;
 
-public enum ToothCondition { Healthy, Decayed, Filled, Missing, Extracted, Crown, Bridge, Implant, Root, Residual, Restored, Fractured, Sealant, Unerupted }
+public enum ToothCondition { Healthy, Decayed, Filled, Missing, Extracted, Crown, Bridge, Implant, Root_Canal, Residual, Restored, Fractured, Sealant, Unerupted }
