@@ -143,20 +143,16 @@ public class ClinicDbContext : ServerDbContext
     public DbSet<WhatsAppWebhookEvent> WhatsAppWebhookEvents { get; set; }
     public DbSet<WorkflowExecutionLog> WorkflowExecutionLogs { get; set; }
 
-    protected override void OnModelCreating(ModelBuilder modelBuilder)
-    {
-        // The server model, table names and provider settings come first; the clinic tables are
-        // already in the model through the sets above, so the base pass names and converts them too.
-        base.OnModelCreating(modelBuilder);
-        ConfigureSchema(modelBuilder, includeUserIdentity: true);
-    }
-
     /// <summary>
-    /// Adds the clinic-only entity types to a model. The schema contexts call it on their own
-    /// builder; includeUserIdentity false leaves the staff identity (User) to whoever owns it.
+    /// The model for the schema contexts: the shared server schema plus the clinic-only entity
+    /// types. includeUserIdentity false leaves out the seeded identity (tenant, roles, admin user
+    /// and the other seed rows) and the staff User table, which the server model owns. At run time
+    /// the inherited OnModelCreating builds the same model with the seeds, and the sets above add
+    /// the clinic-only types.
     /// </summary>
     internal new void ConfigureSchema(ModelBuilder modelBuilder, bool includeUserIdentity)
     {
+        ConfigureSharedSchema(modelBuilder, isSqlServer: true, includeSeedData: includeUserIdentity);
         foreach (var property in typeof(ClinicDbContext).GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
         {
             if (!property.PropertyType.IsGenericType || property.PropertyType.GetGenericTypeDefinition() != typeof(DbSet<>))

@@ -13,12 +13,22 @@ public partial class ServerDbContext : Microsoft.EntityFrameworkCore.DbContext
     /// </summary>
     internal void ConfigureSchema(ModelBuilder modelBuilder, bool isSqlServer)
     {
+        ConfigureSharedSchema(modelBuilder, isSqlServer, includeSeedData: true);
+    }
+
+    /// <summary>
+    /// Without seed data the model is the same but carries no HasData rows, so a second model
+    /// built on the same builder (the schema contexts) does not add the seed rows twice.
+    /// </summary>
+    private protected void ConfigureSharedSchema(ModelBuilder modelBuilder, bool isSqlServer, bool includeSeedData)
+    {
         ConfigureOfflineEntities(modelBuilder, isSqlServer);
         ConfigureServerEntities(modelBuilder);
-        ConfigureAddOns(modelBuilder, includeSeedData: true);
+        ConfigureAddOns(modelBuilder, includeSeedData);
         ConfigurePrescriptionTemplates(modelBuilder);
         ConfigureTeamChat(modelBuilder);
-        SeedData(modelBuilder);
+        if (includeSeedData)
+            SeedData(modelBuilder);
         ConfigureTenantModel(modelBuilder);
     }
 
@@ -195,7 +205,7 @@ public partial class ServerDbContext : Microsoft.EntityFrameworkCore.DbContext
         modelBuilder.Entity<Prescription>(entity =>
         {
             entity.Property(e => e.Notes).HasMaxLength(500);
-            entity.HasOne(e => e.Examination).WithMany().HasForeignKey(e => e.ExaminationId).OnDelete(DeleteBehavior.Cascade);
+            entity.HasOne(e => e.Examination).WithMany(p => p.Prescriptions).HasForeignKey(e => e.ExaminationId).OnDelete(DeleteBehavior.Cascade);
             entity.HasOne(e => e.Medication).WithMany().HasForeignKey(e => e.MedicationId).OnDelete(DeleteBehavior.SetNull);
             entity.HasOne(e => e.MedicationUsage).WithMany().HasForeignKey(e => e.MedicationUsageId).OnDelete(DeleteBehavior.SetNull);
         });
@@ -257,6 +267,14 @@ public partial class ServerDbContext : Microsoft.EntityFrameworkCore.DbContext
     /// </summary>
     private static void ConfigureServerEntities(ModelBuilder modelBuilder)
     {
+        // The seeded clinic has no currency, country or time zone yet, so the codes are optional.
+        modelBuilder.Entity<ClinicProfile>(entity =>
+        {
+            entity.Property(e => e.CurrencyCode).HasMaxLength(3).IsRequired(false);
+            entity.Property(e => e.CountryCode).IsRequired(false);
+            entity.Property(e => e.TimeZoneId).IsRequired(false);
+        });
+
         // Keyed by clinic type: one module list per type.
         modelBuilder.Entity<ClinicTypeModuleConfiguration>().HasKey(e => e.ClinicType);
 
