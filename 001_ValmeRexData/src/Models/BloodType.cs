@@ -1,0 +1,5 @@
+namespace ValmeRex.Data.Models;
+
+public class BloodType : NamedEntity
+{
+}

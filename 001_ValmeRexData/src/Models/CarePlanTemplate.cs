@@ -1,0 +1,13 @@
+namespace ValmeRex.Data.Models;
+
+public class CarePlanTemplate : NamedEntity
+{
+    public string? Specialty { get; set; }
+    public string? Description { get; set; }
+    public string? Conditions { get; set; }
+    public int DurationDays { get; set; }
+    public bool IsActive { get; set; }
+    public string? TasksJson { get; set; }
+    public string? MedicationsJson { get; set; }
+    public string? FollowUpScheduleJson { get; set; }
+}

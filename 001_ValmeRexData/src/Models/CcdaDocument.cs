@@ -1,0 +1,20 @@
+namespace ValmeRex.Data.Models;
+
+public class CcdaDocument : BaseEntity
+{
+    public Patient Patient { get; set; } = null!;
+    public Guid PatientId { get; set; }
+    public Guid? GeneratedByEmployeeId { get; set; }
+    public CcdaDocumentType DocumentType { get; set; }
+    public string DocumentId { get; set; } = string.Empty;
+    public string Purpose { get; set; } = string.Empty;
+    public DateTime GeneratedDate { get; set; }
+    public string RecipientName { get; set; } = string.Empty;
+    public string RecipientOrganization { get; set; } = string.Empty;
+    public string StoragePath { get; set; } = string.Empty;
+    public string? Notes { get; set; }
+    public Employee? GeneratedByEmployee { get; set; }
+    public long? FileSizeBytes { get; set; }
+    public bool WasTransmitted { get; set; }
+    public DateTime? TransmittedDate { get; set; }
+}

@@ -1,0 +1,14 @@
+namespace ValmeRex.Data.Models;
+
+public class ClinicBranch : NamedEntity
+{
+    public bool IsMainBranch { get; set; }
+    public string? City { get; set; }
+    public string? Region { get; set; }
+    public string? ManagerName { get; set; }
+    public Guid ManagerEmployeeId { get; set; }
+    public string? Address { get; set; }
+    public string? Phone { get; set; }
+    public string Email { get; set; } = string.Empty;
+    public bool IsActive { get; set; }
+}
