@@ -12,8 +12,8 @@ public class AdverseEvent : BaseEntity
     public string? Notes { get; set; }
     public Guid PatientId { get; set; }
     public Patient Patient { get; set; } = null!;
-    public Guid RecordedByEmployeeId { get; set; }
-    public Employee RecordedByEmployee { get; set; } = null!;
+    public Guid? RecordedByEmployeeId { get; set; }
+    public Employee? RecordedByEmployee { get; set; }
     public string? EventType { get; set; }
     public DateTime EventDate { get; set; }
     public DateTime? DetectedDate { get; set; }

@@ -5,7 +5,7 @@ public class AiDiagnosisSuggestion : BaseEntity
     public Patient Patient { get; set; } = null!;
     public bool WasAccepted { get; set; }
     public Guid PatientId { get; set; }
-    public Guid ExaminationId { get; set; }
+    public Guid? ExaminationId { get; set; }
     public string SuggestedDiagnosis { get; set; } = string.Empty;
     public string IcdCode { get; set; } = string.Empty;
     public double ConfidenceScore { get; set; }

@@ -12,8 +12,8 @@ public class CarePlan : BaseEntity
     public CarePlanStatus Status { get; set; }
     public Guid PatientId { get; set; }
     public Patient Patient { get; set; } = null!;
-    public Guid TemplateId { get; set; }
+    public Guid? TemplateId { get; set; }
     public CarePlanTemplate? Template { get; set; }
-    public Guid AssignedByEmployeeId { get; set; }
-    public Employee AssignedByEmployee { get; set; } = null!;
+    public Guid? AssignedByEmployeeId { get; set; }
+    public Employee? AssignedByEmployee { get; set; }
 }

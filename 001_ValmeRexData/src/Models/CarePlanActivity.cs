@@ -8,9 +8,9 @@ public class CarePlanActivity : BaseEntity
     public string? Description { get; set; }
     public DateTime ScheduledDate { get; set; }
     public CarePlanActivityStatus Status { get; set; }
-    public Guid AssignedToEmployeeId { get; set; }
+    public Guid? AssignedToEmployeeId { get; set; }
     public int SortOrder { get; set; }
     public string? Notes { get; set; }
-    public Employee AssignedToEmployee { get; set; } = null!;
+    public Employee? AssignedToEmployee { get; set; }
     public DateTime? CompletedDate { get; set; }
 }

@@ -6,7 +6,7 @@ public class ClinicBranch : NamedEntity
     public string? City { get; set; }
     public string? Region { get; set; }
     public string? ManagerName { get; set; }
-    public Guid ManagerEmployeeId { get; set; }
+    public Guid? ManagerEmployeeId { get; set; }
     public string? Address { get; set; }
     public string? Phone { get; set; }
     public string Email { get; set; } = string.Empty;

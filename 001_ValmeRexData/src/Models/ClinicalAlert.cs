@@ -16,7 +16,7 @@ public class ClinicalAlert : BaseEntity
     public DateTime? ResolvedDate { get; set; }
     public Guid? ExaminationId { get; set; }
     public ClinicalRule? Rule { get; set; }
-    public Guid RuleId { get; set; }
+    public Guid? RuleId { get; set; }
     public ClinicalRuleSeverity Severity { get; set; }
     public string? Message { get; set; }
     public string? Recommendation { get; set; }

@@ -3,7 +3,7 @@ namespace ValmeRex.Data.Models;
 public class ClinicalPhoto : BaseEntity
 {
     public Guid PatientId { get; set; }
-    public Guid ExaminationId { get; set; }
+    public Guid? ExaminationId { get; set; }
     public Guid? DocumentId { get; set; }
     public string? FileName { get; set; }
     public string? ContentType { get; set; }
@@ -12,9 +12,9 @@ public class ClinicalPhoto : BaseEntity
     public string? ToothNumber { get; set; }
     public string? Description { get; set; }
     public string? PhotoType { get; set; }
-    public Guid LinkedPhotoId { get; set; }
+    public Guid? LinkedPhotoId { get; set; }
     public DateTime CapturedDate { get; set; }
-    public Guid CapturedByEmployeeId { get; set; }
+    public Guid? CapturedByEmployeeId { get; set; }
     public string Annotations { get; set; } = string.Empty;
-    public Employee CapturedByEmployee { get; set; } = null!;
+    public Employee? CapturedByEmployee { get; set; }
 }

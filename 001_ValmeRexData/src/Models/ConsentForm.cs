@@ -54,8 +54,8 @@ namespace ValmeRex.Data.Models
     {
         public Guid PatientId { get; set; }
         public string? Type { get; set; }
-        public Guid ConsentTemplateId { get; set; }
-        public Guid ExaminationId { get; set; }
+        public Guid? ConsentTemplateId { get; set; }
+        public Guid? ExaminationId { get; set; }
         public string? ConsentText { get; set; }
         public bool IsGranted { get; set; }
         public DateTime ConsentDate { get; set; }
@@ -63,12 +63,12 @@ namespace ValmeRex.Data.Models
         public string? SignedByName { get; set; }
         public string? SignerRelationship { get; set; }
         public string? WitnessName { get; set; }
-        public Guid ObtainedByEmployeeId { get; set; }
+        public Guid? ObtainedByEmployeeId { get; set; }
         public string? Notes { get; set; }
         public DateTime? ExpiryDate { get; set; }
         public Patient Patient { get; set; } = null!;
         public bool IsRevoked { get; set; }
         public DateTime? RevokedDate { get; set; }
-        public Employee ObtainedByEmployee { get; set; } = null!;
+        public Employee? ObtainedByEmployee { get; set; }
     }
 }

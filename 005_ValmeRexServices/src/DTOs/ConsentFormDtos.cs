@@ -60,3 +60,42 @@ public class PatientConsentCreateDto
     public string? WitnessSignatureData { get; set; }
     public string? Notes { get; set; }
 }
+
+public class ConsentFormCreateDto
+{
+    public string? SignatureData { get; set; }
+    public bool IsGranted { get; set; }
+    public string? WitnessName { get; set; }
+    public string? SignedByName { get; set; }
+    public Guid PatientId { get; set; }
+    public string Type { get; set; } = string.Empty;
+    public Guid? ConsentTemplateId { get; set; }
+    public Guid? ExaminationId { get; set; }
+    public string? SignerRelationship { get; set; }
+    public Guid? ObtainedByEmployeeId { get; set; }
+    public string? Notes { get; set; }
+    public string? ConsentText { get; set; }
+}
+
+public class ConsentFormDto
+{
+    public Guid Id { get; set; }
+    public Guid PatientId { get; set; }
+    public string? PatientName { get; set; }
+    public string Type { get; set; } = string.Empty;
+    public Guid? ConsentTemplateId { get; set; }
+    public Guid? ExaminationId { get; set; }
+    public string? ConsentText { get; set; }
+    public bool IsGranted { get; set; }
+    public DateTime ConsentDate { get; set; }
+    public string? SignatureData { get; set; }
+    public string? SignedByName { get; set; }
+    public string? SignerRelationship { get; set; }
+    public string? WitnessName { get; set; }
+    public Guid? ObtainedByEmployeeId { get; set; }
+    public string? ObtainedByName { get; set; }
+    public DateTime? ExpiryDate { get; set; }
+    public bool IsRevoked { get; set; }
+    public DateTime? RevokedDate { get; set; }
+    public string? Notes { get; set; }
+}

@@ -1,0 +1,10 @@
+using ValmeRex.Data.Models;
+
+namespace ValmeRex.Services.DTOs;
+
+public class BreakGlassCreateDto
+{
+    public Guid PatientId { get; set; }
+    public string? Reason { get; set; }
+    public string? Justification { get; set; }
+}

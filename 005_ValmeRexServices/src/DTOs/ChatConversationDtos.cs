@@ -1,0 +1,13 @@
+using ValmeRex.Data.Models;
+
+namespace ValmeRex.Services.DTOs;
+
+public class ChatConversationDetailDto
+{
+
+}
+
+public class ChatConversationDto
+{
+
+}

@@ -1,0 +1,8 @@
+using ValmeRex.Data.Models;
+
+namespace ValmeRex.Services.DTOs;
+
+public class ChatMessagePageDto
+{
+
+}

@@ -1,0 +1,10 @@
+using ValmeRex.Data.Models;
+
+namespace ValmeRex.Services.DTOs;
+
+public class ClinicTypeModuleConfigurationDto
+{
+    public ClinicType ClinicType { get; set; }
+    public string? ClinicTypeName { get; set; }
+    public string[] EnabledModules { get; set; }
+}
