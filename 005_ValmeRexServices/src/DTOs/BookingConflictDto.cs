@@ -4,8 +4,8 @@ namespace ValmeRex.Services.DTOs;
 
 public class BookingConflictDto
 {
-    public Guid? BookingId { get; set; }
-    public string? Kind { get; set; }
+    public Guid BookingId { get; set; }
+    public BookingConflictKind Kind { get; set; }
     public int Number { get; set; }
     public string? PatientName { get; set; }
     public DateTime? StartDate { get; set; }

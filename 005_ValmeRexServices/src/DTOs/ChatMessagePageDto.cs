@@ -4,5 +4,6 @@ namespace ValmeRex.Services.DTOs;
 
 public class ChatMessagePageDto
 {
-
+    public List<ChatMessageDto> Messages { get; set; } = new();
+    public bool HasOlderMessages { get; set; }
 }

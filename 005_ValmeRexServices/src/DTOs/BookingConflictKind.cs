@@ -1,0 +1,8 @@
+namespace ValmeRex.Services.DTOs;
+
+public enum BookingConflictKind
+{
+    SamePatient,
+    SameResource,
+    SameDoctor
+}

@@ -1,0 +1,8 @@
+namespace ValmeRex.Services.Implementations;
+
+public enum ChatSyncOutcome
+{
+    Apply,
+    AlreadyApplied,
+    Reject
+}
