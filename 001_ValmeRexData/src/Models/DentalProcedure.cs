@@ -4,7 +4,7 @@ public class DentalProcedure : BaseEntity
 {
     public Guid PatientId { get; set; }
     public Guid? ExaminationId { get; set; }
-    public Guid? ToothRecordId { get; set; }
+    public Guid ToothRecordId { get; set; }
     public Guid? MedicalServiceId { get; set; }
     /// <summary>
     /// The invoice line this procedure was billed on; null until billed.
@@ -20,5 +20,5 @@ public class DentalProcedure : BaseEntity
     public string? Notes { get; set; }
 
     public virtual Patient Patient { get; set; } = null!;
-    public virtual ToothRecord? ToothRecord { get; set; }
+    public virtual ToothRecord ToothRecord { get; set; } = null!;
 }

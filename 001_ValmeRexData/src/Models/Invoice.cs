@@ -22,6 +22,14 @@ public class Invoice : BaseEntity
     public decimal TaxAmount { get; set; }
     public decimal TotalAmount { get; set; }
     public decimal PaidAmount { get; set; }
+    /// <summary>
+    /// TotalAmount less PaidAmount. It is stored so that queries can filter and sum on it.
+    /// </summary>
+    public decimal Balance
+    {
+        get => TotalAmount - PaidAmount;
+        private set { }
+    }
 
     public InvoiceStatus Status { get; set; }
     public string? Notes { get; set; }

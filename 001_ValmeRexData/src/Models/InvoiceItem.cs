@@ -19,7 +19,7 @@ public class InvoiceItem : BaseEntity
         get => Quantity * UnitPrice - DiscountAmount;
         private set { }
     }
-    public string? ToothNumber { get; set; }
+    public int? ToothNumber { get; set; }
     public string? ToothSurface { get; set; }
     public CodingSystem? ItemCodingSystem { get; set; }
     public string? ProcedureCode { get; set; }

@@ -3,7 +3,7 @@ namespace ValmeRex.Data.Models;
 public class LensOrder : BaseEntity
 {
     public Guid PatientId { get; set; }
-    public Guid? EyePrescriptionId { get; set; }
+    public Guid EyePrescriptionId { get; set; }
     public DateTime OrderDate { get; set; }
     public string? LensType { get; set; }
     public string? LensMaterial { get; set; }

@@ -1,0 +1,6 @@
+namespace ValmeRex.Services.DTOs;
+
+public class EmailVerificationRequest
+{
+    public string? Culture { get; set; }
+}
