@@ -16,6 +16,7 @@ public class DictationSessionDto
     public DateTime? CompletedAt { get; set; }
     public int DurationSeconds { get; set; }
     public string? Language { get; set; }
+    public string StatusName => Status.ToString();
 }
 
 public class DictationSessionCreateDto

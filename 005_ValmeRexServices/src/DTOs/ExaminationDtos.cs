@@ -29,6 +29,8 @@ public class ExaminationDto
     public Guid? ExaminationTemplateId { get; set; }
     public Dictionary<string, double> CustomVitalValues { get; set; } = new();
     public Dictionary<string, string> SectionFieldValues { get; set; } = new();
+    public List<CustomFieldValueDto> SpecialtyFields { get; set; } = new();
+    public List<DentalProcedureDto> DentalProcedures { get; set; } = new();
 }
 
 public class ExaminationCreateUpdateDto

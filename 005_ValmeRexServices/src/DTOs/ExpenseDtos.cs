@@ -21,6 +21,7 @@ public class ExpenseDto
     public bool IsRecurring { get; set; }
     public string? RecurrencePattern { get; set; }
     public string? Notes { get; set; }
+    public bool IsApproved => Status == nameof(ExpenseStatus.Approved);
 }
 
 public class ExpenseCreateDto

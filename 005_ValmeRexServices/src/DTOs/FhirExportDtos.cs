@@ -13,6 +13,7 @@ public class FhirExportLogDto
     public int RetryCount { get; set; }
     public Guid? SourceEntityId { get; set; }
     public string? DestinationEndpoint { get; set; }
+    public string StatusName => Status;
 }
 
 public class FhirExportRequestDto

@@ -23,6 +23,8 @@ public class IncidentReportDto
     public string? Title { get; set; }
     public string? ReportedBy { get; set; }
     public DateTime? ResolvedDate { get; set; }
+    public string SeverityName => Severity.ToString();
+    public string StatusName => Status.ToString();
 }
 
 public class IncidentReportCreateUpdateDto

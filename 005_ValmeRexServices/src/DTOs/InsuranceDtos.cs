@@ -93,6 +93,7 @@ public class InsuranceFeeScheduleDto
     public DateTime? ExpirationDate { get; set; }
     public FeeScheduleStatus Status { get; set; }
     public List<FeeScheduleItemDto> Items { get; set; } = new();
+    public string StatusName => Status.ToString();
 }
 
 public class InsuranceFeeScheduleCreateUpdateDto

@@ -41,6 +41,7 @@ public class InvoiceSummaryDto
     public decimal TotalAmount { get; set; }
     public decimal PaidAmount { get; set; }
     public InvoiceStatus Status { get; set; }
+    public decimal Balance => TotalAmount - PaidAmount;
 }
 
 public class InvoiceCreateDto
