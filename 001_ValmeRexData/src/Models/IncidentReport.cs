@@ -26,4 +26,5 @@ public class IncidentReport : BaseEntity
 
     public virtual Patient? Patient { get; set; }
     public virtual Employee? ReportedByEmployee { get; set; }
+    public virtual Employee? InvestigatedByEmployee { get; set; }
 }

@@ -1,5 +1,3 @@
-using ValmeRex.Data.Models;
-
 namespace ValmeRex.Services.DTOs;
 
 public class ElectronicSignatureDto
@@ -19,8 +17,8 @@ public class ElectronicSignatureDto
 
 public class ElectronicSignatureCreateDto
 {
-    public SignatureEntityType EntityType { get; set; }
-    public SignatureMethod Method { get; set; }
+    public string EntityType { get; set; } = string.Empty;
+    public string Method { get; set; } = string.Empty;
     public Guid? SignedByUserId { get; set; }
     public Guid? PatientId { get; set; }
     public Guid EntityId { get; set; }

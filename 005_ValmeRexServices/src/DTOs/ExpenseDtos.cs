@@ -37,7 +37,7 @@ public class ExpenseCreateDto
     public string? PaymentMethod { get; set; }
     public bool IsRecurring { get; set; }
     public string? Notes { get; set; }
-    public RecurrencePattern? RecurrencePattern { get; set; }
+    public string? RecurrencePattern { get; set; }
 }
 
 public class ExpenseCategoryDto

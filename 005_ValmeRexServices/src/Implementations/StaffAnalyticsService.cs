@@ -29,7 +29,7 @@ public class StaffAnalyticsService : IStaffAnalyticsService
 
             var exams = await _context.Examinations
                 .Include(e => e.Booking)
-                .Where(e => e.CreadtedDate >= from && e.CreadtedDate <= to)
+                .Where(e => e.CreatedAt >= from && e.CreatedAt <= to)
                 .ToListAsync(cancellationToken);
 
             // The IDs are loaded into a list so that Contains can run inside the revenue query
