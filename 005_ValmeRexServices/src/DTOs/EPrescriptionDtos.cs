@@ -29,6 +29,8 @@ public class EPrescriptionDto
     public string? Instructions { get; set; }
     public List<EPrescriptionItemDto> Items { get; set; } = new();
     public DateTime PrescriptionDate { get; set; }
+    public string? PharmacyPhone { get; set; }
+    public string StatusName => Status;
 }
 
 public class EPrescriptionItemDto

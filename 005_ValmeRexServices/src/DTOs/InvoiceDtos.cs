@@ -28,6 +28,7 @@ public class InvoiceDto
     public string? PatientPackageName { get; set; }
     public List<InvoiceItemDto> Items { get; set; } = new();
     public List<PaymentDto> Payments { get; set; } = new();
+    public decimal Balance => TotalAmount - PaidAmount;
 }
 
 public class InvoiceSummaryDto

@@ -177,7 +177,7 @@ public sealed class ExaminationSpecialtyService : IExaminationSpecialtyService
             exam.SectionFieldValues = rows
                 .Where(v => v.Definition!.FieldName.StartsWith(SectionPrefix))
                 .ToDictionary(v => v.Definition!.FieldName[SectionPrefix.Length..], v => v.Value ?? string.Empty);
-            exam.DentalProcedureValues = procedures[exam.Id];
+            exam.DentalProcedures = procedures[exam.Id].ToList();
         }
     }
 }
