@@ -6,7 +6,7 @@ namespace ValmeRex.Data.Models;
 /// </summary>
 public class FeeScheduleItem : BaseEntity
 {
-    public Guid FeeScheduleId { get; set; }
+    public Guid? FeeScheduleId { get; set; }
     public Guid? InsuranceFeeScheduleId { get; set; }
 
     public Guid? ServiceId { get; set; }

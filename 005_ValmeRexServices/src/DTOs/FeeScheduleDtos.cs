@@ -15,7 +15,7 @@ public class FeeScheduleDto
 public class FeeScheduleItemDto
 {
     public Guid Id { get; set; }
-    public Guid FeeScheduleId { get; set; }
+    public Guid? FeeScheduleId { get; set; }
     public Guid? ServiceId { get; set; }
     public string? ServiceName { get; set; }
     public Guid? InsuranceProviderId { get; set; }
