@@ -119,7 +119,7 @@ public class Integrations : ComponentBase
                         grid.AddMarkupContent(38, "\r\n                            ");
                         AddGridItem(grid, 39, item => AddTextField(item, L["ResourceId"], true, _exportDto!.ResourceId, value => _exportDto!.ResourceId = value));
                         grid.AddMarkupContent(51, "\r\n                            ");
-                        AddGridItem(grid, 52, item => AddTextField(item, L["DestinationUrl"], false, _exportDto!.DestinationUrl, value => _exportDto!.DestinationUrl = value));
+                        AddGridItem(grid, 52, item => AddTextField(item, L["DestinationUrl"], false, _exportDto!.DestinationEndpoint, value => _exportDto!.DestinationEndpoint = value));
                     }));
                     paper.CloseComponent();
                     paper.AddMarkupContent(61, "\r\n                        ");
