@@ -1,0 +1,7 @@
+namespace ValmeRex.Data.Models
+{
+    public class MedicationType : NamedEntity
+    {
+        public string? Description { get; set; }
+    }
+}

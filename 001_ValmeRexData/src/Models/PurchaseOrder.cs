@@ -1,0 +1,6 @@
+namespace ValmeRex.Data.Models
+{
+    public class PurchaseOrder : BaseEntity
+    {
+    }
+}
