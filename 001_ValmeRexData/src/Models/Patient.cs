@@ -16,6 +16,7 @@ namespace ValmeRex.Data.Models
         public Gender? Gender { get; set; }
         public BloodType? BloodType { get; set; }
         public ICollection<PatientCondition> Conditions { get; set; } = new List<PatientCondition>();
+        public ICollection<Booking> Bookings { get; set; } = new List<Booking>();
 
         /// <summary>
         /// Whole years since BirthDate, as of today. Not stored.

@@ -3,13 +3,13 @@ namespace ValmeRex.Data.Models
     public class PerioToothMeasurement : BaseEntity
     {
         public Guid PerioExamId { get; set; }
-        public int ToothNumber { get; set; }
-        public string PocketDepths { get; set; } = string.Empty;
-        public string Recessions { get; set; } = string.Empty;
-        public string Bleeding { get; set; } = string.Empty;
-        public string Plaque { get; set; } = string.Empty;
-        public int Mobility { get; set; }
-        public int Furcation { get; set; }
+        public string ToothNumber { get; set; } = string.Empty;
+        public string? PocketDepths { get; set; }
+        public string? Recessions { get; set; }
+        public string? Bleeding { get; set; }
+        public string? Plaque { get; set; }
+        public int? Mobility { get; set; }
+        public int? Furcation { get; set; }
         public bool IsMissing { get; set; }
         public bool IsImplant { get; set; }
 

@@ -151,7 +151,7 @@ public class PatientMedicalHistoryService : IPatientMedicalHistoryService
                 Add(history.TakesAnticoagulants, PatientAlertKind.Anticoagulants, critical: true,
                     detail: history.AnticoagulantName);
                 Add(history.TakesBisphosphonates, PatientAlertKind.Bisphosphonates, critical: true);
-                Add(history.IsPregnant, PatientAlertKind.Pregnant, critical: true,
+                Add(history.IsPregnant, PatientAlertKind.Pregnancy, critical: true,
                     detail: history.PregnancyWeeks?.ToString());
                 Add(history.IsBreastfeeding, PatientAlertKind.Breastfeeding, critical: false);
                 Add(history.Smokes, PatientAlertKind.Smoker, critical: false);
@@ -174,7 +174,7 @@ public class PatientMedicalHistoryService : IPatientMedicalHistoryService
             foreach (var c in conditions)
                 alerts.Add(new PatientAlertDto
                 {
-                    Kind = PatientAlertKind.Condition,
+                    Kind = PatientAlertKind.MedicalCondition,
                     Detail = c.ConditionName,
                     Critical = c.ChronicId is { } cid
                                && LookupDataBootstrapper.TreatmentCriticalChronicIds.Contains(cid)
@@ -191,7 +191,7 @@ public class PatientMedicalHistoryService : IPatientMedicalHistoryService
             if (birthDate is { } dob && dob > DateTime.Today.AddYears(-18))
                 alerts.Add(new PatientAlertDto
                 {
-                    Kind = PatientAlertKind.Minor,
+                    Kind = PatientAlertKind.MinorWithGuardian,
                     Detail = history?.GuardianName, // guardian name if recorded
                     Critical = false
                 });

@@ -1,0 +1,11 @@
+namespace ValmeRex.Services.DTOs;
+
+public class NoShowAnalyticsDto
+{
+    public int NoShowCount { get; set; }
+    public decimal NoShowRate { get; set; }
+    public Dictionary<string, int> NoShowsByDayOfWeek { get; set; }
+    public Dictionary<string, int> NoShowsByMonth { get; set; }
+    public Dictionary<string, int> TopNoShowPatients { get; set; }
+    public int TotalAppointments { get; set; }
+}

@@ -1,0 +1,9 @@
+namespace ValmeRex.Services.DTOs;
+
+public class PatientPortalBookingDto
+{
+    public DateTime Date { get; set; }
+    public string DoctorName { get; set; } = string.Empty;
+    public Guid Id { get; set; }
+    public string Status { get; set; } = string.Empty;
+}

@@ -1,0 +1,13 @@
+namespace ValmeRex.Services.DTOs;
+
+public class PatientPortalProfileDto
+{
+    public string? Allergies { get; set; }
+    public DateTime BirthDate { get; set; }
+    public string BloodType { get; set; } = string.Empty;
+    public string? Email { get; set; }
+    public string Gender { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public Guid PatientId { get; set; }
+    public string? Phone { get; set; }
+}
