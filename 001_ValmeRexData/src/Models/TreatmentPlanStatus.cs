@@ -1,14 +1,6 @@
 namespace ValmeRex.Data.Models;
 
 /// <summary>
-/// PresentedToPatient is the UI's name for Presented.
+/// Presented and PresentedToPatient are one state under two names.
 /// </summary>
-public enum TreatmentPlanStatus
-{
-    Draft,
-    Presented,
-    Accepted,
-    Declined,
-    Completed,
-    PresentedToPatient = Presented
-}
+public enum TreatmentPlanStatus { Draft, PresentedToPatient, Presented = PresentedToPatient, Accepted, Declined, Completed }

@@ -1,4 +1,3 @@
 namespace ValmeRex.Data.Models;
 
-public enum WaitingListStatus { Waiting, Notified, Booked, Cancelled }
 public enum WaitingListPriority { Low, Normal, High, Urgent }
