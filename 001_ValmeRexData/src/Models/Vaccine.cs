@@ -15,6 +15,8 @@ public class Vaccine : BaseEntity
     public string? TargetDisease { get; set; }
     public bool IsActive { get; set; } = true;
 
+    public virtual ICollection<VaccinationSchedule> Schedules { get; set; } = new List<VaccinationSchedule>();
+
     /// <summary>Read-side name of StandardDoses.</summary>
     [NotMapped]
     public int DoseCount => StandardDoses;

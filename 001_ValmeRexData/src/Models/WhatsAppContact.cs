@@ -17,5 +17,7 @@ public class WhatsAppContact : BaseEntity
     public DateTime? OptedInAt { get; set; }
     public DateTime? OptedOutAt { get; set; }
     public DateTime? LastInboundAt { get; set; }
+    public DateTime? LastMessageAt { get; set; }
+    public string? LastMessagePreview { get; set; }
     public int UnreadCount { get; set; }
 }

@@ -23,7 +23,9 @@ public class WhatsAppMessage : BaseEntity
     public bool IsReadByStaff { get; set; }
     public DateTime? DeliveredAt { get; set; }
     public DateTime? ReadAt { get; set; }
+    public string? ErrorCode { get; set; }
     public string? ErrorMessage { get; set; }
+    public Guid? SentByUserId { get; set; }
     public Guid? CommunicationLogId { get; set; }
     public string? PricingCategory { get; set; }
     public bool? IsBillable { get; set; }
