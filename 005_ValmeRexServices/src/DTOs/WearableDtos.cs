@@ -54,3 +54,26 @@ public class WearableReadingDto
     public double? LowerBound { get; set; }
     public double? UpperBound { get; set; }
 }
+
+public class WearableDeviceCreateUpdateDto
+{
+    public Guid? Id { get; set; }
+    public Guid PatientId { get; set; }
+    public string DeviceName { get; set; } = string.Empty;
+    public string DeviceType { get; set; } = string.Empty;
+    public string? Manufacturer { get; set; }
+    public string? SerialNumber { get; set; }
+}
+
+/// <summary>
+/// A reading outside LowerBound..UpperBound is stored as Abnormal.
+/// </summary>
+public class WearableReadingCreateDto
+{
+    public Guid WearableDeviceId { get; set; }
+    public string MetricName { get; set; } = string.Empty;
+    public double Value { get; set; }
+    public string? Unit { get; set; }
+    public double? LowerBound { get; set; }
+    public double? UpperBound { get; set; }
+}
