@@ -65,4 +65,33 @@ public static class ClinicAdministrators
 
         return administrator ? tenant : null;
     }
+
+    /// <summary>
+    /// The clinic's first active administrator (by the date of the role assignment), who receives
+    /// its billing mail; null when it has none.
+    /// </summary>
+    public static async Task<AppUser?> FindOwnerAsync(
+        ServerDbContext context,
+        Guid tenantId,
+        CancellationToken cancellationToken)
+    {
+        return await context.UserRoles
+            .IgnoreQueryFilters()
+            .Where(userRole => userRole.TenantId == tenantId && !userRole.IsDeleted)
+            .Join(
+                context.Roles.IgnoreQueryFilters(),
+                userRole => userRole.RoleId,
+                role => role.Id,
+                (userRole, role) => new { userRole, role })
+            .Where(link => link.role.TenantId == tenantId && !link.role.IsDeleted && link.role.Name == "Administrator")
+            .Join(
+                context.AppUsers.IgnoreQueryFilters(),
+                link => link.userRole.UserId,
+                user => user.Id,
+                (link, user) => new { link.userRole, user })
+            .Where(link => link.user.IsActive && !link.user.IsDeleted)
+            .OrderBy(link => link.userRole.CreatedAt)
+            .Select(link => link.user)
+            .FirstOrDefaultAsync(cancellationToken);
+    }
 }
