@@ -142,21 +142,6 @@ public sealed record RefreshTokenGrant(
     System.Guid TenantId,
     System.DateTime ExpiresAt);
 
-/// <summary>Outcome of a single refresh attempt (PHY-327).</summary>
-public enum RefreshTokenRotationStatus
-{
-    /// <summary>Row not found, expired, or fell outside every grace window — caller must require logout.</summary>
-    Invalid,
-
-    /// <summary>Presented credential just lost the parallel-refresh race; the fresh access JWT (and
-    /// the family's current refresh) are already on the response, so the request resolves as success.</summary>
-    AdoptedRotation,
-
-    /// <summary>The credential won the race and was rotated; the new plaintext on
-    /// <see cref="RefreshTokenGrant"/> only ever exists on this response, never in storage.</summary>
-    Rotated
-}
-
 /// <summary>
 /// Outcome of <see cref="IAuthenticationService.RotateRefreshTokenAsync"/> — the grant is present only
 /// when a fresh session of some kind was actually issued (rotation or grace-window adoption).

@@ -14,5 +14,7 @@ public enum RefreshTokenRotationStatus
     /// <summary>A refresh token that was already rotated was replayed; the whole family has been revoked.</summary>
     ReplayDetected = 3,
     /// <summary>The request's device identifier does not match the token's device.</summary>
-    DeviceMismatch = 4
+    DeviceMismatch = 4,
+    /// <summary>Same as <see cref="Success"/>: the credential was rotated and a new grant issued.</summary>
+    Rotated = Success
 }
