@@ -12,16 +12,13 @@ public sealed class ExaminationTemplateContent
 {
     private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web);
 
-    private static readonly HashSet<string> FieldTypes =
-        new(StringComparer.Ordinal) { "Text", "TextArea", "Number", "Date", "Bool", "Select", "MultiSelect" };
-
     public VitalSignsConfig Vitals { get; private set; } = new();
     public List<ExaminationSection> Sections { get; private set; } = new();
 
     /// <summary>
     /// Parses both JSON documents of the template; blank JSON gives the defaults. Malformed JSON
     /// throws JsonException, and a document the renderer cannot use (a missing or repeated name,
-    /// an unknown field type, no columns) throws InvalidOperationException.
+    /// no columns) throws InvalidOperationException.
     /// </summary>
     public static ExaminationTemplateContent Parse(ExaminationTemplateDto template)
     {
@@ -125,8 +122,6 @@ public sealed class ExaminationTemplateContent
                     throw new InvalidOperationException($"Every field of the section '{section.Name}' needs a name.");
                 if (!fieldNames.Add(field.Name))
                     throw new InvalidOperationException($"The field '{field.Name}' appears more than once.");
-                if (!FieldTypes.Contains(field.FieldType))
-                    throw new InvalidOperationException($"The field '{field.Name}' has an unknown type '{field.FieldType}'.");
             }
         }
     }
