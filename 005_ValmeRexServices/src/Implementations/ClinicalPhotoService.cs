@@ -116,7 +116,7 @@ public class ClinicalPhotoService : ValmeRexalPhotoService
                 ContentType = contentType,
                 FileSize = data.Length,
                 FileData = data,
-                Category = DocumentCategory.Image,
+                Category = DocumentCategory.Photo,
                 Description = dto.Description,
                 Tags = string.Join(',', new[] { dto.PhotoType, dto.ToothNumber }
                     .Where(t => !string.IsNullOrEmpty(t))),
