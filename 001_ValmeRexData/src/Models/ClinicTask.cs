@@ -6,7 +6,7 @@ public class ClinicTask : BaseEntity
     public string Title { get; set; } = string.Empty;
     public string? Description { get; set; }
     public TaskCategory Category { get; set; }
-    public string? Priority { get; set; }
+    public TaskPriorityLevel Priority { get; set; }
     public ClinicTaskStatus Status { get; set; }
     public Guid? AssignedToEmployeeId { get; set; }
     public DateTime DueDate { get; set; }

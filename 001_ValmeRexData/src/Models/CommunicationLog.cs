@@ -8,7 +8,7 @@ public class CommunicationLog : BaseEntity
     public CommunicationType Type { get; set; }
     public DateTime? NextAttemptAt { get; set; }
     public Guid? BookingId { get; set; }
-    public TemplateCategory Category { get; set; }
+    public TemplateCategory? Category { get; set; }
     public Guid? PatientId { get; set; }
     public string RecipientName { get; set; } = string.Empty;
     public string RecipientContact { get; set; } = string.Empty;

@@ -11,8 +11,8 @@ public class CallerMatchDto
     public string MatchedPhone { get; set; } = string.Empty;
     public bool IsExactMatch { get; set; }
     public Guid UpcomingBookingId { get; set; }
-    public DateTime UpcomingBookingDate { get; set; }
-    public string? UpcomingBookingStart { get; set; }
+    public DateTime? UpcomingBookingDate { get; set; }
+    public DateTime? UpcomingBookingStart { get; set; }
     public int UpcomingBookingNumber { get; set; }
-    public DateTime LastVisitDate { get; set; }
+    public DateTime? LastVisitDate { get; set; }
 }
