@@ -9,7 +9,7 @@ public class BreakGlassAccess : BaseEntity
     public string? ReviewNotes { get; set; }
     public Patient Patient { get; set; } = null!;
     public Guid PatientId { get; set; }
-    public string? Reason { get; set; }
+    public BreakGlassReason Reason { get; set; }
     public DateTime? ReviewedDate { get; set; }
     public Guid UserId { get; set; }
 }

@@ -13,5 +13,6 @@ public class BreakGlassAccessDto
     public Guid UserId { get; set; }
     public Guid PatientId { get; set; }
     public string? PatientName { get; set; }
-    public string? Reason { get; set; }
+    public BreakGlassReason Reason { get; set; }
+    public string ReasonName => Reason.ToString();
 }

@@ -5,6 +5,6 @@ namespace ValmeRex.Services.DTOs;
 public class BreakGlassCreateDto
 {
     public Guid PatientId { get; set; }
-    public string? Reason { get; set; }
+    public BreakGlassReason Reason { get; set; }
     public string? Justification { get; set; }
 }

@@ -13,4 +13,6 @@ public class CdsAlertDto
     public DateTime? AcknowledgedAt { get; set; }
     public DateTime TriggeredAt { get; set; }
     public string? OverrideReason { get; set; }
+    public string SeverityName => Severity.ToString();
+    public string StatusName => Status.ToString();
 }

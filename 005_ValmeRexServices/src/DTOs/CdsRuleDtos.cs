@@ -8,7 +8,7 @@ public class CdsRuleCreateUpdateDto
     public string? RuleName { get; set; }
     public string? Description { get; set; }
     public string? TriggerCondition { get; set; }
-    public string? Severity { get; set; }
+    public CdsAlertSeverity Severity { get; set; }
     public string? AlertMessage { get; set; }
     public string? RecommendedAction { get; set; }
     public string? Category { get; set; }
@@ -21,9 +21,10 @@ public class CdsRuleDto
     public string? RuleName { get; set; }
     public string? Description { get; set; }
     public string? TriggerCondition { get; set; }
-    public string? Severity { get; set; }
+    public CdsAlertSeverity Severity { get; set; }
     public string? AlertMessage { get; set; }
     public string? RecommendedAction { get; set; }
     public string? Category { get; set; }
     public bool IsActive { get; set; }
+    public string SeverityName => Severity.ToString();
 }

@@ -29,4 +29,6 @@ public class ChronicDiseaseRegistryDto
     public DateTime? LastReviewDate { get; set; }
     public string? Notes { get; set; }
     public int ControlLevel { get; set; }
+    public string StatusName => Status.ToString();
+    public bool IsOverdueForReview => NextReviewDate.HasValue && NextReviewDate.Value.Date < DateTime.Today;
 }

@@ -24,4 +24,5 @@ public class ClaimScrubRuleDto
     public string? ErrorMessage { get; set; }
     public bool IsActive { get; set; }
     public int SortOrder { get; set; }
+    public string ResultLevelName => ResultLevel.ToString();
 }

@@ -38,4 +38,6 @@ public class ClinicalAlertDto
     public string? Message { get; set; }
     public string? Recommendation { get; set; }
     public DateTime? AcknowledgedAt { get; set; }
+    public DateTime CreatedAt { get; set; }
+    public bool IsAcknowledged => AcknowledgedDate.HasValue;
 }

@@ -16,4 +16,5 @@ public class ClinicalRuleDto
     public int Priority { get; set; }
     public string SuggestedDiagnosis { get; set; } = string.Empty;
     public string SuggestedIcdCode { get; set; } = string.Empty;
+    public string? Category { get; set; }
 }

@@ -9,6 +9,7 @@ public class CustomFormCreateDto
     public string? Specialty { get; set; }
     public bool IsPublished { get; set; }
     public string FormType { get; set; } = string.Empty;
+    public string? Category { get; set; }
 }
 
 public class CustomFormDto
@@ -21,4 +22,6 @@ public class CustomFormDto
     public bool IsPublished { get; set; }
     public bool IsActive { get; set; }
     public List<FormFieldDto> Fields { get; set; } = new();
+    public string? Category { get; set; }
+    public int Version { get; set; }
 }
