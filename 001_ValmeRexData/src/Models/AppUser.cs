@@ -13,4 +13,6 @@ public class AppUser : BaseEntity
     public DateTime? SessionsRevokedAt { get; set; }
     public string Username { get; set; } = string.Empty;
     public ICollection<UserRole> UserRoles { get; set; } = new List<UserRole>();
+    public Employee? Employee { get; set; }
+    public ICollection<UserTenant> UserTenants { get; set; } = new List<UserTenant>();
 }
