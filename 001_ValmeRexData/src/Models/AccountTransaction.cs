@@ -6,7 +6,7 @@ public class AccountTransaction : BaseEntity
     public Guid? ProcessedByEmployeeId { get; set; }
     public AccountTransactionType TransactionType { get; set; }
     public decimal Amount { get; set; }
-    public string? BalanceAfter { get; set; }
+    public decimal BalanceAfter { get; set; }
     public string? Reference { get; set; }
     public string? Description { get; set; }
     public DateTime TransactionDate { get; set; }

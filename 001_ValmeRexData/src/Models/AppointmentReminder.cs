@@ -7,8 +7,8 @@ public class AppointmentReminder : BaseEntity
     public ReminderStatus Status { get; set; }
     public Guid BookingId { get; set; }
     public Guid PatientId { get; set; }
-    public string? Type { get; set; }
-    public string? Channel { get; set; }
+    public ReminderType Type { get; set; }
+    public ReminderChannel Channel { get; set; }
     public DateTime ScheduledTime { get; set; }
     public string? MessageText { get; set; }
     public DateTime? SentAt { get; set; }

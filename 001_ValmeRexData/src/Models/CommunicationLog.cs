@@ -15,7 +15,7 @@ public class CommunicationLog : BaseEntity
     public Guid? TemplateId { get; set; }
     public string? Subject { get; set; }
     public string Body { get; set; } = string.Empty;
-    public DateTime? SentAt { get; set; }
+    public DateTime SentAt { get; set; }
     public Guid? SentByUserId { get; set; }
     public string? ErrorMessage { get; set; }
     public Patient? Patient { get; set; }

@@ -12,6 +12,6 @@ public class AccountTransactionDto
     public string? Description { get; set; }
     public Guid Id { get; set; }
     public string? ProcessedByName { get; set; }
-    public string? BalanceAfter { get; set; }
+    public decimal BalanceAfter { get; set; }
     public DateTime TransactionDate { get; set; }
 }

@@ -8,7 +8,7 @@ public class AppointmentReminderDto
     public Guid? BookingId { get; set; }
     public Guid PatientId { get; set; }
     public string? PatientName { get; set; }
-    public string? Channel { get; set; }
+    public ReminderChannel Channel { get; set; }
     public ReminderStatus Status { get; set; }
     public DateTime ScheduledSendTime { get; set; }
     public DateTime? SentAt { get; set; }

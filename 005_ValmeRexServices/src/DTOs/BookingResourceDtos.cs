@@ -15,7 +15,7 @@ public class BookingResourceDto
 
 public class BookingResourceCreateUpdateDto
 {
-    public Guid Id { get; set; }
+    public Guid? Id { get; set; }
     public string Name { get; set; } = string.Empty;
     public int Type { get; set; }
     public string? PropertiesJson { get; set; }

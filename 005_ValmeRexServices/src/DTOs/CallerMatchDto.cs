@@ -7,7 +7,7 @@ public class CallerMatchDto
     public Guid PatientId { get; set; }
     public string Code { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
-    public string? Age { get; set; }
+    public int Age { get; set; }
     public string MatchedPhone { get; set; } = string.Empty;
     public bool IsExactMatch { get; set; }
     public Guid UpcomingBookingId { get; set; }

@@ -7,7 +7,7 @@ public class CommunicationStatisticsDto
     public int TotalSent { get; set; }
     public int TotalDelivered { get; set; }
     public int TotalFailed { get; set; }
-    public string? TotalScheduled { get; set; }
+    public int TotalScheduled { get; set; }
     public int TodaySent { get; set; }
     public decimal DeliveryRate { get; set; }
     public Dictionary<string, int> ByType { get; set; }
