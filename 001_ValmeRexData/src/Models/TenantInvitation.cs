@@ -12,7 +12,8 @@ public class TenantInvitation : BaseEntity
     public virtual Tenant? InvitedTenant { get; set; }
     public Guid InvitedByUserId { get; set; }
     public virtual AppUser? InvitedByUser { get; set; }
-    public Guid RoleId { get; set; }
+    /// <summary>Null means accepting grants membership without a role.</summary>
+    public Guid? RoleId { get; set; }
     public virtual Role? Role { get; set; }
 
     public InvitationChannel Channel { get; set; }

@@ -90,13 +90,3 @@ public class QueueDisplayConfigCreateUpdateDto
     public string? AnnouncementText { get; set; }
     public int SortOrder { get; set; }
 }
-
-/// <summary>
-/// Check-ins in one local clock hour, with the average minutes from check-in to call.
-/// </summary>
-public class HourlyQueueDto
-{
-    public int Hour { get; set; }
-    public int Count { get; set; }
-    public double AverageWait { get; set; }
-}
