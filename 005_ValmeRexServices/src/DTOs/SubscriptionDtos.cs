@@ -25,6 +25,8 @@ public class SubscriptionInvoiceDto
     public Guid Id { get; set; }
     public BillingProvider Provider { get; set; }
     public string StripeInvoiceId { get; set; } = string.Empty;
+    public Guid? SubscriptionPlanId { get; set; }
+    public SubscriptionBillingInterval? BillingInterval { get; set; }
     public decimal AmountDue { get; set; }
     public decimal AmountPaid { get; set; }
     public string Currency { get; set; } = string.Empty;

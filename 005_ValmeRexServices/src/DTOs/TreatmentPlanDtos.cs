@@ -44,6 +44,9 @@ public class TreatmentPlanItemDto
     public decimal Price { get; set; }
     public decimal Discount { get; set; }
     public Guid? DentalProcedureId { get; set; }
+
+    /// <summary>Price less discount.</summary>
+    public decimal Total => Price - Discount;
 }
 
 public class TreatmentPlanSaveDto
