@@ -55,7 +55,9 @@ public class ReferralRecordDto
     public Guid PatientId { get; set; }
     public string PatientName { get; set; } = string.Empty;
     public ReferralDirection Direction { get; set; }
+    public string DirectionName => Direction.ToString();
     public ReferralStatus Status { get; set; }
+    public string StatusName => Status.ToString();
     public string? ReferredToProvider { get; set; }
     public string? ReferredToSpecialty { get; set; }
     public string? Reason { get; set; }

@@ -47,6 +47,19 @@ public class SatisfactionStatisticsDto
     public int Promoters { get; set; }
     public int Passives { get; set; }
     public int Detractors { get; set; }
+
+    /// <summary>
+    /// Net promoter score: the share of promoters less the share of detractors, in percent of the
+    /// surveys with an NPS answer; 0 when there are none.
+    /// </summary>
+    public double NpsPercentage
+    {
+        get
+        {
+            var answered = Promoters + Passives + Detractors;
+            return answered == 0 ? 0 : (Promoters - Detractors) * 100.0 / answered;
+        }
+    }
     public Dictionary<string, double> CategoryAverages { get; set; } = new();
     public List<SurveyTrendDto> MonthlyTrend { get; set; } = new();
 }
