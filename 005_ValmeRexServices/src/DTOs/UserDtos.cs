@@ -30,7 +30,8 @@ public class UserDto
 public class UserCreateDto
 {
     public string DisplayName { get; set; } = string.Empty;
-    public string Email { get; set; } = string.Empty;
+    /// <summary>The sign-in email; blank is stored as null.</summary>
+    public string? Email { get; set; }
     /// <summary>At least 6 characters when creating; on update a blank password keeps the current one.</summary>
     public string Password { get; set; } = string.Empty;
     public Guid? EmployeeId { get; set; }
