@@ -71,9 +71,8 @@ public class ExaminationFilterDto
     public string? SearchTerm { get; set; }
 }
 
-public class ExaminationSyncDto
+public class ExaminationSyncDto : SyncEntityBase
 {
-    public Guid Id { get; set; }
     public DateTime Date { get; set; }
     public Guid? BookingId { get; set; }
     public decimal? Weight { get; set; }
@@ -85,11 +84,6 @@ public class ExaminationSyncDto
     public string? FollowUpData { get; set; }
     public List<Guid> DiagnosisIds { get; set; } = new();
     public List<PrescriptionSyncDto> Prescriptions { get; set; } = new();
-    public DateTime CreatedAt { get; set; }
-    public DateTime? ModifiedAt { get; set; }
-    public bool IsDeleted { get; set; }
-    public Guid? TenantId { get; set; }
-    public int Version { get; set; }
 }
 
 public class ExaminationIcdCodeDto
