@@ -49,6 +49,13 @@ public class SpecialtyReferralSummary
     public int Count { get; set; }
 }
 
+public class MonthlyReferralSummary
+{
+    public string Month { get; set; } = string.Empty;
+    public int Outgoing { get; set; }
+    public int Incoming { get; set; }
+}
+
 public class ReferralRecordDto
 {
     public Guid Id { get; set; }
