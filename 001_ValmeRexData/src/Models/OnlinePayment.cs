@@ -6,7 +6,7 @@ namespace ValmeRex.Data.Models
         public Guid? InvoiceId { get; set; }
         public decimal Amount { get; set; }
         public string Currency { get; set; } = string.Empty;
-        public PaymentGatewayType Gateway { get; set; }
+        public string Gateway { get; set; } = string.Empty;
         public string? PaymentMethod { get; set; }
         public OnlinePaymentStatus Status { get; set; }
         public string? GatewayTransactionId { get; set; }

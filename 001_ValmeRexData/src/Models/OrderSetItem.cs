@@ -3,7 +3,7 @@ namespace ValmeRex.Data.Models
     public class OrderSetItem : BaseEntity
     {
         public Guid OrderSetId { get; set; }
-        public OrderSetCategory Category { get; set; }
+        public ServiceOrderCategory Category { get; set; }
         public string? OrderCode { get; set; }
         public string Description { get; set; } = string.Empty;
         public string? DefaultInstructions { get; set; }

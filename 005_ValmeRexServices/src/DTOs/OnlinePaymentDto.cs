@@ -7,7 +7,7 @@ public class OnlinePaymentDto
     public decimal Amount { get; set; }
     public DateTime? CompletedAt { get; set; }
     public string Currency { get; set; } = string.Empty;
-    public PaymentGatewayType Gateway { get; set; }
+    public string Gateway { get; set; } = string.Empty;
     public string GatewayTransactionId { get; set; } = string.Empty;
     public Guid Id { get; set; }
     public DateTime InitiatedAt { get; set; }

@@ -2,7 +2,7 @@ namespace ValmeRex.Services.DTOs;
 
 public class OrderSetExecutionDto
 {
-    public Guid? ExecutedByEmployeeId { get; set; }
+    public Guid ExecutedByEmployeeId { get; set; }
     public DateTime ExecutedDate { get; set; }
     public Guid Id { get; set; }
     public string? Notes { get; set; }

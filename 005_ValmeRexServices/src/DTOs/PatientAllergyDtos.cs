@@ -18,6 +18,8 @@ public class PatientAllergyDto
     public DateTime? ResolvedDate { get; set; }
     public AllergySeverity Severity { get; set; }
     public AllergyStatus Status { get; set; }
+    public string SeverityName => Severity.ToString();
+    public string StatusName => Status.ToString();
     public AllergyType Type { get; set; }
     public string VerifiedBy { get; set; } = string.Empty;
 }
@@ -42,7 +44,7 @@ public class PatientAllergyCreateUpdateDto
     public DateTime? OnsetDate { get; set; }
     public Guid PatientId { get; set; }
     public string Reaction { get; set; } = string.Empty;
-    public string Severity { get; set; } = string.Empty;
+    public AllergySeverity Severity { get; set; }
     public AllergyStatus Status { get; set; }
     public AllergyType Type { get; set; }
 }

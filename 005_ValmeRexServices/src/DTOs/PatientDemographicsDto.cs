@@ -2,7 +2,7 @@ namespace ValmeRex.Services.DTOs;
 
 public class PatientDemographicsDto
 {
-    public Dictionary<string, int> AgeGroupDistribution { get; set; }
-    public string? BloodTypeDistribution { get; set; }
-    public string? GenderDistribution { get; set; }
+    public Dictionary<string, int> AgeGroupDistribution { get; set; } = new();
+    public Dictionary<string, int> BloodTypeDistribution { get; set; } = new();
+    public Dictionary<string, int> GenderDistribution { get; set; } = new();
 }

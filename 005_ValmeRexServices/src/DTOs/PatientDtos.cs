@@ -7,7 +7,7 @@ public class PatientDto
     public DateTime BirthDate { get; set; }
     public Guid? BloodTypeId { get; set; }
     public string? BloodTypeName { get; set; }
-    public string? Chronics { get; set; }
+    public List<ChronicDto> Chronics { get; set; } = new();
     public string Code { get; set; } = string.Empty;
     public DateTime CreateDate { get; set; }
     public Guid? GenderId { get; set; }
@@ -17,6 +17,16 @@ public class PatientDto
     public string Phone01 { get; set; } = string.Empty;
     public string Phone02 { get; set; } = string.Empty;
     public string Phone03 { get; set; } = string.Empty;
+
+    /// <summary>
+    /// Second name for Name; read-only.
+    /// </summary>
+    public string FullName => Name;
+
+    /// <summary>
+    /// The first phone number; read-only.
+    /// </summary>
+    public string Phone => Phone01;
 }
 
 public class PatientCreateUpdateDto
@@ -24,7 +34,7 @@ public class PatientCreateUpdateDto
     public string? Address { get; set; }
     public DateTime BirthDate { get; set; }
     public Guid? BloodTypeId { get; set; }
-    public string? ChronicIds { get; set; }
+    public List<Guid> ChronicIds { get; set; } = new();
     public string Code { get; set; } = string.Empty;
     public Guid? GenderId { get; set; }
     public Guid? Id { get; set; }

@@ -12,6 +12,7 @@ public class PatientIntakeFormDto
     public string ResponsesJson { get; set; } = string.Empty;
     public DateTime SentDate { get; set; }
     public IntakeFormStatus Status { get; set; }
+    public string StatusName => Status.ToString();
     public string? TemplateName { get; set; }
 }
 

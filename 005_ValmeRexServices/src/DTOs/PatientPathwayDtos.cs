@@ -13,6 +13,7 @@ public class PatientPathwayDto
     public string PatientName { get; set; } = string.Empty;
     public DateTime StartDate { get; set; }
     public PathwayStatus Status { get; set; }
+    public string StatusName => Status.ToString();
 }
 
 public class PatientPathwayCreateDto

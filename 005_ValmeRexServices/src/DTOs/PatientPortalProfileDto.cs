@@ -2,7 +2,7 @@ namespace ValmeRex.Services.DTOs;
 
 public class PatientPortalProfileDto
 {
-    public string? Allergies { get; set; }
+    public List<PatientAllergyDto> Allergies { get; set; } = new();
     public DateTime BirthDate { get; set; }
     public string BloodType { get; set; } = string.Empty;
     public string? Email { get; set; }

@@ -12,4 +12,5 @@ public class PatientRecallDto
     public string PatientName { get; set; } = string.Empty;
     public DateTime? SentDate { get; set; }
     public RecallStatus Status { get; set; }
+    public string StatusName => Status.ToString();
 }

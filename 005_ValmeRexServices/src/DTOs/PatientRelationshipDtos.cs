@@ -22,5 +22,5 @@ public class PatientRelationshipCreateUpdateDto
     public string? Notes { get; set; }
     public Guid PatientId { get; set; }
     public Guid RelatedPatientId { get; set; }
-    public RelationshipType RelationshipType { get; set; }
+    public int RelationshipType { get; set; }
 }

@@ -25,4 +25,5 @@ public class PatientStatementCreateDto
     public DateTime PeriodEnd { get; set; }
     public DateTime PeriodStart { get; set; }
     public string StatementNumber { get; set; } = string.Empty;
+    public string? Notes { get; set; }
 }

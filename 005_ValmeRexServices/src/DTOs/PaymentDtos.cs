@@ -7,7 +7,7 @@ public class PaymentDto
     public decimal Amount { get; set; }
     public Guid Id { get; set; }
     public Guid InvoiceId { get; set; }
-    public int InvoiceNumber { get; set; }
+    public string? InvoiceNumber { get; set; }
     public PaymentMethod Method { get; set; }
     public string? Notes { get; set; }
     public DateTime PaymentDate { get; set; }

@@ -7,6 +7,7 @@ public class PaymentPlanDto
     public decimal InstallmentAmount { get; set; }
     public List<PaymentPlanInstallmentDto> Installments { get; set; } = new();
     public Guid? InvoiceId { get; set; }
+    public string? InvoiceNumber { get; set; }
     public string? Notes { get; set; }
     public int NumberOfInstallments { get; set; }
     public Guid PatientId { get; set; }

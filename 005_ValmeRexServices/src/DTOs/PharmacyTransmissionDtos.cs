@@ -12,6 +12,7 @@ public class PharmacyTransmissionDto
     public int RetryCount { get; set; }
     public DateTime SentDate { get; set; }
     public PharmacyTransmissionStatus Status { get; set; }
+    public string StatusName => Status.ToString();
 }
 
 public class PharmacyTransmissionCreateDto

@@ -17,6 +17,7 @@ public class PrescriptionRefillDto
     public int RefillNumber { get; set; }
     public DateTime RequestedDate { get; set; }
     public RefillStatus Status { get; set; }
+    public string StatusName => Status.ToString();
 }
 
 public class PrescriptionRefillCreateDto

@@ -11,6 +11,7 @@ public class ProcedureLogDto
     public Guid Id { get; set; }
     public string? OperativeNotes { get; set; }
     public ProcedureOutcome Outcome { get; set; }
+    public string OutcomeName => Outcome.ToString();
     public Guid PatientId { get; set; }
     public string PatientName { get; set; } = string.Empty;
     public string PerformedBy { get; set; } = string.Empty;
