@@ -1,7 +1,8 @@
 namespace ValmeRex.Services;
 
 /// <summary>
-/// How well a caller number matches a phone field. Values rise with strength, None lowest.
+/// Strength of a phone-number match; values rise with strength, so None is lowest and Exact
+/// beats Suffix.
 /// </summary>
 public enum PhoneNumberMatch
 {
