@@ -4,7 +4,7 @@ namespace ValmeRex.Data.Models
     {
         public Guid OrderSetId { get; set; }
         public Guid PatientId { get; set; }
-        public Guid? ExecutedByEmployeeId { get; set; }
+        public Guid ExecutedByEmployeeId { get; set; }
         public DateTime ExecutedDate { get; set; }
         public int OrdersGenerated { get; set; }
         public string? Notes { get; set; }

@@ -3,7 +3,7 @@ namespace ValmeRex.Data.Models
     public class PaymentPlan : BaseEntity
     {
         public Guid PatientId { get; set; }
-        public Guid? InvoiceId { get; set; }
+        public Guid InvoiceId { get; set; }
         public decimal TotalAmount { get; set; }
         public decimal InstallmentAmount { get; set; }
         public int NumberOfInstallments { get; set; }

@@ -5,5 +5,6 @@ namespace ValmeRex.Data.Models
         public string Code { get; set; } = string.Empty;
         public string Name { get; set; } = string.Empty;
         public string Module { get; set; } = string.Empty;
+        public string? Description { get; set; }
     }
 }

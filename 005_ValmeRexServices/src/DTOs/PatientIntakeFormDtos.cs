@@ -10,7 +10,7 @@ public class PatientIntakeFormDto
     public Guid PatientId { get; set; }
     public string PatientName { get; set; } = string.Empty;
     public string ResponsesJson { get; set; } = string.Empty;
-    public DateTime SentDate { get; set; }
+    public DateTime? SentDate { get; set; }
     public IntakeFormStatus Status { get; set; }
     public string StatusName => Status.ToString();
     public string? TemplateName { get; set; }

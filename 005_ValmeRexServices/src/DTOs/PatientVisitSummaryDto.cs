@@ -2,6 +2,9 @@ namespace ValmeRex.Services.DTOs;
 
 public class PatientVisitSummaryDto
 {
+    public string ClinicName { get; set; } = string.Empty;
+    public string? ClinicAddress { get; set; }
+    public string? ClinicPhone { get; set; }
     public string PatientName { get; set; } = string.Empty;
     public string PatientCode { get; set; } = string.Empty;
     public int PatientAge { get; set; }

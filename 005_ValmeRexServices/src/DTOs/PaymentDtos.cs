@@ -19,7 +19,7 @@ public class PaymentDto
 public class PaymentCreateDto
 {
     public decimal Amount { get; set; }
-    public Guid? InvoiceId { get; set; }
+    public Guid InvoiceId { get; set; }
     public PaymentMethod Method { get; set; }
     public string? Notes { get; set; }
     public string TransactionReference { get; set; } = string.Empty;

@@ -6,7 +6,7 @@ public class PaymentPlanDto
     public Guid Id { get; set; }
     public decimal InstallmentAmount { get; set; }
     public List<PaymentPlanInstallmentDto> Installments { get; set; } = new();
-    public Guid? InvoiceId { get; set; }
+    public Guid InvoiceId { get; set; }
     public string? InvoiceNumber { get; set; }
     public string? Notes { get; set; }
     public int NumberOfInstallments { get; set; }

@@ -14,11 +14,11 @@ public class PrescriptionReportDto
     public string? Symptoms { get; set; }
     public double Temperature { get; set; }
     public double Weight { get; set; }
-    public int BloodPressureHigh { get; set; }
-    public int BloodPressureLow { get; set; }
+    public double BloodPressureHigh { get; set; }
+    public double BloodPressureLow { get; set; }
     public List<string> Diagnoses { get; set; } = new();
     public List<PrescriptionReportItemDto> Prescriptions { get; set; } = new();
-    public List<PrescriptionReportDentalProcedureDto> DentalProcedures { get; set; } = new();
+    public List<DentalProcedureDto> DentalProcedures { get; set; } = new();
     public int FollowUpDays { get; set; }
     public DateTime? FollowUpDate { get; set; }
 }
@@ -29,11 +29,4 @@ public class PrescriptionReportItemDto
     public string? Dosage { get; set; }
     public int Duration { get; set; }
     public string? Notes { get; set; }
-}
-
-public class PrescriptionReportDentalProcedureDto
-{
-    public string ToothLabel { get; set; } = string.Empty;
-    public string ProcedureName { get; set; } = string.Empty;
-    public string Status { get; set; } = string.Empty;
 }

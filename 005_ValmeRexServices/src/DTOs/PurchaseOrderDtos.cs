@@ -19,8 +19,16 @@ public class PurchaseOrderCreateUpdateDto
 {
     public DateTime? ExpectedDeliveryDate { get; set; }
     public Guid? Id { get; set; }
-    public List<PurchaseOrderLineDto> Lines { get; set; } = new();
+    public List<PurchaseOrderLineCreateDto> Lines { get; set; } = new();
     public string? Notes { get; set; }
     public DateTime OrderDate { get; set; }
     public string SupplierName { get; set; } = string.Empty;
+}
+
+public class PurchaseOrderLineCreateDto
+{
+    public string? ItemCode { get; set; }
+    public string ItemName { get; set; } = string.Empty;
+    public int QuantityOrdered { get; set; }
+    public decimal UnitPrice { get; set; }
 }
