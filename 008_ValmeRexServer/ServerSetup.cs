@@ -58,6 +58,7 @@ public static class ServerSetup
         services.AddScoped<IClientSessionService, ClientSessionService>();
         services.AddSingleton<IClientAccessTokenIssuer, JwtClientAccessTokenIssuer>();
         services.AddScoped<RemoteServiceDispatcher>();
+        services.AddSingleton<ISyncSnapshotTokenProtector, DataProtectionSyncSnapshotTokenProtector>();
         services.AddScoped<ISyncV2Service, SyncV2Service>();
 
         services.AddHealthChecks().AddCheck<ClinicDbHealthCheck>("database");
