@@ -3,7 +3,6 @@ using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using Microsoft.EntityFrameworkCore;
-using ValmeRex.Services.Contracts;
 
 namespace ValmeRex.Services.Implementations;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ValmeRex.Data.Models;
-using ValmeRex.Data.Models.Enums;
 using ValmeRex.Data.Repositories;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;

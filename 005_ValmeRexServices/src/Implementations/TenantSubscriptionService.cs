@@ -344,8 +344,6 @@ public class TenantSubscriptionService : ITenantSubscriptionService
         Id = invoice.Id,
         Provider = invoice.Provider,
         StripeInvoiceId = invoice.StripeInvoiceId,
-        SubscriptionPlanId = invoice.SubscriptionPlanId,
-        BillingInterval = invoice.BillingInterval,
         AmountDue = invoice.AmountDue,
         AmountPaid = invoice.AmountPaid,
         Currency = invoice.Currency,
