@@ -1,4 +1,4 @@
-using System.Diagnostics;
+using Stopwatch = System.Diagnostics.Stopwatch;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
