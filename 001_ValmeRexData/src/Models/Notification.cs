@@ -11,5 +11,7 @@ namespace ValmeRex.Data.Models
         public string? RelatedEntityType { get; set; }
         public Guid? RelatedEntityId { get; set; }
         public DateTime? ExpiresAt { get; set; }
+        public bool IsRead { get; set; }
+        public DateTime? ReadAt { get; set; }
     }
 }

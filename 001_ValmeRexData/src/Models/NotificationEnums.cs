@@ -8,7 +8,7 @@ public enum NotificationType { Info, Warning, Alert, Reminder, AppointmentRemind
 /// <summary>
 /// Pending is 0, the value an unset delivery status takes.
 /// </summary>
-public enum DeliveryStatus { Pending, Sent, Delivered, Read, Failed, Bounced }
+public enum DeliveryStatus { Pending, Sent, Delivered, Read, Failed, Bounced, Queued, Undeliverable }
 public enum SdohDomain { Housing, Food, Transportation, Education, Employment, Social, Safety, Financial }
 public enum SdohReferralStatus { Pending, Accepted, InProgress, Completed, Declined, Cancelled }
 public enum SdohRiskLevel { NoRisk, Low, Moderate, High }

@@ -62,7 +62,7 @@ public static class DentalConsentTemplates
 
         new Template(
             Key: "RootCanal",
-            Type: ConsentType.General,
+            Type: ConsentType.GeneralTreatment,
             NameEn: "Root canal treatment",
             NameAr: "علاج العصب (حشو الجذور)",
             BodyEn: "I, {PatientName}, agree to root canal treatment of tooth/teeth {Teeth} by Dr {Doctor} on {Date}.\n\n"
@@ -95,7 +95,7 @@ public static class DentalConsentTemplates
 
         new Template(
             Key: "Orthodontics",
-            Type: ConsentType.General,
+            Type: ConsentType.GeneralTreatment,
             NameEn: "Orthodontic treatment",
             NameAr: "علاج تقويم الأسنان",
             BodyEn: "I, {PatientName}, agree to orthodontic treatment by Dr {Doctor}, starting on {Date}.\n\n"
@@ -111,7 +111,7 @@ public static class DentalConsentTemplates
 
         new Template(
             Key: "Whitening",
-            Type: ConsentType.General,
+            Type: ConsentType.GeneralTreatment,
             NameEn: "Teeth whitening",
             NameAr: "تبييض الأسنان",
             BodyEn: "I, {PatientName}, agree to teeth whitening by Dr {Doctor} on {Date}.\n\n"
@@ -125,7 +125,7 @@ public static class DentalConsentTemplates
 
         new Template(
             Key: "LocalAnaesthesia",
-            Type: ConsentType.ConsentForm,
+            Type: ConsentType.Anesthesia,
             NameEn: "Local anaesthesia",
             NameAr: "التخدير الموضعي",
             BodyEn: "I, {PatientName}, agree to receive local anaesthesia for my dental treatment on {Date}.\n\n"

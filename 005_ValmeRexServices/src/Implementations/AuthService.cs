@@ -397,7 +397,7 @@ namespace ValmeRex.Services.Implementations
             {
                 UserId = user.Id,
                 UserName = user.Username,
-                Action = AuditAction.Updated,
+                Action = AuditAction.Update,
                 EntityType = nameof(AppUser),
                 EntityId = user.Id,
                 Description = dto.SignOutOtherSessions ? "Password changed; other sessions signed out" : "Password changed",

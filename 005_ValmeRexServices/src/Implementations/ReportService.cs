@@ -108,7 +108,6 @@ public class ReportService : IReportService
             .FirstOrDefaultAsync(p => p.Id == patientId, cancellationToken);
         if (patient == null) return null!;
 
-        var (clinicName, clinicAddress, clinicPhone) = await ClinicAsync(cancellationToken);
         var examinations = await _context.Examinations.AsNoTracking()
             .Include(e => e.Diagnoses).ThenInclude(d => d.Diagnosis)
             .Include(e => e.IcdCodes).ThenInclude(c => c.IcdCode)
@@ -120,9 +119,6 @@ public class ReportService : IReportService
 
         var summary = new PatientVisitSummaryDto
         {
-            ClinicName = clinicName,
-            ClinicAddress = clinicAddress,
-            ClinicPhone = clinicPhone,
             PatientName = patient.Name,
             PatientCode = patient.Code,
             PatientAge = patient.Age,

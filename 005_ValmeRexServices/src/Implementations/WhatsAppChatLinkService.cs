@@ -72,7 +72,7 @@ public class WhatsAppChatLinkService : IWhatsAppChatLinkService
                 // No WhatsApp template in this language — fall back to the SMS
                 // template of the same language before giving up to a free-text message.
                 template ??= await _composer.FindTemplateAsync(
-                    category, CommunicationType.Sms, language,
+                    category, CommunicationType.SMS, language,
                     bookingOnly: false, cancellationToken);
 
                 if (template is not null)

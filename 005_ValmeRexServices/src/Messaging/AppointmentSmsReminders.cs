@@ -89,9 +89,9 @@ public sealed class AppointmentSmsReminders
             // A failed WhatsApp log leaves its slot open for SMS, but a failed SMS still fills it,
             // so SMS is not retried.
             var filledSlots = existingByBooking[booking.Id]
-                .Count(l => l.Status != DeliveryStatus.Failed || l.Type == CommunicationType.Sms);
+                .Count(l => l.Status != DeliveryStatus.Failed || l.Type == CommunicationType.SMS);
             var hasFailedWhatsApp = existingByBooking[booking.Id]
-                .Any(l => l.Type == CommunicationType.Whatsapp && l.Status == DeliveryStatus.Failed);
+                .Any(l => l.Type == CommunicationType.WhatsApp && l.Status == DeliveryStatus.Failed);
             // Queues at most one reminder per booking per run. Example: two slots due, one filled,
             // so one is queued.
             if (dueSlots <= filledSlots || !(policyAllowsSms || hasFailedWhatsApp)) continue;

@@ -96,7 +96,7 @@ public sealed class PatientMessenger(
 
         // Fallback layer: SMS with the SMS template, else the hardcoded body — whenever the
         // patient does not want to get WhatsApp or cannot be reached there at all.
-        var body = (await composer.FindTemplateAsync(category, CommunicationType.Sms, language, false, cancellationToken))?.Body
+        var body = (await composer.FindTemplateAsync(category, CommunicationType.SMS, language, false, cancellationToken))?.Body
             ?? fallbackBodies.GetValueOrDefault(language)
             ?? fallbackBodies.GetValueOrDefault("en")
             ?? string.Empty;

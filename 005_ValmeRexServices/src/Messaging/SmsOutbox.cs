@@ -7,7 +7,7 @@ using Microsoft.Extensions.Options;
 namespace ValmeRex.Services.Messaging;
 
 /// <summary>
-/// Fallback channel writer: queues a <see cref="CommunicationType.Sms"/> log row
+/// Fallback channel writer: queues a <see cref="CommunicationType.SMS"/> log row
 /// for the background worker, which delivers it through <see cref="ISmsSender"/>.
 /// The callers are the same scheduled jobs as the WhatsApp path (due appointment
 /// reminders, post-visit follow-ups, birthday wishes) — when a patient did not
@@ -53,7 +53,7 @@ public sealed class SmsOutbox(ClinicDbContext context, ISmsSender sender, ILogge
             PatientId = patientId,
             RecipientName = recipientName,
             RecipientContact = phone,
-            Type = CommunicationType.Sms,
+            Type = CommunicationType.SMS,
             Body = body,
             Category = category,
             BookingId = bookingId,
@@ -78,7 +78,7 @@ public sealed class SmsOutbox(ClinicDbContext context, ISmsSender sender, ILogge
         // At most 50 rows per run, earliest due first. The rest wait for a later run.
         var due = await context.CommunicationLogs
             .Where(l => !l.IsDeleted
-                        && l.Type == CommunicationType.Sms
+                        && l.Type == CommunicationType.SMS
                         && l.Status == DeliveryStatus.Queued
                         && (l.NextAttemptAt == null || l.NextAttemptAt <= now))
             .OrderBy(l => l.NextAttemptAt)
@@ -160,7 +160,7 @@ public sealed class SmsOutbox(ClinicDbContext context, ISmsSender sender, ILogge
         var monthStart = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1); // local, like SentAt
         var bodies = await context.CommunicationLogs.AsNoTracking()
             .Where(l => !l.IsDeleted
-                        && l.Type == CommunicationType.Sms
+                        && l.Type == CommunicationType.SMS
                         && (l.Status == DeliveryStatus.Sent || l.Status == DeliveryStatus.Delivered || l.Status == DeliveryStatus.Read)
                         && l.SentAt >= monthStart)
             .Select(l => l.Body)
