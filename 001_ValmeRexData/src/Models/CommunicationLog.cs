@@ -7,6 +7,7 @@ public class CommunicationLog : BaseEntity
     public DeliveryStatus Status { get; set; }
     public CommunicationType Type { get; set; }
     public DateTime? NextAttemptAt { get; set; }
+    public int AttemptCount { get; set; }
     public Guid? BookingId { get; set; }
     public TemplateCategory Category { get; set; }
     public Guid? PatientId { get; set; }

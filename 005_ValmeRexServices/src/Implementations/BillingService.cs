@@ -339,7 +339,7 @@ public partial class BillingService : IBillingService
 
         // For a directly created invoice, issuing is the only way from Draft to Unpaid, and
         // RecordPaymentAsync accepts no payment before it.
-        invoice.Status = InvoiceStatus.Unpaid;
+        invoice.Status = InvoiceStatus.Issued;
         invoice.ModifiedAt = DateTime.UtcNow;
         await _context.SaveChangesAsync();
         return true;
@@ -689,7 +689,7 @@ public partial class BillingService : IBillingService
             // Update status
             if (payment.Invoice.PaidAmount == 0)
             {
-                payment.Invoice.Status = InvoiceStatus.Unpaid;
+                payment.Invoice.Status = InvoiceStatus.Issued;
             }
             else if (payment.Invoice.PaidAmount < payment.Invoice.TotalAmount)
             {
@@ -740,9 +740,9 @@ public partial class BillingService : IBillingService
                 .Sum(i => i.TotalAmount - i.PaidAmount),
             TotalInvoices = invoices.Count,
             PaidInvoices = invoices.Count(i => i.Status == InvoiceStatus.Paid),
-            UnpaidInvoices = invoices.Count(i => i.Status == InvoiceStatus.Unpaid || i.Status == InvoiceStatus.PartiallyPaid),
+            UnpaidInvoices = invoices.Count(i => i.Status == InvoiceStatus.Issued || i.Status == InvoiceStatus.PartiallyPaid),
             OverdueInvoices = invoices.Count(i =>
-                (i.Status == InvoiceStatus.Unpaid || i.Status == InvoiceStatus.PartiallyPaid) &&
+                (i.Status == InvoiceStatus.Issued || i.Status == InvoiceStatus.PartiallyPaid) &&
                 i.DueDate.HasValue && i.DueDate.Value < today),
             TodayRevenue = payments.Where(p => p.PaymentDate.Date == today).Sum(p => p.Amount),
             MonthRevenue = payments.Where(p => p.PaymentDate >= firstDayOfMonth).Sum(p => p.Amount)
@@ -942,7 +942,7 @@ public partial class BillingService : IBillingService
         // A visit charge is issued as soon as it is saved and skips the draft stage.
         // BuildInvoiceAsync leaves every invoice as Draft, and RecordPaymentAsync refuses drafts,
         // so without this the charge could not be paid at the desk.
-        invoice.Status = InvoiceStatus.Unpaid;
+        invoice.Status = InvoiceStatus.Issued;
         _context.Invoices.Add(invoice);
 
         try
@@ -991,6 +991,27 @@ public partial class BillingService : IBillingService
         return created == null
             ? OperationResult<InvoiceDto>.Failure("The invoice could not be created.")
             : OperationResult<InvoiceDto>.Success(created);
+    }
+
+    /// <summary>
+    /// Visit orders whose test is billed through a clinic service and that no live, non-cancelled
+    /// invoice line (VisitOrderId) charges yet, with the test and the service.
+    /// </summary>
+    private IQueryable<UnbilledOrder> UnbilledOrdersQuery() =>
+        from order in _context.VisitMedicalInvestigations
+        where !order.IsDeleted
+        join test in _context.MedicalInvestigations on order.InvestigationId equals test.Id
+        join service in _context.MedicalServices on test.MedicalServiceId equals (Guid?)service.Id
+        where !service.IsDeleted
+              && !_context.InvoiceItems.Any(item => item.VisitOrderId == order.Id && !item.IsDeleted
+                  && item.Invoice != null && !item.Invoice.IsDeleted && item.Invoice.Status != InvoiceStatus.Cancelled)
+        select new UnbilledOrder { Order = order, Test = test, Service = service };
+
+    private sealed class UnbilledOrder
+    {
+        public VisitMedicalInvestigation Order { get; init; } = null!;
+        public MedicalInvestigation Test { get; init; } = null!;
+        public MedicalService Service { get; init; } = null!;
     }
 
     /// <summary>

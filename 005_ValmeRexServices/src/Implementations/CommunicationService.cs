@@ -259,7 +259,7 @@ public class CommunicationService : ICommunicationService
         var recipient = WhatsAppPhoneNumbers.ToInternational(dto.RecipientContact, clinic?.CountryCode);
 
         // Failures known before sending are recorded on the log instead of being sent.
-        var failure = await whatsApp.GetBlockingReasonAsync(templateMessage: true)
+        var failure = await whatsApp.GetBlockingReasonAsync(requireAccount: true)
                       ?? (recipient == null
                           ? "The patient has no phone number that WhatsApp can use."
                           : null);

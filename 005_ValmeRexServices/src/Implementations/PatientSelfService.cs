@@ -133,7 +133,7 @@ public sealed class PatientSelfService
         // What the clinic is owed on the invoices still open.
         decimal balance = await _context.Invoices.AsNoTracking()
             .Where(i => i.PatientId == patientId && !i.IsDeleted
-                && (i.Status == InvoiceStatus.Open || i.Status == InvoiceStatus.Paid
+                && (i.Status == InvoiceStatus.Issued || i.Status == InvoiceStatus.Paid
                     || i.Status == InvoiceStatus.PartiallyPaid))
             .SumAsync(i => i.TotalAmount - i.PaidAmount, cancellationToken);
 

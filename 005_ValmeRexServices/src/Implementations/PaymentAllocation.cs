@@ -27,7 +27,7 @@ internal static class PaymentAllocation
             .Include(p => p.Invoice.Patient)
             .Include(p => p.ReceivedByUser)
             .Where(p => !p.IsDeleted && p.PaymentDate >= from && p.PaymentDate < toExclusive
-                && p.Invoice != null && !p.Invoice.IsDeleted && p.Invoice.Status != InvoiceStatus.Void)
+                && p.Invoice != null && !p.Invoice.IsDeleted && p.Invoice.Status != InvoiceStatus.Cancelled)
             .OrderBy(p => p.PaymentDate)
             .ToListAsync(cancellationToken);
 

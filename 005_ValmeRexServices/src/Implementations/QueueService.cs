@@ -14,7 +14,8 @@ public partial class QueueService : IQueueService
     private readonly ITenantAccessor _tenantAccessor;
     private readonly IQueueChangeNotifier? _queueChangeNotifier;
 
-    private static readonly QueueStatus[] OpenStatuses;
+    private static readonly QueueStatus[] OpenStatuses =
+        [QueueStatus.Waiting, QueueStatus.Called, QueueStatus.InProgress, QueueStatus.OnHold];
 
     public QueueService(ClinicDbContext context, ServerDbContext serverContext,
         ITenantAccessor tenantAccessor, IQueueChangeNotifier? queueChangeNotifier = null)
@@ -192,7 +193,7 @@ public partial class QueueService : IQueueService
             .AsNoTracking()
             .Include(q => q.Patient)
             .Where(q => q.CheckInTime >= day.StartUtc && q.CheckInTime < day.EndUtc)
-            .OrderBy(q => q.Priority == QueuePriority.Urgent ? 0 :
+            .OrderBy(q => q.Priority == QueuePriority.Emergency ? 0 :
                           q.Priority == QueuePriority.High ? 1 :
                           q.Priority == QueuePriority.Normal ? 2 : 3)
             .ThenBy(q => q.CheckInTime)
@@ -210,7 +211,7 @@ public partial class QueueService : IQueueService
             .Include(q => q.Patient)
             .Where(q => q.CheckInTime >= day.StartUtc && q.CheckInTime < day.EndUtc
                 && (q.Status == QueueStatus.Waiting || q.Status == QueueStatus.Called))
-            .OrderBy(q => q.Priority == QueuePriority.Urgent ? 0 :
+            .OrderBy(q => q.Priority == QueuePriority.Emergency ? 0 :
                      q.Priority == QueuePriority.High ? 1 :
                      q.Priority == QueuePriority.Normal ? 2 : 3)
             .ThenBy(q => q.CheckInTime)
@@ -254,7 +255,7 @@ public partial class QueueService : IQueueService
 
         var waiting = entries
             .Where(e => e.Status == QueueStatus.Waiting)
-            .OrderBy(e => e.Priority == QueuePriority.Urgent ? 0 :
+            .OrderBy(e => e.Priority == QueuePriority.Emergency ? 0 :
                           e.Priority == QueuePriority.High ? 1 :
                           e.Priority == QueuePriority.Normal ? 2 : 3)
             .ThenBy(e => e.CheckInTime)
@@ -345,6 +346,54 @@ public partial class QueueService : IQueueService
             .MaxAsync(q => (int?)q.QueueNumber) ?? 0;
 
         return lastNumber + 1;
+    }
+
+    /// <summary>
+    /// Brings the day's open entries in line with their bookings when a booking was closed
+    /// elsewhere: an examined booking completes its entry, an absent one marks it a no-show, and a
+    /// deleted booking cancels it.
+    /// </summary>
+    private async Task ReconcileWithBookingsAsync(ClinicDay day)
+    {
+        var open = await _context.Set<QueueEntry>()
+            .Where(q => q.BookingId != null && OpenStatuses.Contains(q.Status)
+                && q.CheckInTime >= day.StartUtc && q.CheckInTime < day.EndUtc)
+            .ToListAsync();
+        if (open.Count == 0) return;
+
+        var bookingIds = open.Select(q => q.BookingId!.Value).Distinct().ToList();
+        var bookings = await _context.Set<Booking>()
+            .IgnoreQueryFilters()
+            .AsNoTracking()
+            .Where(b => bookingIds.Contains(b.Id))
+            .Select(b => new { b.Id, b.IsExamined, b.IsAbsent, b.IsDeleted })
+            .ToDictionaryAsync(b => b.Id);
+
+        var now = DateTime.UtcNow;
+        var changed = false;
+        foreach (var entry in open)
+        {
+            if (!bookings.TryGetValue(entry.BookingId!.Value, out var booking) || booking.IsDeleted)
+            {
+                entry.Status = QueueStatus.Cancelled;
+            }
+            else if (booking.IsExamined)
+            {
+                entry.Status = QueueStatus.Completed;
+                entry.EndTime ??= now;
+            }
+            else if (booking.IsAbsent)
+            {
+                entry.Status = QueueStatus.NoShow;
+            }
+            else
+            {
+                continue;
+            }
+            changed = true;
+        }
+
+        if (changed) await _context.SaveChangesAsync();
     }
 
     /// <summary>

@@ -386,7 +386,7 @@ public class RecallService : IRecallService
             var patient = recall.Patient;
             var channel = await _messenger.QueueAsync(patient, TemplateCategory.Recall, bodies,
                 (clinic, _) => WhatsAppMessageComposer.PatientValues(patient, clinic),
-                reminderToken: null, includeEmail: true, cancellationToken: cancellationToken);
+                bookingId: null, allowWhatsApp: true, cancellationToken: cancellationToken);
             // A null channel means nothing was queued. The recall stays Scheduled and is marked
             // "NoPhone".
             recall.ContactMethod = channel ?? "NoPhone";

@@ -209,7 +209,7 @@ public class SecureMessagingService : ISecureMessagingService
                         values["PortalLink"] = link;
                         return values;
                     },
-                    ct: ct);
+                    cancellationToken: ct);
                 await _messenger.SaveAsync(ct);
             }
             return OperationResult<SecureMessageDto>.Success(Map(message));

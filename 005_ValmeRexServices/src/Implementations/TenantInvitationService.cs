@@ -579,7 +579,7 @@ namespace ValmeRex.Services.Implementations
 
             var email = TenantInvitationEmail.Create(
                 to: invitation.InvitedEmail!,
-                tenantName: invitation.InvitedTenant?.Name ?? string.Empty,
+                clinicName: invitation.InvitedTenant?.Name ?? string.Empty,
                 inviterName: InviterName(invitation.InvitedByUser),
                 roleName: invitation.Role?.Name,
                 link,

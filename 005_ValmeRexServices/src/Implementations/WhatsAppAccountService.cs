@@ -323,7 +323,7 @@ public class WhatsAppAccountService : IWhatsAppAccountService, IWhatsAppSignupSe
     {
         try
         {
-            var blocked = await _clinic.GetBlockingReasonAsync(requireActive: true, cancellationToken);
+            var blocked = await _clinic.GetBlockingReasonAsync(requireAccount: true, cancellationToken);
             if (blocked != null) return OperationResult.Failure(blocked);
 
             var clinic = await _clinic.GetClinicAsync(cancellationToken);
@@ -336,7 +336,7 @@ public class WhatsAppAccountService : IWhatsAppAccountService, IWhatsAppSignupSe
             // Because of ??=, the marketing lookup runs only when no utility template was found.
             foreach (var category in new[] { TemplateCategory.Utility, TemplateCategory.Marketing })
                 template ??= await _composer.FindTemplateAsync(category, CommunicationType.WhatsApp, null,
-                    includeDefaults: true, cancellationToken: cancellationToken);
+                    requireApproved: true, cancellationToken: cancellationToken);
 
             // FirstOrDefault runs in memory after ToListAsync, so IsApproved is evaluated in C#
             // rather than translated to SQL.
@@ -474,7 +474,7 @@ public class WhatsAppAccountService : IWhatsAppAccountService, IWhatsAppSignupSe
 
     private async Task<string?> GetConnectBlockingReasonAsync(CancellationToken cancellationToken)
     {
-        var reason = await _clinic.GetBlockingReasonAsync(requireActive: false, cancellationToken);
+        var reason = await _clinic.GetBlockingReasonAsync(requireAccount: false, cancellationToken);
         if (reason != null) return reason;
 
         // Connecting stores the token through ProtectToken, so it is refused when token encryption

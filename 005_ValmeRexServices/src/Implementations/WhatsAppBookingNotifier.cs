@@ -131,7 +131,7 @@ public sealed class WhatsAppBookingNotifier
                 TemplateCategory.BookingCancellation,
                 CommunicationType.WhatsApp,
                 language,
-                approvedOnly: true,
+                requireApproved: true,
                 cancellationToken);
 
             var message = await BuildAsync(
@@ -161,7 +161,7 @@ public sealed class WhatsAppBookingNotifier
         CancellationToken cancellationToken)
     {
         var language = await _composer.GetPreferredLanguageAsync(patient.Id, cancellationToken);
-        var template = await _composer.FindTemplateAsync(category, CommunicationType.WhatsApp, language, approvedOnly: true, cancellationToken);
+        var template = await _composer.FindTemplateAsync(category, CommunicationType.WhatsApp, language, requireApproved: true, cancellationToken);
         // Values follow the language of the template actually found, and fall back to the
         // preferred language when none is approved.
         var values = WhatsAppMessageComposer.BookingValues(booking, patient, clinic, template?.Language ?? language);

@@ -68,12 +68,12 @@ public class WhatsAppChatLinkService : IWhatsAppChatLinkService
                     ?? await _composer.GetPreferredLanguageAsync(patient.Id, cancellationToken);
                 var template = await _composer.FindTemplateAsync(
                     category, CommunicationType.WhatsApp, language,
-                    bookingOnly: false, cancellationToken);
+                    requireApproved: false, cancellationToken);
                 // No WhatsApp template in this language — fall back to the SMS
                 // template of the same language before giving up to a free-text message.
                 template ??= await _composer.FindTemplateAsync(
                     category, CommunicationType.SMS, language,
-                    bookingOnly: false, cancellationToken);
+                    requireApproved: false, cancellationToken);
 
                 if (template is not null)
                 {

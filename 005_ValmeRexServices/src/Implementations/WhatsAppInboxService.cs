@@ -191,7 +191,7 @@ public class WhatsAppInboxService : IWhatsAppInboxService
 
             // The phone receipt is best effort. When sending is blocked or there is no access, it
             // is skipped and the result is still success.
-            if (latest is not null && await _clinic.GetBlockingReasonAsync(send: true, cancellationToken) is null)
+            if (latest is not null && await _clinic.GetBlockingReasonAsync(requireAccount: true, cancellationToken) is null)
             {
                 var account = await _clinic.GetAccountAsync(cancellationToken);
                 var access = account is null ? null : _clinic.GetAccess(account);
@@ -225,7 +225,7 @@ public class WhatsAppInboxService : IWhatsAppInboxService
 
             // The send block is checked before the contact lookup, so a blocked clinic gets that
             // reason even for an unknown contact.
-            var blocked = await _clinic.GetBlockingReasonAsync(send: true, cancellationToken);
+            var blocked = await _clinic.GetBlockingReasonAsync(requireAccount: true, cancellationToken);
             if (blocked is not null)
                 return OperationResult<WhatsAppMessageDto>.Failure(blocked);
 
@@ -266,7 +266,7 @@ public class WhatsAppInboxService : IWhatsAppInboxService
     {
         try
         {
-            var blocked = await _clinic.GetBlockingReasonAsync(send: true, cancellationToken);
+            var blocked = await _clinic.GetBlockingReasonAsync(requireAccount: true, cancellationToken);
             if (blocked is not null)
                 return OperationResult<WhatsAppMessageDto>.Failure(blocked);
 
@@ -380,7 +380,7 @@ public class WhatsAppInboxService : IWhatsAppInboxService
     {
         try
         {
-            var blocked = await _clinic.GetBlockingReasonAsync(send: true, cancellationToken);
+            var blocked = await _clinic.GetBlockingReasonAsync(requireAccount: true, cancellationToken);
             if (blocked is not null)
                 return OperationResult<Guid>.Failure(blocked);
 

@@ -164,7 +164,7 @@ public sealed class WorkflowRunner
             return await messenger.QueueAsync(
                 patient, TemplateCategory.BookingConfirmation, bodies,
                 (clinic, language) => WhatsAppMessageComposer.BookingValues(booking, patient, clinic, language),
-                entityId: booking.Id, manual: true, cancellationToken);
+                bookingId: booking.Id, allowWhatsApp: true, cancellationToken);
         }
 
         var category = trigger switch
@@ -178,7 +178,7 @@ public sealed class WorkflowRunner
         return await messenger.QueueAsync(
             patient, category, bodies,
             (clinic, _) => WhatsAppMessageComposer.PatientValues(patient, clinic),
-            manual: true, cancellationToken: cancellationToken);
+            allowWhatsApp: true, cancellationToken: cancellationToken);
     }
 
     /// <summary>The events of a trigger inside the window, as the entity the

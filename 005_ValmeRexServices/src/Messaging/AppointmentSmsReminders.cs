@@ -43,7 +43,7 @@ public sealed class AppointmentSmsReminders
         // A non-null blocking reason means WhatsApp templates are blocked, which permits SMS for
         // every booking.
         var policyAllowsSms =
-            await _clinicContext.GetBlockingReasonAsync(requireTemplates: true, cancellationToken) is not null;
+            await _clinicContext.GetBlockingReasonAsync(requireAccount: true, cancellationToken) is not null;
 
         var nowLocal = clinic.LocalNow;
         var reminderHours = new[]
@@ -102,7 +102,7 @@ public sealed class AppointmentSmsReminders
                 Bodies,
                 (info, language) => WhatsAppMessageComposer.BookingValues(booking, booking.Patient!, info, language),
                 bookingId: booking.Id,
-                alwaysSms: false,
+                allowWhatsApp: true,
                 cancellationToken: cancellationToken);
             if (result is not null) queued++;
         }

@@ -66,7 +66,7 @@ public sealed class PatientMessenger(
 
         // Primary layer: WhatsApp, when wanted, the provider configured, a template
         // for this category, and the patient has given consent.
-        if (allowWhatsApp && await clinicContext.GetBlockingReasonAsync(mustExist: true, cancellationToken) is null)
+        if (allowWhatsApp && await clinicContext.GetBlockingReasonAsync(requireAccount: true, cancellationToken) is null)
         {
             var template = await composer.FindTemplateAsync(category, CommunicationType.WhatsApp, language, true, cancellationToken);
             if (template is not null)
