@@ -64,7 +64,21 @@ public sealed class ClientDatabaseProvisioningService : IClientDatabaseProvision
         try
         {
             var databasePath = ClientDatabaseLayout.CurrentPath(_options);
-            if (File.Exists(databasePath) && !await IsValidPlaintextDatabaseAsync(databasePath, cancellationToken).ConfigureAwait(false))
+            if (!File.Exists(databasePath))
+                return await CreateEncryptedAsync(databasePath, cancellationToken).ConfigureAwait(false);
+            // An encrypted file fails the plaintext probe below, so it is recognised first by
+            // opening it with the stored key.
+            if (await _databaseKeys.HasDatabaseKeyAsync(cancellationToken).ConfigureAwait(false) &&
+                await TryOpenEncryptedAsync(databasePath, cancellationToken).ConfigureAwait(false) is { } encrypted)
+            {
+                await using (encrypted)
+                {
+                    if (!await IsSchemaCurrentAsync(encrypted, cancellationToken).ConfigureAwait(false))
+                        await ApplySchemaAsync(encrypted, cancellationToken).ConfigureAwait(false);
+                }
+                return new ClientDatabaseProvisioningResult(ClientDatabaseProvisioningOutcome.AlreadyEncrypted, databasePath, null, 0);
+            }
+            if (!await IsValidPlaintextDatabaseAsync(databasePath, cancellationToken).ConfigureAwait(false))
                 return await ReplaceUnreadableAsync(databasePath, cancellationToken).ConfigureAwait(false);
 
             ValidateLegacyWatermark(legacyWatermark);
@@ -73,6 +87,34 @@ public sealed class ClientDatabaseProvisioningService : IClientDatabaseProvision
         finally
         {
             _gate.Release();
+        }
+    }
+
+    private async Task<ClientDatabaseProvisioningResult> CreateEncryptedAsync(string databasePath, CancellationToken cancellationToken)
+    {
+        var connection = await _encryptedConnections.OpenAsync(databasePath, cancellationToken).ConfigureAwait(false);
+        await using (connection)
+        {
+            await ApplySchemaAsync(connection, cancellationToken).ConfigureAwait(false);
+        }
+        return new ClientDatabaseProvisioningResult(ClientDatabaseProvisioningOutcome.CreatedEncrypted, databasePath, null, 0);
+    }
+
+    /// <summary>
+    /// Null when the file does not open with the stored key (a plaintext file, another key, or a
+    /// damaged file); the callers below tell those apart.
+    /// </summary>
+    private async Task<SqliteConnection?> TryOpenEncryptedAsync(string databasePath, CancellationToken cancellationToken)
+    {
+        try
+        {
+            return await _encryptedConnections.OpenAsync(databasePath, cancellationToken).ConfigureAwait(false);
+        }
+        catch (SqliteException)
+        {
+            // A failed keyed open can leave a pooled handle on the file.
+            SqliteConnection.ClearAllPools();
+            return null;
         }
     }
 
