@@ -10,7 +10,7 @@ public class ChronicDiseaseRegistry : BaseEntity
     public DateTime DiagnosisDate { get; set; }
     public string? CurrentMedications { get; set; }
     public DateTime? NextReviewDate { get; set; }
-    public int ControlLevel { get; set; }
+    public string? ControlLevel { get; set; }
     public string? Notes { get; set; }
     public DateTime? LastReviewDate { get; set; }
 }

@@ -6,5 +6,5 @@ public class ClinicalTranslation : BaseEntity
     public Guid EntityId { get; set; }
     public string? FieldName { get; set; }
     public string? LanguageCode { get; set; }
-    public decimal TranslatedValue { get; set; }
+    public string TranslatedValue { get; set; } = string.Empty;
 }

@@ -9,7 +9,7 @@ public class BillingPackageCreateUpdateDto
     public int SessionCount { get; set; }
     public decimal Price { get; set; }
     public int? ValidityDays { get; set; }
-    public ClinicType? ClinicType { get; set; }
+    public int? ClinicType { get; set; }
     public bool IsActive { get; set; }
     public Guid? Id { get; set; }
 }

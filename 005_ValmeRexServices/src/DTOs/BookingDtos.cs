@@ -12,7 +12,7 @@ public class BookingCreateUpdateDto
     public DateTime? StartDate { get; set; }
     public DateTime? EndDate { get; set; }
     public bool? Confirmed { get; set; }
-    public BookingType BookingType { get; set; }
+    public int BookingType { get; set; }
     public int? DurationMinutes { get; set; }
     public Guid? BranchId { get; set; }
     public Guid? TreatmentSeriesId { get; set; }

@@ -6,7 +6,7 @@ public class CareEpisodeCreateUpdateDto
 {
     public Guid PatientId { get; set; }
     public string Name { get; set; } = string.Empty;
-    public CareEpisodeType Type { get; set; }
+    public int Type { get; set; }
     public DateTime StartDate { get; set; }
     public DateTime? EndDate { get; set; }
     public decimal GlobalFee { get; set; }

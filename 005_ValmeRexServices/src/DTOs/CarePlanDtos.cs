@@ -8,7 +8,7 @@ public class CarePlanCreateDto
     public string? Description { get; set; }
     public string? Goals { get; set; }
     public DateTime StartDate { get; set; }
-    public DateTime EndDate { get; set; }
+    public DateTime? EndDate { get; set; }
     public string? Notes { get; set; }
     public Guid PatientId { get; set; }
     public Guid? TemplateId { get; set; }

@@ -11,7 +11,7 @@ public class ChronicDiseaseRegistryCreateUpdateDto
     public DateTime DiagnosisDate { get; set; }
     public string? CurrentMedications { get; set; }
     public DateTime? NextReviewDate { get; set; }
-    public int ControlLevel { get; set; }
+    public string? ControlLevel { get; set; }
     public string? Notes { get; set; }
 }
 
@@ -28,7 +28,7 @@ public class ChronicDiseaseRegistryDto
     public DateTime? NextReviewDate { get; set; }
     public DateTime? LastReviewDate { get; set; }
     public string? Notes { get; set; }
-    public int ControlLevel { get; set; }
+    public string? ControlLevel { get; set; }
     public string StatusName => Status.ToString();
     public bool IsOverdueForReview => NextReviewDate.HasValue && NextReviewDate.Value.Date < DateTime.Today;
 }

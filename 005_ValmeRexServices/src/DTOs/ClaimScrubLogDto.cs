@@ -12,4 +12,5 @@ public class ClaimScrubLogDto
     public DateTime ScrubDate { get; set; }
     public bool WasOverridden { get; set; }
     public string? OverrideReason { get; set; }
+    public string ResultName => Result.ToString();
 }

@@ -8,7 +8,7 @@ public class ClinicProfileCreateUpdateDto
     public Guid? ExaminationTemplateId { get; set; }
     public BillingModel? BillingModel { get; set; }
     public CodingSystem? CodingSystem { get; set; }
-    public Guid ConsultationServiceId { get; set; }
+    public Guid? ConsultationServiceId { get; set; }
     public int? DefaultSlotDurationMinutes { get; set; }
     public bool? AllowWalkIns { get; set; }
     public bool? RequiresGuardian { get; set; }
@@ -16,6 +16,7 @@ public class ClinicProfileCreateUpdateDto
     public string? CurrencyCode { get; set; }
     public string? CountryCode { get; set; }
     public string? TimeZoneId { get; set; }
+    public Guid? Id { get; set; }
 }
 
 public class ClinicProfileDto

@@ -9,7 +9,7 @@ public class ClinicalTranslationCreateUpdateDto
     public Guid EntityId { get; set; }
     public string? FieldName { get; set; }
     public string? LanguageCode { get; set; }
-    public decimal TranslatedValue { get; set; }
+    public string TranslatedValue { get; set; } = string.Empty;
 }
 
 public class ClinicalTranslationDto
@@ -19,5 +19,5 @@ public class ClinicalTranslationDto
     public Guid EntityId { get; set; }
     public string? FieldName { get; set; }
     public string? LanguageCode { get; set; }
-    public decimal TranslatedValue { get; set; }
+    public string TranslatedValue { get; set; } = string.Empty;
 }
