@@ -43,7 +43,7 @@ public sealed class AppointmentSmsReminders
         // A non-null blocking reason means WhatsApp templates are blocked, which permits SMS for
         // every booking.
         var policyAllowsSms =
-            await _clinicContext.GetBlockingReasonAsync(requireTemplates: true, cancellationToken) is not null;
+            await _clinicContext.GetBlockingReasonAsync(requireAccount: true, cancellationToken) is not null;
 
         var nowLocal = clinic.LocalNow;
         var reminderHours = new[]
@@ -89,9 +89,9 @@ public sealed class AppointmentSmsReminders
             // A failed WhatsApp log leaves its slot open for SMS, but a failed SMS still fills it,
             // so SMS is not retried.
             var filledSlots = existingByBooking[booking.Id]
-                .Count(l => l.Status != DeliveryStatus.Failed || l.Type == CommunicationType.Sms);
+                .Count(l => l.Status != DeliveryStatus.Failed || l.Type == CommunicationType.SMS);
             var hasFailedWhatsApp = existingByBooking[booking.Id]
-                .Any(l => l.Type == CommunicationType.Whatsapp && l.Status == DeliveryStatus.Failed);
+                .Any(l => l.Type == CommunicationType.WhatsApp && l.Status == DeliveryStatus.Failed);
             // Queues at most one reminder per booking per run. Example: two slots due, one filled,
             // so one is queued.
             if (dueSlots <= filledSlots || !(policyAllowsSms || hasFailedWhatsApp)) continue;
@@ -102,7 +102,7 @@ public sealed class AppointmentSmsReminders
                 Bodies,
                 (info, language) => WhatsAppMessageComposer.BookingValues(booking, booking.Patient!, info, language),
                 bookingId: booking.Id,
-                alwaysSms: false,
+                allowWhatsApp: true,
                 cancellationToken: cancellationToken);
             if (result is not null) queued++;
         }
