@@ -10,7 +10,7 @@ public class AssessmentResult : BaseEntity
     public string? AnswersJson { get; set; }
     public int TotalScore { get; set; }
     public int MaxScore { get; set; }
-    public string SeverityLabel { get; set; } = string.Empty;
+    public string? SeverityLabel { get; set; }
     public string? ClinicalNotes { get; set; }
     public AssessmentScaleDefinition ScaleDefinition { get; set; } = null!;
 }

@@ -9,6 +9,6 @@ public class AuditChain : BaseEntity
     public string? PerformedBy { get; set; }
     public DateTime Timestamp { get; set; }
     public string? DataSnapshot { get; set; }
-    public string PreviousHash { get; set; } = string.Empty;
+    public string? PreviousHash { get; set; }
     public string CurrentHash { get; set; } = string.Empty;
 }

@@ -7,11 +7,11 @@ public class CcdaDocument : BaseEntity
     public Guid? GeneratedByEmployeeId { get; set; }
     public CcdaDocumentType DocumentType { get; set; }
     public string DocumentId { get; set; } = string.Empty;
-    public string Purpose { get; set; } = string.Empty;
+    public string? Purpose { get; set; }
     public DateTime GeneratedDate { get; set; }
-    public string RecipientName { get; set; } = string.Empty;
-    public string RecipientOrganization { get; set; } = string.Empty;
-    public string StoragePath { get; set; } = string.Empty;
+    public string? RecipientName { get; set; }
+    public string? RecipientOrganization { get; set; }
+    public string? StoragePath { get; set; }
     public string? Notes { get; set; }
     public Employee? GeneratedByEmployee { get; set; }
     public long? FileSizeBytes { get; set; }

@@ -9,6 +9,9 @@ public class ClinicBranch : NamedEntity
     public Guid? ManagerEmployeeId { get; set; }
     public string? Address { get; set; }
     public string? Phone { get; set; }
-    public string Email { get; set; } = string.Empty;
+    public string? Email { get; set; }
     public bool IsActive { get; set; }
+    public double? Latitude { get; set; }
+    public double? Longitude { get; set; }
+    public string? WorkingHoursJson { get; set; }
 }

@@ -18,7 +18,8 @@ public class ClinicalAlert : BaseEntity
     public ClinicalRule? Rule { get; set; }
     public Guid? RuleId { get; set; }
     public ClinicalRuleSeverity Severity { get; set; }
-    public string? Message { get; set; }
+    public string Message { get; set; } = string.Empty;
+    public string? ContextJson { get; set; }
     public string? Recommendation { get; set; }
     public DateTime? AcknowledgedAt { get; set; }
     public Guid? AcknowledgedByEmployeeId { get; set; }

@@ -15,6 +15,6 @@ public class ClinicalPhoto : BaseEntity
     public Guid? LinkedPhotoId { get; set; }
     public DateTime CapturedDate { get; set; }
     public Guid? CapturedByEmployeeId { get; set; }
-    public string Annotations { get; set; } = string.Empty;
+    public string? Annotations { get; set; }
     public Employee? CapturedByEmployee { get; set; }
 }

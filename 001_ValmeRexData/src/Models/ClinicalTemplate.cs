@@ -2,7 +2,7 @@ namespace ValmeRex.Data.Models;
 
 public class ClinicalTemplate : NamedEntity
 {
-    public string Category { get; set; } = string.Empty;
+    public string? Category { get; set; }
     public string? TemplateType { get; set; }
     public string? Description { get; set; }
     public string? ContentJson { get; set; }

@@ -3,7 +3,7 @@ namespace ValmeRex.Data.Models;
 public class CommunicationLog : BaseEntity
 {
     public string? PlaceholderValuesJson { get; set; }
-    public string ErrorCode { get; set; } = string.Empty;
+    public string? ErrorCode { get; set; }
     public DeliveryStatus Status { get; set; }
     public CommunicationType Type { get; set; }
     public DateTime? NextAttemptAt { get; set; }
@@ -11,7 +11,7 @@ public class CommunicationLog : BaseEntity
     public Guid? BookingId { get; set; }
     public TemplateCategory? Category { get; set; }
     public Guid? PatientId { get; set; }
-    public string RecipientName { get; set; } = string.Empty;
+    public string? RecipientName { get; set; }
     public string RecipientContact { get; set; } = string.Empty;
     public Guid? TemplateId { get; set; }
     public string? Subject { get; set; }
@@ -20,7 +20,7 @@ public class CommunicationLog : BaseEntity
     public Guid? SentByUserId { get; set; }
     public string? ErrorMessage { get; set; }
     public Patient? Patient { get; set; }
-    public string ExternalReference { get; set; } = string.Empty;
+    public string? ExternalReference { get; set; }
     public CommunicationTemplate? Template { get; set; }
     public AppUser? SentByUser { get; set; }
     public DateTime? DeliveredAt { get; set; }

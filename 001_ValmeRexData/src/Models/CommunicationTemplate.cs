@@ -2,10 +2,10 @@ namespace ValmeRex.Data.Models;
 
 public class CommunicationTemplate : NamedEntity
 {
-    public string ProviderTemplateName { get; set; } = string.Empty;
-    public string ProviderTemplateId { get; set; } = string.Empty;
-    public string ProviderStatus { get; set; } = string.Empty;
-    public string ProviderCategory { get; set; } = string.Empty;
+    public string? ProviderTemplateName { get; set; }
+    public string? ProviderTemplateId { get; set; }
+    public string? ProviderStatus { get; set; }
+    public string? ProviderCategory { get; set; }
     public string? ProviderStatusReason { get; set; }
     public CommunicationType Type { get; set; }
     public TemplateCategory Category { get; set; }

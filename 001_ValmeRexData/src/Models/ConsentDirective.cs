@@ -3,12 +3,12 @@ namespace ValmeRex.Data.Models;
 public class ConsentDirective : BaseEntity
 {
     public ConsentDirectiveStatus Status { get; set; }
-    public string Scope { get; set; } = string.Empty;
-    public string PolicyUri { get; set; } = string.Empty;
+    public string? Scope { get; set; }
+    public string? PolicyUri { get; set; }
     public DateTime? ProvisionEnd { get; set; }
     public bool IsPermit { get; set; }
-    public string DataCategory { get; set; } = string.Empty;
-    public string Purpose { get; set; } = string.Empty;
+    public string? DataCategory { get; set; }
+    public string? Purpose { get; set; }
     public string? Notes { get; set; }
     public Guid PatientId { get; set; }
     public Patient Patient { get; set; } = null!;

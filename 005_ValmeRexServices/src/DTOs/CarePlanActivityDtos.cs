@@ -21,7 +21,7 @@ public class CarePlanActivityDto
     public string ActivityType { get; set; } = string.Empty;
     public string Title { get; set; } = string.Empty;
     public string? Description { get; set; }
-    public DateTime ScheduledDate { get; set; }
+    public DateTime? ScheduledDate { get; set; }
     public DateTime? CompletedDate { get; set; }
     public string Status { get; set; } = string.Empty;
     public Guid? AssignedToEmployeeId { get; set; }
