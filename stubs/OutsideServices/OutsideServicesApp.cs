@@ -1,0 +1,37 @@
+// Builds the local stand-in server for the outside HTTP services ValmeRex calls (Stripe API, Paymob,
+// Meta WhatsApp Graph API, the medication catalog CSV). Used by Program (dotnet run) and by
+// OutsideServicesHost (in-process, from tests).
+using ValmeRex.OutsideServices.Catalog;
+using ValmeRex.OutsideServices.Paymob;
+using ValmeRex.OutsideServices.Stripe;
+using ValmeRex.OutsideServices.WhatsApp;
+
+namespace ValmeRex.OutsideServices;
+
+public sealed class OutsideServicesApp
+{
+    public OutsideServicesApp(OutsideServicesOptions options)
+    {
+        Options = options;
+        Webhooks = new WebhookSender();
+        Stripe = new StripeStandIn(options, Webhooks);
+        Paymob = new PaymobStandIn(options, Webhooks);
+        WhatsApp = new MetaGraphStandIn(options, Webhooks);
+    }
+
+    public OutsideServicesOptions Options { get; }
+    public WebhookSender Webhooks { get; }
+    public StripeStandIn Stripe { get; }
+    public PaymobStandIn Paymob { get; }
+    public MetaGraphStandIn WhatsApp { get; }
+
+    public void Map(IEndpointRouteBuilder app)
+    {
+        Stripe.Map(app);
+        Paymob.Map(app);
+        WhatsApp.Map(app);
+        MedicationCatalogStandIn.Map(app);
+        app.MapGet("/_test/deliveries", () => Results.Json(Webhooks.Deliveries));
+        app.MapGet("/_test/health", () => Results.Text("ok"));
+    }
+}
