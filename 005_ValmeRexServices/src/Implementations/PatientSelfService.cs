@@ -133,14 +133,14 @@ public sealed class PatientSelfService
         // What the clinic is owed on the invoices still open.
         decimal balance = await _context.Invoices.AsNoTracking()
             .Where(i => i.PatientId == patientId && !i.IsDeleted
-                && (i.Status == InvoiceStatus.Open || i.Status == InvoiceStatus.Paid
+                && (i.Status == InvoiceStatus.Issued || i.Status == InvoiceStatus.Paid
                     || i.Status == InvoiceStatus.PartiallyPaid))
             .SumAsync(i => i.TotalAmount - i.PaidAmount, cancellationToken);
 
         // The next instalments still to pay on the patient's active payment plan.
         var instalments = await _context.PaymentPlanInstallments.AsNoTracking()
-            .Where(i => !i.IsDeleted && (i.Status == PaymentPlanInstallmentStatus.Pending
-                    || i.Status == PaymentPlanInstallmentStatus.Late)
+            .Where(i => !i.IsDeleted && (i.Status == InstallmentStatus.Pending
+                    || i.Status == InstallmentStatus.Overdue)
                 && i.PaymentPlan != null && i.PaymentPlan.PatientId == patientId
                 && !i.PaymentPlan.IsDeleted && i.PaymentPlan.Status == PaymentPlanStatus.Active)
             .OrderBy(i => i.DueDate)
