@@ -47,9 +47,7 @@ public sealed class PaymobStandIn
     public void Map(IEndpointRouteBuilder app)
     {
         app.MapPost("/v1/intention", CreateIntentionAsync);
-        app.MapPost("/v1/intention/", CreateIntentionAsync);
         app.MapGet("/unifiedcheckout", CheckoutPage);
-        app.MapGet("/unifiedcheckout/", CheckoutPage);
 
         var test = app.MapGroup("/_test/paymob");
         test.MapPost("/intentions/{id}/pay", PayAsync);

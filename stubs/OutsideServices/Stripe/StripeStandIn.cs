@@ -58,7 +58,7 @@ public sealed class StripeStandIn
         v1.MapPost("/customers/{id}", ctx => Api(ctx, (form, _) => UpdateCustomer(Id(ctx), form)));
         v1.MapPost("/checkout/sessions", ctx => Api(ctx, (form, _) => CreateCheckoutSession(SelfBase(ctx.Request), form)));
         v1.MapGet("/subscriptions/{id}", ctx => Api(ctx, (_, _) => Get(_subscriptions, "subscription", Id(ctx))));
-        v1.MapPost("/subscriptions/{id}", ctx => Api(ctx, (form, events) => UpdateSubscription(Id(ctx), form, events)));
+        v1.MapPost("/subscriptions/{id}", ctx => Api(ctx, (form, events) => UpdateSubscription(SelfBase(ctx.Request), Id(ctx), form, events)));
         v1.MapDelete("/subscriptions/{id}", ctx => Api(ctx, (_, events) => CancelSubscription(Id(ctx), events)));
         v1.MapPost("/billing_portal/sessions", ctx => Api(ctx, (form, _) => CreatePortalSession(SelfBase(ctx.Request), form)));
         v1.MapGet("/billing_portal/configurations", ctx => Api(ctx, (form, _) => ListConfigurations(form)));
@@ -459,7 +459,7 @@ public sealed class StripeStandIn
             ["amount_due"] = amount,
             ["amount_paid"] = paid ? amount : 0,
             ["amount_remaining"] = paid ? 0 : amount,
-            ["attempt_count"] = 1,
+            ["attempt_count"] = 1L,
             ["attempted"] = true,
             ["billing_reason"] = billingReason,
             ["collection_method"] = "charge_automatically",
@@ -494,7 +494,7 @@ public sealed class StripeStandIn
 
     // ------------------------------------------------------------------ subscriptions
 
-    private Reply UpdateSubscription(string id, JsonObject form, List<JsonObject> events)
+    private Reply UpdateSubscription(string self, string id, JsonObject form, List<JsonObject> events)
     {
         if (!_subscriptions.TryGetValue(id, out var subscription))
             return Missing("subscription", id);
@@ -527,6 +527,23 @@ public sealed class StripeStandIn
                 index++;
             }
             previous["items"] = before;
+
+            // A change of billing interval starts a new period now, billed at once (left open:
+            // the stand-in never takes a payment by itself).
+            var oldRecurring = before["data"]![0]!["price"]!["recurring"]!;
+            var newRecurring = Items(subscription)[0]!["price"]!["recurring"]!;
+            if ((string?)oldRecurring["interval"] != (string?)newRecurring["interval"]
+                || (long)oldRecurring["interval_count"]! != (long)newRecurring["interval_count"]!)
+            {
+                var start = DateTime.UtcNow;
+                foreach (var item in Items(subscription))
+                {
+                    item!["current_period_start"] = Unix(start);
+                    item["current_period_end"] = Unix(PeriodEnd(item["price"]!, start));
+                }
+                subscription["billing_cycle_anchor"] = Unix(start);
+                NewInvoice(self, subscription, paid: false, "subscription_update");
+            }
         }
 
         if (Bool(form, "cancel_at_period_end") is { } atPeriodEnd)
