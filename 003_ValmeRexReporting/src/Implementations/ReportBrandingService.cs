@@ -1,6 +1,5 @@
 using ValmeRex.Reporting.Interfaces;
 using ValmeRex.Reporting.DTOs;
-using ValmeRex.Data.Entities.Settings;
 using ValmeRex.Services.Interfaces;
 
 namespace ValmeRex.Reporting.Implementations;

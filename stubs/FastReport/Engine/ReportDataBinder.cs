@@ -21,6 +21,9 @@ internal static class ReportDataBinder
             var fields = band.Fields.Count > 0
                 ? band.Fields.Where(f => IsVisible(f, dataSources)).ToList()
                 : AutoFields(rows);
+            // A band whose listed fields are all hidden prints nothing, not even its title.
+            if (band.Fields.Count > 0 && fields.Count == 0)
+                continue;
 
             var formatted = rows
                 .Select(row => (IReadOnlyList<PreparedCell>)fields.Select(f => FormatCell(report, ReadValue(row, f.Name), f.Format)).ToList())

@@ -1,0 +1,15 @@
+namespace ValmeRex.Reporting.Internal;
+
+/// <summary>
+/// One medication line of the e-prescription report.
+/// </summary>
+internal class EPrescriptionItemRow
+{
+    public string MedicationName { get; set; } = string.Empty;
+    public string? Dosage { get; set; }
+    public string? Frequency { get; set; }
+    public int? DurationDays { get; set; }
+    public decimal? Quantity { get; set; }
+    public int? Refills { get; set; }
+    public string? Instructions { get; set; }
+}
