@@ -95,7 +95,7 @@ internal sealed class PageLayout
             x = Left + Right - x - width;
             align = align switch { TextAlign.Left => TextAlign.Right, TextAlign.Right => TextAlign.Left, _ => align };
         }
-        _page.Items.Add(new TextItem(x, y, width, text, size, bold, align));
+        _page.Items.Add(new TextItem(x, y, width, VisualText.ToVisual(text, _rightToLeft), size, bold, align));
     }
 
     private void Box(double x, double y, double width, double height, byte gray)
@@ -127,7 +127,7 @@ internal sealed class PageLayout
             foreach (var word in paragraph.Split(' '))
             {
                 var candidate = line.Length == 0 ? word : line + " " + word;
-                if (_measure.MeasureString(candidate, font).Width <= width)
+                if (_measure.MeasureString(VisualText.ForMeasure(candidate), font).Width <= width)
                 {
                     line = candidate;
                     continue;
@@ -136,10 +136,10 @@ internal sealed class PageLayout
                     lines.Add(line);
                 line = word;
                 // A word wider than the box is cut where it no longer fits.
-                while (line.Length > 1 && _measure.MeasureString(line, font).Width > width)
+                while (line.Length > 1 && _measure.MeasureString(VisualText.ForMeasure(line), font).Width > width)
                 {
                     var cut = line.Length - 1;
-                    while (cut > 1 && _measure.MeasureString(line[..cut], font).Width > width)
+                    while (cut > 1 && _measure.MeasureString(VisualText.ForMeasure(line[..cut]), font).Width > width)
                         cut--;
                     lines.Add(line[..cut]);
                     line = line[cut..];
