@@ -45,7 +45,7 @@ internal static class ReportLocalizer
     /// </summary>
     public static void TranslateValues(IEnumerable<ReportDataSource> dataSources, CultureInfo uiCulture)
     {
-        var translations = TranslationsFor(uiCulture);
+        var translations = ValueTranslations.TryGetValue(uiCulture.TwoLetterISOLanguageName, out var table) ? table : null;
         if (translations is null)
             return;
 
@@ -73,6 +73,7 @@ internal static class ReportLocalizer
     private static string Translate(IReadOnlyDictionary<string, string> translations, string text)
         => translations.TryGetValue(text, out var translated) ? translated : text;
 
+    /// <summary>Template captions and titles, by language.</summary>
     private static readonly IReadOnlyDictionary<string, IReadOnlyDictionary<string, string>> Translations =
         new Dictionary<string, IReadOnlyDictionary<string, string>>(StringComparer.OrdinalIgnoreCase)
         {
@@ -301,7 +302,26 @@ internal static class ReportLocalizer
                 ["Weight percentile"] = "مئين الوزن",
                 ["Witness"] = "الشاهد",
                 ["Year"] = "السنة",
-                // Status words found in the data rows
+            }
+        };
+
+    /// <summary>
+    /// Whole values translated inside the data rows: status and other fixed words that the
+    /// services and definitions write in English.
+    /// </summary>
+    private static readonly IReadOnlyDictionary<string, IReadOnlyDictionary<string, string>> ValueTranslations =
+        new Dictionary<string, IReadOnlyDictionary<string, string>>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["ar"] = new Dictionary<string, string>(StringComparer.Ordinal)
+            {
+                ["Absent"] = "غائب",
+                ["Approved"] = "تمت الموافقة",
+                ["Completed"] = "مكتمل",
+                ["Paid"] = "مدفوع",
+                ["Pending"] = "قيد الانتظار",
+                ["Scheduled"] = "مجدول",
+                ["Sent"] = "أرسلت",
+                ["Submitted"] = "مقدمة",
                 ["GRANTED"] = "موافق",
                 ["DECLINED"] = "مرفوض",
                 ["Male"] = "ذكر",

@@ -37,10 +37,17 @@ internal sealed class StandInFonts : IFontResolver
         }
     }
 
-    public static XFont Font(double size, bool bold)
+    /// <summary>
+    /// completeFile embeds the whole font file rather than a subset: PDFsharp's subset drops parts
+    /// of some composite glyphs (e.g. Arabic presentation forms), so text in those scripts needs it.
+    /// </summary>
+    public static XFont Font(double size, bool bold, bool completeFile = false)
     {
         EnsureRegistered();
-        return new XFont(FamilyName, size, bold ? XFontStyleEx.Bold : XFontStyleEx.Regular);
+        var style = bold ? XFontStyleEx.Bold : XFontStyleEx.Regular;
+        return completeFile
+            ? new XFont(FamilyName, size, style, new XPdfFontOptions(PdfSharp.Pdf.PdfFontEncoding.Unicode, PdfSharp.Pdf.PdfFontEmbedding.EmbedCompleteFontFile))
+            : new XFont(FamilyName, size, style);
     }
 
     public FontResolverInfo? ResolveTypeface(string familyName, bool bold, bool italic)

@@ -15,6 +15,7 @@ public class PDFSimpleExport : ExportBase
         using var document = new PdfDocument();
         document.Info.Title = report.Title;
         document.Info.Creator = "ValmeRex";
+        var completeFonts = report.Pages.Any(p => p.Items.OfType<TextItem>().Any(t => NeedsCompleteFont(t.Text)));
         foreach (var layoutPage in report.Pages)
         {
             var page = document.AddPage();
@@ -22,17 +23,20 @@ public class PDFSimpleExport : ExportBase
             page.Height = XUnit.FromPoint(LayoutPage.Height);
             using var graphics = XGraphics.FromPdfPage(page);
             foreach (var item in layoutPage.Items)
-                Draw(graphics, item);
+                Draw(graphics, item, completeFonts);
         }
         document.Save(stream, false);
     }
 
-    private static void Draw(XGraphics graphics, LayoutItem item)
+    private static bool NeedsCompleteFont(string text)
+        => text.Any(c => c is >= '\u0600' and <= '\u06FF' or >= '\uFB50' and <= '\uFEFF');
+
+    private static void Draw(XGraphics graphics, LayoutItem item, bool completeFonts)
     {
         switch (item)
         {
             case TextItem text:
-                var font = StandInFonts.Font(text.Size, text.Bold);
+                var font = StandInFonts.Font(text.Size, text.Bold, completeFonts);
                 var format = text.Align switch
                 {
                     TextAlign.Center => XStringFormats.TopCenter,
