@@ -5,9 +5,9 @@ namespace ValmeRex.Reporting.Internal;
 /// </summary>
 internal class DailyBookingRenderRow
 {
-    public DateTime? ReportDate { get; set; }
-    public int? TotalBookings { get; set; }
-    public int? CompletedCount { get; set; }
-    public int? PendingCount { get; set; }
-    public int? AbsentCount { get; set; }
+    public DateTime ReportDate { get; set; }
+    public int TotalBookings { get; set; }
+    public int CompletedCount { get; set; }
+    public int PendingCount { get; set; }
+    public int AbsentCount { get; set; }
 }

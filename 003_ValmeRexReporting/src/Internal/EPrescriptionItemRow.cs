@@ -6,10 +6,10 @@ namespace ValmeRex.Reporting.Internal;
 internal class EPrescriptionItemRow
 {
     public string MedicationName { get; set; } = string.Empty;
-    public string? Dosage { get; set; }
-    public string? Frequency { get; set; }
-    public int? DurationDays { get; set; }
-    public decimal? Quantity { get; set; }
+    public string Dosage { get; set; } = string.Empty;
+    public string Frequency { get; set; } = string.Empty;
+    public int DurationDays { get; set; }
+    public int Quantity { get; set; }
     public int? Refills { get; set; }
     public string? Instructions { get; set; }
 }

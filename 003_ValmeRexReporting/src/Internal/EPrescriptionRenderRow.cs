@@ -8,11 +8,11 @@ internal class EPrescriptionRenderRow
     public string PrescriptionNumber { get; set; } = string.Empty;
     public string? PatientName { get; set; }
     public string? PrescribedByName { get; set; }
-    public string? StatusName { get; set; }
-    public DateTime? PrescribedDate { get; set; }
+    public string StatusName { get; set; } = string.Empty;
+    public DateTime PrescribedDate { get; set; }
     public DateTime? SentDate { get; set; }
     public string? PharmacyName { get; set; }
     public string? PharmacyPhone { get; set; }
-    public bool? IsControlledSubstance { get; set; }
+    public bool IsControlledSubstance { get; set; }
     public string? Notes { get; set; }
 }

@@ -5,9 +5,9 @@ namespace ValmeRex.Reporting.Internal;
 /// </summary>
 internal class ImmunizationCardRenderRow
 {
-    public string? PatientName { get; set; }
-    public string? PatientCode { get; set; }
+    public string PatientName { get; set; } = string.Empty;
+    public string PatientCode { get; set; } = string.Empty;
     public string? GenderName { get; set; }
-    public int? Age { get; set; }
-    public DateTime? BirthDate { get; set; }
+    public int Age { get; set; }
+    public DateTime BirthDate { get; set; }
 }

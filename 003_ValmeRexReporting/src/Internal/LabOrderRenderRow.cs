@@ -9,13 +9,13 @@ internal class LabOrderRenderRow
     public string? PatientName { get; set; }
     public string? PatientCode { get; set; }
     public string? OrderedByName { get; set; }
-    public DateTime? OrderDate { get; set; }
-    public string? Priority { get; set; }
-    public string? Status { get; set; }
+    public DateTime OrderDate { get; set; }
+    public string Priority { get; set; } = string.Empty;
+    public string Status { get; set; } = string.Empty;
     public string? ClinicalNotes { get; set; }
     public DateTime? CollectionDate { get; set; }
     public DateTime? ResultDate { get; set; }
     public string? ExternalLabReference { get; set; }
-    public int? TotalTests { get; set; }
-    public int? CompletedTests { get; set; }
+    public int TotalTests { get; set; }
+    public int CompletedTests { get; set; }
 }

@@ -6,5 +6,5 @@ namespace ValmeRex.Reporting.Internal;
 internal class NameCountRow
 {
     public string Name { get; set; } = string.Empty;
-    public int? Count { get; set; }
+    public int Count { get; set; }
 }

@@ -5,9 +5,9 @@ namespace ValmeRex.Reporting.Internal;
 /// </summary>
 internal class PatientVisitSummaryRenderRow
 {
-    public string? PatientName { get; set; }
-    public string? PatientCode { get; set; }
-    public int? PatientAge { get; set; }
+    public string PatientName { get; set; } = string.Empty;
+    public string PatientCode { get; set; } = string.Empty;
+    public int PatientAge { get; set; }
     public string? PatientGender { get; set; }
     public string ChronicConditionsText { get; set; } = string.Empty;
 }

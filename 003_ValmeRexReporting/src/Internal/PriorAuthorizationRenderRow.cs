@@ -5,15 +5,15 @@ namespace ValmeRex.Reporting.Internal;
 /// </summary>
 internal class PriorAuthorizationRenderRow
 {
-    public string? AuthorizationNumber { get; set; }
-    public string? PatientName { get; set; }
+    public string AuthorizationNumber { get; set; } = string.Empty;
+    public string PatientName { get; set; } = string.Empty;
     public string? ServiceDescription { get; set; }
-    public string? ServiceCode { get; set; }
+    public string ServiceCode { get; set; } = string.Empty;
     public string? StatusName { get; set; }
     public DateTime? SubmittedDate { get; set; }
     public DateTime? ApprovedDate { get; set; }
     public DateTime? ExpirationDate { get; set; }
     public int? ApprovedUnits { get; set; }
-    public int? UsedUnits { get; set; }
+    public int UsedUnits { get; set; }
     public string? DenialReason { get; set; }
 }

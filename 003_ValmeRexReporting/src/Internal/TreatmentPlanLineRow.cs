@@ -5,11 +5,11 @@ namespace ValmeRex.Reporting.Internal;
 /// </summary>
 internal class TreatmentPlanLineRow
 {
-    public int? Phase { get; set; }
+    public int Phase { get; set; }
     public string? Option { get; set; }
     public string Tooth { get; set; } = string.Empty;
-    public string? Description { get; set; }
-    public decimal? Price { get; set; }
-    public decimal? Discount { get; set; }
-    public decimal? Total { get; set; }
+    public string Description { get; set; } = string.Empty;
+    public decimal Price { get; set; }
+    public decimal Discount { get; set; }
+    public decimal Total { get; set; }
 }

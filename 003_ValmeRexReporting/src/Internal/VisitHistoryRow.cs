@@ -5,7 +5,7 @@ namespace ValmeRex.Reporting.Internal;
 /// </summary>
 internal class VisitHistoryRow
 {
-    public DateTime? Date { get; set; }
+    public DateTime Date { get; set; }
     public string DiagnosesText { get; set; } = string.Empty;
     public string MedicationsText { get; set; } = string.Empty;
     public string? Notes { get; set; }
