@@ -162,9 +162,9 @@ public class PatientMedicalHistoryService : IPatientMedicalHistoryService
                 .AsNoTracking()
                 .Where(c => c.PatientId == patientId
                             && !c.IsDeleted
-                            && (c.ClinicalStatus == ClinicalStatus.Active
-                                || c.ClinicalStatus == ClinicalStatus.Recurrence
-                                || c.ClinicalStatus == ClinicalStatus.Relapse))
+                            && (c.ClinicalStatus == PatientConditionClinicalStatus.Active
+                                || c.ClinicalStatus == PatientConditionClinicalStatus.Recurrence
+                                || c.ClinicalStatus == PatientConditionClinicalStatus.Relapse))
                 .OrderBy(c => c.ConditionName)
                 .Select(c => new { c.ConditionName, c.ChronicId })
                 .ToListAsync(cancellationToken);

@@ -42,6 +42,101 @@ public sealed class WhatsAppBookingNotifier
     };
 
     /// <summary>
+    /// Queues the current clinic's due booking messages and saves them: a confirmation for each
+    /// upcoming booking that starts within the confirmation window, a reminder ReminderHoursBefore
+    /// the appointment and a second one SecondReminderHoursBefore it (when set and shorter), and
+    /// the cancellation notices. Each booking gets each message once; the clinic's settings switch
+    /// each kind off. Returns how many messages were queued.
+    /// </summary>
+    public async Task<int> QueueDueMessagesAsync(CancellationToken cancellationToken = default)
+    {
+        if (await _clinic.GetBlockingReasonAsync(requireAccount: true, cancellationToken) is not null)
+        {
+            return 0;
+        }
+
+        var clinic = await _clinic.GetClinicAsync(cancellationToken);
+        if (clinic is null)
+        {
+            return 0;
+        }
+
+        var settings = await _clinic.GetSettingsAsync(cancellationToken);
+        var nowLocal = clinic.LocalNow;
+        var horizon = nowLocal + ConfirmationWindow;
+        var queued = 0;
+
+        if (settings.SendConfirmations || settings.SendReminders)
+        {
+            var bookings = await _context.Bookings
+                .Include(b => b.Patient)
+                .Where(b => !b.IsDeleted && !b.IsAbsent && !b.IsExamined && b.PatientId != null
+                            && b.Date >= nowLocal.Date && b.Date < horizon)
+                .ToListAsync(cancellationToken);
+            var ids = bookings.Select(b => b.Id).ToList();
+            var sent = await _context.CommunicationLogs
+                .AsNoTracking()
+                .Where(l => !l.IsDeleted
+                            && l.Type == CommunicationType.WhatsAppAutomatic
+                            && l.BookingId != null
+                            && ids.Contains(l.BookingId.Value)
+                            && BookingCategories.Contains(l.Category))
+                .Select(l => new { BookingId = l.BookingId!.Value, l.Category })
+                .ToListAsync(cancellationToken);
+
+            foreach (var booking in bookings)
+            {
+                // The local appointment time; a booking without a start time counts from the
+                // start of its day.
+                var appointment = booking.StartDate ?? booking.Date;
+                if (appointment <= nowLocal || booking.Patient is null || appointment > horizon)
+                {
+                    continue;
+                }
+
+                var history = sent.Where(l => l.BookingId == booking.Id).Select(l => l.Category).ToList();
+                var lead = appointment - nowLocal;
+
+                if (settings.SendConfirmations && !history.Contains(TemplateCategory.BookingConfirmation))
+                {
+                    await QueueAsync(booking, booking.Patient, TemplateCategory.BookingConfirmation, clinic, settings.ConsentMode, cancellationToken);
+                    queued++;
+                    // The reminders are looked at again on the next scan.
+                    continue;
+                }
+
+                if (!settings.SendReminders)
+                {
+                    continue;
+                }
+
+                var reminders = history.Count(c => c == TemplateCategory.Reminder);
+                var firstDue = settings.ReminderHoursBefore > 0 && lead <= TimeSpan.FromHours(settings.ReminderHoursBefore);
+                var secondDue = settings.SecondReminderHoursBefore > 0
+                                && settings.SecondReminderHoursBefore < settings.ReminderHoursBefore
+                                && lead <= TimeSpan.FromHours(settings.SecondReminderHoursBefore);
+                if ((reminders == 0 && firstDue) || (reminders == 1 && secondDue))
+                {
+                    await QueueAsync(booking, booking.Patient, TemplateCategory.Reminder, clinic, settings.ConsentMode, cancellationToken);
+                    queued++;
+                }
+            }
+        }
+
+        if (settings.SendCancellations)
+        {
+            queued += await QueueCancellationsAsync(clinic, settings.ConsentMode, nowLocal, cancellationToken);
+        }
+
+        if (queued > 0)
+        {
+            await _context.SaveChangesAsync(cancellationToken);
+        }
+
+        return queued;
+    }
+
+    /// <summary>
     /// Bookings that had a message in the last ten days and no longer exist (or are soft-deleted) get a
     /// cancellation notice, once, while their appointment is still ahead.
     /// </summary>
@@ -59,15 +154,15 @@ public sealed class WhatsAppBookingNotifier
         var logged = await _context.CommunicationLogs
             .AsNoTracking()
             .Where(l => !l.IsDeleted
-                        && l.Type == CommunicationType.WhatsApp
+                        && l.Type == CommunicationType.WhatsAppAutomatic
                         && l.BookingId != null
                         && l.SentAt >= since
                         && (l.Category == TemplateCategory.BookingConfirmation
                             || l.Category == TemplateCategory.Reminder
                             || l.Category == TemplateCategory.BookingCancellation)
-                        && (l.Status == CommunicationStatus.Queued
-                            || l.Status == CommunicationStatus.Sent
-                            || l.Status == CommunicationStatus.Delivered
+                        && (l.Status == DeliveryStatus.Queued
+                            || l.Status == DeliveryStatus.Sent
+                            || l.Status == DeliveryStatus.Delivered
                             || l.Category == TemplateCategory.BookingCancellation))
             .ToListAsync(cancellationToken);
 

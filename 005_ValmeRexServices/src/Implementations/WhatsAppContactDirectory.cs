@@ -67,7 +67,7 @@ public sealed class WhatsAppContactDirectory
         string? businessScopedUserId,
         string? profileName,
         string? username,
-        Guid? patientId,
+        Guid? patientId = null,
         CancellationToken cancellationToken = default)
     {
         var contact = await FindAsync(phoneNumber, businessScopedUserId, cancellationToken);
