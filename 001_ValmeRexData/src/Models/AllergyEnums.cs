@@ -15,6 +15,7 @@ public enum AllergySeverity
     Moderate,
     Severe,
     LifeThreatening,
+    Unknown,
 }
 
 /// <summary>

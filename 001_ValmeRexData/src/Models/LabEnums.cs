@@ -5,5 +5,5 @@ namespace ValmeRex.Data.Models;
 /// </summary>
 public enum LabOrderStatus { Pending, SampleCollected, Processing, Completed, Cancelled }
 public enum LabOrderPriority { Routine, Urgent, STAT }
-public enum LabResultStatus { Pending, Processing, PendingVerification, Verified, Released }
+public enum LabResultStatus { Pending, Processing, PendingVerification, Verified, Released, Cancelled }
 public enum LabIntegrationStatus { Pending, Sent, Acknowledged, ResultReceived, Failed }

@@ -206,7 +206,7 @@ public class BackupService : IBackupService
 
             var fileInfo = new FileInfo(filePath);
             backupRecord.FileSizeBytes = fileInfo.Length;
-            backupRecord.Status = BackupStatus.Success;
+            backupRecord.Status = BackupStatus.Completed;
 
             if (dto.Encrypt)
             {
@@ -254,7 +254,7 @@ public class BackupService : IBackupService
         var backup = await _context.Set<BackupRecord>().FindAsync(dto.BackupId);
         // Only backups that finished successfully can be restored; InProgress, Failed and Deleted
         // records are refused.
-        if (backup == null || backup.Status != BackupStatus.Success) return false;
+        if (backup == null || backup.Status != BackupStatus.Completed) return false;
 
         if (!File.Exists(backup.FilePath))
         {
@@ -388,16 +388,16 @@ public class BackupService : IBackupService
             .ToListAsync();
 
         var lastSuccessful = backups
-            .Where(b => b.Status == BackupStatus.Success)
+            .Where(b => b.Status == BackupStatus.Completed)
             .OrderByDescending(b => b.BackupDate)
             .FirstOrDefault();
 
-        var totalStorage = backups.Where(b => b.Status == BackupStatus.Success).Sum(b => b.FileSizeBytes);
+        var totalStorage = backups.Where(b => b.Status == BackupStatus.Completed).Sum(b => b.FileSizeBytes);
 
         return new BackupStatisticsDto
         {
             TotalBackups = backups.Count,
-            SuccessfulBackups = backups.Count(b => b.Status == BackupStatus.Success),
+            SuccessfulBackups = backups.Count(b => b.Status == BackupStatus.Completed),
             FailedBackups = backups.Count(b => b.Status == BackupStatus.Failed),
             LastBackupDate = lastSuccessful?.BackupDate,
             NextScheduledBackup = await NextScheduledBackupAsync(),
@@ -417,7 +417,7 @@ public class BackupService : IBackupService
 
     private Task<BackupRecord?> LastScheduledBackupAsync() =>
         _context.Set<BackupRecord>()
-            .Where(b => !b.IsDeleted && b.Type == BackupType.Scheduled && b.Status == BackupStatus.Success)
+            .Where(b => !b.IsDeleted && b.Type == BackupType.Scheduled && b.Status == BackupStatus.Completed)
             .OrderByDescending(b => b.BackupDate)
             .FirstOrDefaultAsync();
 
@@ -467,7 +467,7 @@ public class BackupService : IBackupService
         // when all are older than the retention window. With none, this is Guid.Empty and nothing
         // is spared.
         var newest = await _context.Set<BackupRecord>()
-            .Where(b => !b.IsDeleted && b.Status == BackupStatus.Success)
+            .Where(b => !b.IsDeleted && b.Status == BackupStatus.Completed)
             .OrderByDescending(b => b.BackupDate)
             .Select(b => b.Id)
             .FirstOrDefaultAsync();

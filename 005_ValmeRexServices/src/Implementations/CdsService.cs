@@ -121,7 +121,7 @@ public class CdsService : ICdsService
             // overridden alerts drop out of this list.
             var items = await _context.Set<CdsAlert>()
                 .Include(a => a.Patient)
-                .Where(a => a.Status == CdsAlertStatus.NewAlert && !a.IsDeleted)
+                .Where(a => a.Status == CdsAlertStatus.Active && !a.IsDeleted)
                 .OrderByDescending(a => a.TriggeredAt)
                 .Select(a => MapAlert(a))
                 .ToListAsync(ct);

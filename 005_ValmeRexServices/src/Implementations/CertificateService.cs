@@ -102,7 +102,7 @@ public class CertificateService : ICertificateService
                 PatientId = dto.PatientId,
                 ExaminationId = dto.ExaminationId,
                 IssuedByEmployeeId = dto.IssuedByEmployeeId,
-                Type = Enum.TryParse<CertificateType>(dto.Type, out var et) ? et : CertificateType.Medical,
+                Type = Enum.TryParse<CertificateType>(dto.Type, out var et) ? et : CertificateType.MedicalReport,
                 IssuedDate = DateTime.Now,
                 StartDate = dto.StartDate,
                 EndDate = dto.EndDate,
@@ -180,7 +180,7 @@ public class CertificateService : ICertificateService
             var template = new CertificateTemplate
             {
                 Name = dto.Name.Trim(),
-                Type = Enum.TryParse<CertificateType>(dto.Type, out var et) ? et : CertificateType.Other,
+                Type = Enum.TryParse<CertificateType>(dto.Type, out var et) ? et : CertificateType.Custom,
                 BodyTemplate = dto.BodyTemplate,
                 Language = dto.Language,
                 IsDefault = dto.IsDefault,
@@ -212,7 +212,7 @@ public class CertificateService : ICertificateService
             // A null Name throws here, and the catch turns that into a Failure carrying the
             // exception message.
             existing.Name = dto.Name.Trim();
-            existing.Type = Enum.TryParse<CertificateType>(dto.Type, out var et) ? et : CertificateType.Other;
+            existing.Type = Enum.TryParse<CertificateType>(dto.Type, out var et) ? et : CertificateType.Custom;
             existing.BodyTemplate = dto.BodyTemplate;
             existing.Language = dto.Language;
             existing.IsDefault = dto.IsDefault;

@@ -55,7 +55,7 @@ public class CheckInService : ICheckInService
             { 
                 PatientId = dto.PatientId, 
                 BookingId = dto.BookingId,
-                Status = CheckInStatus.Waiting,
+                Status = CheckInStatus.Started,
                 CheckInCode = dto.CheckInCode,
                 CheckInTime = DateTime.UtcNow,
                 QueuePosition = dto.QueuePosition,
@@ -146,7 +146,7 @@ public class CheckInService : ICheckInService
                 {
                     PatientId = dto.PatientId,
                     BookingId = bookingId,
-                    Status = CheckInStatus.Waiting,
+                    Status = CheckInStatus.Started,
                     CheckInTime = DateTime.UtcNow,
                     DemographicsConfirmed = dto.DemographicsConfirmed,
                     ConsentVerified = dto.ConsentVerified,

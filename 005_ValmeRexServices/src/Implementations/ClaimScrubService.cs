@@ -120,7 +120,7 @@ public class ClaimScrubService : IClaimScrubService
                 var log = new ClaimScrubLog
                 {
                     InsuranceClaimId = insuranceClaimId, RuleId = rule.Id,
-                    Result = ClaimScrubResult.Passed, Message = "Passed", ScrubDate = DateTime.UtcNow
+                    Result = ClaimScrubResult.Pass, Message = "Passed", ScrubDate = DateTime.UtcNow
                 };
                 // "RequireDiagnosis" is the only expression evaluated here; a claim fails it when
                 // it has no ExaminationId. Any other expression always logs Passed.

@@ -133,7 +133,7 @@ public class ClinicProfileService : ValmeRex.Services.Interfaces.ValmeRexProfile
         // SaveChangesAsync as the profile, so a failed save stores none of them.
         await EnsureDefaultPatientCustomFieldsAsync(tenantId.Value, dto.ClinicType, cancellationToken);
 
-        if (dto.ClinicType == ClinicType.DentalClinic)
+        if (dto.ClinicType == ClinicType.Dental)
             await EnsureDentalPriceListAsync(tenantId.Value, cancellationToken);
 
         await _context.SaveChangesAsync(cancellationToken);
@@ -160,11 +160,11 @@ public class ClinicProfileService : ValmeRex.Services.Interfaces.ValmeRexProfile
         // Without it a missing row would yield default(ClinicType). SingleOrDefaultAsync throws if
         // a tenant has more than one profile.
         var clinicType = tenantId == null
-            ? ClinicType.General
+            ? ClinicType.GeneralPractice
             : await _context.ClinicProfiles
                 .Where(profile => profile.ClinicTenantId == tenantId)
                 .Select(profile => (ClinicType?)profile.ClinicType)
-                .SingleOrDefaultAsync(cancellationToken) ?? ClinicType.General;
+                .SingleOrDefaultAsync(cancellationToken) ?? ClinicType.GeneralPractice;
 
         return await GetEffectiveModulesAsync(clinicType, tenantId, cancellationToken);
     }
@@ -274,7 +274,7 @@ public class ClinicProfileService : ValmeRex.Services.Interfaces.ValmeRexProfile
             if (selected != null) return selected;
         }
 
-        var clinicType = profile?.ClinicType ?? ClinicType.General;
+        var clinicType = profile?.ClinicType ?? ClinicType.GeneralPractice;
 
         // Prefer a tenant-specific template for this clinic type, then a shared one.
         var stored = await _context.ExaminationTemplates
@@ -697,15 +697,15 @@ public class ClinicProfileService : ValmeRex.Services.Interfaces.ValmeRexProfile
     /// </summary>
     private static List<DefaultCustomField> GetDefaultPatientCustomFields(ClinicType clinicType) => clinicType switch
     {
-        ClinicType.DentalClinic =>
+        ClinicType.Dental =>
         [
             new("LastDentalVisitDate", "Last Dental Visit Date", CustomFieldType.Date, "Dental"),
             new("DentalAnxietyLevel", "Dental Anxiety Level", CustomFieldType.Select, "Dental", Options: new[] { "Low", "Moderate", "High" }),
         ],
-        ClinicType.Optometry =>
+        ClinicType.Ophthalmology =>
         [
-            new("WearGlasses", "Wear Glasses", CustomFieldType.Boolean, "Vision"),
-            new("ContactLensUser", "Contact Lens User", CustomFieldType.Boolean, "Vision"),
+            new("WearGlasses", "Wear Glasses", CustomFieldType.Bool, "Vision"),
+            new("ContactLensUser", "Contact Lens User", CustomFieldType.Bool, "Vision"),
         ],
         ClinicType.Pediatric =>
         [
@@ -713,9 +713,9 @@ public class ClinicProfileService : ValmeRex.Services.Interfaces.ValmeRexProfile
             new("GestationalAge", "Gestational Age", CustomFieldType.Number, "Birth"),
             new("APGARScore", "APGAR Score", CustomFieldType.Number, "Birth"),
         ],
-        ClinicType.Emergency =>
+        ClinicType.Custom =>
         [
-            new("EmergencyContactRequired", "Emergency Contact Required", CustomFieldType.Boolean, "Safety", IsRequired: true),
+            new("EmergencyContactRequired", "Emergency Contact Required", CustomFieldType.Bool, "Safety", IsRequired: true),
             new("CurrentMedications", "Current Medications", CustomFieldType.Text, "Clinical"),
         ],
         _ => [],

@@ -78,7 +78,7 @@ public class ClinicalAlertService : ValmeRexalAlertService
             // FindAsync does not filter on IsDeleted, so a soft-deleted alert is still found and
             // updated here. The current status is not checked.
             var e = await _ctx.Set<ClinicalAlert>().FindAsync([id], ct);
-            if (e is null) return new OperationResult().AddNotFoundError("ClinicalAlert");
+            if (e is null) { var notFound = new OperationResult(); notFound.AddNotFoundError("ClinicalAlert"); return notFound; }
             e.Status = ClinicalAlertStatus.Acknowledged;
             e.AcknowledgedDate = DateTime.UtcNow;
             e.ModifiedAt = DateTime.UtcNow;
@@ -93,7 +93,7 @@ public class ClinicalAlertService : ValmeRexalAlertService
         try
         {
             var e = await _ctx.Set<ClinicalAlert>().FindAsync([id], ct);
-            if (e is null) return new OperationResult().AddNotFoundError("ClinicalAlert");
+            if (e is null) { var notFound = new OperationResult(); notFound.AddNotFoundError("ClinicalAlert"); return notFound; }
             e.Status = ClinicalAlertStatus.Resolved;
             e.ResolvedDate = DateTime.UtcNow;
             // A null notes value keeps the existing notes, while an empty string replaces them.
@@ -110,7 +110,7 @@ public class ClinicalAlertService : ValmeRexalAlertService
         try
         {
             var e = await _ctx.Set<ClinicalAlert>().FindAsync([id], ct);
-            if (e is null) return new OperationResult().AddNotFoundError("ClinicalAlert");
+            if (e is null) { var notFound = new OperationResult(); notFound.AddNotFoundError("ClinicalAlert"); return notFound; }
             // Only the timestamp changes, and Status stays as it was. The active list compares
             // this value with DateTime.UtcNow, so a time in the past makes the alert show again at
             // once.
@@ -127,7 +127,7 @@ public class ClinicalAlertService : ValmeRexalAlertService
         try
         {
             var e = await _ctx.Set<ClinicalAlert>().FindAsync([id], ct);
-            if (e is null) return new OperationResult().AddNotFoundError("ClinicalAlert");
+            if (e is null) { var notFound = new OperationResult(); notFound.AddNotFoundError("ClinicalAlert"); return notFound; }
             // This is a soft delete: the row stays, and both lists skip it through IsDeleted.
             e.IsDeleted = true;
             e.ModifiedAt = DateTime.UtcNow;

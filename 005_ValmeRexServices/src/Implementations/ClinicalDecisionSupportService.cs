@@ -55,7 +55,7 @@ public class ClinicalDecisionSupportService : ValmeRexalDecisionSupportService
             var entity = new ClinicalRule
             {
                 Name = dto.Name.Trim(),
-                RuleType = Enum.TryParse<ClinicalRuleType>(dto.RuleType, out var rt) ? rt : ClinicalRuleType.Other,
+                RuleType = Enum.TryParse<ClinicalRuleType>(dto.RuleType, out var rt) ? rt : ClinicalRuleType.Custom,
                 Severity = Enum.TryParse<ClinicalRuleSeverity>(dto.Severity, out var s) ? s : ClinicalRuleSeverity.Info,
                 Specialty = dto.Specialty?.Trim(),
                 Condition = dto.Condition.Trim(),
@@ -152,7 +152,7 @@ public class ClinicalDecisionSupportService : ValmeRexalDecisionSupportService
                 PatientId = dto.PatientId,
                 ExaminationId = dto.ExaminationId,
                 RuleId = dto.RuleId,
-                AlertType = (Enum.TryParse<ClinicalRuleType>(dto.AlertType, out var at) ? at : ClinicalRuleType.Other).ToString(),
+                AlertType = (Enum.TryParse<ClinicalRuleType>(dto.AlertType, out var at) ? at : ClinicalRuleType.Custom).ToString(),
                 Severity = Enum.TryParse<ClinicalRuleSeverity>(dto.Severity, out var s) ? s : ClinicalRuleSeverity.Info,
                 Title = dto.Title.Trim(),
                 Message = dto.Message.Trim(),
@@ -232,7 +232,7 @@ public class ClinicalDecisionSupportService : ValmeRexalDecisionSupportService
 
             // All allergy alerts are built before any vital-sign alerts, so they come first in the
             // result.
-            foreach (var rule in rules.Where(r => r.RuleType == ClinicalRuleType.AllergyCheck))
+            foreach (var rule in rules.Where(r => r.RuleType == ClinicalRuleType.AllergyAlert))
             {
                 // A rule matches when its Condition text contains an allergen name, ignoring case.
                 // For example, a Condition of "Penicillin allergy" matches the allergen
@@ -267,7 +267,7 @@ public class ClinicalDecisionSupportService : ValmeRexalDecisionSupportService
             // With no examination on record for the patient, no vital-sign alerts are raised.
             if (latestExam != null)
             {
-                foreach (var rule in rules.Where(r => r.RuleType == ClinicalRuleType.VitalSignAlert))
+                foreach (var rule in rules.Where(r => r.RuleType == ClinicalRuleType.AbnormalVitals))
                 {
                     // This check uses only the examination's readings, not the rule's Condition.
                     // So either every active vital-sign rule raises an alert, or none does.

@@ -121,7 +121,7 @@ public class ConsentService : IConsentService
             var consent = new ConsentForm
             {
                 PatientId = dto.PatientId,
-                Type = Enum.TryParse<ConsentType>(dto.Type, out var type) ? type : ConsentType.General,
+                Type = Enum.TryParse<ConsentType>(dto.Type, out var type) ? type : ConsentType.GeneralTreatment,
                 ConsentTemplateId = dto.ConsentTemplateId,
                 ExaminationId = dto.ExaminationId,
                 ConsentText = consentText,
@@ -151,7 +151,7 @@ public class ConsentService : IConsentService
                 {
                     SignedByUserId = capturedByUserId.Value,
                     PatientId = consent.PatientId,
-                    EntityType = SignatureEntityType.Consent,
+                    EntityType = SignatureEntityType.ConsentForm,
                     EntityId = created.Id,
                     SignerName = consent.SignedByName,
                     SignerRole = consent.SignerRelationship,
@@ -315,7 +315,7 @@ public class ConsentService : IConsentService
             var template = new ConsentTemplate
             {
                 Name = dto.Name.Trim(),
-                Type = Enum.TryParse<ConsentType>(dto.Type, out var type) ? type : ConsentType.General,
+                Type = Enum.TryParse<ConsentType>(dto.Type, out var type) ? type : ConsentType.GeneralTreatment,
                 BodyTemplate = dto.BodyTemplate,
                 Language = dto.Language,
                 RequiresSignature = dto.RequiresSignature,
@@ -347,7 +347,7 @@ public class ConsentService : IConsentService
             }
 
             template.Name = dto.Name.Trim();
-            template.Type = Enum.TryParse<ConsentType>(dto.Type, out var type) ? type : ConsentType.General;
+            template.Type = Enum.TryParse<ConsentType>(dto.Type, out var type) ? type : ConsentType.GeneralTreatment;
             template.BodyTemplate = dto.BodyTemplate;
             template.Language = dto.Language;
             template.RequiresSignature = dto.RequiresSignature;

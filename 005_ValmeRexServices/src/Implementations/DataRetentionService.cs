@@ -54,7 +54,7 @@ namespace ValmeRex.Services.Implementations
                     Name = dto.Name.Trim(),
                     EntityType = dto.EntityType.Trim(),
                     RetentionDays = dto.RetentionDays,
-                    Action = Enum.TryParse<RetentionAction>(dto.Action, out var action) ? action : RetentionAction.Delete,
+                    Action = Enum.TryParse<RetentionAction>(dto.Action, out var action) ? action : RetentionAction.SoftDelete,
                     IsActive = dto.IsActive,
                     Description = dto.Description?.Trim(),
                     FilterCriteria = dto.FilterCriteria?.Trim()
@@ -189,7 +189,7 @@ namespace ValmeRex.Services.Implementations
                     PolicyId = policyId,
                     EntityType = "Unknown",
                     RecordsAffected = 0,
-                    Action = RetentionAction.Delete,
+                    Action = RetentionAction.SoftDelete,
                     ExecutedAt = DateTime.Now,
                     ExecutedByUserId = executedByUserId,
                     IsSuccessful = false,

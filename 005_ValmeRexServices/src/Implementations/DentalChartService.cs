@@ -277,7 +277,7 @@ public class DentalChartService : IDentalChartService
             _context.Set<DentalProcedure>().Add(procedure);
 
             // Done procedures use up the materials their price list entry names
-            if (procedure.Status == DentalProcedureStatus.Done && procedure.MedicalServiceId is Guid usedServiceId)
+            if (procedure.Status == DentalProcedureStatus.Completed && procedure.MedicalServiceId is Guid usedServiceId)
                 await ServiceMaterialService.DeductAsync(
                     _context, usedServiceId, procedure.PatientId,
                     $"Tooth {toothRecord.ToothNumber}: {procedure.ProcedureName}", ct);
@@ -307,11 +307,11 @@ public class DentalChartService : IDentalChartService
 
             // A billed procedure can only stay Done. Setting Done again passes this check, but it
             // neither moves the date nor deducts again.
-            if (procedure.InvoiceItemId != null && status != DentalProcedureStatus.Done)
+            if (procedure.InvoiceItemId != null && status != DentalProcedureStatus.Completed)
                 return OperationResult<DentalProcedureDto>.Failure("This procedure is already billed.");
 
             // Completing a procedure is the moment it was actually done
-            if (status == DentalProcedureStatus.Done && procedure.Status != DentalProcedureStatus.Done)
+            if (status == DentalProcedureStatus.Completed && procedure.Status != DentalProcedureStatus.Completed)
             {
                 // Both the new date and the deduction happen only on the change into Done, so
                 // repeating Done never uses up materials twice.
@@ -426,7 +426,7 @@ public class DentalChartService : IDentalChartService
             var work = await _context.Set<DentalProcedure>()
                 .Include(p => p.ToothRecord)
                 .Where(p => p.PatientId == patientId && !p.IsDeleted
-                         && p.Status == DentalProcedureStatus.Done && p.InvoiceItemId == null
+                         && p.Status == DentalProcedureStatus.Completed && p.InvoiceItemId == null
                          && (examinationId == null || p.ExaminationId == examinationId))
                 .OrderBy(p => p.ProcedureDate)
                 .ToListAsync(ct);

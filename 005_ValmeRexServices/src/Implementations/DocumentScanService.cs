@@ -74,7 +74,7 @@ public class DocumentScanService : IDocumentScanService
                 Category = dto.Category,
                 Description = dto.Description,
                 ScannedDate = DateTime.UtcNow,
-                Status = DocumentScanStatus.Pending
+                Status = DocumentScanStatus.Uploaded
             };
             _context.Set<ScannedDocument>().Add(entity);
             await _context.SaveChangesAsync(ct);

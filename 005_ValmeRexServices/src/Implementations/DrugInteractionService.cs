@@ -54,7 +54,7 @@ public class DrugInteractionService : IDrugInteractionService
 
             // ---- 2. Drugs the patient is already on -----------------------------------------
             var activeDrugs = await _context.Set<MedicationStatement>()
-                .Where(m => m.PatientId == patientId && m.Status == MedicationStatus.Active)
+                .Where(m => m.PatientId == patientId && m.Status == MedicationStatementStatus.Active)
                 .Select(m => new
                 {
                     m.MedicationId,

@@ -95,7 +95,7 @@ public class ExpenseService : IExpenseService
             var entity = new Expense {
                 CategoryId = dto.CategoryId, Title = dto.Title.Trim(), Description = dto.Description?.Trim(), Amount = dto.Amount,
                 ExpenseDate = dto.ExpenseDate, Vendor = dto.Vendor?.Trim(), ReferenceNumber = dto.ReferenceNumber?.Trim(), ReceiptUrl = dto.ReceiptUrl,
-                Status = ExpenseStatus.Draft, PaymentMethod = dto.PaymentMethod, IsRecurring = dto.IsRecurring,
+                Status = ExpenseStatus.Pending, PaymentMethod = dto.PaymentMethod, IsRecurring = dto.IsRecurring,
                 Notes = dto.Notes?.Trim()
             };
             // An unrecognised pattern name stores null rather than failing the call; a null

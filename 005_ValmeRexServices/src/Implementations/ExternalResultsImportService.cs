@@ -50,7 +50,7 @@ public class ExternalResultsImportService : IExternalResultsImportService
                 PatientId = dto.PatientId, SourceType = dto.SourceType, SourceName = dto.SourceName,
                 FileName = dto.FileName, ResultType = dto.ResultType, ResultDataJson = dto.ResultDataJson,
                 TotalRecords = dto.TotalRecords, ImportedRecords = dto.TotalRecords,
-                ImportDate = DateTime.UtcNow, Status = ImportStatus.Completed, Notes = dto.Notes
+                ImportDate = DateTime.UtcNow, Status = ImportStatus.Imported, Notes = dto.Notes
             };
             _ctx.Set<ExternalResultImport>().Add(entity);
             await _ctx.SaveChangesAsync(ct);

@@ -90,7 +90,7 @@ public class IncidentReportService : IIncidentReportService
                 IncidentType = Enum.TryParse<IncidentType>(dto.IncidentType, out var type) ? type : IncidentType.Other,
                 Severity = Enum.TryParse<IncidentSeverity>(dto.Severity.ToString(), out var sev) ? sev : IncidentSeverity.Low,
                 ImmediateActions = dto.ImmediateActions,
-                Status = IncidentReportStatus.Reported
+                Status = IncidentReportStatus.Open
             };
 
             var created = await _repository.AddAsync(entity, cancellationToken);

@@ -52,7 +52,7 @@ public class InsuranceService : IInsuranceService
                 IsActive = p.IsActive,
                 Notes = p.Notes,
                 PoliciesCount = p.Policies.Count,
-                ActiveClaimsCount = p.Claims.Count(c => c.Status != InsuranceClaimStatus.Cancelled && c.Status != InsuranceClaimStatus.Paid)
+                ActiveClaimsCount = p.Claims.Count(c => c.Status != InsuranceClaimStatus.Closed && c.Status != InsuranceClaimStatus.Paid)
             })
             .OrderBy(p => p.Name)
             .ToListAsync();
@@ -75,7 +75,7 @@ public class InsuranceService : IInsuranceService
                 IsActive = p.IsActive,
                 Notes = p.Notes,
                 PoliciesCount = p.Policies.Count,
-                ActiveClaimsCount = p.Claims.Count(c => c.Status != InsuranceClaimStatus.Cancelled)
+                ActiveClaimsCount = p.Claims.Count(c => c.Status != InsuranceClaimStatus.Closed)
             })
             .FirstOrDefaultAsync();
     }
@@ -432,7 +432,7 @@ public class InsuranceService : IInsuranceService
             ServiceDate = dto.ServiceDate,
             SubmissionDate = DateTime.Now,
             ClaimedAmount = dto.ClaimedAmount,
-            Status = InsuranceClaimStatus.Draft,
+            Status = InsuranceClaimStatus.Pending,
             ServiceDescription = dto.ServiceDescription,
             DiagnosisCodes = dto.DiagnosisCodes,
             ProcedureCodes = dto.ProcedureCodes,
@@ -460,7 +460,7 @@ public class InsuranceService : IInsuranceService
         claim.PaidAmount = dto.PaidAmount;
         claim.PatientResponsibility = dto.PatientResponsibility;
         // An empty or unrecognised status sets Draft.
-        claim.Status = Enum.TryParse<InsuranceClaimStatus>(dto.Status, out var status) ? status : InsuranceClaimStatus.Draft;
+        claim.Status = Enum.TryParse<InsuranceClaimStatus>(dto.Status, out var status) ? status : InsuranceClaimStatus.Pending;
         claim.DenialReason = dto.DenialReason;
         claim.ProcessedDate = dto.ProcessedDate;
         claim.PaymentDate = dto.PaymentDate;
@@ -495,7 +495,7 @@ public class InsuranceService : IInsuranceService
 
         // An empty or unrecognised status puts the claim back to Draft. It does not keep its
         // current status.
-        claim.Status = Enum.TryParse<InsuranceClaimStatus>(status, out var statusEnum) ? statusEnum : InsuranceClaimStatus.Draft;
+        claim.Status = Enum.TryParse<InsuranceClaimStatus>(status, out var statusEnum) ? statusEnum : InsuranceClaimStatus.Pending;
         // ProcessedDate is stamped on every status change, including a change back to Draft.
         claim.ProcessedDate = DateTime.Now;
         
@@ -567,7 +567,7 @@ public class InsuranceService : IInsuranceService
         {
             TotalProviders = providersCount,
             ActivePolicies = activePolicies,
-            PendingClaims = claims.Count(c => c.Status == InsuranceClaimStatus.Draft || c.Status == InsuranceClaimStatus.Submitted || c.Status == InsuranceClaimStatus.UnderReview),
+            PendingClaims = claims.Count(c => c.Status == InsuranceClaimStatus.Pending || c.Status == InsuranceClaimStatus.Submitted || c.Status == InsuranceClaimStatus.InReview),
             ApprovedClaims = claims.Count(c => c.Status == InsuranceClaimStatus.Approved || c.Status == InsuranceClaimStatus.Paid),
             DeniedClaims = claims.Count(c => c.Status == InsuranceClaimStatus.Denied),
             TotalClaimedAmount = claims.Sum(c => c.ClaimedAmount),

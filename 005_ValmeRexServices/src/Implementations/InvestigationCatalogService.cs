@@ -109,7 +109,7 @@ namespace ValmeRex.Services.Implementations
 
             // Each save clears the fields of the other kind, so changing a test into a scan drops
             // its unit, range and sample type.
-            if (dto.Kind == InvestigationKind.Laboratory)
+            if (dto.Kind == InvestigationKind.Lab)
             {
                 entity.Unit = Clean(dto.Unit);
                 entity.ReferenceRange = Clean(dto.ReferenceRange);

@@ -37,7 +37,7 @@ internal static class InvestigationStarterList
         string en, string ar, string catEn, string catAr,
         string? unit = null, string? range = null,
         string sampleEn = Blood, string sampleAr = BloodAr) =>
-        new(InvestigationKind.Laboratory, en, ar, catEn, catAr,
+        new(InvestigationKind.Lab, en, ar, catEn, catAr,
             Unit: unit, ReferenceRange: range, SampleEn: sampleEn, SampleAr: sampleAr);
 
     /// <summary>
@@ -98,23 +98,23 @@ internal static class InvestigationStarterList
             sampleEn: "Stool", sampleAr: "براز"),
 
         // ── Imaging (Q37b) ────────────────────────────────────────────────
-        Scan("Chest X-ray", "أشعة سينية على الصدر", Xr, XrAr, ImagingModality.Xray, "Chest", "الصدر"),
-        Scan("X-ray of a limb", "أشعة سينية على طرف", Xr, XrAr, ImagingModality.Xray, "Limb", "طرف"),
-        Scan("X-ray of the spine", "أشعة سينية على العمود الفقري", Xr, XrAr, ImagingModality.Xray, "Spine", "العمود الفقري"),
+        Scan("Chest X-ray", "أشعة سينية على الصدر", Xr, XrAr, ImagingModality.XRay, "Chest", "الصدر"),
+        Scan("X-ray of a limb", "أشعة سينية على طرف", Xr, XrAr, ImagingModality.XRay, "Limb", "طرف"),
+        Scan("X-ray of the spine", "أشعة سينية على العمود الفقري", Xr, XrAr, ImagingModality.XRay, "Spine", "العمود الفقري"),
 
         Scan("Abdominal ultrasound", "سونار على البطن", Us, UsAr, ImagingModality.Ultrasound, "Abdomen", "البطن"),
         Scan("Pelvic ultrasound", "سونار على الحوض", Us, UsAr, ImagingModality.Ultrasound, "Pelvis", "الحوض"),
         Scan("Thyroid ultrasound", "سونار على الغدة الدرقية", Us, UsAr, ImagingModality.Ultrasound, "Neck", "الرقبة"),
         Scan("Obstetric ultrasound", "سونار حمل", Us, UsAr, ImagingModality.Ultrasound, "Uterus", "الرحم"),
 
-        Scan("CT of the brain", "أشعة مقطعية على المخ", Ct, CtAr, ImagingModality.Ct, "Brain", "المخ"),
-        Scan("CT of the chest", "أشعة مقطعية على الصدر", Ct, CtAr, ImagingModality.Ct, "Chest", "الصدر"),
+        Scan("CT of the brain", "أشعة مقطعية على المخ", Ct, CtAr, ImagingModality.CT, "Brain", "المخ"),
+        Scan("CT of the chest", "أشعة مقطعية على الصدر", Ct, CtAr, ImagingModality.CT, "Chest", "الصدر"),
 
-        Scan("MRI of the brain", "رنين مغناطيسي على المخ", Mr, MrAr, ImagingModality.Mri, "Brain", "المخ"),
-        Scan("MRI of the lumbar spine", "رنين مغناطيسي على الفقرات القطنية", Mr, MrAr, ImagingModality.Mri, "Lumbar spine", "الفقرات القطنية"),
+        Scan("MRI of the brain", "رنين مغناطيسي على المخ", Mr, MrAr, ImagingModality.MRI, "Brain", "المخ"),
+        Scan("MRI of the lumbar spine", "رنين مغناطيسي على الفقرات القطنية", Mr, MrAr, ImagingModality.MRI, "Lumbar spine", "الفقرات القطنية"),
 
         Scan("Mammography", "ماموجرام (أشعة على الثدي)", Other, OtherAr, ImagingModality.Mammography, "Breast", "الثدي"),
-        Scan("Bone density (DXA)", "قياس كثافة العظام (DXA)", Other, OtherAr, ImagingModality.Dxa, "Hip and spine", "الحوض والعمود الفقري"),
+        Scan("Bone density (DXA)", "قياس كثافة العظام (DXA)", Other, OtherAr, ImagingModality.DXA, "Hip and spine", "الحوض والعمود الفقري"),
     ];
 
     /// <summary>

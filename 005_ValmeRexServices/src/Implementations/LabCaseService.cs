@@ -42,8 +42,8 @@ public class LabCaseService : ILabCaseService
         // Booleans sort false before true. So open cases come first, then cases that have a due
         // date. For example, open due Mon, open due Wed, open with no due date, then finished.
         var sent = await cases
-            .OrderBy(c => c.Status == LabCaseStatus.Closed
-                || c.Status == LabCaseStatus.Finished)
+            .OrderBy(c => c.Status == LabCaseStatus.Cancelled
+                || c.Status == LabCaseStatus.Fitted)
             .ThenBy(c => c.DueDate == null)
             .ThenBy(c => c.DueDate)
             .ThenByDescending(c => c.SentDate)
@@ -65,8 +65,8 @@ public class LabCaseService : ILabCaseService
             // earliest first.
             var page = await Cases()
                 .Where(c => (c.Status == LabCaseStatus.Sent
-                        || c.Status == LabCaseStatus.InProgress
-                        || c.Status == LabCaseStatus.Remade)
+                        || c.Status == LabCaseStatus.InLab
+                        || c.Status == LabCaseStatus.Remake)
                     && c.DueDate != null && c.DueDate < end)
                 .OrderBy(c => c.DueDate)
                 .ToListAsync(cancellationToken);
@@ -153,7 +153,7 @@ public class LabCaseService : ILabCaseService
             labCase.ModifiedAt = DateTime.UtcNow;
 
             // A case that is only planned moves on to being sent once the work has actually gone out.
-            if (labCase.Status == LabCaseStatus.Planned && labCase.SentDate != null)
+            if (labCase.Status == LabCaseStatus.Draft && labCase.SentDate != null)
             {
                 labCase.Status = LabCaseStatus.Sent;
             }
@@ -200,11 +200,11 @@ public class LabCaseService : ILabCaseService
                 case LabCaseStatus.Received:
                     labCase.ReceivedDate ??= DateTime.Today;
                     break;
-                case LabCaseStatus.Finished:
+                case LabCaseStatus.Fitted:
                     labCase.ReceivedDate ??= DateTime.Today;
                     labCase.FittedDate ??= DateTime.Today;
                     break;
-                case LabCaseStatus.Remade:
+                case LabCaseStatus.Remake:
                     // A remade case keeps its sent and due dates, so it stays in GetDueAsync under
                     // its old due date until those are edited.
                     labCase.ReceivedDate = null;
@@ -327,7 +327,7 @@ public class LabCaseService : ILabCaseService
     #region Helpers
 
     /// <summary>The statuses of a case that is done with.</summary>
-    private static readonly LabCaseStatus[] Closed = [LabCaseStatus.Finished, LabCaseStatus.Closed];
+    private static readonly LabCaseStatus[] Closed = [LabCaseStatus.Fitted, LabCaseStatus.Cancelled];
 
     /// <summary>Cases that aren't deleted, with their patient and lab, which is all <see cref="MapAsync"/> needs.</summary>
     private IQueryable<LabCase> Cases() => dbContext.LabCases.AsNoTracking()

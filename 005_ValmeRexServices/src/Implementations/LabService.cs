@@ -253,9 +253,9 @@ public class LabService : ILabService
         // Clearing a value never moves an order back to an earlier stage.
         if (labOrder != null
             && result.ResultValue != null
-            && labOrder.Status is LabOrderStatus.Pending or LabOrderStatus.Collected)
+            && labOrder.Status is LabOrderStatus.Pending or LabOrderStatus.SampleCollected)
         {
-            labOrder.Status = LabOrderStatus.InProgress;
+            labOrder.Status = LabOrderStatus.Processing;
             labOrder.ModifiedAt = DateTime.UtcNow;
         }
 
@@ -284,7 +284,7 @@ public class LabService : ILabService
         await _context.SaveChangesAsync();
         // Whether this verification completed the order is passed on with the result.
         var completed = await UpdateOrderStatusIfComplete(result.LabOrderId);
-        await VisitOrderResults.LabResultVerifiedAsync(_context, result, completed);
+        await VisitOrderResults.LabResultVerifiedAsync(_context, result, completed, default);
     }
 
     // Verify as the signed-in user, resolving their Employee record (a user
@@ -377,8 +377,8 @@ public class LabService : ILabService
         {
             TotalOrders = orders.Count,
             PendingOrders = orders.Count(o => o.Status == LabOrderStatus.Pending ||
-                                              o.Status == LabOrderStatus.Collected ||
-                                              o.Status == LabOrderStatus.InProgress),
+                                              o.Status == LabOrderStatus.SampleCollected ||
+                                              o.Status == LabOrderStatus.Processing),
             CompletedToday = orders.Count(o => o.ResultDate?.Date == today),
             PendingResults = allResults.Count(r => r.Status != LabResultStatus.Verified && 
                                                    r.Status != LabResultStatus.Cancelled),

@@ -76,7 +76,7 @@ public class LoyaltyService : ILoyaltyService
 
             // A Type string that doesn't parse falls back to EarnedFromVisit, so its points are
             // added to both totals.
-            var txType = Enum.TryParse<LoyaltyTransactionType>(dto.Type, out var type) ? type : LoyaltyTransactionType.EarnedFromVisit;
+            var txType = Enum.TryParse<LoyaltyTransactionType>(dto.Type, out var type) ? type : LoyaltyTransactionType.Earn;
 
             // Adjustment is the only type that may carry negative points; a negative adjustment
             // lowers both TotalPoints and AvailablePoints.
@@ -84,7 +84,7 @@ public class LoyaltyService : ILoyaltyService
                 return OperationResult<LoyaltyTransactionDto>.Failure("Points must not be negative");
             // Redeemed and Expired may not spend more than AvailablePoints, so these two types
             // never push it below zero.
-            if (txType is LoyaltyTransactionType.Redeemed or LoyaltyTransactionType.Expired && dto.Points > account.AvailablePoints)
+            if (txType is LoyaltyTransactionType.Redeem or LoyaltyTransactionType.Expiry && dto.Points > account.AvailablePoints)
                 return OperationResult<LoyaltyTransactionDto>.Failure("Insufficient available points");
 
             var tx = new LoyaltyTransaction
@@ -101,14 +101,14 @@ public class LoyaltyService : ILoyaltyService
             await _transactionRepo.AddAsync(tx, cancellationToken);
 
             // Update account points
-            if (txType is LoyaltyTransactionType.EarnedFromVisit or LoyaltyTransactionType.EarnedFromReferral or LoyaltyTransactionType.BonusPoints or LoyaltyTransactionType.Adjustment)
+            if (txType is LoyaltyTransactionType.Earn or LoyaltyTransactionType.Referral or LoyaltyTransactionType.Bonus or LoyaltyTransactionType.Adjustment)
             {
                 // TotalPoints counts lifetime earnings and decides the tier; it never drops on
                 // redemption or expiry.
                 account.TotalPoints += dto.Points;
                 account.AvailablePoints += dto.Points;
             }
-            else if (txType is LoyaltyTransactionType.Redeemed or LoyaltyTransactionType.Expired)
+            else if (txType is LoyaltyTransactionType.Redeem or LoyaltyTransactionType.Expiry)
             {
                 // Spending reduces only AvailablePoints. Types not listed in either branch change
                 // neither balance.

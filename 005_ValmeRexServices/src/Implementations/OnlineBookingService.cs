@@ -142,7 +142,7 @@ public class OnlineBookingService : IOnlineBookingService
             if (entity.Status != OnlineBookingStatus.Pending)
                 return OperationResult<OnlineBookingRequestDto>.Failure("Only pending requests can be confirmed");
 
-            entity.Status = OnlineBookingStatus.Approved;
+            entity.Status = OnlineBookingStatus.Confirmed;
             entity.ConfirmedBookingId = bookingId;
             entity.ProcessedAt = DateTime.Now;
 

@@ -60,7 +60,7 @@ public class OnlinePaymentService : IOnlinePaymentService
                 Currency = dto.Currency ?? "USD",
                 Gateway = dto.Gateway,
                 PaymentMethod = dto.PaymentMethod,
-                Status = OnlinePaymentStatus.Initiated,
+                Status = OnlinePaymentStatus.Pending,
             };
 
             var added = await _repository.AddAsync(entity, cancellationToken);
@@ -94,7 +94,7 @@ public class OnlinePaymentService : IOnlinePaymentService
             if (!string.IsNullOrWhiteSpace(transactionId)) entity.GatewayTransactionId = transactionId;
             // CompletedAt is set on every call that ends in Paid, so repeating the call moves it
             // forward.
-            if (entity.Status == OnlinePaymentStatus.Paid) entity.CompletedAt = DateTime.UtcNow;
+            if (entity.Status == OnlinePaymentStatus.Completed) entity.CompletedAt = DateTime.UtcNow;
             entity.ModifiedAt = DateTime.UtcNow;
 
             await _repository.UpdateAsync(entity, cancellationToken);

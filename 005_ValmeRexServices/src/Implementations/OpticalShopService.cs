@@ -147,7 +147,7 @@ public class OpticalShopService : IOpticalShopService
             // Pending means Ordered, InProgress or Ready, so Delivered and any other status are
             // left out. Earliest expected delivery comes first.
             var items = await _context.Set<LensOrder>()
-                .Where(o => o.Status == LensOrderStatus.Ordered || o.Status == LensOrderStatus.InProgress || o.Status == LensOrderStatus.Ready)
+                .Where(o => o.Status == LensOrderStatus.Ordered || o.Status == LensOrderStatus.InProduction || o.Status == LensOrderStatus.Ready)
                 .OrderBy(o => o.ExpectedDeliveryDate)
                 .ToListAsync(ct);
 

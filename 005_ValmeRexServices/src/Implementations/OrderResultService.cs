@@ -114,7 +114,7 @@ public class OrderResultService : IOrderResultService
                         ? VisitOrderStage.Cancelled
                         : lab.Status switch
                         {
-                            LabResultStatus.Verified or LabResultStatus.Approved => VisitOrderStage.Ready,
+                            LabResultStatus.Verified or LabResultStatus.Verified => VisitOrderStage.Ready,
                             _ => lab.ResultValue is not null || lab.OrderStatus != LabOrderStatus.Pending
                                 ? VisitOrderStage.InProgress : VisitOrderStage.Requested
                         };
@@ -136,7 +136,7 @@ public class OrderResultService : IOrderResultService
                     dto.Stage = imaging.Status switch
                     {
                         ImagingOrderStatus.Scheduled => VisitOrderStage.Scheduled,
-                        ImagingOrderStatus.InProgress or ImagingOrderStatus.PartialPerformed
+                        ImagingOrderStatus.InProgress or ImagingOrderStatus.InProgress
                             => VisitOrderStage.InProgress,
                         ImagingOrderStatus.Completed => VisitOrderStage.Ready,
                         ImagingOrderStatus.Cancelled => VisitOrderStage.Cancelled,
@@ -171,7 +171,7 @@ public class OrderResultService : IOrderResultService
             // plus 300 imaging give 600 candidates, trimmed back to 300 newest.
             var labs = await _context.LabResults
                 .Where(r => !r.IsDeleted && r.LabOrder.PatientId == patientId && !r.LabOrder.IsDeleted
-                         && (r.Status == LabResultStatus.Verified || r.Status == LabResultStatus.Approved))
+                         && (r.Status == LabResultStatus.Verified || r.Status == LabResultStatus.Verified))
                 .OrderByDescending(r => r.VerifiedAt ?? r.ModifiedAt ?? r.CreatedAt)
                 .Take(PatientResultLimit)
                 .Select(r => new PatientResultDto

@@ -75,7 +75,7 @@ public class PatientEducationService : IPatientEducationService
         try
         {
             var e = await _ctx.Set<EducationMaterial>().FindAsync([id], ct);
-            if (e is null) return new OperationResult().AddNotFoundError("EducationMaterial");
+            if (e is null) { var notFound = new OperationResult(); notFound.AddNotFoundError("EducationMaterial"); return notFound; }
             // Existing assignments stay in place and keep listing this material, since the
             // assignment list does not check the material's IsDeleted.
             e.IsDeleted = true;
@@ -152,7 +152,7 @@ public class PatientEducationService : IPatientEducationService
         try
         {
             var e = await _ctx.Set<PatientEducationAssignment>().FindAsync([assignmentId], ct);
-            if (e is null) return new OperationResult().AddNotFoundError("Assignment");
+            if (e is null) { var notFound = new OperationResult(); notFound.AddNotFoundError("Assignment"); return notFound; }
             // Calling this again moves ViewedDate to the time of the latest view.
             e.IsViewed = true;
             e.ViewedDate = DateTime.UtcNow;

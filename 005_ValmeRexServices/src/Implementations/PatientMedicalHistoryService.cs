@@ -301,7 +301,7 @@ public class PatientMedicalHistoryService : IPatientMedicalHistoryService
 
         var profile = await _clinicProfiles.GetCurrentProfileAsync(cancellationToken);
         // With no current clinic profile, no guardian is required.
-        return profile is not null && (profile.RequiresGuardian || profile.ClinicType == ClinicType.Paediatric);
+        return profile is not null && (profile.RequiresGuardian || profile.ClinicType == ClinicType.Pediatric);
     }
 
     private static PatientMedicalHistoryDto MapToDto(PatientMedicalHistory h) => new()

@@ -89,7 +89,7 @@ public class PatientPackageService : IPatientPackageService
         // For example, 1 remaining becomes 0 and Used.
         if (package.RemainingSessions == 0)
         {
-            package.Status = PackageStatus.Used;
+            package.Status = PackageStatus.Completed;
         }
 
         await _repository.UpdateAsync(package, cancellationToken);

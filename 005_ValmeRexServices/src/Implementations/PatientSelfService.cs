@@ -139,8 +139,8 @@ public sealed class PatientSelfService
 
         // The next instalments still to pay on the patient's active payment plan.
         var instalments = await _context.PaymentPlanInstallments.AsNoTracking()
-            .Where(i => !i.IsDeleted && (i.Status == PaymentPlanInstallmentStatus.Pending
-                    || i.Status == PaymentPlanInstallmentStatus.Late)
+            .Where(i => !i.IsDeleted && (i.Status == InstallmentStatus.Pending
+                    || i.Status == InstallmentStatus.Overdue)
                 && i.PaymentPlan != null && i.PaymentPlan.PatientId == patientId
                 && !i.PaymentPlan.IsDeleted && i.PaymentPlan.Status == PaymentPlanStatus.Active)
             .OrderBy(i => i.DueDate)

@@ -292,7 +292,7 @@ public class PatientService : IPatientService
                 PatientId = patientId,
                 ChronicId = chronic.Id,
                 ConditionName = chronic.Name,
-                Category = Data.Models.PatientConditionCategory.Chronic,
+                Category = Data.Models.PatientConditionCategory.ProblemList,
                 ClinicalStatus = Data.Models.PatientConditionClinicalStatus.Active,
                 RecordedDate = DateTime.UtcNow
             }, cancellationToken);

@@ -127,7 +127,7 @@ public class PregnancyTrackingService : IPregnancyTrackingService
             if (pregnancy == null) return OperationResult<PregnancyDto>.Failure("Pregnancy not found.");
             // Once marked Completed, the record no longer counts for the create check, so a new
             // pregnancy can then be opened for the patient.
-            pregnancy.Status = PregnancyStatus.Completed;
+            pregnancy.Status = PregnancyStatus.Delivered;
             pregnancy.DeliveryDate = deliveryDate;
             pregnancy.DeliveryType = deliveryType;
             pregnancy.DeliveryOutcome = outcome;

@@ -65,7 +65,7 @@ public class PrescriptionRefillService : IPrescriptionRefillService
                 PatientId = dto.PatientId,
                 RefillNumber = count + 1,
                 RequestedDate = DateTime.UtcNow,
-                Status = RefillStatus.Pending,
+                Status = RefillStatus.Requested,
                 Notes = dto.Notes
             };
 

@@ -56,7 +56,7 @@ namespace ValmeRex.Services.Implementations
                 {
                     RequestedByEmployeeId = dto.RequestedByEmployeeId,
                     RequisitionNumber = dto.RequisitionNumber,
-                    Status = PurchaseRequisitionStatus.Submitted,
+                    Status = PurchaseRequisitionStatus.PendingApproval,
                     Department = dto.Department, Justification = dto.Justification,
                     EstimatedTotal = dto.EstimatedTotal,
                     RequestedDate = dto.RequestedDate ?? DateTime.UtcNow,

@@ -79,7 +79,7 @@ internal static class RecallPlanner
                 RecallCampaignId = campaign.Id,
                 PatientId = patientId,
                 DueDate = lastVisit.Date.AddDays(intervalDays),
-                Status = RecallStatus.Waiting,
+                Status = RecallStatus.Scheduled,
             });
 
             generated++;

@@ -53,7 +53,7 @@ public class RecallService : IRecallService
                 .AsNoTracking().Include(r => r.Patient).Include(r => r.RecallCampaign)
                 .Where(r => !r.IsDeleted && r.DueDate <= until &&
                     (r.Status == RecallStatus.Scheduled || r.Status == RecallStatus.Sent ||
-                     r.Status == RecallStatus.NotResponded))
+                     r.Status == RecallStatus.NoResponse))
                 .OrderBy(r => r.DueDate).Take(500)
                 .ToListAsync(cancellationToken);
 
@@ -201,7 +201,7 @@ public class RecallService : IRecallService
             // Other statuses leave any earlier ResponseDate in place. Setting a recall back to
             // Scheduled does not make SendDueAsync pick it up again once AttemptCount is above
             // zero.
-            if (status is RecallStatus.Booked or RecallStatus.NotResponded)
+            if (status is RecallStatus.Responded or RecallStatus.NoResponse)
                 recall.ResponseDate = DateTime.UtcNow;
             recall.ModifiedAt = DateTime.UtcNow;
             await _context.SaveChangesAsync(cancellationToken);
@@ -233,7 +233,7 @@ public class RecallService : IRecallService
                 ActivePatients = lastVisits.Values.Count(v => v >= yearAgo),
                 LapsedPatients = lastVisits.Values.Count(v => v < yearAgo),
                 RecallsSent = statuses.Count(s => s != RecallStatus.Cancelled),
-                RecallsBooked = statuses.Count(s => s == RecallStatus.Booked),
+                RecallsBooked = statuses.Count(s => s == RecallStatus.Responded),
                 SmsProvider = _sms.ProviderName,
             });
         }
@@ -296,7 +296,7 @@ public class RecallService : IRecallService
         _context.RecallCampaigns.Add(new RecallCampaign
         {
             Name = "Six-month check-up",
-            Type = RecallType.RecallVisit,
+            Type = RecallType.FollowUp,
             Description = "Check-up and cleaning six months after the last visit.",
             RecallIntervalDays = 180,
             IsActive = true,
@@ -334,12 +334,12 @@ public class RecallService : IRecallService
                 .Any(created => created > recall.SentDate!.Value);
             if (cameBack)
             {
-                recall.Status = RecallStatus.Booked;
+                recall.Status = RecallStatus.Responded;
                 recall.ResponseDate = now;
             }
             else if (recall.SentDate!.Value < now - ResponseWindow)
             {
-                recall.Status = RecallStatus.NotResponded;
+                recall.Status = RecallStatus.NoResponse;
                 recall.ResponseDate = now;
             }
             else

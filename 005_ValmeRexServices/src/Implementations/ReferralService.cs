@@ -113,7 +113,7 @@ public class ReferralService : IReferralService
         // Unparsable text falls back to Outgoing and Normal. Status is always Pending on creation,
         // and the dto's AppointmentDate and Feedback are not stored.
         if (!Enum.TryParse<ReferralDirection>(dto.Direction, out var directionEnum)) directionEnum = ReferralDirection.Outgoing;
-        if (!Enum.TryParse<ReferralPriority>(dto.Priority, out var priorityEnum)) priorityEnum = ReferralPriority.Normal;
+        if (!Enum.TryParse<ReferralPriority>(dto.Priority, out var priorityEnum)) priorityEnum = ReferralPriority.Routine;
         var referralNumber = await GenerateReferralNumberAsync();
 
         var entity = new Referral
@@ -154,7 +154,7 @@ public class ReferralService : IReferralService
             ?? throw new InvalidOperationException("Referral not found");
 
         if (!Enum.TryParse<ReferralDirection>(dto.Direction, out var directionEnum)) directionEnum = ReferralDirection.Outgoing;
-        if (!Enum.TryParse<ReferralPriority>(dto.Priority, out var priorityEnum)) priorityEnum = ReferralPriority.Normal;
+        if (!Enum.TryParse<ReferralPriority>(dto.Priority, out var priorityEnum)) priorityEnum = ReferralPriority.Routine;
         // An unparsable status resets the referral to Pending.
         if (!Enum.TryParse<ReferralStatus>(dto.Status, out var statusEnum)) statusEnum = ReferralStatus.Pending;
 
@@ -270,7 +270,7 @@ public class ReferralService : IReferralService
             TotalReferrals = referrals.Count,
             OutgoingReferrals = referrals.Count(r => r.Direction == ReferralDirection.Outgoing),
             IncomingReferrals = referrals.Count(r => r.Direction == ReferralDirection.Incoming),
-            PendingReferrals = referrals.Count(r => r.Status == ReferralStatus.Pending || r.Status == ReferralStatus.Sent || r.Status == ReferralStatus.Accepted),
+            PendingReferrals = referrals.Count(r => r.Status == ReferralStatus.Pending || r.Status == ReferralStatus.Sent || r.Status == ReferralStatus.Acknowledged),
             CompletedReferrals = referrals.Count(r => r.Status == ReferralStatus.Completed),
             BySpecialty = bySpecialty,
             MonthlyTrend = monthlyTrend

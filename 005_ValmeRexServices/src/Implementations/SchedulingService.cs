@@ -85,7 +85,7 @@ public class SchedulingService : ISchedulingService
             {
                 Name = dto.Name.Trim(),
                 Code = dto.Code?.Trim(),
-                Type = Enum.TryParse<RoomType>(dto.Type, out var type) ? type : RoomType.ConsultationRoom,
+                Type = Enum.TryParse<RoomType>(dto.Type, out var type) ? type : RoomType.Consultation,
                 Location = dto.Location?.Trim(),
                 Capacity = dto.Capacity,
                 IsActive = dto.IsActive,
@@ -118,7 +118,7 @@ public class SchedulingService : ISchedulingService
             room.Code = dto.Code?.Trim();
             // This uses the same fallback as create, so an update with an unrecognised Type
             // overwrites the stored type with ConsultationRoom.
-            room.Type = Enum.TryParse<RoomType>(dto.Type, out var type) ? type : RoomType.ConsultationRoom;
+            room.Type = Enum.TryParse<RoomType>(dto.Type, out var type) ? type : RoomType.Consultation;
             room.Location = dto.Location?.Trim();
             room.Capacity = dto.Capacity;
             room.IsActive = dto.IsActive;
@@ -520,7 +520,7 @@ public class SchedulingService : ISchedulingService
                 ShiftDate = dto.ShiftDate,
                 StartTime = dto.StartTime,
                 EndTime = dto.EndTime,
-                Type = Enum.TryParse<ShiftType>(dto.Type, out var type) ? type : ShiftType.Regular,
+                Type = Enum.TryParse<ShiftType>(dto.Type, out var type) ? type : ShiftType.FullDay,
                 BreakMinutes = dto.BreakMinutes,
                 Status = ShiftStatus.Scheduled,
                 Notes = dto.Notes?.Trim()
@@ -563,7 +563,7 @@ public class SchedulingService : ISchedulingService
             shift.EndTime = dto.EndTime;
             // This uses the same Regular fallback as create, so an unrecognised Type overwrites
             // the stored value.
-            shift.Type = Enum.TryParse<ShiftType>(dto.Type, out var type) ? type : ShiftType.Regular;
+            shift.Type = Enum.TryParse<ShiftType>(dto.Type, out var type) ? type : ShiftType.FullDay;
             shift.BreakMinutes = dto.BreakMinutes;
             shift.Notes = dto.Notes?.Trim();
             shift.ModifiedAt = DateTime.UtcNow;

@@ -140,7 +140,7 @@ public class ServiceMaterialService : IServiceMaterialService
             context.InventoryTransactions.Add(new InventoryTransaction
             {
                 InventoryItemId = item.Id,
-                Type = InventoryTransactionType.ConsumedInProcedure,
+                Type = InventoryTransactionType.Used,
                 Quantity = material.Quantity,
                 UnitCost = item.UnitCost,
                 QuantityBefore = before,

@@ -82,7 +82,7 @@ public class ShiftHandoverService : IShiftHandoverService
             {
                 FromEmployeeId = dto.FromEmployeeId,
                 ToEmployeeId = dto.ToEmployeeId,
-                Status = ShiftHandoverStatus.Draft,
+                Status = ShiftHandoverStatus.Pending,
                 ShiftStartTime = dto.ShiftStartTime,
                 ShiftEndTime = dto.ShiftEndTime,
                 Summary = dto.Summary,
@@ -173,7 +173,7 @@ public class ShiftHandoverService : IShiftHandoverService
             {
                 entity = new ShiftHandover
                 {
-                    Status = ShiftHandoverStatus.Draft,
+                    Status = ShiftHandoverStatus.Pending,
                     ShiftStartTime = dto.ShiftDate.ToDateTime(TimeOnly.MinValue),
                     Summary = dto.GeneralNotes
                 };

@@ -130,7 +130,7 @@ public class TaskService : ITaskService
             {
                 Title = dto.Title.Trim(),
                 Description = dto.Description?.Trim(),
-                Category = Enum.TryParse<TaskCategory>(dto.Category, out var cat) ? cat : TaskCategory.General,
+                Category = Enum.TryParse<TaskCategory>(dto.Category, out var cat) ? cat : TaskCategory.Other,
                 Priority = Enum.TryParse<TaskPriorityLevel>(dto.Priority, out var pri) ? pri : TaskPriorityLevel.Medium,
                 Status = ClinicTaskStatus.Todo,
                 AssignedToEmployeeId = dto.AssignedToEmployeeId,
@@ -181,7 +181,7 @@ public class TaskService : ITaskService
             task.Description = dto.Description?.Trim();
             // A value that does not parse resets the field to General or Medium rather than
             // keeping what was stored.
-            task.Category = Enum.TryParse<TaskCategory>(dto.Category, out var cat) ? cat : TaskCategory.General;
+            task.Category = Enum.TryParse<TaskCategory>(dto.Category, out var cat) ? cat : TaskCategory.Other;
             task.Priority = Enum.TryParse<TaskPriorityLevel>(dto.Priority, out var pri) ? pri : TaskPriorityLevel.Medium;
             task.AssignedToEmployeeId = dto.AssignedToEmployeeId;
             task.DueDate = dto.DueDate;

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Data;
 using ValmeRex.Data.Tenancy;
+using Microsoft.EntityFrameworkCore.Storage;
 
 namespace ValmeRex.Services.Implementations;
 

@@ -185,7 +185,7 @@ public class TreatmentPlanService : ITreatmentPlanService
 
             // Both planned and referred work is taken. Tooth numbers order as strings.
             var planned = (procedures.Response ?? [])
-                .Where(p => p.Status is DentalProcedureStatus.Planned or DentalProcedureStatus.Referred && !covered.Contains(p.Id))
+                .Where(p => p.Status is DentalProcedureStatus.Planned or DentalProcedureStatus.InProgress && !covered.Contains(p.Id))
                 .OrderBy(p => p.ToothNumber)
                 .ToList();
 
@@ -304,7 +304,7 @@ public class TreatmentPlanService : ITreatmentPlanService
                     EntityType = SignatureEntityType.TreatmentPlan,
                     EntityId = plan.Id,
                     SignatureData = signatureData,
-                    Method = SignatureMethod.HandSigned,
+                    Method = SignatureMethod.Drawn,
                     SignedAt = DateTime.UtcNow,
                     HashValue = ConsentService.Hash($"{plan.Title}|{option}|{chosen}", signatureData, plan.PatientId)
                 };

@@ -257,10 +257,10 @@ public class VisitOrderDispatcher
                     Priority = c.Priority switch
                     {
                         LabOrderPriority.Urgent => ImagingPriority.Urgent,
-                        LabOrderPriority.Stat => ImagingPriority.Stat,
+                        LabOrderPriority.STAT => ImagingPriority.Stat,
                         _ => ImagingPriority.Routine
                     },
-                    Status = ImagingOrderStatus.Pending
+                    Status = ImagingOrderStatus.Ordered
                 };
                 _context.ImagingOrders.Add(order);
                 _touched.Add(order);
@@ -322,7 +322,7 @@ public class VisitOrderDispatcher
 
         var idle = await _context.ImagingOrders
             .Where(o => !o.IsDeleted && o.VisitMedicalInvestigationId != null
-                        && (o.Status == ImagingOrderStatus.Pending || o.Status == ImagingOrderStatus.Scheduled)
+                        && (o.Status == ImagingOrderStatus.Ordered || o.Status == ImagingOrderStatus.Scheduled)
                         && !liveOrders.Any(v => v.Id == o.VisitMedicalInvestigationId))
             .ToListAsync(cancellationToken);
 

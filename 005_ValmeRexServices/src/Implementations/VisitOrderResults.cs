@@ -70,7 +70,7 @@ public static class VisitOrderResults
 
         await NotifyAsync(db, order.OrderedById, order.ExaminationId,
             "Lab Results Ready", message,
-            NotificationType.LabResult,
+            NotificationType.LabResultReady,
             abnormal > 0 ? NotificationPriority.High : NotificationPriority.Normal,
             "LabOrder", order.Id, $"/lab-orders/{order.Id}", ct);
     }
@@ -93,7 +93,7 @@ public static class VisitOrderResults
             "Scan report ready",
             string.Format(CultureInfo.InvariantCulture, "{0}: {1} reported for {2}.",
                 order.OrderNumber, study, patient),
-            NotificationType.DoctorComment, NotificationPriority.Normal,
+            NotificationType.Info, NotificationPriority.Normal,
             "ImagingOrder", order.Id, $"/imaging-orders/{order.PatientId}", ct);
     }
 

@@ -132,7 +132,7 @@ public sealed class WorkflowRunner
                     {
                         Title = action.TaskTitle!,
                         Description = workflow.Name,
-                        Category = TaskCategory.WorkflowTask,
+                        Category = TaskCategory.Administrative,
                         PatientId = patient.Id,
                         DueDate = utcNow.Date.AddDays(Math.Max(0, action.TaskDueDays)),
                         RelatedEntityType = workflow.TriggerEvent,
