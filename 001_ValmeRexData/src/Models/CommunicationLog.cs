@@ -9,14 +9,14 @@ public class CommunicationLog : BaseEntity
     public DateTime? NextAttemptAt { get; set; }
     public int AttemptCount { get; set; }
     public Guid? BookingId { get; set; }
-    public TemplateCategory Category { get; set; }
+    public TemplateCategory? Category { get; set; }
     public Guid? PatientId { get; set; }
     public string RecipientName { get; set; } = string.Empty;
     public string RecipientContact { get; set; } = string.Empty;
     public Guid? TemplateId { get; set; }
     public string? Subject { get; set; }
     public string Body { get; set; } = string.Empty;
-    public DateTime? SentAt { get; set; }
+    public DateTime SentAt { get; set; }
     public Guid? SentByUserId { get; set; }
     public string? ErrorMessage { get; set; }
     public Patient? Patient { get; set; }
