@@ -45,7 +45,7 @@ public sealed class ExaminationTemplateContent
     /// Blank values mean "not recorded" and always pass; keys the template does not declare are
     /// left to the caller. Throws InvalidOperationException naming the first bad field.
     /// </summary>
-    public void ValidateValues(ExaminationDto dto)
+    public void ValidateValues(ExaminationCreateUpdateDto dto)
     {
         ArgumentNullException.ThrowIfNull(dto);
         foreach (var (name, value) in dto.CustomVitalValues)

@@ -30,6 +30,6 @@ public class LabCaseDto
     /// date. Only dates are compared, so a case due today is not overdue, and one without a due
     /// date never is.
     /// </summary>
-    public bool IsOverdue => Status is LabCaseStatus.Sent or LabCaseStatus.InProgress or LabCaseStatus.Received
+    public bool IsOverdue => Status is LabCaseStatus.Sent or LabCaseStatus.InLab or LabCaseStatus.Received
         && DueDate.HasValue && DueDate.Value.Date < DateTime.Today;
 }

@@ -104,7 +104,7 @@ public class AiDiagnosisService : IAiDiagnosisService
     private static double ConfidenceForSeverity(ClinicalRuleSeverity severity) => severity switch
     {
         ClinicalRuleSeverity.Critical => 0.90,
-        ClinicalRuleSeverity.Critical => 0.85,
+        ClinicalRuleSeverity.Blocking => 0.85,
         ClinicalRuleSeverity.Warning => 0.70,
         _ => 0.55
     };

@@ -994,7 +994,7 @@ public partial class BillingService : IBillingService
     }
 
     /// <summary>
-    /// Visit orders whose test is billed through a clinic service and that no live, non-cancelled
+    /// Visit orders for laboratory tests billed through a clinic service and that no live, non-cancelled
     /// invoice line (VisitOrderId) charges yet, with the test and the service.
     /// </summary>
     private IQueryable<UnbilledOrder> UnbilledOrdersQuery() =>
@@ -1002,17 +1002,10 @@ public partial class BillingService : IBillingService
         where !order.IsDeleted
         join test in _context.MedicalInvestigations on order.InvestigationId equals test.Id
         join service in _context.MedicalServices on test.MedicalServiceId equals (Guid?)service.Id
-        where !service.IsDeleted
+        where test.Kind == InvestigationKind.Lab && !service.IsDeleted
               && !_context.InvoiceItems.Any(item => item.VisitOrderId == order.Id && !item.IsDeleted
                   && item.Invoice != null && !item.Invoice.IsDeleted && item.Invoice.Status != InvoiceStatus.Cancelled)
         select new UnbilledOrder { Order = order, Test = test, Service = service };
-
-    private sealed class UnbilledOrder
-    {
-        public VisitMedicalInvestigation Order { get; init; } = null!;
-        public MedicalInvestigation Test { get; init; } = null!;
-        public MedicalService Service { get; init; } = null!;
-    }
 
     /// <summary>
     /// The visit's in-clinic orders that have no live charge

@@ -80,7 +80,7 @@ public sealed class WhatsAppBookingNotifier
                             && l.Type == CommunicationType.WhatsAppAutomatic
                             && l.BookingId != null
                             && ids.Contains(l.BookingId.Value)
-                            && BookingCategories.Contains(l.Category))
+                            && BookingCategories.Contains((TemplateCategory)l.Category))
                 .Select(l => new { BookingId = l.BookingId!.Value, l.Category })
                 .ToListAsync(cancellationToken);
 
