@@ -53,7 +53,7 @@ namespace ValmeRex.Data.Models
     public class ConsentForm : BaseEntity
     {
         public Guid PatientId { get; set; }
-        public string? Type { get; set; }
+        public ConsentType Type { get; set; }
         public Guid? ConsentTemplateId { get; set; }
         public Guid? ExaminationId { get; set; }
         public string? ConsentText { get; set; }

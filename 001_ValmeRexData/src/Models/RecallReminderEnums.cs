@@ -7,4 +7,4 @@ public enum RecallStatus { Scheduled, Sent, Responded, NoResponse, Cancelled }
 /// </summary>
 public enum ReminderChannel { SMS, WhatsApp, Email }
 public enum ReminderStatus { Pending, Sent, Delivered, Failed, Cancelled }
-public enum ReminderType { InApp, SMS, Email, Push, WhatsApp }
+public enum ReminderType { InApp, SMS, Email, Push, WhatsApp, BeforeAppointment }

@@ -41,7 +41,7 @@ internal sealed class RemoteInventoryService : IInventoryService
     public Task<bool> DeleteItemAsync(int id) => _invoker.InvokeValueAsync<bool>(Service, nameof(DeleteItemAsync), new Dictionary<string, object?> { [nameof(id)] = id });
 
     /// <inheritdoc />
-    public Task<List<InventoryTransactionDto>> GetTransactionsAsync(int? itemId, int? days) => _invoker.InvokeValueAsync<List<InventoryTransactionDto>>(Service, nameof(GetTransactionsAsync), new Dictionary<string, object?> { [nameof(itemId)] = itemId, [nameof(days)] = days });
+    public Task<List<InventoryTransactionDto>> GetTransactionsAsync(Guid? itemId, int? days) => _invoker.InvokeValueAsync<List<InventoryTransactionDto>>(Service, nameof(GetTransactionsAsync), new Dictionary<string, object?> { [nameof(itemId)] = itemId, [nameof(days)] = days });
 
     /// <inheritdoc />
     public Task<InventoryTransactionDto> StockInAsync(StockInDto dto) => _invoker.InvokeValueAsync<InventoryTransactionDto>(Service, nameof(StockInAsync), new Dictionary<string, object?> { [nameof(dto)] = dto });

@@ -17,7 +17,7 @@ public class BackupStatisticsDto
     public int TotalBackups { get; set; }
     public int SuccessfulBackups { get; set; }
     public int FailedBackups { get; set; }
-    public DateTime LastBackupDate { get; set; }
+    public DateTime? LastBackupDate { get; set; }
     public DateTime? NextScheduledBackup { get; set; }
     public long TotalStorageUsed { get; set; }
     public string TotalStorageFormatted { get; set; } = string.Empty;

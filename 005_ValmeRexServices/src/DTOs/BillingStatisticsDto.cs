@@ -12,6 +12,6 @@ public class BillingStatisticsDto
     public int OverdueInvoices { get; set; }
     public decimal TodayRevenue { get; set; }
     public decimal MonthRevenue { get; set; }
-    public decimal DailyRevenue { get; set; }
+    public List<DailyRevenueDto> DailyRevenue { get; set; } = new();
     public List<PaymentMethodBreakdownDto> PaymentMethodBreakdown { get; set; } = new();
 }

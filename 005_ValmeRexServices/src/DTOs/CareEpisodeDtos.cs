@@ -29,5 +29,5 @@ public class CareEpisodeDto
     public string StatusName { get; set; } = string.Empty;
     public string? Notes { get; set; }
     public int InvoiceCount { get; set; }
-    public string? TotalBilled { get; set; }
+    public decimal TotalBilled { get; set; }
 }

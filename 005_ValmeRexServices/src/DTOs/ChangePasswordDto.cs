@@ -4,5 +4,9 @@ namespace ValmeRex.Services.DTOs;
 
 public class ChangePasswordDto
 {
-
+    public Guid UserId { get; set; }
+    public string CurrentPassword { get; set; } = string.Empty;
+    public string NewPassword { get; set; } = string.Empty;
+    /// <summary>When set, every other session of the user is signed out after the change.</summary>
+    public bool SignOutOtherSessions { get; set; }
 }

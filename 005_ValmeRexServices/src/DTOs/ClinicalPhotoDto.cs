@@ -20,5 +20,5 @@ public class ClinicalPhotoDto
     public string? CapturedByName { get; set; }
     public string Annotations { get; set; } = string.Empty;
     public bool HasImage { get; set; }
-    public string? FileData { get; set; }
+    public byte[]? FileData { get; set; }
 }

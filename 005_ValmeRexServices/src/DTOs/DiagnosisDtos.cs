@@ -8,7 +8,7 @@ public class DiagnosisDto
     public string? IcdCode { get; set; }
 }
 
-public class DiagnosisSyncDto
+public class DiagnosisSyncDto : SyncEntityBase
 {
     public Guid Id { get; set; }
     public string Name { get; set; } = string.Empty;

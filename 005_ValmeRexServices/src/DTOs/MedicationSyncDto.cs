@@ -1,6 +1,6 @@
 namespace ValmeRex.Services.DTOs;
 
-public class MedicationSyncDto
+public class MedicationSyncDto : SyncEntityBase
 {
     public DateTime CreatedAt { get; set; }
     public string DosageForm { get; set; } = string.Empty;

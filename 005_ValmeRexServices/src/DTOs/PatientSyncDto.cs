@@ -1,9 +1,9 @@
 namespace ValmeRex.Services.DTOs;
 
-public class PatientSyncDto
+public class PatientSyncDto : SyncEntityBase
 {
     public string? Address { get; set; }
-    public DateTime BirthDate { get; set; }
+    public DateTime? BirthDate { get; set; }
     public Guid? BloodTypeId { get; set; }
     public List<Guid> ChronicIds { get; set; } = new();
     public string Code { get; set; } = string.Empty;

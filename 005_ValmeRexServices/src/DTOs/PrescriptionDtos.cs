@@ -11,11 +11,11 @@ public class PrescriptionDto
     public string? Notes { get; set; }
 }
 
-public class PrescriptionSyncDto
+public class PrescriptionSyncDto : SyncEntityBase
 {
     public DateTime CreatedAt { get; set; }
     public int Duration { get; set; }
-    public Guid ExaminationId { get; set; }
+    public Guid? ExaminationId { get; set; }
     public Guid Id { get; set; }
     public bool IsDeleted { get; set; }
     public Guid? MedicationId { get; set; }

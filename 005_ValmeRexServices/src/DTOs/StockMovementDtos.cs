@@ -4,7 +4,7 @@ public class StockInDto
 {
     public Guid InventoryItemId { get; set; }
     public decimal Quantity { get; set; }
-    public decimal? UnitCost { get; set; }
+    public decimal UnitCost { get; set; }
     public string? BatchNumber { get; set; }
     public DateTime? ExpiryDate { get; set; }
     public string? Supplier { get; set; }

@@ -12,6 +12,7 @@ public class UnbilledVisitDto
     public DateTime VisitDate { get; set; }
     public int BookingNumber { get; set; }
     public Guid? DoctorEmployeeId { get; set; }
+    public string? DoctorName { get; set; }
     public bool IsBilled { get; set; }
     public int UnbilledOrderCount { get; set; }
 }

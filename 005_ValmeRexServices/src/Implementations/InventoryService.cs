@@ -143,7 +143,7 @@ public class InventoryService : IInventoryService
     /// A null itemId lists every item. A null days lists all dates. With the default of 30, the
     /// window starts at the current local time 30 days ago.
     /// </summary>
-    public async Task<List<InventoryTransactionDto>> GetTransactionsAsync(int? itemId = null, int? days = 30)
+    public async Task<List<InventoryTransactionDto>> GetTransactionsAsync(Guid? itemId = null, int? days = 30)
     {
         var query = _context.Set<InventoryTransaction>()
             .Include(t => t.InventoryItem)

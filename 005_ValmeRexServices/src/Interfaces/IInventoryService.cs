@@ -24,7 +24,7 @@ public interface IInventoryService
     /// Both filters are nullable. days defaults to 30, the same default as
     /// GetExpiringSoonItemsAsync.
     /// </summary>
-    Task<List<InventoryTransactionDto>> GetTransactionsAsync(int? itemId = null, int? days = 30);
+    Task<List<InventoryTransactionDto>> GetTransactionsAsync(Guid? itemId = null, int? days = 30);
     Task<InventoryTransactionDto> StockInAsync(StockInDto dto);
     Task<InventoryTransactionDto> StockOutAsync(StockOutDto dto);
     Task<InventoryTransactionDto> AdjustStockAsync(StockAdjustmentDto dto);
