@@ -59,8 +59,11 @@ public class ClinicDbContext : ServerDbContext
     public DbSet<ContentTranslation> ContentTranslations { get; set; }
     public DbSet<CustomForm> CustomForms { get; set; }
     public DbSet<DentalLab> DentalLabs { get; set; }
+    public DbSet<DirectAddress> DirectAddresses { get; set; }
+    public DbSet<DirectMessage> DirectMessages { get; set; }
     public DbSet<Discount> Discounts { get; set; }
     public DbSet<DiseaseProgram> DiseasePrograms { get; set; }
+    public DbSet<DrugFormulary> DrugFormularies { get; set; }
     public DbSet<DuplicatePatientCandidate> DuplicatePatientCandidates { get; set; }
     public DbSet<EducationalMaterial> EducationalMaterials { get; set; }
     public DbSet<ElectronicSignature> ElectronicSignatures { get; set; }
@@ -70,6 +73,7 @@ public class ClinicDbContext : ServerDbContext
     public DbSet<ExpenseCategory> ExpenseCategories { get; set; }
     public DbSet<ExternalCalendarLink> ExternalCalendarLinks { get; set; }
     public DbSet<FamilyGroup> FamilyGroups { get; set; }
+    public DbSet<FormularyItem> FormularyItems { get; set; }
     public DbSet<FamilyMedicalHistory> FamilyMedicalHistories { get; set; }
     public DbSet<FamilyMember> FamilyMembers { get; set; }
     public DbSet<FeeSchedule> FeeSchedules { get; set; }
@@ -137,6 +141,7 @@ public class ClinicDbContext : ServerDbContext
     public DbSet<TreatmentProtocolStep> TreatmentProtocolSteps { get; set; }
     public DbSet<WaitingListEntry> WaitingListEntries { get; set; }
     public DbSet<WebhookDelivery> WebhookDeliveries { get; set; }
+    public DbSet<WebhookSubscription> WebhookSubscriptions { get; set; }
     public DbSet<WhatsAppAccount> WhatsAppAccounts { get; set; }
     public DbSet<WhatsAppContact> WhatsAppContacts { get; set; }
     public DbSet<WhatsAppMessage> WhatsAppMessages { get; set; }
