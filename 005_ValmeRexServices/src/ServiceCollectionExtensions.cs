@@ -253,6 +253,7 @@ public static class ServiceCollectionExtensions
         services.AddScoped<IPrescriptionTemplateService, PrescriptionTemplateService>();
         services.AddScoped<IChatService, ChatService>();
         services.AddScoped<ISyncSnapshotTokenProtector, SyncSnapshotTokenProtector>();
+        services.AddScoped<ISyncSnapshotDownloadService, SyncSnapshotDownloadService>();
         services.AddScoped<IChatDirectory, ClinicChatDirectory>();
         // Same TryAdd rule as in the offline path: a notifier registered earlier is kept.
         services.TryAddSingleton<IChatActivityNotifier, InProcessChatActivityNotifier>();

@@ -148,7 +148,7 @@ public class SyncV2Service : ISyncV2Service
                 TenantId = tenantId,
                 DeviceId = deviceId,
                 UpperCursor = await SyncJournalRetentionStore.GetUpperCursorAsync(_context, cancellationToken),
-                SkipSeedMedications = clientSeedCatalog is not null,
+                SkipSeedMedications = false,
                 SeedMedicationExceptions = clientSeedCatalog?.MedicationIds.ToList() ?? new List<Guid>()
             };
         }
@@ -162,6 +162,25 @@ public class SyncV2Service : ISyncV2Service
             token = parsed;
         }
 
+        var (page, next) = await ReadSnapshotAsync(token, pageSize, cancellationToken);
+        if (next is null)
+        {
+            await MarkSnapshotCompletedAsync(tenantId, deviceId, now, cancellationToken);
+        }
+        else
+        {
+            page.ContinuationToken = _tokens.Protect(next);
+        }
+        return page;
+    }
+
+    /// <summary>
+    /// Reads the next rows of a snapshot from the position the token holds. Returns the page and
+    /// the token for the following one (with a fresh expiry), or null once every type is done.
+    /// </summary>
+    internal async Task<(SyncSnapshotPage Page, SyncSnapshotToken? Next)> ReadSnapshotAsync(
+        SyncSnapshotToken token, int pageSize, CancellationToken cancellationToken)
+    {
         var page = new SyncSnapshotPage { UpperCursor = token.UpperCursor };
         var size = Math.Clamp(pageSize <= 0 ? DefaultPageSize : pageSize, 1, MaxPageSize);
 
@@ -170,13 +189,14 @@ public class SyncV2Service : ISyncV2Service
             var (name, type) = EntityTypes[token.EntityTypeIndex];
             var wanted = size - page.Records.Count;
             var rows = await (Task<List<BaseEntity>>)LoadPageMethod.MakeGenericMethod(type)
-                .Invoke(this, [tenantId, token.EntityOffset, wanted, cancellationToken])!;
+                .Invoke(this, [token.TenantId, token.EntityOffset, wanted, cancellationToken])!;
 
             foreach (var row in rows)
             {
-                // Medications the device already holds from its own seed are not sent again.
-                if (token.SkipSeedMedications && row is Medication && row.TenantId is null
-                    && token.SeedMedicationExceptions.Contains(row.Id))
+                // The global medication seed is left out when the device seeds its own, and the
+                // seeded rows the device already holds are never sent again.
+                if (row is Medication && row.TenantId is null
+                    && (token.SkipSeedMedications || token.SeedMedicationExceptions.Contains(row.Id)))
                 {
                     continue;
                 }
@@ -204,16 +224,9 @@ public class SyncV2Service : ISyncV2Service
         }
 
         page.IsComplete = token.EntityTypeIndex >= EntityTypes.Length;
-        if (page.IsComplete)
-        {
-            await MarkSnapshotCompletedAsync(tenantId, deviceId, now, cancellationToken);
-        }
-        else
-        {
-            token.ExpiresAtUtc = now + SnapshotTokenLifetime;
-            page.ContinuationToken = _tokens.Protect(token);
-        }
-        return page;
+        if (page.IsComplete) return (page, null);
+        token.ExpiresAtUtc = DateTime.UtcNow + SnapshotTokenLifetime;
+        return (page, token);
     }
 
     private async Task<SyncMutationResultDto> ApplyAsync(
@@ -363,7 +376,7 @@ public class SyncV2Service : ISyncV2Service
         return rows.Cast<BaseEntity>().ToList();
     }
 
-    private async Task MarkSnapshotCompletedAsync(Guid tenantId, string deviceId, DateTime now, CancellationToken cancellationToken)
+    internal async Task MarkSnapshotCompletedAsync(Guid tenantId, string deviceId, DateTime now, CancellationToken cancellationToken)
     {
         var state = await _context.DeviceSyncStates
             .IgnoreQueryFilters()
