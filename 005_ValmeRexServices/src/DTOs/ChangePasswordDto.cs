@@ -7,6 +7,5 @@ public class ChangePasswordDto
     public Guid UserId { get; set; }
     public string CurrentPassword { get; set; } = string.Empty;
     public string NewPassword { get; set; } = string.Empty;
-    /// <summary>When set, every other session of the user is signed out after the change.</summary>
     public bool SignOutOtherSessions { get; set; }
 }
