@@ -378,7 +378,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     IsActive = table.Column<bool>(type: "boolean", nullable: false),
-                    Type = table.Column<string>(type: "text", nullable: true),
+                    Type = table.Column<int>(type: "integer", nullable: false),
                     BodyTemplate = table.Column<string>(type: "text", nullable: true),
                     Language = table.Column<string>(type: "text", nullable: true),
                     IsDefault = table.Column<bool>(type: "boolean", nullable: false),
@@ -580,7 +580,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     EntityId = table.Column<Guid>(type: "uuid", nullable: false),
                     FieldName = table.Column<string>(type: "text", nullable: true),
                     LanguageCode = table.Column<string>(type: "text", nullable: true),
-                    TranslatedValue = table.Column<decimal>(type: "numeric", nullable: false),
+                    TranslatedValue = table.Column<string>(type: "text", nullable: false),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -759,7 +759,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     Code = table.Column<string>(type: "text", nullable: false),
                     Description = table.Column<string>(type: "text", nullable: true),
                     Category = table.Column<string>(type: "text", nullable: true),
-                    StandardFee = table.Column<decimal>(type: "numeric", nullable: false),
+                    StandardFee = table.Column<decimal>(type: "numeric", nullable: true),
                     IsActive = table.Column<bool>(type: "boolean", nullable: false),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
@@ -1012,6 +1012,12 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     OccurredAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    EventType = table.Column<string>(type: "text", nullable: false),
+                    EntityType = table.Column<string>(type: "text", nullable: true),
+                    EntityId = table.Column<Guid>(type: "uuid", nullable: true),
+                    PayloadJson = table.Column<string>(type: "text", nullable: true),
+                    TriggeredByUserId = table.Column<Guid>(type: "uuid", nullable: true),
+                    IsDispatched = table.Column<bool>(type: "boolean", nullable: false),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -1527,6 +1533,8 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     RelatedEntityType = table.Column<string>(type: "text", nullable: true),
                     RelatedEntityId = table.Column<Guid>(type: "uuid", nullable: true),
                     ExpiresAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IsRead = table.Column<bool>(type: "boolean", nullable: false),
+                    ReadAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -1572,7 +1580,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     OrderSetId = table.Column<Guid>(type: "uuid", nullable: false),
                     PatientId = table.Column<Guid>(type: "uuid", nullable: false),
-                    ExecutedByEmployeeId = table.Column<Guid>(type: "uuid", nullable: true),
+                    ExecutedByEmployeeId = table.Column<Guid>(type: "uuid", nullable: false),
                     ExecutedDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     OrdersGenerated = table.Column<int>(type: "integer", nullable: false),
                     Notes = table.Column<string>(type: "text", nullable: true),
@@ -1769,6 +1777,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     Code = table.Column<string>(type: "text", nullable: false),
                     Name = table.Column<string>(type: "text", nullable: false),
                     Module = table.Column<string>(type: "text", nullable: false),
+                    Description = table.Column<string>(type: "text", nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -1878,6 +1887,8 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     PasswordHash = table.Column<string>(type: "text", nullable: false),
                     IsActive = table.Column<bool>(type: "boolean", nullable: false),
                     LastLoginAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    FailedLoginAttempts = table.Column<int>(type: "integer", nullable: false),
+                    LockoutEnd = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -2613,6 +2624,32 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 });
 
             migrationBuilder.CreateTable(
+                name: "WebhookSubscriptions",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    Name = table.Column<string>(type: "text", nullable: false),
+                    Url = table.Column<string>(type: "text", nullable: false),
+                    EventTypes = table.Column<string>(type: "text", nullable: false),
+                    Secret = table.Column<string>(type: "text", nullable: true),
+                    HeadersJson = table.Column<string>(type: "text", nullable: true),
+                    IsActive = table.Column<bool>(type: "boolean", nullable: false),
+                    MaxRetries = table.Column<int>(type: "integer", nullable: false),
+                    TimeoutSeconds = table.Column<int>(type: "integer", nullable: false),
+                    LastDeliveryAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    ConsecutiveFailures = table.Column<int>(type: "integer", nullable: false),
+                    TenantId = table.Column<Guid>(type: "uuid", nullable: true),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IsDeleted = table.Column<bool>(type: "boolean", nullable: false),
+                    Version = table.Column<int>(type: "integer", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_WebhookSubscriptions", x => x.Id);
+                });
+
+            migrationBuilder.CreateTable(
                 name: "WhatsAppAccounts",
                 columns: table => new
                 {
@@ -2904,6 +2941,33 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         principalTable: "Genders",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.SetNull);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "DrugFormularies",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    Name = table.Column<string>(type: "text", nullable: false),
+                    Description = table.Column<string>(type: "text", nullable: true),
+                    InsuranceProviderId = table.Column<Guid>(type: "uuid", nullable: true),
+                    EffectiveFrom = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    EffectiveTo = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IsActive = table.Column<bool>(type: "boolean", nullable: false),
+                    TenantId = table.Column<Guid>(type: "uuid", nullable: true),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IsDeleted = table.Column<bool>(type: "boolean", nullable: false),
+                    Version = table.Column<int>(type: "integer", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_DrugFormularies", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_DrugFormularies_InsuranceProviders_InsuranceProviderId",
+                        column: x => x.InsuranceProviderId,
+                        principalTable: "InsuranceProviders",
+                        principalColumn: "Id");
                 });
 
             migrationBuilder.CreateTable(
@@ -3806,7 +3870,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     DiagnosisDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     CurrentMedications = table.Column<string>(type: "text", nullable: true),
                     NextReviewDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
-                    ControlLevel = table.Column<int>(type: "integer", nullable: false),
+                    ControlLevel = table.Column<string>(type: "text", nullable: true),
                     Notes = table.Column<string>(type: "text", nullable: true),
                     LastReviewDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
@@ -4884,7 +4948,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     PatientId = table.Column<Guid>(type: "uuid", nullable: false),
-                    InvoiceId = table.Column<Guid>(type: "uuid", nullable: true),
+                    InvoiceId = table.Column<Guid>(type: "uuid", nullable: false),
                     TotalAmount = table.Column<decimal>(type: "numeric", nullable: false),
                     InstallmentAmount = table.Column<decimal>(type: "numeric", nullable: false),
                     NumberOfInstallments = table.Column<int>(type: "integer", nullable: false),
@@ -5701,7 +5765,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     PatientId = table.Column<Guid>(type: "uuid", nullable: false),
-                    Type = table.Column<string>(type: "text", nullable: true),
+                    Type = table.Column<int>(type: "integer", nullable: false),
                     ConsentTemplateId = table.Column<Guid>(type: "uuid", nullable: true),
                     ExaminationId = table.Column<Guid>(type: "uuid", nullable: true),
                     ConsentText = table.Column<string>(type: "text", nullable: true),
@@ -5736,6 +5800,73 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         principalTable: "Patients",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "DirectAddresses",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    DirectEmailAddress = table.Column<string>(type: "text", nullable: false),
+                    DisplayName = table.Column<string>(type: "text", nullable: false),
+                    EmployeeId = table.Column<Guid>(type: "uuid", nullable: true),
+                    Organization = table.Column<string>(type: "text", nullable: true),
+                    Specialty = table.Column<string>(type: "text", nullable: true),
+                    CertificateThumbprint = table.Column<string>(type: "text", nullable: true),
+                    IsActive = table.Column<bool>(type: "boolean", nullable: false),
+                    TenantId = table.Column<Guid>(type: "uuid", nullable: true),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IsDeleted = table.Column<bool>(type: "boolean", nullable: false),
+                    Version = table.Column<int>(type: "integer", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_DirectAddresses", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_DirectAddresses_Employees_EmployeeId",
+                        column: x => x.EmployeeId,
+                        principalTable: "Employees",
+                        principalColumn: "Id");
+                });
+
+            migrationBuilder.CreateTable(
+                name: "DirectMessages",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    SenderEmployeeId = table.Column<Guid>(type: "uuid", nullable: true),
+                    SenderAddress = table.Column<string>(type: "text", nullable: false),
+                    PatientId = table.Column<Guid>(type: "uuid", nullable: true),
+                    RecipientAddress = table.Column<string>(type: "text", nullable: false),
+                    RecipientName = table.Column<string>(type: "text", nullable: true),
+                    Status = table.Column<int>(type: "integer", nullable: false),
+                    SentDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    ReadDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    Subject = table.Column<string>(type: "text", nullable: false),
+                    Body = table.Column<string>(type: "text", nullable: false),
+                    IsIncoming = table.Column<bool>(type: "boolean", nullable: false),
+                    AttachmentPath = table.Column<string>(type: "text", nullable: true),
+                    Notes = table.Column<string>(type: "text", nullable: true),
+                    TenantId = table.Column<Guid>(type: "uuid", nullable: true),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IsDeleted = table.Column<bool>(type: "boolean", nullable: false),
+                    Version = table.Column<int>(type: "integer", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_DirectMessages", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_DirectMessages_Employees_SenderEmployeeId",
+                        column: x => x.SenderEmployeeId,
+                        principalTable: "Employees",
+                        principalColumn: "Id");
+                    table.ForeignKey(
+                        name: "FK_DirectMessages_Patients_PatientId",
+                        column: x => x.PatientId,
+                        principalTable: "Patients",
+                        principalColumn: "Id");
                 });
 
             migrationBuilder.CreateTable(
@@ -7222,6 +7353,44 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 });
 
             migrationBuilder.CreateTable(
+                name: "FormularyItems",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    DrugFormularyId = table.Column<Guid>(type: "uuid", nullable: false),
+                    MedicationId = table.Column<Guid>(type: "uuid", nullable: true),
+                    MedicationName = table.Column<string>(type: "text", nullable: false),
+                    TierLevel = table.Column<int>(type: "integer", nullable: false),
+                    RequiresPriorAuth = table.Column<bool>(type: "boolean", nullable: false),
+                    HasQuantityLimit = table.Column<bool>(type: "boolean", nullable: false),
+                    MaxQuantityPerFill = table.Column<int>(type: "integer", nullable: true),
+                    HasStepTherapy = table.Column<bool>(type: "boolean", nullable: false),
+                    CopayAmount = table.Column<decimal>(type: "numeric", nullable: true),
+                    CoinsurancePercent = table.Column<decimal>(type: "numeric", nullable: true),
+                    Notes = table.Column<string>(type: "text", nullable: true),
+                    TenantId = table.Column<Guid>(type: "uuid", nullable: true),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IsDeleted = table.Column<bool>(type: "boolean", nullable: false),
+                    Version = table.Column<int>(type: "integer", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_FormularyItems", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_FormularyItems_DrugFormularies_DrugFormularyId",
+                        column: x => x.DrugFormularyId,
+                        principalTable: "DrugFormularies",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                    table.ForeignKey(
+                        name: "FK_FormularyItems_Medications_MedicationId",
+                        column: x => x.MedicationId,
+                        principalTable: "Medications",
+                        principalColumn: "Id");
+                });
+
+            migrationBuilder.CreateTable(
                 name: "MedicationStatements",
                 columns: table => new
                 {
@@ -8167,6 +8336,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     Status = table.Column<int>(type: "integer", nullable: false),
                     Type = table.Column<int>(type: "integer", nullable: false),
                     NextAttemptAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    AttemptCount = table.Column<int>(type: "integer", nullable: false),
                     BookingId = table.Column<Guid>(type: "uuid", nullable: true),
                     Category = table.Column<int>(type: "integer", nullable: true),
                     PatientId = table.Column<Guid>(type: "uuid", nullable: true),
@@ -8214,7 +8384,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     InvitedTenantId = table.Column<Guid>(type: "uuid", nullable: false),
                     InvitedByUserId = table.Column<Guid>(type: "uuid", nullable: false),
-                    RoleId = table.Column<Guid>(type: "uuid", nullable: false),
+                    RoleId = table.Column<Guid>(type: "uuid", nullable: true),
                     Channel = table.Column<int>(type: "integer", nullable: false),
                     InvitedUserId = table.Column<Guid>(type: "uuid", nullable: true),
                     InvitedUsername = table.Column<string>(type: "text", nullable: true),
@@ -8242,8 +8412,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         name: "FK_TenantInvitations_Roles_RoleId",
                         column: x => x.RoleId,
                         principalTable: "Roles",
-                        principalColumn: "Id",
-                        onDelete: ReferentialAction.Cascade);
+                        principalColumn: "Id");
                     table.ForeignKey(
                         name: "FK_TenantInvitations_Tenants_InvitedTenantId",
                         column: x => x.InvitedTenantId,
@@ -8852,7 +9021,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     InvoiceId = table.Column<Guid>(type: "uuid", nullable: true),
                     Amount = table.Column<decimal>(type: "numeric", nullable: false),
                     Currency = table.Column<string>(type: "text", nullable: false),
-                    Gateway = table.Column<int>(type: "integer", nullable: false),
+                    Gateway = table.Column<string>(type: "text", nullable: false),
                     PaymentMethod = table.Column<string>(type: "text", nullable: true),
                     Status = table.Column<int>(type: "integer", nullable: false),
                     GatewayTransactionId = table.Column<string>(type: "text", nullable: true),
@@ -9806,9 +9975,29 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 column: "PatientId");
 
             migrationBuilder.CreateIndex(
+                name: "IX_DirectAddresses_EmployeeId",
+                table: "DirectAddresses",
+                column: "EmployeeId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_DirectMessages_PatientId",
+                table: "DirectMessages",
+                column: "PatientId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_DirectMessages_SenderEmployeeId",
+                table: "DirectMessages",
+                column: "SenderEmployeeId");
+
+            migrationBuilder.CreateIndex(
                 name: "IX_Discounts_PatientId",
                 table: "Discounts",
                 column: "PatientId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_DrugFormularies_InsuranceProviderId",
+                table: "DrugFormularies",
+                column: "InsuranceProviderId");
 
             migrationBuilder.CreateIndex(
                 name: "IX_DrugInteractions_MedicationId1",
@@ -10070,6 +10259,16 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 name: "IX_FormSubmissions_PatientId",
                 table: "FormSubmissions",
                 column: "PatientId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_FormularyItems_DrugFormularyId",
+                table: "FormularyItems",
+                column: "DrugFormularyId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_FormularyItems_MedicationId",
+                table: "FormularyItems",
+                column: "MedicationId");
 
             migrationBuilder.CreateIndex(
                 name: "IX_GrowthMeasurements_PatientId",
@@ -11387,6 +11586,12 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 name: "DictationSessions");
 
             migrationBuilder.DropTable(
+                name: "DirectAddresses");
+
+            migrationBuilder.DropTable(
+                name: "DirectMessages");
+
+            migrationBuilder.DropTable(
                 name: "Discounts");
 
             migrationBuilder.DropTable(
@@ -11454,6 +11659,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
             migrationBuilder.DropTable(
                 name: "FormAnswers");
+
+            migrationBuilder.DropTable(
+                name: "FormularyItems");
 
             migrationBuilder.DropTable(
                 name: "GrowthMeasurements");
@@ -11840,6 +12048,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 name: "WebhookDeliveries");
 
             migrationBuilder.DropTable(
+                name: "WebhookSubscriptions");
+
+            migrationBuilder.DropTable(
                 name: "WhatsAppAccounts");
 
             migrationBuilder.DropTable(
@@ -11922,6 +12133,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
             migrationBuilder.DropTable(
                 name: "FormSubmissions");
+
+            migrationBuilder.DropTable(
+                name: "DrugFormularies");
 
             migrationBuilder.DropTable(
                 name: "ShiftHandovers");

@@ -12,7 +12,7 @@ using ValmeRex.Data.DbContext;
 namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 {
     [DbContext(typeof(PostgreSqlSchemaDbContext))]
-    [Migration("20261215071045_PostgreSqlBaseline")]
+    [Migration("20261215072139_PostgreSqlBaseline")]
     partial class PostgreSqlBaseline
     {
         /// <inheritdoc />
@@ -2049,8 +2049,8 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<Guid?>("TenantId")
                         .HasColumnType("uuid");
 
-                    b.Property<string>("Type")
-                        .HasColumnType("text");
+                    b.Property<int>("Type")
+                        .HasColumnType("integer");
 
                     b.Property<int>("Version")
                         .IsConcurrencyToken()
@@ -2306,8 +2306,8 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .ValueGeneratedOnAdd()
                         .HasColumnType("uuid");
 
-                    b.Property<int>("ControlLevel")
-                        .HasColumnType("integer");
+                    b.Property<string>("ControlLevel")
+                        .HasColumnType("text");
 
                     b.Property<DateTime>("CreatedAt")
                         .HasColumnType("timestamp without time zone");
@@ -3151,8 +3151,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<Guid?>("TenantId")
                         .HasColumnType("uuid");
 
-                    b.Property<decimal>("TranslatedValue")
-                        .HasColumnType("numeric");
+                    b.Property<string>("TranslatedValue")
+                        .IsRequired()
+                        .HasColumnType("text");
 
                     b.Property<int>("Version")
                         .IsConcurrencyToken()
@@ -3250,6 +3251,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("uuid");
+
+                    b.Property<int>("AttemptCount")
+                        .HasColumnType("integer");
 
                     b.Property<string>("Body")
                         .IsRequired()
@@ -3597,8 +3601,8 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<Guid?>("TenantId")
                         .HasColumnType("uuid");
 
-                    b.Property<string>("Type")
-                        .HasColumnType("text");
+                    b.Property<int>("Type")
+                        .HasColumnType("integer");
 
                     b.Property<int>("Version")
                         .IsConcurrencyToken()
@@ -3804,7 +3808,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<DateTime?>("ModifiedAt")
                         .HasColumnType("timestamp without time zone");
 
-                    b.Property<decimal>("StandardFee")
+                    b.Property<decimal?>("StandardFee")
                         .HasColumnType("numeric");
 
                     b.Property<Guid?>("TenantId")
@@ -4277,6 +4281,132 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.ToTable("DictationSessions", (string)null);
                 });
 
+            modelBuilder.Entity("ValmeRex.Data.Models.DirectAddress", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("uuid");
+
+                    b.Property<string>("CertificateThumbprint")
+                        .HasColumnType("text");
+
+                    b.Property<DateTime>("CreatedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("DirectEmailAddress")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("DisplayName")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<Guid?>("EmployeeId")
+                        .HasColumnType("uuid");
+
+                    b.Property<bool>("IsActive")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("IsDeleted")
+                        .HasColumnType("boolean");
+
+                    b.Property<DateTime?>("ModifiedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Organization")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Specialty")
+                        .HasColumnType("text");
+
+                    b.Property<Guid?>("TenantId")
+                        .HasColumnType("uuid");
+
+                    b.Property<int>("Version")
+                        .IsConcurrencyToken()
+                        .HasColumnType("integer");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("EmployeeId");
+
+                    b.ToTable("DirectAddresses", (string)null);
+                });
+
+            modelBuilder.Entity("ValmeRex.Data.Models.DirectMessage", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("uuid");
+
+                    b.Property<string>("AttachmentPath")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Body")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<DateTime>("CreatedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<bool>("IsDeleted")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("IsIncoming")
+                        .HasColumnType("boolean");
+
+                    b.Property<DateTime?>("ModifiedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Notes")
+                        .HasColumnType("text");
+
+                    b.Property<Guid?>("PatientId")
+                        .HasColumnType("uuid");
+
+                    b.Property<DateTime?>("ReadDate")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("RecipientAddress")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("RecipientName")
+                        .HasColumnType("text");
+
+                    b.Property<string>("SenderAddress")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<Guid?>("SenderEmployeeId")
+                        .HasColumnType("uuid");
+
+                    b.Property<DateTime?>("SentDate")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<int>("Status")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("Subject")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<Guid?>("TenantId")
+                        .HasColumnType("uuid");
+
+                    b.Property<int>("Version")
+                        .IsConcurrencyToken()
+                        .HasColumnType("integer");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("PatientId");
+
+                    b.HasIndex("SenderEmployeeId");
+
+                    b.ToTable("DirectMessages", (string)null);
+                });
+
             modelBuilder.Entity("ValmeRex.Data.Models.Discount", b =>
                 {
                     b.Property<Guid>("Id")
@@ -4391,6 +4521,54 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.HasKey("Id");
 
                     b.ToTable("DiseasePrograms", (string)null);
+                });
+
+            modelBuilder.Entity("ValmeRex.Data.Models.DrugFormulary", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("uuid");
+
+                    b.Property<DateTime>("CreatedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Description")
+                        .HasColumnType("text");
+
+                    b.Property<DateTime>("EffectiveFrom")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("EffectiveTo")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<Guid?>("InsuranceProviderId")
+                        .HasColumnType("uuid");
+
+                    b.Property<bool>("IsActive")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("IsDeleted")
+                        .HasColumnType("boolean");
+
+                    b.Property<DateTime?>("ModifiedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Name")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<Guid?>("TenantId")
+                        .HasColumnType("uuid");
+
+                    b.Property<int>("Version")
+                        .IsConcurrencyToken()
+                        .HasColumnType("integer");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("InsuranceProviderId");
+
+                    b.ToTable("DrugFormularies", (string)null);
                 });
 
             modelBuilder.Entity("ValmeRex.Data.Models.DrugInteraction", b =>
@@ -5291,7 +5469,20 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<DateTime>("CreatedAt")
                         .HasColumnType("timestamp without time zone");
 
+                    b.Property<Guid?>("EntityId")
+                        .HasColumnType("uuid");
+
+                    b.Property<string>("EntityType")
+                        .HasColumnType("text");
+
+                    b.Property<string>("EventType")
+                        .IsRequired()
+                        .HasColumnType("text");
+
                     b.Property<bool>("IsDeleted")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("IsDispatched")
                         .HasColumnType("boolean");
 
                     b.Property<DateTime?>("ModifiedAt")
@@ -5300,7 +5491,13 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<DateTime>("OccurredAt")
                         .HasColumnType("timestamp without time zone");
 
+                    b.Property<string>("PayloadJson")
+                        .HasColumnType("text");
+
                     b.Property<Guid?>("TenantId")
+                        .HasColumnType("uuid");
+
+                    b.Property<Guid?>("TriggeredByUserId")
                         .HasColumnType("uuid");
 
                     b.Property<int>("Version")
@@ -6718,6 +6915,71 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.HasIndex("PatientId");
 
                     b.ToTable("FormSubmissions", (string)null);
+                });
+
+            modelBuilder.Entity("ValmeRex.Data.Models.FormularyItem", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("uuid");
+
+                    b.Property<decimal?>("CoinsurancePercent")
+                        .HasColumnType("numeric");
+
+                    b.Property<decimal?>("CopayAmount")
+                        .HasColumnType("numeric");
+
+                    b.Property<DateTime>("CreatedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<Guid>("DrugFormularyId")
+                        .HasColumnType("uuid");
+
+                    b.Property<bool>("HasQuantityLimit")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("HasStepTherapy")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("IsDeleted")
+                        .HasColumnType("boolean");
+
+                    b.Property<int?>("MaxQuantityPerFill")
+                        .HasColumnType("integer");
+
+                    b.Property<Guid?>("MedicationId")
+                        .HasColumnType("uuid");
+
+                    b.Property<string>("MedicationName")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<DateTime?>("ModifiedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Notes")
+                        .HasColumnType("text");
+
+                    b.Property<bool>("RequiresPriorAuth")
+                        .HasColumnType("boolean");
+
+                    b.Property<Guid?>("TenantId")
+                        .HasColumnType("uuid");
+
+                    b.Property<int>("TierLevel")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("Version")
+                        .IsConcurrencyToken()
+                        .HasColumnType("integer");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("DrugFormularyId");
+
+                    b.HasIndex("MedicationId");
+
+                    b.ToTable("FormularyItems", (string)null);
                 });
 
             modelBuilder.Entity("ValmeRex.Data.Models.Gender", b =>
@@ -9345,6 +9607,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<bool>("IsDeleted")
                         .HasColumnType("boolean");
 
+                    b.Property<bool>("IsRead")
+                        .HasColumnType("boolean");
+
                     b.Property<string>("LinkUrl")
                         .HasColumnType("text");
 
@@ -9357,6 +9622,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
                     b.Property<int>("Priority")
                         .HasColumnType("integer");
+
+                    b.Property<DateTime?>("ReadAt")
+                        .HasColumnType("timestamp without time zone");
 
                     b.Property<Guid?>("RelatedEntityId")
                         .HasColumnType("uuid");
@@ -9544,8 +9812,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .IsRequired()
                         .HasColumnType("text");
 
-                    b.Property<int>("Gateway")
-                        .HasColumnType("integer");
+                    b.Property<string>("Gateway")
+                        .IsRequired()
+                        .HasColumnType("text");
 
                     b.Property<string>("GatewayTransactionId")
                         .HasColumnType("text");
@@ -9645,7 +9914,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<DateTime>("CreatedAt")
                         .HasColumnType("timestamp without time zone");
 
-                    b.Property<Guid?>("ExecutedByEmployeeId")
+                    b.Property<Guid>("ExecutedByEmployeeId")
                         .HasColumnType("uuid");
 
                     b.Property<DateTime>("ExecutedDate")
@@ -11245,7 +11514,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<decimal>("InstallmentAmount")
                         .HasColumnType("numeric");
 
-                    b.Property<Guid?>("InvoiceId")
+                    b.Property<Guid>("InvoiceId")
                         .HasColumnType("uuid");
 
                     b.Property<bool>("IsDeleted")
@@ -11447,6 +11716,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
                     b.Property<DateTime>("CreatedAt")
                         .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Description")
+                        .HasColumnType("text");
 
                     b.Property<bool>("IsDeleted")
                         .HasColumnType("boolean");
@@ -11672,6 +11944,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<string>("Email")
                         .HasColumnType("text");
 
+                    b.Property<int>("FailedLoginAttempts")
+                        .HasColumnType("integer");
+
                     b.Property<bool>("IsActive")
                         .HasColumnType("boolean");
 
@@ -11679,6 +11954,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("boolean");
 
                     b.Property<DateTime?>("LastLoginAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("LockoutEnd")
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<DateTime?>("ModifiedAt")
@@ -16165,7 +16443,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<DateTime?>("RespondedAt")
                         .HasColumnType("timestamp without time zone");
 
-                    b.Property<Guid>("RoleId")
+                    b.Property<Guid?>("RoleId")
                         .HasColumnType("uuid");
 
                     b.Property<int>("Status")
@@ -17702,6 +17980,66 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.ToTable("WebhookDeliveries", (string)null);
                 });
 
+            modelBuilder.Entity("ValmeRex.Data.Models.WebhookSubscription", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("uuid");
+
+                    b.Property<int>("ConsecutiveFailures")
+                        .HasColumnType("integer");
+
+                    b.Property<DateTime>("CreatedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("EventTypes")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("HeadersJson")
+                        .HasColumnType("text");
+
+                    b.Property<bool>("IsActive")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("IsDeleted")
+                        .HasColumnType("boolean");
+
+                    b.Property<DateTime?>("LastDeliveryAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<int>("MaxRetries")
+                        .HasColumnType("integer");
+
+                    b.Property<DateTime?>("ModifiedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Name")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("Secret")
+                        .HasColumnType("text");
+
+                    b.Property<Guid?>("TenantId")
+                        .HasColumnType("uuid");
+
+                    b.Property<int>("TimeoutSeconds")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("Url")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<int>("Version")
+                        .IsConcurrencyToken()
+                        .HasColumnType("integer");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("WebhookSubscriptions", (string)null);
+                });
+
             modelBuilder.Entity("ValmeRex.Data.Models.WhatsAppAccount", b =>
                 {
                     b.Property<Guid>("Id")
@@ -18561,6 +18899,30 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Navigation("Patient");
                 });
 
+            modelBuilder.Entity("ValmeRex.Data.Models.DirectAddress", b =>
+                {
+                    b.HasOne("ValmeRex.Data.Models.Employee", "Employee")
+                        .WithMany()
+                        .HasForeignKey("EmployeeId");
+
+                    b.Navigation("Employee");
+                });
+
+            modelBuilder.Entity("ValmeRex.Data.Models.DirectMessage", b =>
+                {
+                    b.HasOne("ValmeRex.Data.Models.Patient", "Patient")
+                        .WithMany()
+                        .HasForeignKey("PatientId");
+
+                    b.HasOne("ValmeRex.Data.Models.Employee", "SenderEmployee")
+                        .WithMany()
+                        .HasForeignKey("SenderEmployeeId");
+
+                    b.Navigation("Patient");
+
+                    b.Navigation("SenderEmployee");
+                });
+
             modelBuilder.Entity("ValmeRex.Data.Models.Discount", b =>
                 {
                     b.HasOne("ValmeRex.Data.Models.Patient", "Patient")
@@ -18568,6 +18930,15 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasForeignKey("PatientId");
 
                     b.Navigation("Patient");
+                });
+
+            modelBuilder.Entity("ValmeRex.Data.Models.DrugFormulary", b =>
+                {
+                    b.HasOne("ValmeRex.Data.Models.InsuranceProvider", "InsuranceProvider")
+                        .WithMany()
+                        .HasForeignKey("InsuranceProviderId");
+
+                    b.Navigation("InsuranceProvider");
                 });
 
             modelBuilder.Entity("ValmeRex.Data.Models.DrugInteraction", b =>
@@ -18996,6 +19367,23 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Navigation("Form");
 
                     b.Navigation("Patient");
+                });
+
+            modelBuilder.Entity("ValmeRex.Data.Models.FormularyItem", b =>
+                {
+                    b.HasOne("ValmeRex.Data.Models.DrugFormulary", "DrugFormulary")
+                        .WithMany("Items")
+                        .HasForeignKey("DrugFormularyId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.HasOne("ValmeRex.Data.Models.Medication", "Medication")
+                        .WithMany()
+                        .HasForeignKey("MedicationId");
+
+                    b.Navigation("DrugFormulary");
+
+                    b.Navigation("Medication");
                 });
 
             modelBuilder.Entity("ValmeRex.Data.Models.GrowthMeasurement", b =>
@@ -20657,9 +21045,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
                     b.HasOne("ValmeRex.Data.Models.Role", "Role")
                         .WithMany()
-                        .HasForeignKey("RoleId")
-                        .OnDelete(DeleteBehavior.Cascade)
-                        .IsRequired();
+                        .HasForeignKey("RoleId");
 
                     b.Navigation("InvitedByUser");
 
@@ -21016,6 +21402,11 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
             modelBuilder.Entity("ValmeRex.Data.Models.DiseaseProgram", b =>
                 {
                     b.Navigation("Enrollments");
+                });
+
+            modelBuilder.Entity("ValmeRex.Data.Models.DrugFormulary", b =>
+                {
+                    b.Navigation("Items");
                 });
 
             modelBuilder.Entity("ValmeRex.Data.Models.EPrescription", b =>
