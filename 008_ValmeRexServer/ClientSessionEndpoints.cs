@@ -26,7 +26,7 @@ public static class ClientSessionEndpoints
         api.MapPost("refresh", async (RefreshSessionRequest request, IClientSessionService sessions, CancellationToken ct) =>
             SignInResult(await sessions.RefreshAsync(request, ct)));
         api.MapGet("sign-in-options", (IOptions<GoogleSignInOptions> google) =>
-            new SignInOptionsResponse { GoogleAvailable = google.Value.IsConfigured });
+            new SignInOptionsResponse { Google = google.Value.IsConfigured });
         api.MapPost("password-reset", async (PasswordResetRequest request, IAccountEmailService emails, CancellationToken ct) =>
             EmailResult(await emails.RequestPasswordResetAsync(request.Email, request.Culture ?? "en", ct)));
 

@@ -44,7 +44,7 @@ public static class ExternalSignInEndpoints
             var code = result.Valid ? await signIn.IssueAppCodeAsync(result.Response, code_challenge, ct) : null;
             var query = code is { Valid: true }
                 ? new Dictionary<string, string?> { ["code"] = code.Response, ["state"] = state }
-                : new Dictionary<string, string?> { ["error"] = (code ?? (OperationResult)result).GetErrorMessage(), ["state"] = state };
+                : new Dictionary<string, string?> { ["error"] = code?.GetErrorMessage() ?? result.GetErrorMessage(), ["state"] = state };
             return Results.Redirect(redirect_uri + QueryString.Create(query));
         });
     }

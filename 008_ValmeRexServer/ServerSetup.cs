@@ -11,6 +11,7 @@ using ValmeRex.Services.Implementations;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Services.Messaging;
 using ValmeRex.Services.Remoting;
+using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.EntityFrameworkCore;
@@ -125,7 +126,7 @@ public static class ServerSetup
         var context = provider.GetRequiredService<ServerDbContext>();
         await PostgreSqlDatabaseBootstrapper.RunAsync(context, async ct =>
         {
-            await ClinicRoleDefaults.EnsurePermissionsAsync(provider.GetRequiredService<ClinicDbContext>(), ct);
+            await ClinicRoleDefaults.EnsurePermissionsAsync(provider.GetRequiredService<ClinicDbContext>(), cancellationToken: ct);
             await provider.GetRequiredService<IPlatformAdminAuthService>().EnsureSeedAdminAsync(ct);
             await provider.GetRequiredService<IReportTemplateService>().SeedSystemTemplatesAsync(ct);
         }, cancellationToken);

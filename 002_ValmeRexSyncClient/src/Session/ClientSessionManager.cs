@@ -111,7 +111,7 @@ public sealed class ClientSessionManager : IClientSessionManager, IClientTokenPr
                 .ConfigureAwait(false);
             return response.IsSuccessStatusCode &&
                    (await ReadAsync<SignInOptionsResponse>(response, cancellationToken).ConfigureAwait(false))
-                   .GoogleAvailable;
+                   .Google;
         }
         catch (OperationCanceledException)
         {
