@@ -387,7 +387,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("IcdCode")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("InputSummary")
@@ -397,7 +396,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("boolean");
 
                     b.Property<string>("ModelVersion")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime?>("ModifiedAt")
@@ -407,7 +405,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("Reasoning")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime>("SuggestedAt")
@@ -736,7 +733,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("SeverityLabel")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<Guid?>("TenantId")
@@ -765,7 +761,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("Category")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime>("CreatedAt")
@@ -844,7 +839,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("PreviousHash")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<int?>("SequenceNumber")
@@ -888,7 +882,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("IpAddress")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<bool>("IsDeleted")
@@ -898,11 +891,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("NewValues")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("OldValues")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<Guid?>("TenantId")
@@ -915,7 +906,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("UserName")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<int>("Version")
@@ -1606,7 +1596,13 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<string>("Notes")
                         .HasColumnType("text");
 
-                    b.Property<DateTime>("ScheduledDate")
+                    b.Property<Guid?>("RelatedEntityId")
+                        .HasColumnType("uuid");
+
+                    b.Property<string>("RelatedEntityType")
+                        .HasColumnType("text");
+
+                    b.Property<DateTime?>("ScheduledDate")
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<int>("SortOrder")
@@ -1874,19 +1870,15 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("Purpose")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("RecipientName")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("RecipientOrganization")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("StoragePath")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<Guid?>("TenantId")
@@ -2521,7 +2513,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("Email")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<bool>("IsActive")
@@ -2532,6 +2523,12 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
                     b.Property<bool>("IsMainBranch")
                         .HasColumnType("boolean");
+
+                    b.Property<double?>("Latitude")
+                        .HasColumnType("double precision");
+
+                    b.Property<double?>("Longitude")
+                        .HasColumnType("double precision");
 
                     b.Property<Guid?>("ManagerEmployeeId")
                         .HasColumnType("uuid");
@@ -2558,6 +2555,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<int>("Version")
                         .IsConcurrencyToken()
                         .HasColumnType("integer");
+
+                    b.Property<string>("WorkingHoursJson")
+                        .HasColumnType("text");
 
                     b.HasKey("Id");
 
@@ -2769,6 +2769,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .IsRequired()
                         .HasColumnType("text");
 
+                    b.Property<string>("ContextJson")
+                        .HasColumnType("text");
+
                     b.Property<DateTime>("CreatedAt")
                         .HasColumnType("timestamp without time zone");
 
@@ -2785,6 +2788,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("boolean");
 
                     b.Property<string>("Message")
+                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime?>("ModifiedAt")
@@ -2890,7 +2894,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("Annotations")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("BodyRegion")
@@ -3074,7 +3077,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("Category")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("ContentJson")
@@ -3269,7 +3271,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("ErrorCode")
-                        .IsRequired()
                         .HasMaxLength(20)
                         .HasColumnType("character varying(20)");
 
@@ -3277,7 +3278,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("ExternalReference")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<bool>("IsDeleted")
@@ -3304,7 +3304,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("RecipientName")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime>("SentAt")
@@ -3384,12 +3383,10 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("ProviderCategory")
-                        .IsRequired()
                         .HasMaxLength(20)
                         .HasColumnType("character varying(20)");
 
                     b.Property<string>("ProviderStatus")
-                        .IsRequired()
                         .HasMaxLength(20)
                         .HasColumnType("character varying(20)");
 
@@ -3401,12 +3398,10 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("ProviderTemplateId")
-                        .IsRequired()
                         .HasMaxLength(64)
                         .HasColumnType("character varying(64)");
 
                     b.Property<string>("ProviderTemplateName")
-                        .IsRequired()
                         .HasMaxLength(512)
                         .HasColumnType("character varying(512)");
 
@@ -3441,7 +3436,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("DataCategory")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<bool>("IsDeleted")
@@ -3460,7 +3454,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("PolicyUri")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime?>("ProvisionEnd")
@@ -3470,11 +3463,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("Purpose")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("Scope")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<int>("Status")

@@ -12,7 +12,7 @@ using ValmeRex.Data.DbContext;
 namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 {
     [DbContext(typeof(PostgreSqlSchemaDbContext))]
-    [Migration("20261215072139_PostgreSqlBaseline")]
+    [Migration("20261215072427_PostgreSqlBaseline")]
     partial class PostgreSqlBaseline
     {
         /// <inheritdoc />
@@ -390,7 +390,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("IcdCode")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("InputSummary")
@@ -400,7 +399,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("boolean");
 
                     b.Property<string>("ModelVersion")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime?>("ModifiedAt")
@@ -410,7 +408,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("Reasoning")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime>("SuggestedAt")
@@ -739,7 +736,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("SeverityLabel")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<Guid?>("TenantId")
@@ -768,7 +764,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("Category")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime>("CreatedAt")
@@ -847,7 +842,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("PreviousHash")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<int?>("SequenceNumber")
@@ -891,7 +885,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("IpAddress")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<bool>("IsDeleted")
@@ -901,11 +894,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("NewValues")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("OldValues")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<Guid?>("TenantId")
@@ -918,7 +909,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("UserName")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<int>("Version")
@@ -1609,7 +1599,13 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<string>("Notes")
                         .HasColumnType("text");
 
-                    b.Property<DateTime>("ScheduledDate")
+                    b.Property<Guid?>("RelatedEntityId")
+                        .HasColumnType("uuid");
+
+                    b.Property<string>("RelatedEntityType")
+                        .HasColumnType("text");
+
+                    b.Property<DateTime?>("ScheduledDate")
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<int>("SortOrder")
@@ -1877,19 +1873,15 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("Purpose")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("RecipientName")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("RecipientOrganization")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("StoragePath")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<Guid?>("TenantId")
@@ -2524,7 +2516,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("Email")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<bool>("IsActive")
@@ -2535,6 +2526,12 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
                     b.Property<bool>("IsMainBranch")
                         .HasColumnType("boolean");
+
+                    b.Property<double?>("Latitude")
+                        .HasColumnType("double precision");
+
+                    b.Property<double?>("Longitude")
+                        .HasColumnType("double precision");
 
                     b.Property<Guid?>("ManagerEmployeeId")
                         .HasColumnType("uuid");
@@ -2561,6 +2558,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<int>("Version")
                         .IsConcurrencyToken()
                         .HasColumnType("integer");
+
+                    b.Property<string>("WorkingHoursJson")
+                        .HasColumnType("text");
 
                     b.HasKey("Id");
 
@@ -2772,6 +2772,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .IsRequired()
                         .HasColumnType("text");
 
+                    b.Property<string>("ContextJson")
+                        .HasColumnType("text");
+
                     b.Property<DateTime>("CreatedAt")
                         .HasColumnType("timestamp without time zone");
 
@@ -2788,6 +2791,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("boolean");
 
                     b.Property<string>("Message")
+                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime?>("ModifiedAt")
@@ -2893,7 +2897,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("Annotations")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("BodyRegion")
@@ -3077,7 +3080,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("Category")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("ContentJson")
@@ -3272,7 +3274,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("ErrorCode")
-                        .IsRequired()
                         .HasMaxLength(20)
                         .HasColumnType("character varying(20)");
 
@@ -3280,7 +3281,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("ExternalReference")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<bool>("IsDeleted")
@@ -3307,7 +3307,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("RecipientName")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime>("SentAt")
@@ -3387,12 +3386,10 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("ProviderCategory")
-                        .IsRequired()
                         .HasMaxLength(20)
                         .HasColumnType("character varying(20)");
 
                     b.Property<string>("ProviderStatus")
-                        .IsRequired()
                         .HasMaxLength(20)
                         .HasColumnType("character varying(20)");
 
@@ -3404,12 +3401,10 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("ProviderTemplateId")
-                        .IsRequired()
                         .HasMaxLength(64)
                         .HasColumnType("character varying(64)");
 
                     b.Property<string>("ProviderTemplateName")
-                        .IsRequired()
                         .HasMaxLength(512)
                         .HasColumnType("character varying(512)");
 
@@ -3444,7 +3439,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("DataCategory")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<bool>("IsDeleted")
@@ -3463,7 +3457,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("PolicyUri")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime?>("ProvisionEnd")
@@ -3473,11 +3466,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("Purpose")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("Scope")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<int>("Status")
