@@ -11,6 +11,7 @@ using ValmeRex.Services.Implementations;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Services.Messaging;
 using ValmeRex.Services.Remoting;
+using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.EntityFrameworkCore;
@@ -58,7 +59,6 @@ public static class ServerSetup
         services.AddScoped<IClientSessionService, ClientSessionService>();
         services.AddSingleton<IClientAccessTokenIssuer, JwtClientAccessTokenIssuer>();
         services.AddScoped<RemoteServiceDispatcher>();
-        services.AddSingleton<ISyncSnapshotTokenProtector, DataProtectionSyncSnapshotTokenProtector>();
         services.AddScoped<ISyncV2Service, SyncV2Service>();
 
         services.AddHealthChecks().AddCheck<ClinicDbHealthCheck>("database");
@@ -126,7 +126,7 @@ public static class ServerSetup
         var context = provider.GetRequiredService<ServerDbContext>();
         await PostgreSqlDatabaseBootstrapper.RunAsync(context, async ct =>
         {
-            await ClinicRoleDefaults.EnsurePermissionsAsync(provider.GetRequiredService<ClinicDbContext>(), ct);
+            await ClinicRoleDefaults.EnsurePermissionsAsync(provider.GetRequiredService<ClinicDbContext>(), cancellationToken: ct);
             await provider.GetRequiredService<IPlatformAdminAuthService>().EnsureSeedAdminAsync(ct);
             await provider.GetRequiredService<IReportTemplateService>().SeedSystemTemplatesAsync(ct);
         }, cancellationToken);

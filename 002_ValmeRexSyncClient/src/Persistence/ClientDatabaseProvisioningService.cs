@@ -64,15 +64,19 @@ public sealed class ClientDatabaseProvisioningService : IClientDatabaseProvision
         try
         {
             var databasePath = ClientDatabaseLayout.CurrentPath(_options);
+            // First run: there is nothing to migrate, so the encrypted file is created with the
+            // current schema.
             if (!File.Exists(databasePath))
                 return await CreateEncryptedAsync(databasePath, cancellationToken).ConfigureAwait(false);
-            // An encrypted file fails the plaintext probe below, so it is recognised first by
-            // opening it with the stored key.
+            // A file that opens with the stored key is the existing encrypted cache. It is
+            // activated against the server's protocol before use, and its schema is brought up to
+            // date only when the stamp differs.
             if (await _databaseKeys.HasDatabaseKeyAsync(cancellationToken).ConfigureAwait(false) &&
                 await TryOpenEncryptedAsync(databasePath, cancellationToken).ConfigureAwait(false) is { } encrypted)
             {
                 await using (encrypted)
                 {
+                    await _protocolActivation.EnsureActivatedAsync(cancellationToken).ConfigureAwait(false);
                     if (!await IsSchemaCurrentAsync(encrypted, cancellationToken).ConfigureAwait(false))
                         await ApplySchemaAsync(encrypted, cancellationToken).ConfigureAwait(false);
                 }
@@ -97,12 +101,13 @@ public sealed class ClientDatabaseProvisioningService : IClientDatabaseProvision
         {
             await ApplySchemaAsync(connection, cancellationToken).ConfigureAwait(false);
         }
+
         return new ClientDatabaseProvisioningResult(ClientDatabaseProvisioningOutcome.CreatedEncrypted, databasePath, null, 0);
     }
 
     /// <summary>
-    /// Null when the file does not open with the stored key (a plaintext file, another key, or a
-    /// damaged file); the callers below tell those apart.
+    /// Returns null when the file does not open with the stored key, as a plaintext or foreign
+    /// file does not. A missing cipher extension still throws.
     /// </summary>
     private async Task<SqliteConnection?> TryOpenEncryptedAsync(string databasePath, CancellationToken cancellationToken)
     {
@@ -112,8 +117,6 @@ public sealed class ClientDatabaseProvisioningService : IClientDatabaseProvision
         }
         catch (SqliteException)
         {
-            // A failed keyed open can leave a pooled handle on the file.
-            SqliteConnection.ClearAllPools();
             return null;
         }
     }

@@ -91,6 +91,7 @@ public sealed class SqliteClientSyncStore : IClientSyncStore
     /// a never-sent mutation in the outbox replaces that one's operation and payload and keeps its
     /// base version, so several local edits go to the server as one change. A row whose mutation
     /// was already sent at least once gets a new entry, since the server may hold the old one.
+    /// Deleting a row whose only queued mutation is its unsent create removes that create.
     /// </summary>
     public async Task EnqueueWithinTransactionAsync(
         SqliteConnection connection,
@@ -103,6 +104,29 @@ public sealed class SqliteClientSyncStore : IClientSyncStore
         ArgumentNullException.ThrowIfNull(mutation);
         var now = FormatInstant(_timeProvider.GetUtcNow());
         var payload = mutation.Payload.ValueKind == JsonValueKind.Undefined ? "{}" : mutation.Payload.GetRawText();
+
+        if (mutation.Operation == LocalSyncOperation.Delete)
+        {
+            // A row created here and deleted before it was ever sent never reaches the server:
+            // its queued create is dropped instead of sending a create and a delete.
+            await using var drop = connection.CreateCommand();
+            drop.Transaction = transaction;
+            drop.CommandText =
+                """
+                DELETE FROM "SyncOutbox"
+                WHERE "ServerProfileId" = $profile AND "TenantId" = $tenant AND "EntityType" = $entityType
+                  AND "EntityId" = $entityId AND "AttemptCount" = 0 AND "BaseVersion" = 0
+                  AND NOT EXISTS (
+                      SELECT 1 FROM "SyncOutbox" AS "Sent"
+                      WHERE "Sent"."ServerProfileId" = $profile AND "Sent"."TenantId" = $tenant
+                        AND "Sent"."EntityType" = $entityType AND "Sent"."EntityId" = $entityId AND "Sent"."AttemptCount" > 0);
+                """;
+            AddScope(drop, scope);
+            drop.Parameters.AddWithValue("$entityType", mutation.EntityType);
+            drop.Parameters.AddWithValue("$entityId", mutation.EntityId.ToString("D"));
+            if (await drop.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false) > 0)
+                return;
+        }
 
         await using (var update = connection.CreateCommand())
         {

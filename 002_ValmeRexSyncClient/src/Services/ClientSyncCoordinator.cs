@@ -176,8 +176,12 @@ public sealed class ClientSyncCoordinator : IClientSyncCoordinator
             SetError(null);
             SetState(ClientSyncPhase.Uploading, running: true);
             await _activation.EnsureActivatedAsync(cancellationToken).ConfigureAwait(false);
-            cursor = (await _store.GetCheckpointAsync(syncScope, cancellationToken).ConfigureAwait(false))?.Cursor ?? 0;
+            var checkpoint = await _store.GetCheckpointAsync(syncScope, cancellationToken).ConfigureAwait(false);
+            cursor = checkpoint?.Cursor ?? 0;
             SetCursor(cursor);
+            // Without a checkpoint this database never took a full copy, whatever the server
+            // remembers about the device, so the first pass downloads a snapshot.
+            var snapshotNeeded = checkpoint is null;
 
             var uploaded = 0;
             var downloaded = 0;
@@ -192,7 +196,7 @@ public sealed class ClientSyncCoordinator : IClientSyncCoordinator
                 conflicts += outcome.Conflicts;
                 downloaded += outcome.Downloaded;
 
-                if (outcome.Response.SnapshotRequired)
+                if (outcome.Response.SnapshotRequired || (snapshotNeeded && !snapshotTaken))
                 {
                     // A second demand in one pass means the snapshot did not take; stop rather
                     // than loop.

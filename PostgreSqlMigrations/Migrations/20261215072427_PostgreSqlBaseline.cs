@@ -109,7 +109,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     Description = table.Column<string>(type: "text", nullable: true),
-                    Category = table.Column<string>(type: "text", nullable: false),
+                    Category = table.Column<string>(type: "text", nullable: true),
                     QuestionsJson = table.Column<string>(type: "text", nullable: true),
                     ScoringJson = table.Column<string>(type: "text", nullable: true),
                     MaxScore = table.Column<int>(type: "integer", nullable: false),
@@ -138,7 +138,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     PerformedBy = table.Column<string>(type: "text", nullable: true),
                     Timestamp = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     DataSnapshot = table.Column<string>(type: "text", nullable: true),
-                    PreviousHash = table.Column<string>(type: "text", nullable: false),
+                    PreviousHash = table.Column<string>(type: "text", nullable: true),
                     CurrentHash = table.Column<string>(type: "text", nullable: false),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
@@ -157,15 +157,15 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     UserId = table.Column<Guid>(type: "uuid", nullable: true),
-                    UserName = table.Column<string>(type: "text", nullable: false),
+                    UserName = table.Column<string>(type: "text", nullable: true),
                     Action = table.Column<int>(type: "integer", nullable: false),
                     EntityType = table.Column<string>(type: "text", nullable: false),
                     EntityId = table.Column<Guid>(type: "uuid", nullable: true),
                     Description = table.Column<string>(type: "text", nullable: true),
                     Timestamp = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
-                    OldValues = table.Column<string>(type: "text", nullable: false),
-                    NewValues = table.Column<string>(type: "text", nullable: false),
-                    IpAddress = table.Column<string>(type: "text", nullable: false),
+                    OldValues = table.Column<string>(type: "text", nullable: true),
+                    NewValues = table.Column<string>(type: "text", nullable: true),
+                    IpAddress = table.Column<string>(type: "text", nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -378,7 +378,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     IsActive = table.Column<bool>(type: "boolean", nullable: false),
-                    Type = table.Column<string>(type: "text", nullable: true),
+                    Type = table.Column<int>(type: "integer", nullable: false),
                     BodyTemplate = table.Column<string>(type: "text", nullable: true),
                     Language = table.Column<string>(type: "text", nullable: true),
                     IsDefault = table.Column<bool>(type: "boolean", nullable: false),
@@ -553,7 +553,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 columns: table => new
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
-                    Category = table.Column<string>(type: "text", nullable: false),
+                    Category = table.Column<string>(type: "text", nullable: true),
                     TemplateType = table.Column<string>(type: "text", nullable: true),
                     Description = table.Column<string>(type: "text", nullable: true),
                     ContentJson = table.Column<string>(type: "text", nullable: true),
@@ -580,7 +580,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     EntityId = table.Column<Guid>(type: "uuid", nullable: false),
                     FieldName = table.Column<string>(type: "text", nullable: true),
                     LanguageCode = table.Column<string>(type: "text", nullable: true),
-                    TranslatedValue = table.Column<decimal>(type: "numeric", nullable: false),
+                    TranslatedValue = table.Column<string>(type: "text", nullable: false),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -604,8 +604,11 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     ManagerEmployeeId = table.Column<Guid>(type: "uuid", nullable: true),
                     Address = table.Column<string>(type: "text", nullable: true),
                     Phone = table.Column<string>(type: "text", nullable: true),
-                    Email = table.Column<string>(type: "text", nullable: false),
+                    Email = table.Column<string>(type: "text", nullable: true),
                     IsActive = table.Column<bool>(type: "boolean", nullable: false),
+                    Latitude = table.Column<double>(type: "double precision", nullable: true),
+                    Longitude = table.Column<double>(type: "double precision", nullable: true),
+                    WorkingHoursJson = table.Column<string>(type: "text", nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -655,10 +658,10 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 columns: table => new
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
-                    ProviderTemplateName = table.Column<string>(type: "character varying(512)", maxLength: 512, nullable: false),
-                    ProviderTemplateId = table.Column<string>(type: "character varying(64)", maxLength: 64, nullable: false),
-                    ProviderStatus = table.Column<string>(type: "character varying(20)", maxLength: 20, nullable: false),
-                    ProviderCategory = table.Column<string>(type: "character varying(20)", maxLength: 20, nullable: false),
+                    ProviderTemplateName = table.Column<string>(type: "character varying(512)", maxLength: 512, nullable: true),
+                    ProviderTemplateId = table.Column<string>(type: "character varying(64)", maxLength: 64, nullable: true),
+                    ProviderStatus = table.Column<string>(type: "character varying(20)", maxLength: 20, nullable: true),
+                    ProviderCategory = table.Column<string>(type: "character varying(20)", maxLength: 20, nullable: true),
                     ProviderStatusReason = table.Column<string>(type: "character varying(1000)", maxLength: 1000, nullable: true),
                     Type = table.Column<int>(type: "integer", nullable: false),
                     Category = table.Column<int>(type: "integer", nullable: false),
@@ -759,7 +762,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     Code = table.Column<string>(type: "text", nullable: false),
                     Description = table.Column<string>(type: "text", nullable: true),
                     Category = table.Column<string>(type: "text", nullable: true),
-                    StandardFee = table.Column<decimal>(type: "numeric", nullable: false),
+                    StandardFee = table.Column<decimal>(type: "numeric", nullable: true),
                     IsActive = table.Column<bool>(type: "boolean", nullable: false),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
@@ -1012,6 +1015,12 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     OccurredAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    EventType = table.Column<string>(type: "text", nullable: false),
+                    EntityType = table.Column<string>(type: "text", nullable: true),
+                    EntityId = table.Column<Guid>(type: "uuid", nullable: true),
+                    PayloadJson = table.Column<string>(type: "text", nullable: true),
+                    TriggeredByUserId = table.Column<Guid>(type: "uuid", nullable: true),
+                    IsDispatched = table.Column<bool>(type: "boolean", nullable: false),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -1527,6 +1536,8 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     RelatedEntityType = table.Column<string>(type: "text", nullable: true),
                     RelatedEntityId = table.Column<Guid>(type: "uuid", nullable: true),
                     ExpiresAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IsRead = table.Column<bool>(type: "boolean", nullable: false),
+                    ReadAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -1572,7 +1583,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     OrderSetId = table.Column<Guid>(type: "uuid", nullable: false),
                     PatientId = table.Column<Guid>(type: "uuid", nullable: false),
-                    ExecutedByEmployeeId = table.Column<Guid>(type: "uuid", nullable: true),
+                    ExecutedByEmployeeId = table.Column<Guid>(type: "uuid", nullable: false),
                     ExecutedDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     OrdersGenerated = table.Column<int>(type: "integer", nullable: false),
                     Notes = table.Column<string>(type: "text", nullable: true),
@@ -1769,6 +1780,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     Code = table.Column<string>(type: "text", nullable: false),
                     Name = table.Column<string>(type: "text", nullable: false),
                     Module = table.Column<string>(type: "text", nullable: false),
+                    Description = table.Column<string>(type: "text", nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -1878,6 +1890,8 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     PasswordHash = table.Column<string>(type: "text", nullable: false),
                     IsActive = table.Column<bool>(type: "boolean", nullable: false),
                     LastLoginAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    FailedLoginAttempts = table.Column<int>(type: "integer", nullable: false),
+                    LockoutEnd = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -2613,6 +2627,32 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 });
 
             migrationBuilder.CreateTable(
+                name: "WebhookSubscriptions",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    Name = table.Column<string>(type: "text", nullable: false),
+                    Url = table.Column<string>(type: "text", nullable: false),
+                    EventTypes = table.Column<string>(type: "text", nullable: false),
+                    Secret = table.Column<string>(type: "text", nullable: true),
+                    HeadersJson = table.Column<string>(type: "text", nullable: true),
+                    IsActive = table.Column<bool>(type: "boolean", nullable: false),
+                    MaxRetries = table.Column<int>(type: "integer", nullable: false),
+                    TimeoutSeconds = table.Column<int>(type: "integer", nullable: false),
+                    LastDeliveryAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    ConsecutiveFailures = table.Column<int>(type: "integer", nullable: false),
+                    TenantId = table.Column<Guid>(type: "uuid", nullable: true),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IsDeleted = table.Column<bool>(type: "boolean", nullable: false),
+                    Version = table.Column<int>(type: "integer", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_WebhookSubscriptions", x => x.Id);
+                });
+
+            migrationBuilder.CreateTable(
                 name: "WhatsAppAccounts",
                 columns: table => new
                 {
@@ -2904,6 +2944,33 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         principalTable: "Genders",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.SetNull);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "DrugFormularies",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    Name = table.Column<string>(type: "text", nullable: false),
+                    Description = table.Column<string>(type: "text", nullable: true),
+                    InsuranceProviderId = table.Column<Guid>(type: "uuid", nullable: true),
+                    EffectiveFrom = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    EffectiveTo = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IsActive = table.Column<bool>(type: "boolean", nullable: false),
+                    TenantId = table.Column<Guid>(type: "uuid", nullable: true),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IsDeleted = table.Column<bool>(type: "boolean", nullable: false),
+                    Version = table.Column<int>(type: "integer", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_DrugFormularies", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_DrugFormularies_InsuranceProviders_InsuranceProviderId",
+                        column: x => x.InsuranceProviderId,
+                        principalTable: "InsuranceProviders",
+                        principalColumn: "Id");
                 });
 
             migrationBuilder.CreateTable(
@@ -3609,12 +3676,12 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     PatientId = table.Column<Guid>(type: "uuid", nullable: false),
                     ExaminationId = table.Column<Guid>(type: "uuid", nullable: true),
                     SuggestedDiagnosis = table.Column<string>(type: "text", nullable: false),
-                    IcdCode = table.Column<string>(type: "text", nullable: false),
+                    IcdCode = table.Column<string>(type: "text", nullable: true),
                     ConfidenceScore = table.Column<double>(type: "double precision", nullable: false),
                     InputSummary = table.Column<string>(type: "text", nullable: true),
-                    Reasoning = table.Column<string>(type: "text", nullable: false),
+                    Reasoning = table.Column<string>(type: "text", nullable: true),
                     SuggestedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
-                    ModelVersion = table.Column<string>(type: "text", nullable: false),
+                    ModelVersion = table.Column<string>(type: "text", nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -3644,7 +3711,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     AnswersJson = table.Column<string>(type: "text", nullable: true),
                     TotalScore = table.Column<int>(type: "integer", nullable: false),
                     MaxScore = table.Column<int>(type: "integer", nullable: false),
-                    SeverityLabel = table.Column<string>(type: "text", nullable: false),
+                    SeverityLabel = table.Column<string>(type: "text", nullable: true),
                     ClinicalNotes = table.Column<string>(type: "text", nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
@@ -3806,7 +3873,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     DiagnosisDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     CurrentMedications = table.Column<string>(type: "text", nullable: true),
                     NextReviewDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
-                    ControlLevel = table.Column<int>(type: "integer", nullable: false),
+                    ControlLevel = table.Column<string>(type: "text", nullable: true),
                     Notes = table.Column<string>(type: "text", nullable: true),
                     LastReviewDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
@@ -3845,7 +3912,8 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     ExaminationId = table.Column<Guid>(type: "uuid", nullable: true),
                     RuleId = table.Column<Guid>(type: "uuid", nullable: true),
                     Severity = table.Column<int>(type: "integer", nullable: false),
-                    Message = table.Column<string>(type: "text", nullable: true),
+                    Message = table.Column<string>(type: "text", nullable: false),
+                    ContextJson = table.Column<string>(type: "text", nullable: true),
                     Recommendation = table.Column<string>(type: "text", nullable: true),
                     AcknowledgedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     AcknowledgedByEmployeeId = table.Column<Guid>(type: "uuid", nullable: true),
@@ -3911,12 +3979,12 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     Status = table.Column<int>(type: "integer", nullable: false),
-                    Scope = table.Column<string>(type: "text", nullable: false),
-                    PolicyUri = table.Column<string>(type: "text", nullable: false),
+                    Scope = table.Column<string>(type: "text", nullable: true),
+                    PolicyUri = table.Column<string>(type: "text", nullable: true),
                     ProvisionEnd = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     IsPermit = table.Column<bool>(type: "boolean", nullable: false),
-                    DataCategory = table.Column<string>(type: "text", nullable: false),
-                    Purpose = table.Column<string>(type: "text", nullable: false),
+                    DataCategory = table.Column<string>(type: "text", nullable: true),
+                    Purpose = table.Column<string>(type: "text", nullable: true),
                     Notes = table.Column<string>(type: "text", nullable: true),
                     PatientId = table.Column<Guid>(type: "uuid", nullable: false),
                     ConsentType = table.Column<int>(type: "integer", nullable: false),
@@ -4884,7 +4952,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     PatientId = table.Column<Guid>(type: "uuid", nullable: false),
-                    InvoiceId = table.Column<Guid>(type: "uuid", nullable: true),
+                    InvoiceId = table.Column<Guid>(type: "uuid", nullable: false),
                     TotalAmount = table.Column<decimal>(type: "numeric", nullable: false),
                     InstallmentAmount = table.Column<decimal>(type: "numeric", nullable: false),
                     NumberOfInstallments = table.Column<int>(type: "integer", nullable: false),
@@ -5629,11 +5697,11 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     GeneratedByEmployeeId = table.Column<Guid>(type: "uuid", nullable: true),
                     DocumentType = table.Column<int>(type: "integer", nullable: false),
                     DocumentId = table.Column<string>(type: "text", nullable: false),
-                    Purpose = table.Column<string>(type: "text", nullable: false),
+                    Purpose = table.Column<string>(type: "text", nullable: true),
                     GeneratedDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
-                    RecipientName = table.Column<string>(type: "text", nullable: false),
-                    RecipientOrganization = table.Column<string>(type: "text", nullable: false),
-                    StoragePath = table.Column<string>(type: "text", nullable: false),
+                    RecipientName = table.Column<string>(type: "text", nullable: true),
+                    RecipientOrganization = table.Column<string>(type: "text", nullable: true),
+                    StoragePath = table.Column<string>(type: "text", nullable: true),
                     Notes = table.Column<string>(type: "text", nullable: true),
                     FileSizeBytes = table.Column<long>(type: "bigint", nullable: true),
                     WasTransmitted = table.Column<bool>(type: "boolean", nullable: false),
@@ -5678,7 +5746,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     LinkedPhotoId = table.Column<Guid>(type: "uuid", nullable: true),
                     CapturedDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     CapturedByEmployeeId = table.Column<Guid>(type: "uuid", nullable: true),
-                    Annotations = table.Column<string>(type: "text", nullable: false),
+                    Annotations = table.Column<string>(type: "text", nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -5701,7 +5769,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     PatientId = table.Column<Guid>(type: "uuid", nullable: false),
-                    Type = table.Column<string>(type: "text", nullable: true),
+                    Type = table.Column<int>(type: "integer", nullable: false),
                     ConsentTemplateId = table.Column<Guid>(type: "uuid", nullable: true),
                     ExaminationId = table.Column<Guid>(type: "uuid", nullable: true),
                     ConsentText = table.Column<string>(type: "text", nullable: true),
@@ -5736,6 +5804,73 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         principalTable: "Patients",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "DirectAddresses",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    DirectEmailAddress = table.Column<string>(type: "text", nullable: false),
+                    DisplayName = table.Column<string>(type: "text", nullable: false),
+                    EmployeeId = table.Column<Guid>(type: "uuid", nullable: true),
+                    Organization = table.Column<string>(type: "text", nullable: true),
+                    Specialty = table.Column<string>(type: "text", nullable: true),
+                    CertificateThumbprint = table.Column<string>(type: "text", nullable: true),
+                    IsActive = table.Column<bool>(type: "boolean", nullable: false),
+                    TenantId = table.Column<Guid>(type: "uuid", nullable: true),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IsDeleted = table.Column<bool>(type: "boolean", nullable: false),
+                    Version = table.Column<int>(type: "integer", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_DirectAddresses", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_DirectAddresses_Employees_EmployeeId",
+                        column: x => x.EmployeeId,
+                        principalTable: "Employees",
+                        principalColumn: "Id");
+                });
+
+            migrationBuilder.CreateTable(
+                name: "DirectMessages",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    SenderEmployeeId = table.Column<Guid>(type: "uuid", nullable: true),
+                    SenderAddress = table.Column<string>(type: "text", nullable: false),
+                    PatientId = table.Column<Guid>(type: "uuid", nullable: true),
+                    RecipientAddress = table.Column<string>(type: "text", nullable: false),
+                    RecipientName = table.Column<string>(type: "text", nullable: true),
+                    Status = table.Column<int>(type: "integer", nullable: false),
+                    SentDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    ReadDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    Subject = table.Column<string>(type: "text", nullable: false),
+                    Body = table.Column<string>(type: "text", nullable: false),
+                    IsIncoming = table.Column<bool>(type: "boolean", nullable: false),
+                    AttachmentPath = table.Column<string>(type: "text", nullable: true),
+                    Notes = table.Column<string>(type: "text", nullable: true),
+                    TenantId = table.Column<Guid>(type: "uuid", nullable: true),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IsDeleted = table.Column<bool>(type: "boolean", nullable: false),
+                    Version = table.Column<int>(type: "integer", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_DirectMessages", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_DirectMessages_Employees_SenderEmployeeId",
+                        column: x => x.SenderEmployeeId,
+                        principalTable: "Employees",
+                        principalColumn: "Id");
+                    table.ForeignKey(
+                        name: "FK_DirectMessages_Patients_PatientId",
+                        column: x => x.PatientId,
+                        principalTable: "Patients",
+                        principalColumn: "Id");
                 });
 
             migrationBuilder.CreateTable(
@@ -7222,6 +7357,44 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 });
 
             migrationBuilder.CreateTable(
+                name: "FormularyItems",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    DrugFormularyId = table.Column<Guid>(type: "uuid", nullable: false),
+                    MedicationId = table.Column<Guid>(type: "uuid", nullable: true),
+                    MedicationName = table.Column<string>(type: "text", nullable: false),
+                    TierLevel = table.Column<int>(type: "integer", nullable: false),
+                    RequiresPriorAuth = table.Column<bool>(type: "boolean", nullable: false),
+                    HasQuantityLimit = table.Column<bool>(type: "boolean", nullable: false),
+                    MaxQuantityPerFill = table.Column<int>(type: "integer", nullable: true),
+                    HasStepTherapy = table.Column<bool>(type: "boolean", nullable: false),
+                    CopayAmount = table.Column<decimal>(type: "numeric", nullable: true),
+                    CoinsurancePercent = table.Column<decimal>(type: "numeric", nullable: true),
+                    Notes = table.Column<string>(type: "text", nullable: true),
+                    TenantId = table.Column<Guid>(type: "uuid", nullable: true),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IsDeleted = table.Column<bool>(type: "boolean", nullable: false),
+                    Version = table.Column<int>(type: "integer", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_FormularyItems", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_FormularyItems_DrugFormularies_DrugFormularyId",
+                        column: x => x.DrugFormularyId,
+                        principalTable: "DrugFormularies",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                    table.ForeignKey(
+                        name: "FK_FormularyItems_Medications_MedicationId",
+                        column: x => x.MedicationId,
+                        principalTable: "Medications",
+                        principalColumn: "Id");
+                });
+
+            migrationBuilder.CreateTable(
                 name: "MedicationStatements",
                 columns: table => new
                 {
@@ -8163,14 +8336,15 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     PlaceholderValuesJson = table.Column<string>(type: "character varying(4000)", maxLength: 4000, nullable: true),
-                    ErrorCode = table.Column<string>(type: "character varying(20)", maxLength: 20, nullable: false),
+                    ErrorCode = table.Column<string>(type: "character varying(20)", maxLength: 20, nullable: true),
                     Status = table.Column<int>(type: "integer", nullable: false),
                     Type = table.Column<int>(type: "integer", nullable: false),
                     NextAttemptAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    AttemptCount = table.Column<int>(type: "integer", nullable: false),
                     BookingId = table.Column<Guid>(type: "uuid", nullable: true),
                     Category = table.Column<int>(type: "integer", nullable: true),
                     PatientId = table.Column<Guid>(type: "uuid", nullable: true),
-                    RecipientName = table.Column<string>(type: "text", nullable: false),
+                    RecipientName = table.Column<string>(type: "text", nullable: true),
                     RecipientContact = table.Column<string>(type: "text", nullable: false),
                     TemplateId = table.Column<Guid>(type: "uuid", nullable: true),
                     Subject = table.Column<string>(type: "text", nullable: true),
@@ -8178,7 +8352,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     SentAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     SentByUserId = table.Column<Guid>(type: "uuid", nullable: true),
                     ErrorMessage = table.Column<string>(type: "text", nullable: true),
-                    ExternalReference = table.Column<string>(type: "text", nullable: false),
+                    ExternalReference = table.Column<string>(type: "text", nullable: true),
                     DeliveredAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     ReadAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
@@ -8214,7 +8388,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     InvitedTenantId = table.Column<Guid>(type: "uuid", nullable: false),
                     InvitedByUserId = table.Column<Guid>(type: "uuid", nullable: false),
-                    RoleId = table.Column<Guid>(type: "uuid", nullable: false),
+                    RoleId = table.Column<Guid>(type: "uuid", nullable: true),
                     Channel = table.Column<int>(type: "integer", nullable: false),
                     InvitedUserId = table.Column<Guid>(type: "uuid", nullable: true),
                     InvitedUsername = table.Column<string>(type: "text", nullable: true),
@@ -8242,8 +8416,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         name: "FK_TenantInvitations_Roles_RoleId",
                         column: x => x.RoleId,
                         principalTable: "Roles",
-                        principalColumn: "Id",
-                        onDelete: ReferentialAction.Cascade);
+                        principalColumn: "Id");
                     table.ForeignKey(
                         name: "FK_TenantInvitations_Tenants_InvitedTenantId",
                         column: x => x.InvitedTenantId,
@@ -8321,12 +8494,14 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     ActivityType = table.Column<int>(type: "integer", nullable: false),
                     Title = table.Column<string>(type: "text", nullable: false),
                     Description = table.Column<string>(type: "text", nullable: true),
-                    ScheduledDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    ScheduledDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     Status = table.Column<int>(type: "integer", nullable: false),
                     AssignedToEmployeeId = table.Column<Guid>(type: "uuid", nullable: true),
                     SortOrder = table.Column<int>(type: "integer", nullable: false),
                     Notes = table.Column<string>(type: "text", nullable: true),
                     CompletedDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    RelatedEntityId = table.Column<Guid>(type: "uuid", nullable: true),
+                    RelatedEntityType = table.Column<string>(type: "text", nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -8852,7 +9027,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     InvoiceId = table.Column<Guid>(type: "uuid", nullable: true),
                     Amount = table.Column<decimal>(type: "numeric", nullable: false),
                     Currency = table.Column<string>(type: "text", nullable: false),
-                    Gateway = table.Column<int>(type: "integer", nullable: false),
+                    Gateway = table.Column<string>(type: "text", nullable: false),
                     PaymentMethod = table.Column<string>(type: "text", nullable: true),
                     Status = table.Column<int>(type: "integer", nullable: false),
                     GatewayTransactionId = table.Column<string>(type: "text", nullable: true),
@@ -9806,9 +9981,29 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 column: "PatientId");
 
             migrationBuilder.CreateIndex(
+                name: "IX_DirectAddresses_EmployeeId",
+                table: "DirectAddresses",
+                column: "EmployeeId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_DirectMessages_PatientId",
+                table: "DirectMessages",
+                column: "PatientId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_DirectMessages_SenderEmployeeId",
+                table: "DirectMessages",
+                column: "SenderEmployeeId");
+
+            migrationBuilder.CreateIndex(
                 name: "IX_Discounts_PatientId",
                 table: "Discounts",
                 column: "PatientId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_DrugFormularies_InsuranceProviderId",
+                table: "DrugFormularies",
+                column: "InsuranceProviderId");
 
             migrationBuilder.CreateIndex(
                 name: "IX_DrugInteractions_MedicationId1",
@@ -10070,6 +10265,16 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 name: "IX_FormSubmissions_PatientId",
                 table: "FormSubmissions",
                 column: "PatientId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_FormularyItems_DrugFormularyId",
+                table: "FormularyItems",
+                column: "DrugFormularyId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_FormularyItems_MedicationId",
+                table: "FormularyItems",
+                column: "MedicationId");
 
             migrationBuilder.CreateIndex(
                 name: "IX_GrowthMeasurements_PatientId",
@@ -11387,6 +11592,12 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 name: "DictationSessions");
 
             migrationBuilder.DropTable(
+                name: "DirectAddresses");
+
+            migrationBuilder.DropTable(
+                name: "DirectMessages");
+
+            migrationBuilder.DropTable(
                 name: "Discounts");
 
             migrationBuilder.DropTable(
@@ -11454,6 +11665,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
             migrationBuilder.DropTable(
                 name: "FormAnswers");
+
+            migrationBuilder.DropTable(
+                name: "FormularyItems");
 
             migrationBuilder.DropTable(
                 name: "GrowthMeasurements");
@@ -11840,6 +12054,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 name: "WebhookDeliveries");
 
             migrationBuilder.DropTable(
+                name: "WebhookSubscriptions");
+
+            migrationBuilder.DropTable(
                 name: "WhatsAppAccounts");
 
             migrationBuilder.DropTable(
@@ -11922,6 +12139,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
             migrationBuilder.DropTable(
                 name: "FormSubmissions");
+
+            migrationBuilder.DropTable(
+                name: "DrugFormularies");
 
             migrationBuilder.DropTable(
                 name: "ShiftHandovers");

@@ -12,7 +12,7 @@ using ValmeRex.Data.DbContext;
 namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 {
     [DbContext(typeof(PostgreSqlSchemaDbContext))]
-    [Migration("20261215071045_PostgreSqlBaseline")]
+    [Migration("20261215072427_PostgreSqlBaseline")]
     partial class PostgreSqlBaseline
     {
         /// <inheritdoc />
@@ -390,7 +390,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("IcdCode")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("InputSummary")
@@ -400,7 +399,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("boolean");
 
                     b.Property<string>("ModelVersion")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime?>("ModifiedAt")
@@ -410,7 +408,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("Reasoning")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime>("SuggestedAt")
@@ -739,7 +736,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("SeverityLabel")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<Guid?>("TenantId")
@@ -768,7 +764,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("Category")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime>("CreatedAt")
@@ -847,7 +842,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("PreviousHash")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<int?>("SequenceNumber")
@@ -891,7 +885,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("IpAddress")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<bool>("IsDeleted")
@@ -901,11 +894,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("NewValues")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("OldValues")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<Guid?>("TenantId")
@@ -918,7 +909,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("UserName")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<int>("Version")
@@ -1609,7 +1599,13 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<string>("Notes")
                         .HasColumnType("text");
 
-                    b.Property<DateTime>("ScheduledDate")
+                    b.Property<Guid?>("RelatedEntityId")
+                        .HasColumnType("uuid");
+
+                    b.Property<string>("RelatedEntityType")
+                        .HasColumnType("text");
+
+                    b.Property<DateTime?>("ScheduledDate")
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<int>("SortOrder")
@@ -1877,19 +1873,15 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("Purpose")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("RecipientName")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("RecipientOrganization")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("StoragePath")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<Guid?>("TenantId")
@@ -2049,8 +2041,8 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<Guid?>("TenantId")
                         .HasColumnType("uuid");
 
-                    b.Property<string>("Type")
-                        .HasColumnType("text");
+                    b.Property<int>("Type")
+                        .HasColumnType("integer");
 
                     b.Property<int>("Version")
                         .IsConcurrencyToken()
@@ -2306,8 +2298,8 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .ValueGeneratedOnAdd()
                         .HasColumnType("uuid");
 
-                    b.Property<int>("ControlLevel")
-                        .HasColumnType("integer");
+                    b.Property<string>("ControlLevel")
+                        .HasColumnType("text");
 
                     b.Property<DateTime>("CreatedAt")
                         .HasColumnType("timestamp without time zone");
@@ -2524,7 +2516,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("Email")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<bool>("IsActive")
@@ -2535,6 +2526,12 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
                     b.Property<bool>("IsMainBranch")
                         .HasColumnType("boolean");
+
+                    b.Property<double?>("Latitude")
+                        .HasColumnType("double precision");
+
+                    b.Property<double?>("Longitude")
+                        .HasColumnType("double precision");
 
                     b.Property<Guid?>("ManagerEmployeeId")
                         .HasColumnType("uuid");
@@ -2561,6 +2558,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<int>("Version")
                         .IsConcurrencyToken()
                         .HasColumnType("integer");
+
+                    b.Property<string>("WorkingHoursJson")
+                        .HasColumnType("text");
 
                     b.HasKey("Id");
 
@@ -2772,6 +2772,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .IsRequired()
                         .HasColumnType("text");
 
+                    b.Property<string>("ContextJson")
+                        .HasColumnType("text");
+
                     b.Property<DateTime>("CreatedAt")
                         .HasColumnType("timestamp without time zone");
 
@@ -2788,6 +2791,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("boolean");
 
                     b.Property<string>("Message")
+                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime?>("ModifiedAt")
@@ -2893,7 +2897,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("Annotations")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("BodyRegion")
@@ -3077,7 +3080,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("Category")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("ContentJson")
@@ -3151,8 +3153,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<Guid?>("TenantId")
                         .HasColumnType("uuid");
 
-                    b.Property<decimal>("TranslatedValue")
-                        .HasColumnType("numeric");
+                    b.Property<string>("TranslatedValue")
+                        .IsRequired()
+                        .HasColumnType("text");
 
                     b.Property<int>("Version")
                         .IsConcurrencyToken()
@@ -3251,6 +3254,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .ValueGeneratedOnAdd()
                         .HasColumnType("uuid");
 
+                    b.Property<int>("AttemptCount")
+                        .HasColumnType("integer");
+
                     b.Property<string>("Body")
                         .IsRequired()
                         .HasColumnType("text");
@@ -3268,7 +3274,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("ErrorCode")
-                        .IsRequired()
                         .HasMaxLength(20)
                         .HasColumnType("character varying(20)");
 
@@ -3276,7 +3281,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("ExternalReference")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<bool>("IsDeleted")
@@ -3303,7 +3307,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("RecipientName")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime>("SentAt")
@@ -3383,12 +3386,10 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("text");
 
                     b.Property<string>("ProviderCategory")
-                        .IsRequired()
                         .HasMaxLength(20)
                         .HasColumnType("character varying(20)");
 
                     b.Property<string>("ProviderStatus")
-                        .IsRequired()
                         .HasMaxLength(20)
                         .HasColumnType("character varying(20)");
 
@@ -3400,12 +3401,10 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("ProviderTemplateId")
-                        .IsRequired()
                         .HasMaxLength(64)
                         .HasColumnType("character varying(64)");
 
                     b.Property<string>("ProviderTemplateName")
-                        .IsRequired()
                         .HasMaxLength(512)
                         .HasColumnType("character varying(512)");
 
@@ -3440,7 +3439,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("DataCategory")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<bool>("IsDeleted")
@@ -3459,7 +3457,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("PolicyUri")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<DateTime?>("ProvisionEnd")
@@ -3469,11 +3466,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("Purpose")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("Scope")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<int>("Status")
@@ -3597,8 +3592,8 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<Guid?>("TenantId")
                         .HasColumnType("uuid");
 
-                    b.Property<string>("Type")
-                        .HasColumnType("text");
+                    b.Property<int>("Type")
+                        .HasColumnType("integer");
 
                     b.Property<int>("Version")
                         .IsConcurrencyToken()
@@ -3804,7 +3799,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<DateTime?>("ModifiedAt")
                         .HasColumnType("timestamp without time zone");
 
-                    b.Property<decimal>("StandardFee")
+                    b.Property<decimal?>("StandardFee")
                         .HasColumnType("numeric");
 
                     b.Property<Guid?>("TenantId")
@@ -4277,6 +4272,132 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.ToTable("DictationSessions", (string)null);
                 });
 
+            modelBuilder.Entity("ValmeRex.Data.Models.DirectAddress", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("uuid");
+
+                    b.Property<string>("CertificateThumbprint")
+                        .HasColumnType("text");
+
+                    b.Property<DateTime>("CreatedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("DirectEmailAddress")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("DisplayName")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<Guid?>("EmployeeId")
+                        .HasColumnType("uuid");
+
+                    b.Property<bool>("IsActive")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("IsDeleted")
+                        .HasColumnType("boolean");
+
+                    b.Property<DateTime?>("ModifiedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Organization")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Specialty")
+                        .HasColumnType("text");
+
+                    b.Property<Guid?>("TenantId")
+                        .HasColumnType("uuid");
+
+                    b.Property<int>("Version")
+                        .IsConcurrencyToken()
+                        .HasColumnType("integer");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("EmployeeId");
+
+                    b.ToTable("DirectAddresses", (string)null);
+                });
+
+            modelBuilder.Entity("ValmeRex.Data.Models.DirectMessage", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("uuid");
+
+                    b.Property<string>("AttachmentPath")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Body")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<DateTime>("CreatedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<bool>("IsDeleted")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("IsIncoming")
+                        .HasColumnType("boolean");
+
+                    b.Property<DateTime?>("ModifiedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Notes")
+                        .HasColumnType("text");
+
+                    b.Property<Guid?>("PatientId")
+                        .HasColumnType("uuid");
+
+                    b.Property<DateTime?>("ReadDate")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("RecipientAddress")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("RecipientName")
+                        .HasColumnType("text");
+
+                    b.Property<string>("SenderAddress")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<Guid?>("SenderEmployeeId")
+                        .HasColumnType("uuid");
+
+                    b.Property<DateTime?>("SentDate")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<int>("Status")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("Subject")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<Guid?>("TenantId")
+                        .HasColumnType("uuid");
+
+                    b.Property<int>("Version")
+                        .IsConcurrencyToken()
+                        .HasColumnType("integer");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("PatientId");
+
+                    b.HasIndex("SenderEmployeeId");
+
+                    b.ToTable("DirectMessages", (string)null);
+                });
+
             modelBuilder.Entity("ValmeRex.Data.Models.Discount", b =>
                 {
                     b.Property<Guid>("Id")
@@ -4391,6 +4512,54 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.HasKey("Id");
 
                     b.ToTable("DiseasePrograms", (string)null);
+                });
+
+            modelBuilder.Entity("ValmeRex.Data.Models.DrugFormulary", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("uuid");
+
+                    b.Property<DateTime>("CreatedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Description")
+                        .HasColumnType("text");
+
+                    b.Property<DateTime>("EffectiveFrom")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("EffectiveTo")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<Guid?>("InsuranceProviderId")
+                        .HasColumnType("uuid");
+
+                    b.Property<bool>("IsActive")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("IsDeleted")
+                        .HasColumnType("boolean");
+
+                    b.Property<DateTime?>("ModifiedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Name")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<Guid?>("TenantId")
+                        .HasColumnType("uuid");
+
+                    b.Property<int>("Version")
+                        .IsConcurrencyToken()
+                        .HasColumnType("integer");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("InsuranceProviderId");
+
+                    b.ToTable("DrugFormularies", (string)null);
                 });
 
             modelBuilder.Entity("ValmeRex.Data.Models.DrugInteraction", b =>
@@ -5291,7 +5460,20 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<DateTime>("CreatedAt")
                         .HasColumnType("timestamp without time zone");
 
+                    b.Property<Guid?>("EntityId")
+                        .HasColumnType("uuid");
+
+                    b.Property<string>("EntityType")
+                        .HasColumnType("text");
+
+                    b.Property<string>("EventType")
+                        .IsRequired()
+                        .HasColumnType("text");
+
                     b.Property<bool>("IsDeleted")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("IsDispatched")
                         .HasColumnType("boolean");
 
                     b.Property<DateTime?>("ModifiedAt")
@@ -5300,7 +5482,13 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<DateTime>("OccurredAt")
                         .HasColumnType("timestamp without time zone");
 
+                    b.Property<string>("PayloadJson")
+                        .HasColumnType("text");
+
                     b.Property<Guid?>("TenantId")
+                        .HasColumnType("uuid");
+
+                    b.Property<Guid?>("TriggeredByUserId")
                         .HasColumnType("uuid");
 
                     b.Property<int>("Version")
@@ -6718,6 +6906,71 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.HasIndex("PatientId");
 
                     b.ToTable("FormSubmissions", (string)null);
+                });
+
+            modelBuilder.Entity("ValmeRex.Data.Models.FormularyItem", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("uuid");
+
+                    b.Property<decimal?>("CoinsurancePercent")
+                        .HasColumnType("numeric");
+
+                    b.Property<decimal?>("CopayAmount")
+                        .HasColumnType("numeric");
+
+                    b.Property<DateTime>("CreatedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<Guid>("DrugFormularyId")
+                        .HasColumnType("uuid");
+
+                    b.Property<bool>("HasQuantityLimit")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("HasStepTherapy")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("IsDeleted")
+                        .HasColumnType("boolean");
+
+                    b.Property<int?>("MaxQuantityPerFill")
+                        .HasColumnType("integer");
+
+                    b.Property<Guid?>("MedicationId")
+                        .HasColumnType("uuid");
+
+                    b.Property<string>("MedicationName")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<DateTime?>("ModifiedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Notes")
+                        .HasColumnType("text");
+
+                    b.Property<bool>("RequiresPriorAuth")
+                        .HasColumnType("boolean");
+
+                    b.Property<Guid?>("TenantId")
+                        .HasColumnType("uuid");
+
+                    b.Property<int>("TierLevel")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("Version")
+                        .IsConcurrencyToken()
+                        .HasColumnType("integer");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("DrugFormularyId");
+
+                    b.HasIndex("MedicationId");
+
+                    b.ToTable("FormularyItems", (string)null);
                 });
 
             modelBuilder.Entity("ValmeRex.Data.Models.Gender", b =>
@@ -9345,6 +9598,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<bool>("IsDeleted")
                         .HasColumnType("boolean");
 
+                    b.Property<bool>("IsRead")
+                        .HasColumnType("boolean");
+
                     b.Property<string>("LinkUrl")
                         .HasColumnType("text");
 
@@ -9357,6 +9613,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
                     b.Property<int>("Priority")
                         .HasColumnType("integer");
+
+                    b.Property<DateTime?>("ReadAt")
+                        .HasColumnType("timestamp without time zone");
 
                     b.Property<Guid?>("RelatedEntityId")
                         .HasColumnType("uuid");
@@ -9544,8 +9803,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .IsRequired()
                         .HasColumnType("text");
 
-                    b.Property<int>("Gateway")
-                        .HasColumnType("integer");
+                    b.Property<string>("Gateway")
+                        .IsRequired()
+                        .HasColumnType("text");
 
                     b.Property<string>("GatewayTransactionId")
                         .HasColumnType("text");
@@ -9645,7 +9905,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<DateTime>("CreatedAt")
                         .HasColumnType("timestamp without time zone");
 
-                    b.Property<Guid?>("ExecutedByEmployeeId")
+                    b.Property<Guid>("ExecutedByEmployeeId")
                         .HasColumnType("uuid");
 
                     b.Property<DateTime>("ExecutedDate")
@@ -11245,7 +11505,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<decimal>("InstallmentAmount")
                         .HasColumnType("numeric");
 
-                    b.Property<Guid?>("InvoiceId")
+                    b.Property<Guid>("InvoiceId")
                         .HasColumnType("uuid");
 
                     b.Property<bool>("IsDeleted")
@@ -11447,6 +11707,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
                     b.Property<DateTime>("CreatedAt")
                         .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Description")
+                        .HasColumnType("text");
 
                     b.Property<bool>("IsDeleted")
                         .HasColumnType("boolean");
@@ -11672,6 +11935,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<string>("Email")
                         .HasColumnType("text");
 
+                    b.Property<int>("FailedLoginAttempts")
+                        .HasColumnType("integer");
+
                     b.Property<bool>("IsActive")
                         .HasColumnType("boolean");
 
@@ -11679,6 +11945,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("boolean");
 
                     b.Property<DateTime?>("LastLoginAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("LockoutEnd")
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<DateTime?>("ModifiedAt")
@@ -16165,7 +16434,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<DateTime?>("RespondedAt")
                         .HasColumnType("timestamp without time zone");
 
-                    b.Property<Guid>("RoleId")
+                    b.Property<Guid?>("RoleId")
                         .HasColumnType("uuid");
 
                     b.Property<int>("Status")
@@ -17702,6 +17971,66 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.ToTable("WebhookDeliveries", (string)null);
                 });
 
+            modelBuilder.Entity("ValmeRex.Data.Models.WebhookSubscription", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("uuid");
+
+                    b.Property<int>("ConsecutiveFailures")
+                        .HasColumnType("integer");
+
+                    b.Property<DateTime>("CreatedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("EventTypes")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("HeadersJson")
+                        .HasColumnType("text");
+
+                    b.Property<bool>("IsActive")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("IsDeleted")
+                        .HasColumnType("boolean");
+
+                    b.Property<DateTime?>("LastDeliveryAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<int>("MaxRetries")
+                        .HasColumnType("integer");
+
+                    b.Property<DateTime?>("ModifiedAt")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Name")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("Secret")
+                        .HasColumnType("text");
+
+                    b.Property<Guid?>("TenantId")
+                        .HasColumnType("uuid");
+
+                    b.Property<int>("TimeoutSeconds")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("Url")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<int>("Version")
+                        .IsConcurrencyToken()
+                        .HasColumnType("integer");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("WebhookSubscriptions", (string)null);
+                });
+
             modelBuilder.Entity("ValmeRex.Data.Models.WhatsAppAccount", b =>
                 {
                     b.Property<Guid>("Id")
@@ -18561,6 +18890,30 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Navigation("Patient");
                 });
 
+            modelBuilder.Entity("ValmeRex.Data.Models.DirectAddress", b =>
+                {
+                    b.HasOne("ValmeRex.Data.Models.Employee", "Employee")
+                        .WithMany()
+                        .HasForeignKey("EmployeeId");
+
+                    b.Navigation("Employee");
+                });
+
+            modelBuilder.Entity("ValmeRex.Data.Models.DirectMessage", b =>
+                {
+                    b.HasOne("ValmeRex.Data.Models.Patient", "Patient")
+                        .WithMany()
+                        .HasForeignKey("PatientId");
+
+                    b.HasOne("ValmeRex.Data.Models.Employee", "SenderEmployee")
+                        .WithMany()
+                        .HasForeignKey("SenderEmployeeId");
+
+                    b.Navigation("Patient");
+
+                    b.Navigation("SenderEmployee");
+                });
+
             modelBuilder.Entity("ValmeRex.Data.Models.Discount", b =>
                 {
                     b.HasOne("ValmeRex.Data.Models.Patient", "Patient")
@@ -18568,6 +18921,15 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasForeignKey("PatientId");
 
                     b.Navigation("Patient");
+                });
+
+            modelBuilder.Entity("ValmeRex.Data.Models.DrugFormulary", b =>
+                {
+                    b.HasOne("ValmeRex.Data.Models.InsuranceProvider", "InsuranceProvider")
+                        .WithMany()
+                        .HasForeignKey("InsuranceProviderId");
+
+                    b.Navigation("InsuranceProvider");
                 });
 
             modelBuilder.Entity("ValmeRex.Data.Models.DrugInteraction", b =>
@@ -18996,6 +19358,23 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Navigation("Form");
 
                     b.Navigation("Patient");
+                });
+
+            modelBuilder.Entity("ValmeRex.Data.Models.FormularyItem", b =>
+                {
+                    b.HasOne("ValmeRex.Data.Models.DrugFormulary", "DrugFormulary")
+                        .WithMany("Items")
+                        .HasForeignKey("DrugFormularyId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.HasOne("ValmeRex.Data.Models.Medication", "Medication")
+                        .WithMany()
+                        .HasForeignKey("MedicationId");
+
+                    b.Navigation("DrugFormulary");
+
+                    b.Navigation("Medication");
                 });
 
             modelBuilder.Entity("ValmeRex.Data.Models.GrowthMeasurement", b =>
@@ -20657,9 +21036,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
                     b.HasOne("ValmeRex.Data.Models.Role", "Role")
                         .WithMany()
-                        .HasForeignKey("RoleId")
-                        .OnDelete(DeleteBehavior.Cascade)
-                        .IsRequired();
+                        .HasForeignKey("RoleId");
 
                     b.Navigation("InvitedByUser");
 
@@ -21016,6 +21393,11 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
             modelBuilder.Entity("ValmeRex.Data.Models.DiseaseProgram", b =>
                 {
                     b.Navigation("Enrollments");
+                });
+
+            modelBuilder.Entity("ValmeRex.Data.Models.DrugFormulary", b =>
+                {
+                    b.Navigation("Items");
                 });
 
             modelBuilder.Entity("ValmeRex.Data.Models.EPrescription", b =>
