@@ -29,7 +29,7 @@ public static class SyncEndpoints
             SupportsServerWinsConflicts = true,
             MaxMutationsPerBatch = MaxMutationsPerBatch,
             MaxPageSize = MaxPageSize
-        });
+        }).AllowAnonymous(); // The activation check reads it before a session exists (fresh or offline start).
 
         sync.MapPost("batch", async (SyncBatchRequest request, ClaimsPrincipal user, ISyncV2Service service, CancellationToken ct) =>
         {
