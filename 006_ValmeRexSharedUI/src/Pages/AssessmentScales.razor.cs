@@ -3,7 +3,7 @@ using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Layout;
 using ValmeRex.Shared.UI.Components.PatientRecord;
 using ValmeRex.Shared.UI.Components.Primitives;
-using ValmeRex.Shared.UI.Resources;
+using ValmeRex.Shared.UI;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

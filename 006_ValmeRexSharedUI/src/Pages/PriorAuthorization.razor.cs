@@ -10,7 +10,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Localization;
 using ValmeRex.Shared.UI.Components.Primitives;
 using ValmeRex.Shared.UI.Components.Layout;
-using ValmeRex.Shared.UI.Resources;
+using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Services;
 
 namespace ValmeRex.Shared.UI.Pages;

@@ -7,7 +7,7 @@ using ValmeRex.Shared.UI.Components.Behavior;
 using ValmeRex.Shared.UI.Components.Primitives;
 using ValmeRex.Shared.UI.Pages;
 using ValmeRex.Shared.UI.Pages.WhatsApp;
-using ValmeRex.Shared.UI.Resources;
+using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Services;
 using ValmeRex.Shared.UI.Widgets;
 

@@ -9,7 +9,7 @@ using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Patient;
 using ValmeRex.Shared.UI.Components.Primitives;
-using ValmeRex.Shared.UI.Localization;
+using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Services;
 
 namespace ValmeRex.Shared.UI.Components.Booking;

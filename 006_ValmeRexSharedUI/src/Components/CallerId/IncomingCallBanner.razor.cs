@@ -1,6 +1,6 @@
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
-using ValmeRex.Shared.UI.Resources;
+using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

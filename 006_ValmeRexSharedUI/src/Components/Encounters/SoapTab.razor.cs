@@ -7,7 +7,7 @@ namespace ValmeRex.Shared.UI.Components.Encounters;
 
 public partial class SoapTab : ComponentBase
 {
-    [Inject] private IStringLocalizer<ValmeRex.Shared.UI.Localization.AppStrings> L { get; set; } = default!;
+    [Inject] private IStringLocalizer<ValmeRex.Shared.UI.AppStrings> L { get; set; } = default!;
     [Parameter] public ExaminationCreateUpdateDto Dto { get; set; } = new();
 
     private int? FollowUpDays

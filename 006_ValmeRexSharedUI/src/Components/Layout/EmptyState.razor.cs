@@ -1,4 +1,4 @@
-using ValmeRex.Shared.UI.Localization;
+using ValmeRex.Shared.UI;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;

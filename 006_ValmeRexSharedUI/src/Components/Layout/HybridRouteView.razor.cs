@@ -1,4 +1,4 @@
-using ValmeRex.Shared.UI.Localization;
+using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Services;
 using ValmeRex.Sync.Client.Abstractions;
 using Microsoft.AspNetCore.Components;

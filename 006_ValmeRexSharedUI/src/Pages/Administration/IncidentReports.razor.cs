@@ -4,7 +4,7 @@ using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Components.Layout;
 using ValmeRex.Shared.UI.Components.Primitives;
-using ValmeRex.Shared.UI.Resources;
+using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

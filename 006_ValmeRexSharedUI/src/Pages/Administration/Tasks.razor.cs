@@ -2,7 +2,7 @@ using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Primitives;
 using ValmeRex.Shared.UI.Services;
-using Localize = ValmeRex.Shared.UI.Resources.Localization.AppStrings;
+using Localize = ValmeRex.Shared.UI.AppStrings;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;

@@ -17,7 +17,7 @@ namespace ValmeRex.Shared.UI.Pages.Analytics;
 [Microsoft.AspNetCore.Components.Route("/health-goals")]
 public class HealthGoals : global::Microsoft.AspNetCore.Components.ComponentBase
 {
-    [global::Microsoft.AspNetCore.Components.InjectAttribute] private global::Microsoft.Extensions.Localization.IStringLocalizer<global::ValmeRex.Shared.UI.Resources.AppStrings> L { get; set; }
+    [global::Microsoft.AspNetCore.Components.InjectAttribute] private global::Microsoft.Extensions.Localization.IStringLocalizer<global::ValmeRex.Shared.UI.AppStrings> L { get; set; }
     [global::Microsoft.AspNetCore.Components.InjectAttribute] private global::MudBlazor.IDialogService DialogService { get; set; }
     [global::Microsoft.AspNetCore.Components.InjectAttribute] private global::MudBlazor.ISnackbar Snackbar { get; set; }
     [global::Microsoft.AspNetCore.Components.InjectAttribute] private global::ValmeRex.Services.Interfaces.IHealthGoalService GoalService { get; set; }

@@ -1,7 +1,7 @@
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Primitives;
-using ValmeRex.Shared.UI.Resources.Resources;
+using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

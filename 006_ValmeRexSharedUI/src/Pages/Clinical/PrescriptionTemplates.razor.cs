@@ -2,7 +2,7 @@ using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Examination;
 using ValmeRex.Shared.UI.Components.Primitives;
-using ValmeRex.Shared.UI.Resources;
+using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

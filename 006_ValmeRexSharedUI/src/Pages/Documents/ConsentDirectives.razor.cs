@@ -7,7 +7,7 @@ using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Services.Queries;
-using ValmeRex.Shared.UI.Resources;
+using ValmeRex.Shared.UI;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -7,7 +7,7 @@ using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.PatientRecord;
 using ValmeRex.Shared.UI.Components.Primitives;
-using ValmeRex.Shared.UI.Resources;
+using ValmeRex.Shared.UI;
 
 namespace ValmeRex.Shared.UI.Pages.Documents;
 

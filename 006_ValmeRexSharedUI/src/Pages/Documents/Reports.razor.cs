@@ -4,7 +4,7 @@ using Microsoft.JSInterop;
 using MudBlazor;
 using ValmeRex.Data;
 using ValmeRex.Services;
-using ValmeRex.Services.AppStrings;
+using ValmeRex.Shared.UI;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using Microsoft.Extensions.Localization;

@@ -4,7 +4,7 @@ using Microsoft.Extensions.Localization;
 using MudBlazor;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
-using ValmeRex.Shared.UI.Resources;
+using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Services;
 using ValmeRex.Shared.UI.Components.Primitives;
 

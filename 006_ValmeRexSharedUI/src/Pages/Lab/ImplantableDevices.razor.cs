@@ -22,7 +22,7 @@ namespace ValmeRex.Shared.UI.Pages.Lab
     using ValmeRex.Services.Extensions;
     using ValmeRex.Services.Interfaces;
     using ValmeRex.Shared.UI.Models;
-    using ValmeRex.Shared.UI.Resources;
+    using ValmeRex.Shared.UI;
     using ValmeRex.Shared.UI.Services;
     using ValmeRex.Shared.UI.Components.Primitives;
     using Microsoft.AspNetCore.Components.Authorization;
