@@ -3,13 +3,11 @@ using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Components;
-using ValmeRex.Shared.UI.Components.Behavior;
 using ValmeRex.Shared.UI.Components.Primitives;
 using ValmeRex.Shared.UI.Pages;
 using ValmeRex.Shared.UI.Pages.WhatsApp;
 using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Services;
-using ValmeRex.Shared.UI.Widgets;
 
 namespace ValmeRex.Shared.UI.Pages;
 

@@ -1,5 +1,4 @@
 using ValmeRex.Shared.UI.Services;
-using ValmeRex.Shared.UI.Classes;
 using ValmeRex.Shared.UI.Components.Primitives;
 using ValmeRex.Services.Interfaces;
 using Microsoft.AspNetCore.Components;

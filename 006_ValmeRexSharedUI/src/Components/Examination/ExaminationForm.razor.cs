@@ -7,7 +7,6 @@ using MudBlazor;
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
-using ValmeRex.Shared.UI.BrowserInterop;
 using ValmeRex.Shared.UI.Components.Clinical;
 using ValmeRex.Shared.UI.Components.Dental;
 using ValmeRex.Shared.UI.Components.Patient;

@@ -3,7 +3,6 @@ using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Primitives;
-using ValmeRex.Shared.UI.Faults;
 using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Services;
 using ValmeRex.Sync.Client.Abstractions;

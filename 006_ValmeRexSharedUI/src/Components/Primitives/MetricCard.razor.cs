@@ -18,7 +18,9 @@ public enum MetricTrend
     Neutral,
     Up,
     Down,
-    Flat
+    Flat,
+    /// <summary>Something waits on the user (e.g. pending bookings); styled as neutral.</summary>
+    Warning
 }
 
 /// <summary>

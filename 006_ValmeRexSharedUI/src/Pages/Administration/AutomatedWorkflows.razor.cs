@@ -377,7 +377,7 @@ public class AutomatedWorkflows : ComponentBase
                 table.CloseElement();
                 table.OpenElement(10, "td");
                 table.OpenComponent<StatusPill>(11);
-                table.AddComponentParameter(12, "Tone", run.Success ? StatusTone.Success : StatusTone.Error);
+                table.AddComponentParameter(12, "Tone", run.Success ? StatusTone.Success : StatusTone.Danger);
                 // A null result message gives a pill with empty text. The tone alone still shows
                 // success or error.
                 table.AddComponentParameter(13, "Label", run.ResultMessage ?? string.Empty);

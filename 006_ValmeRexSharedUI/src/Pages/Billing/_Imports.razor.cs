@@ -1,10 +1,8 @@
 using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
-using ValmeRex.Shared.UI.Components.Finance;
 using ValmeRex.Shared.UI.Components.Layout;
 using ValmeRex.Shared.UI.Components.Primitives;
-using ValmeRex.Shared.UI.Models;
 using ValmeRex.Shared.UI.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

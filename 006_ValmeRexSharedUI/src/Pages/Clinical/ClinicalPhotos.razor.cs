@@ -3,7 +3,6 @@ using ValmeRex.Services.Interfaces;
 using ValmeRex.Services.Remoting;
 using ValmeRex.Shared.UI.Components.Imaging;
 using ValmeRex.Shared.UI.Components.Patient;
-using ValmeRex.Shared.UI.Models;
 using ValmeRex.Shared.UI.Services;
 using ValmeRex.Shared.UI.Components.Primitives;
 using Microsoft.AspNetCore.Authorization;

@@ -15,16 +15,6 @@ using ValmeRex.Reporting.Services;
 using System.Collections.Concurrent;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components.Authorization;
-using ValmeRex.Shared.UI.Layout;
-using ValmeRex.Shared.UI.Pages.Treating.AttachmentsAndLabTests;
-using ValmeRex.Shared.UI.Pages.Retriving;
-using ValmeRex.Shared.UI.Pages.Treating;
-using ValmeRex.Shared.UI.Pages.Treating.Prescriptions;
-using ValmeRex.Shared.UI.Pages.Treating.Reports;
-using ValmeRex.Shared.UI.Pages.Treating.Tests;
-using ValmeRex.Shared.UI.Pages.Treating.Requests;
-using ValmeRex.Shared.UI.Pages.Treating.Referrals;
-using ValmeRex.Shared.UI.Pages.Treating.Bookings;
 using ValmeRex.Shared.UI.Pages.Documents;
 namespace ValmeRex.Shared.UI.Pages.Documents
 {

@@ -21,7 +21,6 @@ using ValmeRex.Shared.UI.Components.Layout;
 using ValmeRex.Shared.UI.Components.Clinical;
 using ValmeRex.Shared.UI.Components.Patient;
 using ValmeRex.Shared.UI.Components.Dental;
-using ValmeRex.Shared.UI.Components.Billing;
 using ValmeRex.Shared.UI.Services;
 
 namespace ValmeRex.Shared.UI.Pages.Encounters;

@@ -1,4 +1,3 @@
-using ValmeRex.Shared.UI.Components.Authorization;
 using ValmeRex.Shared.UI.Services;
 using ValmeRex.Services.Remoting;
 using Microsoft.AspNetCore.Authorization;

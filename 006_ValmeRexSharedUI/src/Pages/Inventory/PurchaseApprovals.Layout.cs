@@ -284,7 +284,7 @@ public partial class PurchaseApprovals
     private static StatusTone ToneFor(PurchaseRequisitionStatus status) => status switch
     {
         PurchaseRequisitionStatus.Approved => StatusTone.Success,
-        PurchaseRequisitionStatus.Rejected => StatusTone.Error,
+        PurchaseRequisitionStatus.Rejected => StatusTone.Danger,
         _ => StatusTone.Warning
     };
 

@@ -21,7 +21,6 @@ namespace ValmeRex.Shared.UI.Pages.Lab
     using ValmeRex.Services.DTOs;
     using ValmeRex.Services.Extensions;
     using ValmeRex.Services.Interfaces;
-    using ValmeRex.Shared.UI.Models;
     using ValmeRex.Shared.UI;
     using ValmeRex.Shared.UI.Services;
     using ValmeRex.Shared.UI.Components.Primitives;

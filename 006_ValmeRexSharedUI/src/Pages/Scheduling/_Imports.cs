@@ -1,4 +1,3 @@
-using ValmeRex.Shared.UI.Components.Scheduling;
 using ValmeRex.Shared.UI.Services;
 using MudBlazor;
 using Microsoft.AspNetCore.Components;
@@ -6,8 +5,6 @@ using Microsoft.AspNetCore.Components.Web;
 using static Microsoft.AspNetCore.Components.Web.RenderMode;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components.Authorization;
-using ValmeRex.Shared.UI.Layout;
-using ValmeRex.Shared.UI.Layout.Common;
 namespace ValmeRex.Shared.UI.Pages.Scheduling;
 
 /// <summary>
