@@ -35,6 +35,7 @@ public static class NavCatalog
         ]),
         new("Scheduling", Icons.Material.Outlined.CalendarMonth, NavSection.Main, null,
         [
+            new("/queue", Icons.Material.Outlined.CalendarMonth, "Queue", c => c.Mod("Queue")),
             new("/bookings", Icons.Material.Outlined.CalendarMonth, "Bookings"),
             new("/calendar", Icons.Material.Outlined.CalendarMonth, "AppointmentCalendar", c => c.Mod("Calendar")),
             new("/pre-visit-questionnaires", Icons.Material.Outlined.CalendarMonth, "PreVisitQuestionnaires"),
@@ -51,6 +52,7 @@ public static class NavCatalog
         ]),
         new("Clinical", Icons.Material.Outlined.MedicalServices, NavSection.Main, null,
         [
+            new("/vital-signs", Icons.Material.Outlined.MedicalServices, "VitalSigns", c => c.Mod("VitalSigns")),
             new("/all-visits", Icons.Material.Outlined.MedicalServices, "AllVisits", c => c.Mod("Examinations")),
             new("/encounters", Icons.Material.Outlined.MedicalServices, "Encounters"),
             new("/encounter", Icons.Material.Outlined.MedicalServices, "SelectBookingAlert", c => c.Mod("Examinations")),
@@ -170,6 +172,8 @@ public static class NavCatalog
         ]),
         new("Administration", Icons.Material.Outlined.AdminPanelSettings, NavSection.Administration, null,
         [
+            new("/clinic-settings", Icons.Material.Outlined.AdminPanelSettings, "ClinicSettings", c => c.IsClinicAdministrator),
+            new("/modules", Icons.Material.Outlined.AdminPanelSettings, "Modules"),
             new("/audit-chain", Icons.Material.Outlined.AdminPanelSettings, "AuditChain"),
             new("/audit-trail", Icons.Material.Outlined.AdminPanelSettings, "AuditTrail", c => c.Mod("AuditTrail")),
             new("/automated-workflows", Icons.Material.Outlined.AdminPanelSettings, "AutomatedWorkflows"),
