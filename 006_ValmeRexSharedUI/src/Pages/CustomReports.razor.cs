@@ -9,7 +9,6 @@ using MudBlazor;
 namespace ValmeRex.Shared.UI.Pages;
 
 [Authorize]
-[Route("/custom-reports")]
 public partial class CustomReports
 {
     [Inject] private IDialogService DialogService { get; set; } = default!;
