@@ -12,7 +12,7 @@ using MudBlazor;
 namespace ValmeRex.Shared.UI.Pages;
 
 [Authorize]
-[Shared.UI.Services.HybridPageAccess(ValmeRex.Services.Remoting.RemoteAccess.LocalAndRemote)]
+[Shared.UI.Services.HybridPageAccess(ValmeRex.Services.Remoting.RemoteAccess.Billing)]
 [Route("/patient-packages")]
 [Route("/patient-packages/{PatientId:guid}")]
 public class PatientPackages : ComponentBase

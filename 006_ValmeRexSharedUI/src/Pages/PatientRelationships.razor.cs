@@ -12,7 +12,7 @@ using MudBlazor;
 namespace ValmeRex.Shared.UI.Pages;
 
 [Authorize]
-[Shared.UI.Services.HybridPageAccess(ValmeRex.Services.Remoting.RemoteAccess.RemoteOnly)]
+[Shared.UI.Services.HybridPageAccess(ValmeRex.Services.Remoting.RemoteAccess.Patients)]
 [Route("/patient-relationships")]
 [Route("/patient-relationships/{PatientId:guid}")]
 public class PatientRelationships : ComponentBase

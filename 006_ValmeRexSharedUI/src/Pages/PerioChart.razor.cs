@@ -21,7 +21,7 @@ namespace ValmeRex.Shared.UI.Pages;
 /// picker, and everything below the picker waits for that choice.
 /// </summary>
 [Authorize]
-[HybridPageAccess(RemoteAccess.Remote)]
+[HybridPageAccess(RemoteAccess.Clinical)]
 [Route("/perio")]
 [Route("/perio/{PatientIdParam:guid}")]
 public class PerioChart : ComponentBase

@@ -15,7 +15,7 @@ using MudBlazor;
 namespace ValmeRex.Shared.UI.Pages;
 
 [Authorize]
-[HybridPageAccess(RemoteAccess.ReadOnly)]
+[HybridPageAccess(RemoteAccess.Clinical)]
 [Route("/pregnancy-tracking")]
 [Route("/pregnancy-tracking/{PatientIdParam:guid}")]
 public class PregnancyTracking : ComponentBase

@@ -15,7 +15,7 @@ using MudBlazor;
 namespace ValmeRex.Shared.UI.Pages
 {
     [Authorize]
-    [HybridPageAccess(ValmeRex.Services.Remoting.RemoteAccess.AllowRemoteInRemoteMode)]
+    [HybridPageAccess(ValmeRex.Services.Remoting.RemoteAccess.Clinical)]
     [Route("/therapy-sessions")]
     [Route("/therapy-sessions/{PatientIdParam:guid}")]
     public class TherapySessions : ComponentBase

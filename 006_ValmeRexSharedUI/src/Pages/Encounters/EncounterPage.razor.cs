@@ -31,7 +31,7 @@ namespace ValmeRex.Shared.UI.Pages.Encounters;
 /// empty state instead of the chart.
 /// </summary>
 [Authorize]
-[HybridPageAccess(RemoteAccess.AdminOnly)]
+[HybridPageAccess(RemoteAccess.Clinical)]
 [Route("/encounter")]
 [Route("/encounter/{BookingId:guid}")]
 public class EncounterPage : ComponentBase, IDisposable

@@ -14,7 +14,7 @@ using MudBlazor;
 namespace ValmeRex.Shared.UI.Pages.HR;
 
 [Authorize]
-[ValmeRex.Shared.UI.Services.HybridPageAccess(ValmeRex.Services.Remoting.RemoteAccess.ClinicAdmin)]
+[ValmeRex.Shared.UI.Services.HybridPageAccess(ValmeRex.Services.Remoting.RemoteAccess.Administration)]
 [Route("/employees/{EmployeeId:guid}")]
 public class EmployeeDetail : ComponentBase
 {

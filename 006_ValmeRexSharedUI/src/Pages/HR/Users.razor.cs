@@ -19,7 +19,7 @@ namespace ValmeRex.Shared.UI.Pages.HR
     [Authorize]
     [Authorize]
     [Authorize(Roles = "Administrator")]
-    [HybridPageAccess(RemoteAccess.Allow)]
+    [HybridPageAccess(RemoteAccess.Administration)]
     [Route("/users")]
     public class Users : ComponentBase
     {

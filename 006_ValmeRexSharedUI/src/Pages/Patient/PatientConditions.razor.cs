@@ -13,7 +13,7 @@ using ValmeRex.Services.DTOs;
 namespace ValmeRex.Shared.UI.Pages.Patient;
 
 [Authorize]
-[HybridPageAccess(RemoteAccess.Full)]
+[HybridPageAccess(RemoteAccess.Patients)]
 [Route("/patient-conditions")]
 public class PatientConditions : ComponentBase
 {
