@@ -1,5 +1,4 @@
 using ValmeRex.Data.Models;
-using ValmeRex.Localization;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Layout;

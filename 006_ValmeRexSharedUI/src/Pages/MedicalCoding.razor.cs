@@ -1,6 +1,5 @@
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
-using ValmeRex.Services.Resources;
 using ValmeRex.Shared.UI.Components.Layout;
 using ValmeRex.Shared.UI.Components.Primitives;
 using ValmeRex.Shared.UI.Services;

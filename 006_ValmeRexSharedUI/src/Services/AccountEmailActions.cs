@@ -1,4 +1,3 @@
-using ValmeRex.Data.Entities;
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;

@@ -1,4 +1,3 @@
-using ValmeRex.Data.Entities;
 using Microsoft.AspNetCore.Components.Authorization;
 using System.Security.Claims;
 

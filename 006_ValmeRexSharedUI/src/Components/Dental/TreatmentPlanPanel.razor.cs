@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using ValmeRex.Data.Models;
+using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Primitives;

@@ -1,4 +1,3 @@
-using ValmeRex.Services.Common;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Layout;

@@ -17,13 +17,8 @@ namespace ValmeRex.Shared.UI.Pages.Communication
     using global::System.Text.Json;
     using global::MudBlazor;
     using global::ValmeRex.Shared.UI;
-    using global::ValmeRex.Shared.UI.Layout;
-    using global::ValmeRex.Shared.UI.Shared;
     using global::ValmeRex.Shared.UI.Services;
     using global::ValmeRex.Sync.Client.Services;
-    using global::ValmeRex.Reporting.Models;
-    using global::ValmeRex.Data.Entities;
-    using global::ValmeRex.Data.Enums;
     /// <summary>
     /// With no policy or roles given, this rule only requires a signed-in user. Each page in this
     /// folder takes on the rule, so a visitor who has not signed in is sent to sign in rather than

@@ -6,7 +6,6 @@ using ValmeRex.Data.Models;
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
-using ValmeRex.Services.Queries;
 using ValmeRex.Shared.UI;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

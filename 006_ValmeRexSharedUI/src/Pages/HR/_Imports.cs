@@ -1,11 +1,7 @@
 #pragma warning disable ASP0014
 using Microsoft.AspNetCore.Components.Authorization;
 using ValmeRex.Services.Remoting;
-using ValmeRex.Services.UsersRoles;
-using ValmeRex.Services.Employees;
-using ValmeRex.Services.Specializations;
 using ValmeRex.Data;
-using ValmeRex.Services.Categories;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;

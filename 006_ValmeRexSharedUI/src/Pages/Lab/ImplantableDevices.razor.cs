@@ -19,7 +19,6 @@ namespace ValmeRex.Shared.UI.Pages.Lab
     using ValmeRex.Data.Models;
     using ValmeRex.Services;
     using ValmeRex.Services.DTOs;
-    using ValmeRex.Services.Extensions;
     using ValmeRex.Services.Interfaces;
     using ValmeRex.Shared.UI;
     using ValmeRex.Shared.UI.Services;

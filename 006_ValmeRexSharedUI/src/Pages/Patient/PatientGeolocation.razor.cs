@@ -1,5 +1,4 @@
 using ValmeRex.Services.DTOs;
-using ValmeRex.Services.Infrastructure;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Primitives;
 using ValmeRex.Shared.UI.Services;
