@@ -528,7 +528,7 @@ public class ClinicalPathways : ComponentBase
     private async Task DeletePathway(ClinicalPathwayDto d)
     {
         // Declining the confirmation returns before any service call.
-        if (!await Services.DialogConfirmations.ConfirmDeleteAsync(DialogService, L, d.Name)) return;
+        if (!await ValmeRex.Shared.UI.Services.DialogConfirmations.ConfirmDeleteAsync(DialogService, L, d.Name)) return;
         var result = await PathwayService.DeleteAsync(d.Id);
         // After a successful delete the list is reloaded, which also drops the row from the
         // enrollment dialog's choices.

@@ -135,7 +135,7 @@ namespace ValmeRex.Shared.UI.Components.Encounters
             };
             // The allergy dialog is reused for interactions, with title, body and severity
             // parameters.
-            var result = await DialogService.ShowAsync<ValmeRex.Shared.UI.Components.Shared.AllergyOverrideDialog>(L["EncInteractionTitle"], parameters);
+            var result = await DialogService.ShowAsync<AllergyOverrideDialog>(L["EncInteractionTitle"], parameters);
             var dialogResult = await result.Result;
             return dialogResult is { Canceled: false } ? dialogResult.Data as string : null;
         }
@@ -149,7 +149,7 @@ namespace ValmeRex.Shared.UI.Components.Encounters
                 ["Reaction"] = alert.Reaction ?? "",
                 ["Severity"] = alert.Severity,
             };
-            var result = await DialogService.ShowAsync<ValmeRex.Shared.UI.Components.Shared.AllergyOverrideDialog>(L["EncAllergyConflictTitle"], parameters);
+            var result = await DialogService.ShowAsync<AllergyOverrideDialog>(L["EncAllergyConflictTitle"], parameters);
             var output = await result.Result;
             if (output.Canceled) return null;
             return output.Data as string;

@@ -1,6 +1,9 @@
 namespace ValmeRex.Shared.UI.Components.PatientRecord;
 
+using Microsoft.Extensions.DependencyInjection;
+using ValmeRex.Data.Models;
 using ValmeRex.Shared.UI.Components.Signature;
+using ValmeRex.Shared.UI.Services;
 using ValmeRex.Sync.Client.Abstractions;
 
 public partial class PatientConsentsPanel

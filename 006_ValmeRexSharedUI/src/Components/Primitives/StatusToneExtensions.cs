@@ -12,7 +12,7 @@ public static class StatusToneExtensions
         Color.Error => StatusTone.Danger,
         Color.Info => StatusTone.Info,
         Color.Primary or Color.Secondary or Color.Tertiary => StatusTone.Brand,
-        Color.Light or Color.Surface => StatusTone.Muted,
+        Color.Surface => StatusTone.Muted,
         _ => StatusTone.Neutral,
     };
 }

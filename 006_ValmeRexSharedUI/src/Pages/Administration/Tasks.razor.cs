@@ -1,3 +1,4 @@
+using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Primitives;

@@ -110,7 +110,7 @@ public partial class Discounts
 
     private async Task DeleteDiscount(DiscountDto d)
     {
-        if (!await Services.DialogConfirmations.ConfirmDeleteAsync(DialogService, L, d.Name)) return;
+        if (!await ValmeRex.Shared.UI.Services.DialogConfirmations.ConfirmDeleteAsync(DialogService, L, d.Name)) return;
 
         var result = await DiscountService.DeleteDiscountAsync(d.Id);
         if (result.Valid)
