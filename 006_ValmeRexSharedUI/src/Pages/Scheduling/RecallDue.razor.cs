@@ -643,7 +643,7 @@ public class RecallDue : ComponentBase
                 ["patientId"] = followUp.PatientId,
                 ["start"] = start.ToString("yyyy-MM-dd"),
                 ["doctorId"] = followUp.DoctorEmployeeId,
-                ["type"] = (int)AppointmentType.FollowUp
+                ["type"] = (int)BookingType.FollowUp
             }));
     }
 }

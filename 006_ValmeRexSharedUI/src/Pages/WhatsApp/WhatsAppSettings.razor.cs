@@ -1,3 +1,4 @@
+using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components;
