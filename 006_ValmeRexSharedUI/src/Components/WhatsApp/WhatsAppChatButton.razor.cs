@@ -132,7 +132,7 @@ public class WhatsAppChatButton : ComponentBase, IAsyncDisposable
                     return;
                 }
 
-                url = WhatsAppPhoneNumbers.ChatLink(international);
+                url = WhatsAppPhoneNumbers.ChatLink(international, Text);
             }
 
             await OpenUrlAsync(url);
