@@ -434,7 +434,7 @@ namespace ValmeRex.Shared.UI.Pages
         /// </summary>
         private static StatusTone GetResultTone(ClaimScrubResult result) => result switch
         {
-            ClaimScrubResult.Error => StatusTone.Danger,
+            ClaimScrubResult.Fail => StatusTone.Danger,
             ClaimScrubResult.Warning => StatusTone.Warning,
             _ => StatusTone.Success
         };

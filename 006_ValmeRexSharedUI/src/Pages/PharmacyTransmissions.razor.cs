@@ -432,7 +432,7 @@ public class PharmacyTransmissions : ComponentBase
     /// </summary>
     private static StatusTone GetTransmissionStatusTone(Data.Models.PharmacyTransmissionStatus status) => status switch
     {
-        Data.Models.PharmacyTransmissionStatus.Acknowledged => StatusTone.Success,
+        Data.Models.PharmacyTransmissionStatus.Accepted => StatusTone.Success,
         Data.Models.PharmacyTransmissionStatus.Failed => StatusTone.Danger,
         Data.Models.PharmacyTransmissionStatus.Sent => StatusTone.Info,
         Data.Models.PharmacyTransmissionStatus.Pending => StatusTone.Warning,

@@ -339,7 +339,7 @@ public class PriorAuthorization : ComponentBase
     private static StatusTone GetAuthTone(PriorAuthStatus status) => status switch
     {
         PriorAuthStatus.Approved => StatusTone.Success,
-        PriorAuthStatus.Rejected or PriorAuthStatus.Expired => StatusTone.Danger,
+        PriorAuthStatus.Denied or PriorAuthStatus.Expired => StatusTone.Danger,
         _ => StatusTone.Warning
     };
 

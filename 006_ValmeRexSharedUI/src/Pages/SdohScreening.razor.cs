@@ -367,7 +367,7 @@ public class SdohScreening : Microsoft.AspNetCore.Components.ComponentBase
     private static StatusTone GetRiskTone(Data.Models.SdohRiskLevel level) => level switch
     {
         Data.Models.SdohRiskLevel.High => StatusTone.Danger,
-        Data.Models.SdohRiskLevel.Medium => StatusTone.Warning,
+        Data.Models.SdohRiskLevel.Moderate => StatusTone.Warning,
         Data.Models.SdohRiskLevel.Low => StatusTone.Info,
         _ => StatusTone.Success
     };

@@ -556,8 +556,8 @@ public class ClinicPracticeForm : ComponentBase
         // Pediatrics turns the guardian switch on and keeps 15 minutes. Dentistry turns it off and
         // sets 30. Every other type gets off and 15. Currency, country, timezone, walk-ins and the
         // booking config are left untouched.
-        _requiresGuardian = _clinicType == ClinicType.Pediatrics;
-        _slotDuration = _clinicType == ClinicType.Dentistry ? 30 : 15;
+        _requiresGuardian = _clinicType == ClinicType.Pediatric;
+        _slotDuration = _clinicType == ClinicType.Dental ? 30 : 15;
         // Null is the "ApplyDefaultsForType" entry in the template select, so the picker shows
         // that entry after defaults are applied.
         _templateId = null;

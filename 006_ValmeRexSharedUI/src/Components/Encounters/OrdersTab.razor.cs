@@ -204,7 +204,7 @@ public partial class OrdersTab : ComponentBase
         => inv.Priority = inv.Priority switch
         {
             LabOrderPriority.Routine => LabOrderPriority.Urgent,
-            LabOrderPriority.Urgent => LabOrderPriority.Stat,
+            LabOrderPriority.Urgent => LabOrderPriority.STAT,
             _ => LabOrderPriority.Routine
         };
 
@@ -214,7 +214,7 @@ public partial class OrdersTab : ComponentBase
     private string PriorityLabel(LabOrderPriority priority) => priority switch
     {
         LabOrderPriority.Urgent => L["Urgent"],
-        LabOrderPriority.Stat => L["Stat"],
+        LabOrderPriority.STAT => L["Stat"],
         _ => L["Routine"]
     };
 
@@ -222,7 +222,7 @@ public partial class OrdersTab : ComponentBase
     private static string PriorityTone(LabOrderPriority priority) => priority switch
     {
         LabOrderPriority.Urgent => "warn",
-        LabOrderPriority.Stat => "danger",
+        LabOrderPriority.STAT => "danger",
         _ => "info"
     };
 

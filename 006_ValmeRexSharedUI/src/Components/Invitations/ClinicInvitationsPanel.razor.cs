@@ -55,7 +55,7 @@ public class ClinicInvitationsPanel : ComponentBase
     /// </summary>
     static readonly string[] _columns = { "Invitee", "InviteMethod", "InvitedBy", "Role", "Status", "SentDate", "ExpiresAt", "Actions" };
 
-    static readonly InvitationChannel[] _channelOrder = { InvitationChannel.Email, InvitationChannel.PrivateLink, InvitationChannel.InviteUserAccount };
+    static readonly InvitationChannel[] _channelOrder = { InvitationChannel.Email, InvitationChannel.Link, InvitationChannel.Username };
 
     const string PersonAddIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M15 12c2.21 0 4-1.79 4-4s-1.79-4-4-4-4 1.79-4 4 1.79 4 4 4zm-9-2V7H4v3H1v2h3v3h2v-3h3v-2H6zm9 4c-2.67 0-8 1.34-8 4v2h16v-2c0-2.66-5.33-4-8-4z\"/>";
 
@@ -130,7 +130,7 @@ public class ClinicInvitationsPanel : ComponentBase
     bool CanSubmit => _channel switch
     {
         InvitationChannel.Email => !string.IsNullOrWhiteSpace(_email),
-        InvitationChannel.InviteUserAccount => !string.IsNullOrWhiteSpace(_accountEmail),
+        InvitationChannel.Username => !string.IsNullOrWhiteSpace(_accountEmail),
         _ => true
     };
 
@@ -138,7 +138,7 @@ public class ClinicInvitationsPanel : ComponentBase
     string ChannelHint => _channel switch
     {
         InvitationChannel.Email => L["InviteEmailHint"],
-        InvitationChannel.PrivateLink => L["InviteLinkHint"],
+        InvitationChannel.Link => L["InviteLinkHint"],
         _ => L["InviteUserHint"]
     };
 
@@ -361,7 +361,7 @@ public class ClinicInvitationsPanel : ComponentBase
 
         if (_channel == InvitationChannel.Email)
             AddEmailField(builder, 20, _email, value => _email = value);
-        else if (_channel == InvitationChannel.InviteUserAccount)
+        else if (_channel == InvitationChannel.Username)
             AddEmailField(builder, 40, _accountEmail, value => _accountEmail = value);
 
         builder.OpenComponent<MudSelect<Guid?>>(60);
@@ -506,7 +506,7 @@ public class ClinicInvitationsPanel : ComponentBase
             // save is running.
             builder.AddComponentParameter(9, "Disabled", !CanSubmit || _isSaving);
             builder.AddAttribute(10, "ChildContent", (RenderFragment)(content => content.AddContent(0,
-                (string)(_channel == InvitationChannel.PrivateLink ? L["CreateInviteLink"] : L["SendInvitation"]))));
+                (string)(_channel == InvitationChannel.Link ? L["CreateInviteLink"] : L["SendInvitation"]))));
             builder.CloseComponent();
             // Returning here keeps the Done button out of the form view. The form shows Cancel and
             // Submit, and the share view shows only Done.
@@ -579,7 +579,7 @@ public class ClinicInvitationsPanel : ComponentBase
                 Email = _channel switch
                 {
                     InvitationChannel.Email => _email.Trim(),
-                    InvitationChannel.InviteUserAccount => _accountEmail.Trim(),
+                    InvitationChannel.Username => _accountEmail.Trim(),
                     _ => null
                 },
                 RoleId = _roleId,
@@ -706,27 +706,27 @@ public class ClinicInvitationsPanel : ComponentBase
     }
 
     static bool CanRenew(TenantInvitationDto invitation)
-        => invitation.Channel != InvitationChannel.InviteUserAccount
+        => invitation.Channel != InvitationChannel.Username
            && (invitation.Status == "Pending" || invitation.Status == "Expired");
 
     static string? InviteeName(TenantInvitationDto invitation) => invitation.Channel switch
     {
         InvitationChannel.Email => invitation.InvitedEmail,
-        InvitationChannel.PrivateLink => string.IsNullOrEmpty(invitation.InvitedUsername) ? null : invitation.InvitedUsername,
+        InvitationChannel.Link => string.IsNullOrEmpty(invitation.InvitedUsername) ? null : invitation.InvitedUsername,
         _ => invitation.InvitedEmail ?? invitation.InvitedUsername
     };
 
     string ChannelLabel(InvitationChannel channel) => channel switch
     {
         InvitationChannel.Email => L["InviteChannelEmail"],
-        InvitationChannel.PrivateLink => L["InviteChannelLink"],
+        InvitationChannel.Link => L["InviteChannelLink"],
         _ => L["InviteChannelUsername"]
     };
 
     static string ChannelIcon(InvitationChannel channel) => channel switch
     {
         InvitationChannel.Email => EmailIcon,
-        InvitationChannel.PrivateLink => QrCodeIcon,
+        InvitationChannel.Link => QrCodeIcon,
         _ => PersonIcon
     };
 

@@ -971,7 +971,7 @@ public class PatientForm : ComponentBase
                 b.CloseComponent();
                 break;
 
-            case CustomFieldType.Boolean:
+            case CustomFieldType.Bool:
                 b.OpenComponent<MudSwitch<bool>>(21);
                 // Boolean fields take no Required flag, because a switch always has a value.
                 b.AddComponentParameter(22, "Value", GetBoolFieldValue(field.DefinitionId));
@@ -980,7 +980,7 @@ public class PatientForm : ComponentBase
                 b.CloseComponent();
                 break;
 
-            case CustomFieldType.Dropdown:
+            case CustomFieldType.Select:
                 b.OpenComponent<MudSelect<string>>(25);
                 b.AddComponentParameter(26, "Variant", Variant.Outlined);
                 b.AddComponentParameter(27, "Value", GetFieldValue(field.DefinitionId));

@@ -709,12 +709,12 @@ public class EmployeeDetail : ComponentBase
     /// </summary>
     private string LeaveTypeLabel(LeaveType type) => type switch
     {
-        LeaveType.AnnualLeave => L["AnnualLeave"],
-        LeaveType.SickLeave => L["SickLeave"],
-        LeaveType.MaternityLeave => L["MaternityLeave"],
-        LeaveType.PaternityLeave => L["PaternityLeave"],
-        LeaveType.UnpaidLeave => L["UnpaidLeave"],
-        LeaveType.EmergencyLeave => L["EmergencyLeave"],
+        LeaveType.Annual => L["AnnualLeave"],
+        LeaveType.Sick => L["SickLeave"],
+        LeaveType.Maternity => L["MaternityLeave"],
+        LeaveType.Paternity => L["PaternityLeave"],
+        LeaveType.Unpaid => L["UnpaidLeave"],
+        LeaveType.Emergency => L["EmergencyLeave"],
         _ => L["Other"],
     };
 }

@@ -39,7 +39,7 @@ public class StaffLeaves : ComponentBase
     private Guid? _filterEmployeeId;
     // The modal id picked on the form, kept apart from the row being edited.
     private Guid? _formEmployeeId;
-    private LeaveType _leaveType = LeaveType.AnnualLeave;
+    private LeaveType _leaveType = LeaveType.Annual;
 
     protected override async Task OnInitializedAsync() => await Load();
 
@@ -78,7 +78,7 @@ public class StaffLeaves : ComponentBase
         // filtered, the form is already set to that employee; with no filter the picker starts
         // empty and Save asks for a choice.
         _formEmployeeId = _filterEmployeeId;
-        _leaveType = LeaveType.AnnualLeave;
+        _leaveType = LeaveType.Annual;
         _startDate = DateTime.Today;
         // The default range spans one day, for example a start of the 10th and an end of the 11th.
         _endDate = DateTime.Today.AddDays(1);
@@ -162,12 +162,12 @@ public class StaffLeaves : ComponentBase
     /// </summary>
     private string LeaveTypeLabel(LeaveType type) => type switch
     {
-        LeaveType.AnnualLeave => L["AnnualLeave"],
-        LeaveType.SickLeave => L["SickLeave"],
-        LeaveType.MaternityLeave => L["MaternityLeave"],
-        LeaveType.PaternityLeave => L["PaternityLeave"],
-        LeaveType.UnpaidLeave => L["UnpaidLeave"],
-        LeaveType.EmergencyLeave => L["EmergencyLeave"],
+        LeaveType.Annual => L["AnnualLeave"],
+        LeaveType.Sick => L["SickLeave"],
+        LeaveType.Maternity => L["MaternityLeave"],
+        LeaveType.Paternity => L["PaternityLeave"],
+        LeaveType.Unpaid => L["UnpaidLeave"],
+        LeaveType.Emergency => L["EmergencyLeave"],
         _ => L["Other"]
     };
 
