@@ -68,7 +68,7 @@ public partial class AppointmentReminders
     /// </summary>
     private static StatusTone GetReminderStatusTone(ValmeRex.Data.Models.ReminderStatus status) => status switch
     {
-        ValmeRex.Data.Models.ReminderStatus.Scheduled => StatusTone.Info,
+        ValmeRex.Data.Models.ReminderStatus.Pending => StatusTone.Info,
         ValmeRex.Data.Models.ReminderStatus.Sent => StatusTone.Success,
         ValmeRex.Data.Models.ReminderStatus.Delivered => StatusTone.Success,
         ValmeRex.Data.Models.ReminderStatus.Failed => StatusTone.Danger,

@@ -136,7 +136,7 @@ public class PrescriptionRefills : ComponentBase
                 {
                     // Approve and deny buttons appear only on Pending rows. Rows in any other
                     // status, Requested included, get an empty actions cell.
-                    if (context.Status == Data.Models.RefillStatus.Pending)
+                    if (context.Status == Data.Models.RefillStatus.Requested)
                     {
                         // Each lambda captures the Id of its own row.
                         AddIconButton(cell, 0, ApproveIcon, Color.Success, L["Approve"].Value, () => ApproveRefill(context.Id));

@@ -120,7 +120,7 @@ public partial class PurchaseOrders : ComponentBase
     private static StatusTone GetStatusTone(PurchaseOrderStatus status) =>
         status switch
         {
-            PurchaseOrderStatus.Completed => StatusTone.Success,
+            PurchaseOrderStatus.Received => StatusTone.Success,
             PurchaseOrderStatus.Cancelled => StatusTone.Danger,
             _ => StatusTone.Warning,
         };

@@ -90,7 +90,7 @@ public partial class PatientProblemListCard : ComponentBase
 
     private async Task OpenNew()
     {
-        _form = new PatientConditionDto { PatientId = PatientId, Category = PatientConditionCategory.Diagnosis };
+        _form = new PatientConditionDto { PatientId = PatientId, Category = PatientConditionCategory.EncounterDiagnosis };
         await LoadChronicsAsync();
         _dialogVisible = true;
     }

@@ -429,7 +429,7 @@ public class RecallDue : ComponentBase
                     // overdue, so a sent recall past its due date shows Info, not Danger. Any
                     // other status shows Danger only when overdue.
                     var tone = recall.Status == RecallStatus.Sent ? StatusTone.Info
-                        : recall.Status == RecallStatus.NoAnswer ? StatusTone.Warning
+                        : recall.Status == RecallStatus.NoResponse ? StatusTone.Warning
                         : overdue ? StatusTone.Danger
                         : StatusTone.Neutral;
 
@@ -468,7 +468,7 @@ public class RecallDue : ComponentBase
                         menu.CloseComponent();
                         menu.AddMarkupContent(240, "\r\n                        ");
                         menu.OpenComponent<MudMenuItem>(241);
-                        menu.AddComponentParameter(242, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SetStatus(recall, RecallStatus.NoAnswer)));
+                        menu.AddComponentParameter(242, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SetStatus(recall, RecallStatus.NoResponse)));
                         menu.AddAttribute(243, "ChildContent", (RenderFragment)(text => text.AddContent(244, L["RecallMarkNoAnswer"].Value)));
                         menu.CloseComponent();
                         menu.AddMarkupContent(245, "\r\n                        ");
