@@ -14,7 +14,7 @@ using MudBlazor;
 namespace ValmeRex.Shared.UI.Pages.HR;
 
 [Authorize]
-[ValmeRex.Shared.UI.Services.HybridPageAccess(ValmeRex.Services.Remoting.RemoteAccess.ClinicAdmin)]
+[ValmeRex.Shared.UI.Services.HybridPageAccess(ValmeRex.Services.Remoting.RemoteAccess.Administration)]
 [Route("/employees/{EmployeeId:guid}")]
 public class EmployeeDetail : ComponentBase
 {
@@ -709,12 +709,12 @@ public class EmployeeDetail : ComponentBase
     /// </summary>
     private string LeaveTypeLabel(LeaveType type) => type switch
     {
-        LeaveType.AnnualLeave => L["AnnualLeave"],
-        LeaveType.SickLeave => L["SickLeave"],
-        LeaveType.MaternityLeave => L["MaternityLeave"],
-        LeaveType.PaternityLeave => L["PaternityLeave"],
-        LeaveType.UnpaidLeave => L["UnpaidLeave"],
-        LeaveType.EmergencyLeave => L["EmergencyLeave"],
+        LeaveType.Annual => L["AnnualLeave"],
+        LeaveType.Sick => L["SickLeave"],
+        LeaveType.Maternity => L["MaternityLeave"],
+        LeaveType.Paternity => L["PaternityLeave"],
+        LeaveType.Unpaid => L["UnpaidLeave"],
+        LeaveType.Emergency => L["EmergencyLeave"],
         _ => L["Other"],
     };
 }

@@ -19,10 +19,8 @@ namespace ValmeRex.Shared.UI.Pages.Lab
     using ValmeRex.Data.Models;
     using ValmeRex.Services;
     using ValmeRex.Services.DTOs;
-    using ValmeRex.Services.Extensions;
     using ValmeRex.Services.Interfaces;
-    using ValmeRex.Shared.UI.Models;
-    using ValmeRex.Shared.UI.Resources;
+    using ValmeRex.Shared.UI;
     using ValmeRex.Shared.UI.Services;
     using ValmeRex.Shared.UI.Components.Primitives;
     using Microsoft.AspNetCore.Components.Authorization;
