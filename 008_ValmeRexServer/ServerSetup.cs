@@ -117,7 +117,7 @@ public static class ServerSetup
 
     /// <summary>
     /// Creates the schema with the migrations of ValmeRex.Data.PostgreSqlMigrations and seeds the
-    /// lookups, roles, platform admin and system report templates.
+    /// lookups, the platform admin and the system report templates.
     /// </summary>
     public static async Task PrepareDatabaseAsync(this WebApplication app, CancellationToken cancellationToken = default)
     {
@@ -126,7 +126,6 @@ public static class ServerSetup
         var context = provider.GetRequiredService<ServerDbContext>();
         await PostgreSqlDatabaseBootstrapper.RunAsync(context, async ct =>
         {
-            await ClinicRoleDefaults.EnsurePermissionsAsync(provider.GetRequiredService<ClinicDbContext>(), cancellationToken: ct);
             await provider.GetRequiredService<IPlatformAdminAuthService>().EnsureSeedAdminAsync(ct);
             await provider.GetRequiredService<IReportTemplateService>().SeedSystemTemplatesAsync(ct);
         }, cancellationToken);

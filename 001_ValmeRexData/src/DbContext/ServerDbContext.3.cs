@@ -331,7 +331,7 @@ namespace ValmeRex.Data.DbContext
         /// <summary>
         /// An existing TenantId is never overwritten. A missing one is filled from the current
         /// tenant. Saving without a current tenant throws, except for global reference types inside
-        /// a write scope.
+        /// a write scope and for account-level records.
         /// </summary>
         private void EnsureTenant(BaseEntity entity)
         {
@@ -339,6 +339,11 @@ namespace ValmeRex.Data.DbContext
                 return;
 
             if (_globalSyncReferenceWriteDepth > 0 && IsGlobalSyncReference(entity))
+                return;
+
+            // Accounts and their sign-in records belong to no clinic; they are written before one
+            // is chosen (registration, Google sign-in, email links).
+            if (entity is AppUser or AccountEmailVerification or AccountEmailToken or ExternalLogin or ExternalSignInCode)
                 return;
 
             if (!CurrentTenantId.HasValue)
