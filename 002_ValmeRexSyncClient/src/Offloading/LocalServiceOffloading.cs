@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 
 namespace ValmeRex.Sync.Client.Offloading;
+using Services = global::ValmeRex.Services; // else ValmeRex.Sync.Client.Services shadows it
 
 /// <summary>
 /// Lists the generated offloading decorators, one factory per application service.

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 namespace ValmeRex.Sync.Client.Offloading;
+using Services = global::ValmeRex.Services; // else ValmeRex.Sync.Client.Services shadows it
 
 [GeneratedCode("ValmeRex.Sync.Client.Generators", "1.0.0")]
 internal sealed class OffloadedBookingResourceService : Services.Interfaces.IBookingResourceService

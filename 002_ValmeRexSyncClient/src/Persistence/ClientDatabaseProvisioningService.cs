@@ -255,7 +255,7 @@ public sealed class ClientDatabaseProvisioningService : IClientDatabaseProvision
                 mutations.Add(new LocalSyncMutation(
                     descriptor.Name,
                     entity.Id,
-                    entity.IsDeleted ? LocalSyncOperation.Delete : LocalSyncOperation.Update,
+                    entity.IsDeleted ? LocalSyncOperation.Delete : LocalSyncOperation.Upsert,
                     baseVersion,
                     SerializeScalars(context, descriptor, entity)));
             }

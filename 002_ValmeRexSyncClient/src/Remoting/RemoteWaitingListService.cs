@@ -9,6 +9,7 @@ using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 
 namespace ValmeRex.Sync.Client.Remoting;
+using Services = global::ValmeRex.Services; // else ValmeRex.Sync.Client.Services shadows it
 
 /// <summary>Client-side proxy for <see cref="IWaitingListService"/>.</summary>
 [System.CodeDom.Compiler.GeneratedCode("ValmeRex.Sync.Client.Generators", "1.0.0")]
