@@ -64,7 +64,25 @@ public sealed class ClientDatabaseProvisioningService : IClientDatabaseProvision
         try
         {
             var databasePath = ClientDatabaseLayout.CurrentPath(_options);
-            if (File.Exists(databasePath) && !await IsValidPlaintextDatabaseAsync(databasePath, cancellationToken).ConfigureAwait(false))
+            // First run: there is nothing to migrate, so the encrypted file is created with the
+            // current schema.
+            if (!File.Exists(databasePath))
+                return await CreateEncryptedAsync(databasePath, cancellationToken).ConfigureAwait(false);
+            // A file that opens with the stored key is the existing encrypted cache. It is
+            // activated against the server's protocol before use, and its schema is brought up to
+            // date only when the stamp differs.
+            if (await _databaseKeys.HasDatabaseKeyAsync(cancellationToken).ConfigureAwait(false) &&
+                await TryOpenEncryptedAsync(databasePath, cancellationToken).ConfigureAwait(false) is { } encrypted)
+            {
+                await using (encrypted)
+                {
+                    await _protocolActivation.EnsureActivatedAsync(cancellationToken).ConfigureAwait(false);
+                    if (!await IsSchemaCurrentAsync(encrypted, cancellationToken).ConfigureAwait(false))
+                        await ApplySchemaAsync(encrypted, cancellationToken).ConfigureAwait(false);
+                }
+                return new ClientDatabaseProvisioningResult(ClientDatabaseProvisioningOutcome.AlreadyEncrypted, databasePath, null, 0);
+            }
+            if (!await IsValidPlaintextDatabaseAsync(databasePath, cancellationToken).ConfigureAwait(false))
                 return await ReplaceUnreadableAsync(databasePath, cancellationToken).ConfigureAwait(false);
 
             ValidateLegacyWatermark(legacyWatermark);
@@ -73,6 +91,33 @@ public sealed class ClientDatabaseProvisioningService : IClientDatabaseProvision
         finally
         {
             _gate.Release();
+        }
+    }
+
+    private async Task<ClientDatabaseProvisioningResult> CreateEncryptedAsync(string databasePath, CancellationToken cancellationToken)
+    {
+        var connection = await _encryptedConnections.OpenAsync(databasePath, cancellationToken).ConfigureAwait(false);
+        await using (connection)
+        {
+            await ApplySchemaAsync(connection, cancellationToken).ConfigureAwait(false);
+        }
+
+        return new ClientDatabaseProvisioningResult(ClientDatabaseProvisioningOutcome.CreatedEncrypted, databasePath, null, 0);
+    }
+
+    /// <summary>
+    /// Returns null when the file does not open with the stored key, as a plaintext or foreign
+    /// file does not. A missing cipher extension still throws.
+    /// </summary>
+    private async Task<SqliteConnection?> TryOpenEncryptedAsync(string databasePath, CancellationToken cancellationToken)
+    {
+        try
+        {
+            return await _encryptedConnections.OpenAsync(databasePath, cancellationToken).ConfigureAwait(false);
+        }
+        catch (SqliteException)
+        {
+            return null;
         }
     }
 
