@@ -3,7 +3,6 @@ using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using Microsoft.EntityFrameworkCore;
-using ValmeRex.Services.Contracts;
 
 namespace ValmeRex.Services.Implementations;
 
@@ -66,7 +65,7 @@ public class PrescriptionRefillService : IPrescriptionRefillService
                 PatientId = dto.PatientId,
                 RefillNumber = count + 1,
                 RequestedDate = DateTime.UtcNow,
-                Status = RefillStatus.Pending,
+                Status = RefillStatus.Requested,
                 Notes = dto.Notes
             };
 
