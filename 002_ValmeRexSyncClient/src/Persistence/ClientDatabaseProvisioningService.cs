@@ -282,7 +282,7 @@ public sealed class ClientDatabaseProvisioningService : IClientDatabaseProvision
         var cutoff = watermark.LastSuccessfulSyncAt?.UtcDateTime ?? DateTime.MinValue;
         var pullCutoff = await context.DeviceSyncStates.IgnoreQueryFilters()
             .Where(item => item.TenantId == tenantId && item.DeviceId == watermark.DeviceId)
-            .Select(item => item.LastSyncTime).SingleOrDefaultAsync(cancellationToken).ConfigureAwait(false);
+            .Select(item => (DateTime?)item.LastSyncTime).SingleOrDefaultAsync(cancellationToken).ConfigureAwait(false);
         // The cutoff is the later of the two times. With a watermark of 10:00 and a stored
         // LastSyncTime of 10:05, rows changed after 10:05 are seeded.
         if (pullCutoff.HasValue && pullCutoff.Value > cutoff) cutoff = pullCutoff.Value;
