@@ -1,8 +1,8 @@
 namespace ValmeRex.Sync.Client.Persistence;
 
 /// <summary>
-/// The encrypted client database cannot be opened: the key is missing or the cipher extension is
-/// not active. There is no plaintext fallback.
+/// The encrypted cache cannot be used: no key, the cipher extension is not active, or a file
+/// meant to be encrypted reads without its key. Plaintext is never used instead.
 /// </summary>
 public sealed class ClientDatabaseEncryptionUnavailableException : InvalidOperationException
 {

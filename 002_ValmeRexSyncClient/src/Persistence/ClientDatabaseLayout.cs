@@ -1,16 +1,10 @@
 namespace ValmeRex.Sync.Client.Persistence;
 
 /// <summary>
-/// Where the client database lives. Clinic data and sync metadata share the one file that
-/// ClientSyncOptions.MetadataDatabasePath names.
+/// Where the client database lives. One file holds the clinic data and the sync metadata (outbox,
+/// checkpoints, conflicts), so both can be written in one transaction.
 /// </summary>
-public static class ClientDatabaseLayout
+internal static class ClientDatabaseLayout
 {
-    public static string CurrentPath(ClientSyncOptions options)
-    {
-        ArgumentNullException.ThrowIfNull(options);
-        // Validate rejects a missing or relative path before it is resolved.
-        options.Validate();
-        return Path.GetFullPath(options.MetadataDatabasePath);
-    }
+    public static string CurrentPath(ClientSyncOptions options) => options.MetadataDatabasePath;
 }

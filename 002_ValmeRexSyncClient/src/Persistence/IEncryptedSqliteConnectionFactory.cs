@@ -3,14 +3,12 @@ using Microsoft.Data.Sqlite;
 namespace ValmeRex.Sync.Client.Persistence;
 
 /// <summary>
-/// Opens the client cache only through SQLite3 Multiple Ciphers with the secure key; plaintext is
-/// never opened.
+/// Opens the SQLite3 Multiple Ciphers cache with the device's key. OpenAsync fetches the key and
+/// validates the file; OpenInitialized reopens a path that OpenAsync has already validated, without
+/// awaiting, for the scoped connection a DbContext uses.
 /// </summary>
 public interface IEncryptedSqliteConnectionFactory
 {
-    /// <summary>Opens (creating if needed) and validates the encrypted database at an absolute path.</summary>
     Task<SqliteConnection> OpenAsync(string databasePath, CancellationToken cancellationToken = default);
-
-    /// <summary>Opens a database that has already passed <see cref="OpenAsync"/>.</summary>
     SqliteConnection OpenInitialized(string databasePath);
 }
