@@ -1,40 +1,19 @@
-using System.Net.NetworkInformation;
 using ValmeRex.Sync.Client.Abstractions;
 
 namespace ValmeRex.Sync.Client.Services;
 
 /// <summary>
-/// The connectivity signal used when the host registers none: the runtime's own network
-/// availability, which reports whether any network interface is up.
+/// Used when the host supplies no connectivity signal. The shared core has no operating-system
+/// network API, so it assumes the network is there and never raises a change; a failed request
+/// is what marks sync offline.
 /// </summary>
-public sealed class DefaultClientConnectivity : IClientConnectivity, IDisposable
+public sealed class DefaultClientConnectivity : IClientConnectivity
 {
-    private readonly object _gate = new();
-    private bool _isOnline;
+    public bool IsOnline => true;
 
-    public DefaultClientConnectivity()
+    public event EventHandler<bool>? ConnectivityChanged
     {
-        _isOnline = NetworkInterface.GetIsNetworkAvailable();
-        NetworkChange.NetworkAvailabilityChanged += OnNetworkAvailabilityChanged;
+        add { }
+        remove { }
     }
-
-    public bool IsOnline
-    {
-        get { lock (_gate) return _isOnline; }
-    }
-
-    public event EventHandler<bool>? ConnectivityChanged;
-
-    private void OnNetworkAvailabilityChanged(object? sender, NetworkAvailabilityEventArgs args)
-    {
-        // Raised only on a real change, with the new estimate.
-        lock (_gate)
-        {
-            if (_isOnline == args.IsAvailable) return;
-            _isOnline = args.IsAvailable;
-        }
-        ConnectivityChanged?.Invoke(this, args.IsAvailable);
-    }
-
-    public void Dispose() => NetworkChange.NetworkAvailabilityChanged -= OnNetworkAvailabilityChanged;
 }
