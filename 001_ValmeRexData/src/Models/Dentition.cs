@@ -1,3 +1,0 @@
-namespace ValmeRex.Data.Models;
-
-public enum Dentition { Permanent, Primary }
