@@ -1,0 +1,37 @@
+using ValmeRex.Data.DbContext;
+using ValmeRex.Services.Implementations;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Xunit;
+
+namespace ValmeRex.Tests.Jobs;
+
+[Collection(ServerCollection.Name)]
+public sealed class J01_ServerStartTests(ServerFixture server)
+{
+    [Fact]
+    public async Task Start_creates_and_seeds_the_schema_starts_the_workers_and_serves_the_ui()
+    {
+        using var client = server.CreateClient();
+        Assert.Equal("Healthy", await client.GetStringAsync("health"));
+
+        await server.InTenantAsync(null, async sp =>
+        {
+            var db = sp.GetRequiredService<ServerDbContext>();
+            Assert.True(await db.Genders.IgnoreQueryFilters().AnyAsync());
+            Assert.True(await db.Chronics.IgnoreQueryFilters().AnyAsync());
+            Assert.True(await db.PlatformAdmins.AnyAsync());
+            Assert.Equal(21, await db.ReportTemplates.IgnoreQueryFilters().CountAsync(t => t.IsSystem));
+        });
+
+        var workers = server.Services.GetServices<IHostedService>().Select(s => s.GetType()).ToList();
+        Assert.Contains(typeof(ClinicMaintenanceService), workers);
+        Assert.Contains(typeof(WhatsAppWorker), workers);
+        Assert.Contains(typeof(SubscriptionRenewalReminderWorker), workers);
+        Assert.Contains(typeof(BackupWorker), workers);
+
+        var login = await client.GetStringAsync("login");
+        Assert.Contains("_framework/blazor.web.js", login);
+    }
+}
