@@ -133,12 +133,12 @@ public static class ServerSetup
 
     public static WebApplication MapValmeRexServer(this WebApplication app)
     {
-        app.UseStaticFiles();
         app.UseAuthentication();
         app.UseMiddleware<TenantClaimMiddleware>();
         app.UseAuthorization();
         app.UseAntiforgery();
 
+        app.MapStaticAssets();
         app.MapHealthChecks("/health");
         app.MapClientSessionEndpoints();
         app.MapRemoteEndpoints();
