@@ -1,6 +1,6 @@
 namespace ValmeRex.Data.Models;
 
-public enum PatientAccountStatus { Active, Inactive, OnHold, Closed }
+public enum PatientAccountStatus { Active, Inactive, OnHold, Closed, ClosedOutstanding, LinkedToDebtor }
 public enum FamilyAccountStatus { Active, Inactive }
 /// <summary>
 /// Same names as RelationshipType, different numbers: Parent is 1 here, 0 there.

@@ -8,7 +8,7 @@ public enum BillingProvider { Stripe, Paymob }
 public enum CodingSystem { ICD10, CDT, CPT, Mixed }
 public enum DiscountType { Percentage, FixedAmount }
 public enum FeeScheduleStatus { Active, Inactive, Expired }
-public enum RefillStatus { Requested, Approved, Denied, Dispensed, Cancelled }
+public enum RefillStatus { Requested, Approved, Denied, Dispensed, Cancelled, Pending, Expired }
 public enum StatementStatus { Draft, Sent, Paid, Overdue }
 public enum InsurancePolicyStatus { Active, Expired, Cancelled, Pending, Suspended }
 public enum PriorAuthStatus { Pending, Submitted, Approved, Denied, Expired, Appealed }
@@ -33,7 +33,7 @@ public enum PaymentGatewayType { Stripe, PayPal, Square, Manual }
 public enum GatewayTransactionStatus { Pending, Completed, Failed, Refunded, Cancelled }
 public enum SubscriptionInvoiceStatus { Draft, Open, Paid, Uncollectible, Void }
 public enum SubscriptionBillingInterval { Monthly, Annual }
-public enum SubscriptionStatus { Trialing, Active, PastDue, Suspended, Canceled }
+public enum SubscriptionStatus { Trialing, Active, PastDue, Suspended, Canceled, Expired }
 /// <summary>
 /// Numbered 0 (Draft) to 6 (Refunded); append new members to keep existing numbers.
 /// </summary>

@@ -23,5 +23,7 @@ public enum ClinicType
     /// <summary>
     /// Custom is 99; Oncology is 17, leaving 18–98 unused.
     /// </summary>
-    Custom = 99
+    Custom = 99,
+    Pharmacy,
+    HomeCare
 }

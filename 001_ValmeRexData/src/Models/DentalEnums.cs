@@ -1,6 +1,6 @@
 namespace ValmeRex.Data.Models;
 
-public enum DentalProcedureStatus { Planned, InProgress, Completed, Cancelled, Existing }
+public enum DentalProcedureStatus { Planned, InProgress, Completed, Cancelled, Existing, Refused }
 public enum LabCaseStatus { Draft, Sent, InLab, Received, Fitted, Remake, Cancelled }
 /// <summary>
 /// Other = 10 follows Retainer (9), unlike the 99 used elsewhere.

@@ -4,4 +4,4 @@ namespace ValmeRex.Data.Models;
 /// Scheduled is 0, the value an unset status takes.
 /// </summary>
 public enum ProcedureStatus { Scheduled, PreOp, InProgress, Completed, Cancelled }
-public enum ProcedureOutcome { Successful, PartialSuccess, Complicated, Aborted }
+public enum ProcedureOutcome { Successful, PartialSuccess, Complicated, Aborted, Failed }

@@ -12,4 +12,5 @@ public enum MedicationStatementStatus
     NotTaken,
     EnteredInError,
     Unknown,
+    Intended,
 }

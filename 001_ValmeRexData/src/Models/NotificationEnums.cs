@@ -18,7 +18,7 @@ public enum ServiceOrderCategory { Laboratory, Imaging, Procedure, Referral, Med
 /// </summary>
 public enum ServiceOrderPriority { Routine, Urgent, Stat, Asap }
 public enum ServiceOrderStatus { Draft, Active, OnHold, Completed, Cancelled, EnteredInError }
-public enum StaffScheduleStatus { Scheduled, Confirmed, Completed, Cancelled }
+public enum StaffScheduleStatus { Scheduled, Confirmed, Completed, Cancelled, InProgress, NoShow }
 // Shift tracking — distinct from StaffScheduleStatus (planning) vs ShiftStatus (actual clock-in/out)
 public enum ShiftType { Morning, Afternoon, Evening, Night, FullDay, OnCall }
 public enum ShiftStatus { Scheduled, CheckedIn, CheckedOut, Absent, Cancelled }

@@ -956,7 +956,7 @@ public class LabCases : ComponentBase
     /// <summary>"Mark sent", "Mark received", "Mark fitted" — the next forward step from a status.</summary>
     private static LabCaseStatus? NextStep(LabCaseStatus status) => status switch
     {
-        LabCaseStatus.Planned => LabCaseStatus.Sent,
+        LabCaseStatus.Draft => LabCaseStatus.Sent,
         LabCaseStatus.Sent or LabCaseStatus.InLab or LabCaseStatus.Remake => LabCaseStatus.Received,
         LabCaseStatus.Received => LabCaseStatus.Fitted,
         _ => null
@@ -975,7 +975,7 @@ public class LabCases : ComponentBase
             LabCaseStatus.Fitted => StatusTone.Muted,
             LabCaseStatus.Remake => StatusTone.Warning,
             LabCaseStatus.Cancelled => StatusTone.Muted,
-            LabCaseStatus.Planned => StatusTone.Neutral,
+            LabCaseStatus.Draft => StatusTone.Neutral,
             _ => StatusTone.Info
         };
     }

@@ -371,7 +371,7 @@ public class ProcedureLog : ComponentBase
         ProcedureOutcome.Successful => StatusTone.Success,
         ProcedureOutcome.Complicated => StatusTone.Warning,
         ProcedureOutcome.Failed => StatusTone.Danger,
-        ProcedureOutcome.Cancelled => StatusTone.Muted,
+        ProcedureOutcome.Aborted => StatusTone.Muted,
         _ => StatusTone.Neutral
     };
 }

@@ -61,8 +61,8 @@ public partial class ReferralTracking
             ValmeRex.Data.Models.ReferralStatus.Completed => StatusTone.Success,
             ValmeRex.Data.Models.ReferralStatus.Cancelled => StatusTone.Danger,
             ValmeRex.Data.Models.ReferralStatus.Sent => StatusTone.Info,
-            ValmeRex.Data.Models.ReferralStatus.Accepted => StatusTone.Info,
-            ValmeRex.Data.Models.ReferralStatus.Planned => StatusTone.Brand,
+            ValmeRex.Data.Models.ReferralStatus.Acknowledged => StatusTone.Info,
+            ValmeRex.Data.Models.ReferralStatus.Draft => StatusTone.Brand,
             _ => StatusTone.Warning
         };
 

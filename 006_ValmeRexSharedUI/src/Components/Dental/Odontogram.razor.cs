@@ -189,7 +189,7 @@ public partial class Odontogram : ComponentBase
         // Precedence per surface: planned or proposed work, then completed work, then the
         // condition's own tone on affected surfaces, then existing work. Any other status, such as
         // cancelled, leaves the surface plain.
-        if (procs.Any(p => p.Status is DentalProcedureStatus.Planned or DentalProcedureStatus.Proposed)) return "odontogram__surface odontogram__surface--planned";
+        if (procs.Any(p => p.Status == DentalProcedureStatus.Planned)) return "odontogram__surface odontogram__surface--planned";
         if (procs.Any(p => p.Status == DentalProcedureStatus.Completed)) return "odontogram__surface odontogram__surface--done";
         if (DentalSurfaces.Contains(record.AffectedSurfaces, surface))
         {
@@ -211,15 +211,15 @@ public partial class Odontogram : ComponentBase
         if (record is null) return null;
         // Only procedures with no surfaces count as whole-tooth; cancelled ones never produce a
         // ring.
-        var whole = record.Procedures.Where(p => string.IsNullOrEmpty(p.Surfaces) && p.Status != DentalProcedureStatus.CancelledOrAbandoned).ToList();
-        if (whole.Any(p => p.Status is DentalProcedureStatus.Planned or DentalProcedureStatus.Proposed)) return "planned";
+        var whole = record.Procedures.Where(p => string.IsNullOrEmpty(p.Surfaces) && p.Status != DentalProcedureStatus.Cancelled).ToList();
+        if (whole.Any(p => p.Status == DentalProcedureStatus.Planned)) return "planned";
         if (whole.Any(p => p.Status == DentalProcedureStatus.Completed)) return "done";
         // Residual rings as planned even when no whole-tooth procedure exists. Other conditions
         // ring only if some non-cancelled whole-tooth procedure remains, for example one with
         // Existing status.
         return record.Condition switch
         {
-            ToothCondition.Crown or ToothCondition.Bridge_Abutment => "existing",
+            ToothCondition.Crown or ToothCondition.Bridge => "existing",
             ToothCondition.Residual => "planned",
             _ => whole.Count > 0 ? "existing" : null
         };

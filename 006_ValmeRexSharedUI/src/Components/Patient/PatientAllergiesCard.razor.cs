@@ -180,7 +180,7 @@ public class PatientAllergiesCard : ComponentBase
 
         // A status pill is shown only when the status is not Confirmed. Confirmed entries show
         // just the severity pill.
-        if (allergy.Status != ValmeRex.Data.Models.AllergyStatus.Confirmed)
+        if (allergy.Status != ValmeRex.Data.Models.AllergyStatus.Active)
         {
             builder.OpenComponent<StatusPill>(63);
             builder.AddComponentParameter(64, "Tone", StatusTone.Muted);
@@ -410,8 +410,8 @@ public class PatientAllergiesCard : ComponentBase
     /// at Warning rather than Error.
     /// </summary>
     private static bool IsSerious(PatientAllergyDto allergy) =>
-        allergy.Status == ValmeRex.Data.Models.AllergyStatus.Confirmed &&
-        allergy.Severity is AllergySeverity.Severe or AllergySeverity.Anaphylactic;
+        allergy.Status == ValmeRex.Data.Models.AllergyStatus.Active &&
+        allergy.Severity is AllergySeverity.Severe or AllergySeverity.LifeThreatening;
 
     /// <summary>
     /// Mild maps to Warning and Severe/Anaphylactic to Danger. Any other severity value falls
@@ -420,7 +420,7 @@ public class PatientAllergiesCard : ComponentBase
     private static StatusTone SeverityTone(AllergySeverity severity) => severity switch
     {
         AllergySeverity.Mild => StatusTone.Warning,
-        AllergySeverity.Severe or AllergySeverity.Anaphylactic => StatusTone.Danger,
+        AllergySeverity.Severe or AllergySeverity.LifeThreatening => StatusTone.Danger,
         _ => StatusTone.Info
     };
 }

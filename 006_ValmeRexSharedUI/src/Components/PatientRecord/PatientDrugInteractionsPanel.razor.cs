@@ -265,7 +265,7 @@ public partial class PatientDrugInteractionsPanel
         AllergySeverity.Mild => StatusTone.Info,
         AllergySeverity.Moderate => StatusTone.Warning,
         AllergySeverity.Severe => StatusTone.Danger,
-        AllergySeverity.Critical => StatusTone.Danger,
+        AllergySeverity.LifeThreatening => StatusTone.Danger,
         _ => StatusTone.Neutral,
     };
 }

@@ -351,8 +351,8 @@ public partial class PatientImagingOrdersPanel : ComponentBase
     internal static ImagingOrderStatus NextStatus(ImagingOrderStatus status) => status switch
     {
         ImagingOrderStatus.Ordered => ImagingOrderStatus.Scheduled,
-        ImagingOrderStatus.Scheduled => ImagingOrderStatus.Performed,
-        ImagingOrderStatus.Performed => ImagingOrderStatus.Reported,
+        ImagingOrderStatus.Scheduled => ImagingOrderStatus.InProgress,
+        ImagingOrderStatus.InProgress => ImagingOrderStatus.Reported,
         _ => status
     };
 
@@ -367,7 +367,7 @@ public partial class PatientImagingOrdersPanel : ComponentBase
     {
         ImagingOrderStatus.Ordered => StatusTone.Info,
         ImagingOrderStatus.Scheduled => StatusTone.Warning,
-        ImagingOrderStatus.Performed => StatusTone.Brand,
+        ImagingOrderStatus.InProgress => StatusTone.Brand,
         ImagingOrderStatus.Reported => StatusTone.Success,
         ImagingOrderStatus.Cancelled => StatusTone.Muted,
         ImagingOrderStatus.Rejected => StatusTone.Danger,

@@ -463,7 +463,7 @@ public class RecallDue : ComponentBase
                     {
                         menu.OpenComponent<MudMenuItem>(236);
                         // Each menu item stores an outcome and reloads the list on success.
-                        menu.AddComponentParameter(237, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SetStatus(recall, RecallStatus.Booked)));
+                        menu.AddComponentParameter(237, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SetStatus(recall, RecallStatus.Responded)));
                         menu.AddAttribute(238, "ChildContent", (RenderFragment)(text => text.AddContent(239, L["RecallMarkBooked"].Value)));
                         menu.CloseComponent();
                         menu.AddMarkupContent(240, "\r\n                        ");
