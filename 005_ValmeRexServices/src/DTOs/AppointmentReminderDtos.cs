@@ -10,6 +10,8 @@ public class AppointmentReminderDto
     public string? PatientName { get; set; }
     public ReminderChannel Channel { get; set; }
     public ReminderStatus Status { get; set; }
+    public string ChannelName => Channel.ToString();
+    public string StatusName => Status.ToString();
     public DateTime ScheduledSendTime { get; set; }
     public DateTime? SentAt { get; set; }
     public string? MessageText { get; set; }

@@ -12,7 +12,7 @@ public class CommunicationLogDto
     public Guid? TemplateId { get; set; }
     public string? Subject { get; set; }
     public string Body { get; set; } = string.Empty;
-    public DateTime? SentAt { get; set; }
+    public DateTime SentAt { get; set; }
     public string Status { get; set; } = string.Empty;
     public string? ErrorMessage { get; set; }
     public string? PatientName { get; set; }

@@ -10,12 +10,16 @@ public class InventoryItemDto
     public string? Unit { get; set; }
     public decimal CurrentQuantity { get; set; }
     public decimal MinimumQuantity { get; set; }
+    /// <summary>At or below the minimum, as the inventory stats count low stock.</summary>
+    public bool IsLowStock => CurrentQuantity <= MinimumQuantity;
     public decimal? MaximumQuantity { get; set; }
     public decimal UnitCost { get; set; }
     public decimal? SellingPrice { get; set; }
     public string? Supplier { get; set; }
     public string? Location { get; set; }
     public DateTime? ExpiryDate { get; set; }
+    /// <summary>Expires within 30 days or has expired, as the inventory stats' expiry alerts.</summary>
+    public bool IsExpiringSoon => ExpiryDate.HasValue && ExpiryDate.Value <= DateTime.Now.AddDays(30);
     public string? BatchNumber { get; set; }
     public bool IsActive { get; set; }
     public bool RequiresPrescription { get; set; }
@@ -58,6 +62,7 @@ public class LowStockAlertDto
     public string ItemName { get; set; } = string.Empty;
     public int CurrentQuantity { get; set; }
     public int ReorderThreshold { get; set; }
+    public int Deficit => ReorderThreshold - CurrentQuantity;
     public int ReorderQuantity { get; set; }
     public bool IsAcknowledged { get; set; }
     public DateTime AlertDate { get; set; }

@@ -42,6 +42,7 @@ public class InvoiceSummaryDto
     public decimal TotalAmount { get; set; }
     public decimal PaidAmount { get; set; }
     public InvoiceStatus Status { get; set; }
+    public string StatusName => Status.ToString();
     public decimal Balance => TotalAmount - PaidAmount;
 }
 

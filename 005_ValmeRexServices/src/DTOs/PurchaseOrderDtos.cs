@@ -11,6 +11,7 @@ public class PurchaseOrderDto
     public DateTime OrderDate { get; set; }
     public string OrderNumber { get; set; } = string.Empty;
     public PurchaseOrderStatus Status { get; set; }
+    public string StatusName => Status.ToString();
     public string SupplierName { get; set; } = string.Empty;
     public decimal TotalAmount { get; set; }
 }

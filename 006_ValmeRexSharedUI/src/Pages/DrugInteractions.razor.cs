@@ -210,7 +210,7 @@ public class DrugInteractions : ComponentBase
                             cell.AddComponentParameter(110, "Size", Size.Small);
                             cell.AddComponentParameter(111, "Color", Color.Error);
                             cell.AddComponentParameter(112, "OnClick",
-                                EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(() => DeleteInteraction(item.Id))));
+                                EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(() => DeleteInteraction(item.Id.Value))));
                             cell.AddComponentParameter(113, "aria-label", L["Delete"].Value);
                             cell.AddComponentParameter(114, "title", L["Delete"].Value);
                             cell.CloseComponent();

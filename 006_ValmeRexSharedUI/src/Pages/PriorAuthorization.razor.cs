@@ -146,7 +146,7 @@ public class PriorAuthorization : ComponentBase
     {
         // "d" is the short date pattern of the current culture, so the same date reads differently
         // per locale.
-        RenderCell(builder, 0, "SubmissionDate", cell => cell.AddContent(0, item.SubmittedDate.ToString("d")));
+        RenderCell(builder, 0, "SubmissionDate", cell => cell.AddContent(0, item.SubmittedDate?.ToString("d")));
         RenderCell(builder, 1, "ServiceDescription", cell => cell.AddContent(0, item.ServiceDescription));
         RenderCell(builder, 2, "ServiceCode", cell => cell.AddContent(0, item.ServiceCode));
         RenderCell(builder, 3, "Status", cell =>

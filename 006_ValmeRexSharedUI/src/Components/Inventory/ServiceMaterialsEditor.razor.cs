@@ -87,7 +87,7 @@ public class ServiceMaterialsEditor : ComponentBase
 
     private void BuildMaterialRow(RenderTreeBuilder stack, ServiceMaterialDto row)
     {
-        stack.OpenComponent<MudSelect<int>>(21);
+        stack.OpenComponent<MudSelect<Guid>>(21);
         stack.AddComponentParameter(22, "Label", L["Item"].Value);
         stack.AddComponentParameter(23, "Variant", Variant.Outlined);
         stack.AddComponentParameter(24, "Margin", Margin.Dense);
@@ -96,12 +96,12 @@ public class ServiceMaterialsEditor : ComponentBase
         // Edits go straight into the row DTO. Nothing is persisted until Save sends the whole
         // list.
         stack.AddComponentParameter(27, "ValueChanged",
-            EventCallback.Factory.Create<int>(this, value => { row.InventoryItemId = value; }));
+            EventCallback.Factory.Create<Guid>(this, value => { row.InventoryItemId = value; }));
         stack.AddAttribute(28, "ChildContent", (RenderFragment)(select =>
         {
             foreach (var item in _items)
             {
-                select.OpenComponent<MudSelectItem<int>>(29);
+                select.OpenComponent<MudSelectItem<Guid>>(29);
                 select.AddComponentParameter(30, "Value", item.Id);
                 select.AddAttribute(31, "ChildContent", (RenderFragment)(option =>
                 {

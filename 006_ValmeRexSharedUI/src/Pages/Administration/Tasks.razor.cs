@@ -118,7 +118,7 @@ public partial class Tasks : ComponentBase
 
         // The date picker binds to _dueDate, not the DTO, so the date must be copied in here or a
         // changed date would not be saved.
-        _createDto.DueDate = _dueDate;
+        _createDto.DueDate = _dueDate ?? DateTime.Today;
 
         OperationResult<ClinicTaskDto> result;
         if (_editingTaskId.HasValue)

@@ -573,7 +573,7 @@ public class Allergies : ComponentBase
         // The dialog names the pair as first and second medication joined by " + ", e.g. "A + B".
         if (!await DialogConfirmations.ConfirmDeleteAsync(DialogService, L, item.MedicationName1 + " + " + item.MedicationName2)) return;
 
-        var result = await AllergyService.DeleteInteractionAsync(item.Id);
+        var result = await AllergyService.DeleteInteractionAsync(item.Id.Value);
         if (result.Valid)
         {
             Snackbar.Add(L["DeletedSuccessfully"], Severity.Success);

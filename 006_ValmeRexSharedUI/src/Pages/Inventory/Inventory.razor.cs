@@ -134,8 +134,8 @@ public partial class Inventory
         try
         {
             // Items from OpenNewItemDialog leave Id unset, so they take the create path; any
-            // positive Id is treated as an existing item.
-            if (_editingItem.Id > 0)
+            // other Id is treated as an existing item.
+            if (_editingItem.Id != Guid.Empty)
             {
                 await InventoryService.UpdateItemAsync(_editingItem);
                 Snackbar.Add(L["ItemUpdatedSuccessfully"], Severity.Success);
