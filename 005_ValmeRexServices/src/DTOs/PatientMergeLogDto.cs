@@ -6,6 +6,7 @@ public class PatientMergeLogDto
     public string FieldResolutionsJson { get; set; } = string.Empty;
     public Guid Id { get; set; }
     public Guid? MergedByEmployeeId { get; set; }
+    public string? Notes { get; set; }
     public string? MergedByName { get; set; }
     public DateTime MergedDate { get; set; }
     public Guid RetiredPatientId { get; set; }

@@ -285,7 +285,7 @@ using ValmeRex.Shared.UI.Components.Primitives;
                             __builder5.AddComponentParameter(55, "Color", 
 #nullable restore
 #line 38 "C:\src\ValmeRex.Shared.UI\Pages\Patient\PatientMerge.razor"
-                                   context.ConfidenceScore > 0.9m ? Color.Error : context.ConfidenceScore > 0.7m ? Color.Warning : Color.Info
+                                   context.ConfidenceScore > 0.9 ? Color.Error : context.ConfidenceScore > 0.7 ? Color.Warning : Color.Info
 
 #line default
 #line hidden
@@ -503,7 +503,7 @@ using ValmeRex.Shared.UI.Components.Primitives;
     private static ValmeRex.Shared.UI.Components.Primitives.StatusTone GetDuplicateStatusTone(DuplicateDetectionStatus status) => status switch
     {
         DuplicateDetectionStatus.Pending => StatusTone.Warning,
-        DuplicateDetectionStatus.Confirmed => StatusTone.Danger,
+        DuplicateDetectionStatus.ConfirmedDuplicate => StatusTone.Danger,
         DuplicateDetectionStatus.Merged => StatusTone.Success,
         _ => StatusTone.Muted
     };
