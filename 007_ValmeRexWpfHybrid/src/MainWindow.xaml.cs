@@ -8,12 +8,12 @@ using ValmeRex.Data.DbContext;
 using ValmeRex.Data.Repositories;
 using ValmeRex.Data.Tenancy;
 using ValmeRex.Reporting;
+using ValmeRex.Reporting.Interfaces;
 using ValmeRex.Services;
 using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Services;
 using ValmeRex.Sync.Client;
 using ValmeRex.Sync.Client.Abstractions;
-using ValmeRex.Sync.Client.Contracts;
 using ValmeRex.Sync.Client.Persistence;
 using ValmeRex.WpfHybrid.Services;
 using Microsoft.AspNetCore.Components.Authorization;
@@ -110,7 +110,7 @@ public partial class MainWindow : Window
             services.AddScoped(serviceProvider => serviceProvider.GetRequiredService<IEncryptedSqliteConnectionFactory>().OpenInitialized(databasePath));
             services.AddDbContext<ClientDbContext>((serviceProvider, options) =>
             {
-                options.UseClinicSqlite(serviceProvider.GetRequiredService<SqliteConnection>(), interceptPendingChanges: false);
+                options.UseClinicSqlite(serviceProvider.GetRequiredService<SqliteConnection>(), contextOwnsConnection: false);
                 options.AddInterceptors(serviceProvider.GetRequiredService<ClientDbContextSyncInterceptor>());
             });
             // ServerDbContext and DbContext both resolve to the scope's single ClientDbContext, so
@@ -133,6 +133,9 @@ public partial class MainWindow : Window
             // validateScopes makes resolving a scoped service from the root or from a singleton
             // throw.
             _serviceProvider = services.BuildServiceProvider(validateScopes: true);
+            // The encrypted database must be open before the web view starts and a page resolves a
+            // DbContext; run off the UI thread so its awaits cannot deadlock on it.
+            Task.Run(() => _serviceProvider.GetRequiredService<WpfDatabaseInitializer>().InitializeAsync()).GetAwaiter().GetResult();
             blazorWebView.Services = _serviceProvider;
             // Resolved eagerly so the importer is constructed at startup rather than on first use.
             _ = _serviceProvider.GetRequiredService<ISensorFolderImporter>();
