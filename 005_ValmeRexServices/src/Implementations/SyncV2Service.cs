@@ -98,9 +98,13 @@ public class SyncV2Service : ISyncV2Service
         }
 
         var floor = await SyncJournalRetentionStore.GetRelevantDeletedThroughCursorAsync(_context, tenantId, cancellationToken);
-        if (request.Cursor < floor)
+        var snapshotCompleted = await _context.DeviceSyncStates
+            .IgnoreQueryFilters()
+            .AnyAsync(s => s.TenantId == tenantId && s.DeviceId == request.DeviceId && s.SyncV2SnapshotCompleted, cancellationToken);
+        if (request.Cursor < floor || !snapshotCompleted)
         {
-            // The journal no longer holds everything after the device's cursor.
+            // The journal no longer holds everything after the device's cursor, or the device
+            // never took a full copy (rows older than the journal reach it only by snapshot).
             response.SnapshotRequired = true;
             response.Cursor = request.Cursor;
             return response;
@@ -244,14 +248,16 @@ public class SyncV2Service : ISyncV2Service
                 return Rejected(mutation, "This mutation id was already used for a different change.");
             var stored = JsonSerializer.Deserialize<SyncMutationResultDto>(receipt.ResultJson, JsonOptions) ?? new SyncMutationResultDto();
             stored.MutationId = mutation.MutationId;
-            stored.Status = SyncMutationStatus.Duplicate;
+            // A stored conflict or rejection is answered as such, so the device still records it.
+            if (stored.Status == SyncMutationStatus.Applied)
+                stored.Status = SyncMutationStatus.Duplicate;
             return stored;
         }
 
         SyncMutationResultDto result;
         try
         {
-            result = await DecideAndApplyAsync(tenantId, mutation, type, chatRules, templateRules, cancellationToken);
+            result = await DecideAndApplyAsync(tenantId, deviceId, mutation, type, chatRules, templateRules, cancellationToken);
         }
         catch (Exception ex) when (ex is JsonException or DbUpdateException or InvalidOperationException)
         {
@@ -276,7 +282,7 @@ public class SyncV2Service : ISyncV2Service
     }
 
     private async Task<SyncMutationResultDto> DecideAndApplyAsync(
-        Guid tenantId, SyncMutationDto mutation, Type? type,
+        Guid tenantId, string deviceId, SyncMutationDto mutation, Type? type,
         ChatSyncRules chatRules, PrescriptionTemplateSyncRules templateRules,
         CancellationToken cancellationToken)
     {
@@ -297,8 +303,10 @@ public class SyncV2Service : ISyncV2Service
         }
 
         // The server wins: a change made on an older version is refused and the device gets the
-        // server's record to apply over its own.
-        if (current is not null && current.Version != mutation.BaseVersion)
+        // server's record to apply over its own. Versions the device itself produced since its
+        // base (an edit queued before the previous one was acknowledged) are no conflict.
+        if (current is not null && current.Version != mutation.BaseVersion
+            && !await IsOwnLineageAsync(tenantId, deviceId, mutation.EntityType, current, mutation.BaseVersion, cancellationToken))
         {
             return new SyncMutationResultDto
             {
@@ -360,6 +368,28 @@ public class SyncV2Service : ISyncV2Service
         }
 
         return new SyncMutationResultDto { MutationId = mutation.MutationId, Status = SyncMutationStatus.Applied, Version = version };
+    }
+
+    /// <summary>
+    /// True when every journalled change of the record after the device's base version came from
+    /// that device. The change right after the base must still be in the journal, otherwise
+    /// trimmed history could hide another device's edit.
+    /// </summary>
+    private async Task<bool> IsOwnLineageAsync(
+        Guid tenantId, string deviceId, string entityType, BaseEntity current, int baseVersion,
+        CancellationToken cancellationToken)
+    {
+        if (current.Version < baseVersion) return false;
+        var entityId = current.Id;
+        var later = await _context.SyncChanges
+            .AsNoTracking()
+            .Where(c => c.TenantId == tenantId && c.EntityType == entityType && c.EntityId == entityId && c.Version > baseVersion)
+            .Select(c => new { c.Version, c.SourceDeviceId })
+            .ToListAsync(cancellationToken);
+        return later.Count > 0
+               && later.All(c => c.SourceDeviceId == deviceId)
+               && later.Any(c => c.Version == baseVersion + 1)
+               && later.Max(c => c.Version) == current.Version;
     }
 
     private async Task<List<BaseEntity>> LoadPageAsync<T>(Guid tenantId, int offset, int take, CancellationToken cancellationToken)

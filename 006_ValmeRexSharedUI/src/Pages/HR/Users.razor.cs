@@ -1,4 +1,3 @@
-using ValmeRex.Shared.UI.Components.Authorization;
 using ValmeRex.Shared.UI.Services;
 using ValmeRex.Services.Remoting;
 using Microsoft.AspNetCore.Authorization;
@@ -20,7 +19,7 @@ namespace ValmeRex.Shared.UI.Pages.HR
     [Authorize]
     [Authorize]
     [Authorize(Roles = "Administrator")]
-    [HybridPageAccess(RemoteAccess.Allow)]
+    [HybridPageAccess(RemoteAccess.Administration)]
     [Route("/users")]
     public class Users : ComponentBase
     {
