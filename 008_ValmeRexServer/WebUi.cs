@@ -50,8 +50,7 @@ public static class WebUi
     {
         app.MapWebSessionEndpoints();
         app.MapRazorComponents<App>()
-            .AddInteractiveServerRenderMode()
-            .AddAdditionalAssemblies(typeof(HostMode).Assembly);
+            .AddInteractiveServerRenderMode();
         return app;
     }
 }

@@ -62,6 +62,7 @@ public sealed class ServerFixture : IAsyncLifetime
 
         var settings = new Dictionary<string, string?>
         {
+            ["Urls"] = BaseUrl,
             ["ConnectionStrings:DefaultConnection"] = ConnectionString,
             ["PlatformAdmin:SeedPassword"] = PlatformAdminPassword,
             ["Invitations:PublicBaseUrl"] = BaseUrl,
@@ -77,7 +78,7 @@ public sealed class ServerFixture : IAsyncLifetime
             builder.UseEnvironment("Development");
             builder.ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(settings));
         });
-        _factory.UseKestrel(serverPort);
+        _factory.UseKestrel();
         _factory.StartServer();
     }
 
