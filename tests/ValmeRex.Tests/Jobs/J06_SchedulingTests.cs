@@ -1,0 +1,95 @@
+using ValmeRex.Services.DTOs;
+using ValmeRex.Services.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace ValmeRex.Tests.Jobs;
+
+[Collection(ServerCollection.Name)]
+public sealed class J06_SchedulingTests(ServerFixture server)
+{
+    private static readonly DateTime Day = DateTime.Today.AddDays(3);
+
+    private static async Task<Guid> AddPatientAsync(IServiceProvider sp, string name)
+    {
+        var patients = sp.GetRequiredService<IPatientService>();
+        var created = await patients.CreatePatientAsync(new PatientCreateUpdateDto
+        {
+            Code = await patients.GetNextPatientCodeAsync(), Name = name, BirthDate = new DateTime(1980, 3, 3)
+        });
+        Assert.True(created.Valid, created.GetErrorMessage());
+        return created.Response!.Id;
+    }
+
+    private static BookingCreateUpdateDto At(Guid patientId, int hour, int minute = 0, int duration = 30) => new()
+    {
+        PatientId = patientId, Date = Day, StartDate = Day.Date.AddHours(hour).AddMinutes(minute), DurationMinutes = duration
+    };
+
+    [Fact]
+    public async Task A_booking_made_shows_on_the_calendar_and_a_clash_is_reported()
+    {
+        var clinic = await server.CreateClinicAsync("Scheduling Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var bookings = sp.GetRequiredService<IBookingService>();
+            var calendar = sp.GetRequiredService<ICalendarService>();
+            var patient = await AddPatientAsync(sp, "Salma Calendar");
+
+            var made = await bookings.CreateBookingAsync(At(patient, 10));
+            Assert.True(made.Valid, made.GetErrorMessage());
+
+            var day = await calendar.GetDayAsync(Day);
+            var shown = Assert.Single(day.Appointments);
+            Assert.Equal(made.Response!.Id, shown.Id);
+            Assert.Equal("Salma Calendar", shown.PatientName);
+            Assert.Equal(Day.Date.AddHours(10), shown.Start);
+            Assert.Equal(Day.Date.AddHours(10).AddMinutes(30), shown.End);
+            Assert.Equal(1, (await calendar.GetWeekAsync(Day)).TotalAppointments);
+            Assert.Equal(1, (await calendar.GetMonthAsync(Day.Year, Day.Month)).Days.Single(d => d.Date == Day.Date).TotalAppointments);
+
+            // The same patient again at 10:15 clashes: the check lists it and the save is refused.
+            var clash = At(patient, 10, 15);
+            var conflicts = await bookings.CheckConflictsAsync(clash);
+            Assert.Equal(made.Response.Id, Assert.Single(conflicts.Response!).BookingId);
+            var refused = await bookings.CreateBookingAsync(clash);
+            Assert.False(refused.Valid);
+            Assert.Contains("already booked at 10:00", refused.GetErrorMessage());
+            Assert.Single((await calendar.GetDayAsync(Day)).Appointments);
+        });
+    }
+
+    [Fact]
+    public async Task Clash_rules_half_open_slots_absent_frees_the_slot_and_book_anyway()
+    {
+        var clinic = await server.CreateClinicAsync("Clash Rules Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var bookings = sp.GetRequiredService<IBookingService>();
+            var patient = await AddPatientAsync(sp, "Hany Rules");
+
+            var first = (await bookings.CreateBookingAsync(At(patient, 9))).Response!;
+            // 09:30 starts as the 09:00-09:30 booking ends: no clash.
+            var next = await bookings.CreateBookingAsync(At(patient, 9, 30));
+            Assert.True(next.Valid, next.GetErrorMessage());
+            Assert.Equal(first.Number + 1, next.Response!.Number);
+
+            // An update is not counted against its own stored row.
+            var moved = At(patient, 8, 55);
+            moved.Id = first.Id;
+            Assert.True((await bookings.UpdateBookingAsync(moved)).Valid);
+
+            // "Book anyway" stores the clash; an absent booking no longer holds its slot.
+            var anyway = At(patient, 9, 10);
+            Assert.False((await bookings.CreateBookingAsync(anyway)).Valid);
+            anyway.AllowOverlap = true;
+            Assert.True((await bookings.CreateBookingAsync(anyway)).Valid);
+            Assert.True((await bookings.MarkAsAbsentAsync(next.Response.Id)).Valid);
+            Assert.Empty((await bookings.CheckConflictsAsync(At(patient, 9, 40))).Response!);
+
+            var calendarDay = await sp.GetRequiredService<ICalendarService>().GetDayAsync(Day);
+            Assert.Equal(3, calendarDay.TotalAppointments);
+            Assert.Equal(1, calendarDay.AbsentCount);
+        });
+    }
+}
