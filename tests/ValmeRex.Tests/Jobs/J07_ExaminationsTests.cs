@@ -1,0 +1,86 @@
+using ValmeRex.Data.DbContext;
+using ValmeRex.Data.Models;
+using ValmeRex.Services.DTOs;
+using ValmeRex.Services.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace ValmeRex.Tests.Jobs;
+
+[Collection(ServerCollection.Name)]
+public sealed class J07_ExaminationsTests(ServerFixture server)
+{
+    /// <summary>A patient booked for now, a catalogue diagnosis and a medication of the clinic.</summary>
+    private static async Task<(BookingDto Booking, Guid DiagnosisId, Guid MedicationId)> PrepareVisitAsync(IServiceProvider sp, string patientName)
+    {
+        var patients = sp.GetRequiredService<IPatientService>();
+        var patient = await patients.CreatePatientAsync(new PatientCreateUpdateDto
+        {
+            Code = await patients.GetNextPatientCodeAsync(), Name = patientName, BirthDate = new DateTime(1975, 7, 7)
+        });
+        Assert.True(patient.Valid, patient.GetErrorMessage());
+        var booking = await sp.GetRequiredService<IBookingService>().CreateBookingAsync(new BookingCreateUpdateDto
+        {
+            PatientId = patient.Response!.Id, Date = DateTime.Today
+        });
+        Assert.True(booking.Valid, booking.GetErrorMessage());
+
+        // The diagnosis catalogue has no page of its own; its rows come with the clinic's data.
+        var db = sp.GetRequiredService<ServerDbContext>();
+        var diagnosis = new Diagnosis { Name = "Acute bronchitis " + Guid.NewGuid().ToString("N")[..6], Description = "Bronchial inflammation", IcdCode = "J20.9" };
+        db.Add(diagnosis);
+        await db.SaveChangesAsync();
+
+        var medication = await sp.GetRequiredService<IMedicationService>().CreateMedicationAsync(new MedicationCreateUpdateDto
+        {
+            Name = "Amoxicillin 500", GenericName = "Amoxicillin", Strength = "500 mg", IsActive = true
+        });
+        Assert.True(medication.Valid, medication.GetErrorMessage());
+        return (booking.Response!, diagnosis.Id, medication.Response!.Id);
+    }
+
+    [Fact]
+    public async Task An_examination_saved_with_a_diagnosis_and_a_prescription_shows_in_the_patients_history()
+    {
+        var clinic = await server.CreateClinicAsync("Examinations Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var (booking, diagnosisId, medicationId) = await PrepareVisitAsync(sp, "Karim History");
+            var examinations = sp.GetRequiredService<IExaminationService>();
+            var bookings = sp.GetRequiredService<IBookingService>();
+
+            // As the examination form saves: stamped now, diagnoses by id, then the booking is examined.
+            var saved = await examinations.CreateExaminationAsync(new ExaminationCreateUpdateDto
+            {
+                BookingId = booking.Id,
+                PatientId = booking.PatientId,
+                Date = DateTime.Now,
+                Temperature = 38.2,
+                PositiveData = "Cough for five days", // the form fills only the assessment of the SOAP texts
+                DiagnosisIds = [diagnosisId],
+                Prescriptions =
+                [
+                    new PrescriptionCreateDto { MedicationId = medicationId, Duration = 7, Notes = "After meals" },
+                    new PrescriptionCreateDto() // a blank row of the form is not saved
+                ]
+            });
+            Assert.True(saved.Valid, saved.GetErrorMessage());
+            Assert.True((await bookings.MarkAsExaminedAsync(booking.Id)).Valid);
+
+            // The patient history page reads the patient's examinations and bookings.
+            var history = await examinations.GetExaminationsByPatientAsync(booking.PatientId!.Value);
+            Assert.True(history.Valid, history.GetErrorMessage());
+            var visit = Assert.Single(history.Response!);
+            Assert.Equal(saved.Response!.Id, visit.Id);
+            Assert.Equal("Karim History", visit.PatientName);
+            Assert.Equal("Cough for five days", visit.PositiveData);
+            var diagnosis = Assert.Single(visit.Diagnoses);
+            Assert.Equal(diagnosisId, diagnosis.Id);
+            Assert.Equal("J20.9", diagnosis.IcdCode);
+            var prescription = Assert.Single(visit.Prescriptions);
+            Assert.Equal("Amoxicillin 500", prescription.MedicationName);
+            Assert.Equal(7, prescription.Duration);
+            Assert.True(Assert.Single((await bookings.GetBookingsByPatientAsync(booking.PatientId.Value)).Response!).IsExamined);
+        });
+    }
+}
