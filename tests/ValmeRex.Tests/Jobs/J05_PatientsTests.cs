@@ -2,6 +2,15 @@ using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
+using Bunit;
+using MudBlazor;
+using MudBlazor.Services;
+using ValmeRex.Shared.UI;
+using ValmeRex.Shared.UI.Components.Patient;
+using ValmeRex.Shared.UI.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.Localization;
 using Xunit;
 
 namespace ValmeRex.Tests.Jobs;
@@ -36,15 +45,28 @@ public sealed class J05_PatientsTests(ServerFixture server)
             }
             Assert.DoesNotContain((await patients.SearchPatientsAsync("محمود")).Response!, p => p.Id == id);
 
-            foreach (var blank in new[] { "", "   " })
-            {
-                var refused = await patients.CreatePatientAsync(new PatientCreateUpdateDto
-                {
-                    Code = await patients.GetNextPatientCodeAsync(), Name = blank, BirthDate = new DateTime(1990, 1, 1)
-                });
-                Assert.False(refused.Valid);
-            }
             Assert.Single((await patients.GetAllPatientsAsync()).Response!);
+        });
+
+        // An empty name is refused by the new-patient form (/patients/new) before anything is saved.
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
+            await using var ui = new BunitContext();
+            ui.JSInterop.Mode = JSRuntimeMode.Loose;
+            ui.Services.AddMudServices();
+            ui.Services.AddScoped<BackNavigation>();
+            ui.Services.AddFallbackServiceProvider(sp);
+            ui.Render<MudPopoverProvider>();
+            var form = ui.Render<PatientForm>();
+            AngleSharp.Dom.IElement Save() => form.FindAll("button").Single(b => b.TextContent.Trim() == l["Save"].Value);
+            AngleSharp.Dom.IElement Name() => form.FindComponents<MudTextField<string>>().Single(f => f.Instance.Label == l["PatientName"].Value).Find("input");
+            form.WaitForAssertion(() => Assert.True(Save().HasAttribute("disabled")));
+            await form.InvokeAsync(() => Name().InputAsync(new ChangeEventArgs { Value = "Mona" }));
+            await form.InvokeAsync(() => Name().InputAsync(new ChangeEventArgs { Value = "   " }));
+            form.WaitForAssertion(() => Assert.Contains(l["NameIsRequired"].Value, form.Markup));
+            Assert.True(Save().HasAttribute("disabled"));
+            Assert.Single((await sp.GetRequiredService<IPatientService>().GetAllPatientsAsync()).Response!);
         });
     }
 }
