@@ -258,8 +258,9 @@ public class PatientService : IPatientService
             BloodTypeName = patient.BloodType?.Name,
             Age = patient.Age,
             CreateDate = patient.CreateDate,
+            // A condition deleted in this context stays in the tracked collection, flagged deleted.
             Chronics = patient.Conditions
-                .Where(c => c.ChronicId.HasValue)
+                .Where(c => c.ChronicId.HasValue && !c.IsDeleted)
                 .Select(c => new ChronicDto
                 {
                     Id = c.ChronicId!.Value,

@@ -69,4 +69,72 @@ public sealed class J05_PatientsTests(ServerFixture server)
             Assert.Single((await sp.GetRequiredService<IPatientService>().GetAllPatientsAsync()).Response!);
         });
     }
+
+    [Fact]
+    public async Task Patient_rules_names_chronic_conditions_allergies_and_merge()
+    {
+        var clinic = await server.CreateClinicAsync("Patient Rules Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patients = sp.GetRequiredService<IPatientService>();
+            var chronics = (await sp.GetRequiredService<ILookupService>().GetChronicsAsync()).Take(3).Select(c => c.Id).ToList();
+            var dto = new PatientCreateUpdateDto
+            {
+                Code = await patients.GetNextPatientCodeAsync(), Name = "Nour Rules", BirthDate = new DateTime(1970, 2, 2),
+                ChronicIds = [chronics[0], chronics[1]]
+            };
+            var nour = (await patients.CreatePatientAsync(dto)).Response!;
+
+            // A second patient under the same name (any case) is refused.
+            var twin = await patients.CreatePatientAsync(new PatientCreateUpdateDto
+            {
+                Code = await patients.GetNextPatientCodeAsync(), Name = "NOUR rules ", BirthDate = new DateTime(1971, 1, 1)
+            });
+            Assert.False(twin.Valid);
+
+            // Chronic conditions {A, B} edited to {B, C}: A goes, C comes, B keeps its record.
+            var conditions = sp.GetRequiredService<IPatientConditionService>();
+            var keptRow = (await conditions.GetPatientConditionsAsync(nour.Id)).Response!.Single(c => c.ChronicId == chronics[1]).Id;
+            dto.Id = nour.Id;
+            dto.ChronicIds = [chronics[1], chronics[2]];
+            var updated = await patients.UpdatePatientAsync(dto);
+            Assert.True(updated.Valid, updated.GetErrorMessage());
+            Assert.Equal(new[] { chronics[1], chronics[2] }.Order(), updated.Response!.Chronics.Select(c => c.Id).Order());
+            Assert.Contains((await conditions.GetPatientConditionsAsync(nour.Id)).Response!, c => c.Id == keptRow);
+
+            // An allergy shows while active and drops from the patient's list once resolved.
+            var allergies = sp.GetRequiredService<IAllergyService>();
+            var allergy = new PatientAllergyCreateUpdateDto
+            {
+                PatientId = nour.Id, AllergenName = "Penicillin", Type = AllergyType.Drug, Severity = AllergySeverity.Severe, Status = AllergyStatus.Active
+            };
+            var saved = await allergies.CreateOrUpdateAsync(allergy);
+            Assert.True(saved.Valid, saved.GetErrorMessage());
+            Assert.Equal("Penicillin", Assert.Single((await allergies.GetByPatientAsync(nour.Id)).Response!).AllergenName);
+            allergy.Id = saved.Response!.Id;
+            allergy.Status = AllergyStatus.Resolved;
+            Assert.True((await allergies.CreateOrUpdateAsync(allergy)).Valid);
+            Assert.Empty((await allergies.GetByPatientAsync(nour.Id)).Response!);
+
+            // Merge, as the merge page does it: log the merge, then mark the pair merged.
+            var other = (await patients.CreatePatientAsync(new PatientCreateUpdateDto
+            {
+                Code = await patients.GetNextPatientCodeAsync(), Name = "Nour R.", BirthDate = new DateTime(1970, 2, 2)
+            })).Response!;
+            var merge = sp.GetRequiredService<IPatientMergeService>();
+            var pair = (await merge.ReportDuplicateAsync(new DuplicatePatientCandidateDto
+            {
+                PatientAId = nour.Id, PatientBId = other.Id, ConfidenceScore = 0.9, MatchingFields = "BirthDate"
+            })).Response!;
+            Assert.Equal(DuplicateDetectionStatus.Pending, pair.Status);
+            var logged = await merge.MergePatientsAsync(new PatientMergeLogDto
+            {
+                SurvivorPatientId = pair.PatientAId, RetiredPatientId = pair.PatientBId, MergedByEmployeeId = null, Notes = "Merged from duplicate detection"
+            });
+            Assert.True(logged.Valid, logged.GetErrorMessage());
+            Assert.True((await merge.ResolveDuplicateAsync(pair.Id, DuplicateDetectionStatus.Merged)).Valid);
+            Assert.Empty((await merge.GetDuplicateCandidatesAsync(DuplicateDetectionStatus.Pending)).Response!);
+            Assert.Equal("Nour Rules", Assert.Single((await merge.GetMergeLogsAsync()).Response!).SurvivorPatientName);
+        });
+    }
 }

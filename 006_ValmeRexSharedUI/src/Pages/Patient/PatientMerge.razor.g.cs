@@ -476,7 +476,7 @@ using ValmeRex.Shared.UI.Components.Primitives;
         {
             SurvivorPatientId = dup.PatientAId,
             RetiredPatientId = dup.PatientBId,
-            MergedByEmployeeId = Guid.Empty,
+            MergedByEmployeeId = null, // no employee is known here; Guid.Empty would break the Employees foreign key
             Notes = "Merged from duplicate detection"
         });
 
