@@ -449,6 +449,7 @@ namespace ValmeRex.Services.Implementations
         /// </summary>
         private static ExaminationDto MapToDto(Examination examination)
         {
+            // Child rows deleted in this context stay in the tracked collections, flagged deleted.
             // Missing navigation data maps to defaults rather than throwing: Guid.Empty and "" for
             // ids and names, "ICD-10" for the version, false for IsActive. PatientId and
             // PatientName are null when the booking is not loaded.
@@ -472,14 +473,14 @@ namespace ValmeRex.Services.Implementations
                 PositiveData = examination.PositiveData,
                 FollowUpPeriod = examination.FollowUpPeriod,
                 FollowUpData = examination.FollowUpData,
-                Diagnoses = examination.Diagnoses.Select(d => new DiagnosisDto
+                Diagnoses = examination.Diagnoses.Where(d => !d.IsDeleted).Select(d => new DiagnosisDto
                 {
                     Id          = d.Diagnosis?.Id ?? Guid.Empty,
                     Name        = d.Diagnosis?.Name ?? "",
                     Description = d.Diagnosis?.Description,
                     IcdCode     = d.Diagnosis?.IcdCode
                 }).ToList(),
-                SelectedIcdCodes = examination.IcdCodes.Select(ic => new IcdCodeDto
+                SelectedIcdCodes = examination.IcdCodes.Where(ic => !ic.IsDeleted).Select(ic => new IcdCodeDto
                 {
                     Id          = ic.IcdCode?.Id        ?? Guid.Empty,
                     Code        = ic.IcdCode?.Code       ?? "",
@@ -488,7 +489,7 @@ namespace ValmeRex.Services.Implementations
                     IcdVersion  = ic.IcdCode?.IcdVersion ?? "ICD-10",
                     IsActive    = ic.IcdCode?.IsActive   ?? false
                 }).ToList(),
-                Prescriptions = examination.Prescriptions.Select(p => new PrescriptionDto
+                Prescriptions = examination.Prescriptions.Where(p => !p.IsDeleted).Select(p => new PrescriptionDto
                 {
                     Id = p.Id,
                     MedicationId = p.MedicationId,
@@ -498,7 +499,7 @@ namespace ValmeRex.Services.Implementations
                     Duration = p.Duration,
                     Notes = p.Notes
                 }).ToList(),
-                Investigations = examination.Investigations.Select(i => new InvestigationDto
+                Investigations = examination.Investigations.Where(i => !i.IsDeleted).Select(i => new InvestigationDto
                 {
                     Id             = i.Investigation?.Id             ?? Guid.Empty,
                     Name           = i.Investigation?.Name           ?? "",

@@ -83,4 +83,40 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
             Assert.True(Assert.Single((await bookings.GetBookingsByPatientAsync(booking.PatientId.Value)).Response!).IsExamined);
         });
     }
+
+    [Fact]
+    public async Task Editing_an_examination_replaces_its_diagnoses_and_prescriptions_and_deleting_it_leaves_the_history()
+    {
+        var clinic = await server.CreateClinicAsync("Examination Rules Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var (booking, diagnosisId, medicationId) = await PrepareVisitAsync(sp, "Laila Rules");
+            var examinations = sp.GetRequiredService<IExaminationService>();
+            var dto = new ExaminationCreateUpdateDto
+            {
+                BookingId = booking.Id, Date = DateTime.Now, DiagnosisIds = [diagnosisId],
+                Prescriptions = [new PrescriptionCreateDto { MedicationId = medicationId, Duration = 5 }]
+            };
+            var created = (await examinations.CreateExaminationAsync(dto)).Response!;
+
+            // Update needs an id; an unknown id is not found and creates nothing.
+            Assert.False((await examinations.UpdateExaminationAsync(dto)).Valid);
+            dto.Id = Guid.NewGuid();
+            Assert.False((await examinations.UpsertAsync(dto)).Valid);
+
+            dto.Id = created.Id;
+            dto.DiagnosisIds = [];
+            dto.Prescriptions = [new PrescriptionCreateDto { MedicationId = medicationId, Duration = 10, Notes = "Twice daily" }];
+            var edited = await examinations.UpsertAsync(dto);
+            Assert.True(edited.Valid, edited.GetErrorMessage());
+            var visit = Assert.Single((await examinations.GetExaminationsByPatientAsync(booking.PatientId!.Value)).Response!);
+            Assert.Empty(visit.Diagnoses);
+            Assert.Equal(10, Assert.Single(visit.Prescriptions).Duration);
+            Assert.Equal(booking.Id, visit.BookingId);
+
+            Assert.True((await examinations.DeleteExaminationAsync(created.Id)).Valid);
+            Assert.Empty((await examinations.GetExaminationsByPatientAsync(booking.PatientId.Value)).Response!);
+            Assert.False((await examinations.DeleteExaminationAsync(created.Id)).Valid);
+        });
+    }
 }
