@@ -37,6 +37,8 @@ public static class ServerSetup
         var connectionString = configuration.GetConnectionString("DefaultConnection")
             ?? throw new InvalidOperationException("ConnectionStrings:DefaultConnection is not set.");
         var provider = configuration["Database:Provider"] ?? "PostgreSql";
+        // The UI's _content files are served from the build output too, not only when published.
+        builder.WebHost.UseStaticWebAssets();
 
         services.AddDbContext<ServerDbContext>(o => o.UseClinicDatabase(connectionString, provider));
         services.AddDbContext<ClinicDbContext>(o => o.UseClinicDatabase(connectionString, provider));
