@@ -19,7 +19,7 @@ public static class ServiceCollectionExtensions
     /// </summary>
     public static IServiceCollection AddOfflineCoreReporting(this IServiceCollection services)
     {
-        AddDefinitions(services);
+        AddDefinitions(services, includeServerOnly: false);
         services.AddScoped<IReportBrandingService, OfflineReportBrandingService>();
         services.AddScoped<IReportTemplateService, OfflineReportTemplateService>();
         services.AddScoped<IReportRenderService, ReportRenderService>();
@@ -32,14 +32,18 @@ public static class ServiceCollectionExtensions
     /// </summary>
     public static IServiceCollection AddReporting(this IServiceCollection services)
     {
-        AddDefinitions(services);
+        AddDefinitions(services, includeServerOnly: true);
         services.AddScoped<IReportBrandingService, ReportBrandingService>();
         services.AddScoped<IReportTemplateService, ReportTemplateService>();
         services.AddScoped<IReportRenderService, ReportRenderService>();
         return services;
     }
 
-    private static void AddDefinitions(IServiceCollection services)
+    /// <summary>
+    /// The e-prescription definition reads IEPrescriptionService, which is not offered to the
+    /// desktop client (it carries no RemoteService), so only the server registers it.
+    /// </summary>
+    private static void AddDefinitions(IServiceCollection services, bool includeServerOnly)
     {
         services.AddScoped<IReportDefinition, PrescriptionReportDefinition>();
         services.AddScoped<IReportDefinition, InvoiceReportDefinition>();
@@ -51,7 +55,8 @@ public static class ServiceCollectionExtensions
         services.AddScoped<IReportDefinition, VisitSummaryReportDefinition>();
         services.AddScoped<IReportDefinition, ImmunizationRecordReportDefinition>();
         services.AddScoped<IReportDefinition, PatientVisitSummaryReportDefinition>();
-        services.AddScoped<IReportDefinition, EPrescriptionReportDefinition>();
+        if (includeServerOnly)
+            services.AddScoped<IReportDefinition, EPrescriptionReportDefinition>();
         services.AddScoped<IReportDefinition, InsuranceClaimReportDefinition>();
         services.AddScoped<IReportDefinition, PriorAuthorizationReportDefinition>();
         services.AddScoped<IReportDefinition, CarePlanReportDefinition>();
