@@ -36,6 +36,9 @@ public sealed class ServerFixture : IAsyncLifetime
     public SimpleSmtpServer Smtp { get; private set; } = null!;
     public IServiceProvider Services => _factory!.Services;
 
+    /// <summary>The server's registrations, as Program built them.</summary>
+    public IServiceCollection Registrations { get; private set; } = null!;
+
     public async Task InitializeAsync()
     {
         await using (var admin = new NpgsqlConnection(AdminConnection))
@@ -77,6 +80,7 @@ public sealed class ServerFixture : IAsyncLifetime
         {
             builder.UseEnvironment("Development");
             builder.ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(settings));
+            builder.ConfigureServices(services => Registrations = services);
         });
         _factory.UseKestrel();
         _factory.StartServer();

@@ -34,4 +34,27 @@ public sealed class J01_ServerStartTests(ServerFixture server)
         var login = await client.GetStringAsync("login");
         Assert.Contains("_framework/blazor.web.js", login);
     }
+
+    [Fact]
+    public async Task Every_service_the_server_registers_resolves()
+    {
+        var failures = new List<string>();
+        await using var scope = server.Services.CreateAsyncScope();
+        foreach (var type in server.Registrations.Select(d => d.ServiceType)
+                     .Where(t => !t.ContainsGenericParameters && t.Namespace?.StartsWith("ValmeRex", StringComparison.Ordinal) == true)
+                     // Reads the page address when built, so only a live circuit can build it.
+                     .Where(t => t != typeof(ValmeRex.Shared.UI.Services.BackNavigation))
+                     .Distinct())
+        {
+            try
+            {
+                _ = scope.ServiceProvider.GetServices(type).ToList();
+            }
+            catch (Exception exception)
+            {
+                failures.Add($"{type.Name}: {exception.GetBaseException().Message}");
+            }
+        }
+        Assert.Empty(failures);
+    }
 }
