@@ -70,11 +70,12 @@ public static class ClientSessionEndpoints
         onboarding.MapPost("invitations/accept-link", async (InvitationTokenRequest request, ClaimsPrincipal user, ITenantInvitationService invitations, CancellationToken ct) =>
             InvitationResult(await invitations.AcceptLinkAsync(request.Token, UserId(user), ct)));
         onboarding.MapGet("tenants/{id:guid}/setup", async (Guid id, ClaimsPrincipal user, IServiceProvider services, CancellationToken ct) =>
-            await ForOwnTenantAsync(id, user, services, async () => new ClinicSetupDto
+            await ForOwnTenantAsync(id, user, services, async () => Results.Ok(new ClinicSetupDto
             {
                 Profile = await services.GetRequiredService<ValmeRexProfileService>().GetCurrentProfileAsync(ct),
-                ClinicTypes = (await services.GetRequiredService<ValmeRexProfileService>().GetClinicTypesAsync(ct)).ToList()
-            }, ct));
+                ClinicTypes = (await services.GetRequiredService<ValmeRexProfileService>().GetClinicTypesAsync(ct)).ToList(),
+                Templates = (await services.GetRequiredService<ValmeRexProfileService>().GetExaminationTemplatesAsync(ct)).ToList()
+            }), ct));
         onboarding.MapPut("tenants/{id:guid}/setup", async (Guid id, ClinicProfileCreateUpdateDto request, ClaimsPrincipal user, IServiceProvider services, CancellationToken ct) =>
             await ForOwnTenantAsync(id, user, services, async () =>
                 Value(await services.GetRequiredService<ValmeRexProfileService>().SaveProfileAsync(request, ct)), ct));
@@ -95,14 +96,14 @@ public static class ClientSessionEndpoints
     /// <summary>
     /// Runs the setup call with the tenant set, only for a tenant that the signed-in user may open.
     /// </summary>
-    private static async Task<IResult> ForOwnTenantAsync<T>(Guid tenantId, ClaimsPrincipal user, IServiceProvider services, Func<Task<T>> action, CancellationToken ct)
+    private static async Task<IResult> ForOwnTenantAsync(Guid tenantId, ClaimsPrincipal user, IServiceProvider services, Func<Task<IResult>> action, CancellationToken ct)
     {
         var tenants = await services.GetRequiredService<IClientSessionService>().GetAccessibleTenantsAsync(UserId(user), ct);
         var tenant = tenants.FirstOrDefault(t => t.Id == tenantId);
         if (tenant is null)
             return Results.Forbid();
         services.GetRequiredService<TenantAccessor>().SetTenant(tenant.Id, tenant.Key);
-        return Results.Ok(await action());
+        return await action();
     }
 
     internal static IResult SignInResult(LoginResponse response) =>
