@@ -201,7 +201,7 @@ public class DataTable<T> : ComponentBase
                 builder.AddComponentParameter(14, "Clearable", true);
                 // With Immediate set, the field tracks every keystroke, while DebounceInterval
                 // holds ValueChanged until typing pauses for SearchDebounceMs (350 ms by default).
-                builder.AddComponentParameter(15, "DebounceInterval", SearchDebounceMs);
+                builder.AddComponentParameter(15, "DebounceInterval", (double)SearchDebounceMs);
                 builder.AddComponentParameter(16, "Immediate", true);
                 builder.CloseComponent();
                 builder.CloseElement();
