@@ -11,6 +11,7 @@ using ValmeRex.Services.Implementations;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Services.Messaging;
 using ValmeRex.Services.Remoting;
+using ValmeRex.Shared.UI.Services;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
@@ -110,7 +111,11 @@ public static class ServerSetup
             });
             authentication.AddCookie(ExternalSignInEndpoints.ExternalScheme);
         }
-        services.AddAuthorization(o => o.AddClientSessionPolicies());
+        services.AddAuthorization(o =>
+        {
+            o.AddClientSessionPolicies();
+            o.AddPagePolicies();
+        });
         services.AddValmeRexWebUi();
 
         ConfigureStripeClient(configuration);

@@ -89,7 +89,7 @@ public partial class MainWindow : Window
             services.AddSingleton<IAppUpdateChecker, VelopackAppUpdateChecker>();
             services.AddSingleton<ISavedPasswordStore, NoOpSavedPasswordStore>();
             services.AddScoped<AuthenticationStateProvider, AppAuthenticationStateProvider>();
-            services.AddAuthorizationCore();
+            services.AddAuthorizationCore(options => options.AddPagePolicies());
             services.AddScoped<IStringLocalizer<AppStrings>, AppStringsLocalizer>();
             services.AddClinicUiLocalization();
             services.AddSingleton<ISecureClientStore, WpfDpapiSecureClientStore>();

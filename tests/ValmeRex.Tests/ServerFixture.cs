@@ -76,10 +76,12 @@ public sealed class ServerFixture : IAsyncLifetime
             ["WhatsApp:GraphApiBaseUrl"] = Outside.BaseUrl,
             ["MedicationCatalog:CsvUrl"] = Outside.BaseUrl + "/catalog/egyptian-drugs.csv"
         };
+        // Environment variables reach the server's configuration before Program reads it.
+        foreach (var (key, value) in settings)
+            Environment.SetEnvironmentVariable(key.Replace(":", "__"), value);
         _factory = new WebApplicationFactory<Program>().WithWebHostBuilder(builder =>
         {
             builder.UseEnvironment("Development");
-            builder.ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(settings));
             builder.ConfigureServices(services => Registrations = services);
         });
         _factory.UseKestrel();
