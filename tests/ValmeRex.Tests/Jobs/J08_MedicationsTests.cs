@@ -1,0 +1,121 @@
+using ValmeRex.Data.Models;
+using ValmeRex.Services;
+using ValmeRex.Services.DTOs;
+using ValmeRex.Services.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace ValmeRex.Tests.Jobs;
+
+[Collection(ServerCollection.Name)]
+public sealed class J08_MedicationsTests(ServerFixture server)
+{
+    [Fact]
+    public async Task A_prescription_is_checked_against_the_patients_allergies_and_interactions()
+    {
+        var clinic = await server.CreateClinicAsync("J08 Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            // The catalog update (Medications page) loads the stand-in's CSV into the medication list.
+            var catalog = Ok(await sp.GetRequiredService<IMedicationCatalogUpdateService>().UpdateCatalogAsync());
+            Assert.Equal(12, catalog.TotalSource);
+            var ibuprofen = await FindMedicationAsync(sp, "Ibuprofen 400mg 20 F.C. Tab");
+            Assert.Equal("Ibuprofen", ibuprofen.GenericName);
+            var diclofenac = await FindMedicationAsync(sp, "Diclofenac Sodium 75mg/3ml 3 Amp");
+
+            var patientId = await CreatePatientAsync(sp, "J08 Patient");
+            var drugs = sp.GetRequiredService<IDrugInteractionService>();
+            Ok(await drugs.AddAllergyAsync(new PatientAllergyCreateDto
+            {
+                PatientId = patientId, AllergenName = "Amoxicillin", AllergenType = "Drug", Reaction = "Rash", Severity = "Severe"
+            }));
+            Ok(await sp.GetRequiredService<IAllergyService>().CreateInteractionAsync(new DrugInteractionDto
+            {
+                MedicationId1 = ibuprofen.Id, MedicationId2 = diclofenac.Id, Severity = InteractionSeverity.Major, Description = "Two NSAIDs"
+            }));
+            Ok(await sp.GetRequiredService<IMedicationStatementService>().CreateStatementAsync(new MedicationStatementDto
+            {
+                PatientId = patientId, MedicationId = diclofenac.Id, MedicationName = diclofenac.Name, Status = MedicationStatementStatus.Active
+            }));
+
+            // The Rx tab checks the new drug first, then those already on the prescription.
+            var check = Ok(await drugs.CheckInteractionsAsync(patientId, [ibuprofen.Name, "Amoxicillin 500mg 16 Caps"]));
+
+            Assert.True(check.HasInteractions);
+            var interaction = Assert.Single(check.Interactions);
+            Assert.Equal((ibuprofen.Name, diclofenac.Name), (interaction.CheckedDrugName, interaction.OtherDrugName));
+            Assert.Equal(InteractionSeverity.Major, interaction.Severity);
+            var alert = Assert.Single(check.AllergyAlerts);
+            Assert.Equal(("Amoxicillin 500mg 16 Caps", "Amoxicillin"), (alert.DrugName, alert.AllergenName));
+        });
+    }
+
+    [Fact]
+    public async Task Catalog_rerun_changes_nothing_and_refused_or_inactive_records_do_not_alert()
+    {
+        var clinic = await server.CreateClinicAsync("J08 Rules");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var update = sp.GetRequiredService<IMedicationCatalogUpdateService>();
+            Ok(await update.UpdateCatalogAsync());
+            var rerun = Ok(await update.UpdateCatalogAsync());
+            Assert.Equal((0, 0), (rerun.Added, rerun.Updated));
+            var metformin = await FindMedicationAsync(sp, "Metformin 850mg 30 Tab");
+            var omeprazole = await FindMedicationAsync(sp, "Omeprazole 20mg 14 Caps");
+            Ok(await sp.GetRequiredService<IAllergyService>().CreateInteractionAsync(new DrugInteractionDto
+            {
+                MedicationId1 = metformin.Id, MedicationId2 = omeprazole.Id, Severity = InteractionSeverity.Minor
+            }));
+
+            var patientId = await CreatePatientAsync(sp, "J08 Rules Patient");
+            var drugs = sp.GetRequiredService<IDrugInteractionService>();
+            var allergy = Ok(await drugs.AddAllergyAsync(new PatientAllergyCreateDto { PatientId = patientId, AllergenName = "Penicillin", Severity = "Moderate" }));
+            // The same allergen again, in another case, is refused while the first is active.
+            Assert.False((await drugs.AddAllergyAsync(new PatientAllergyCreateDto { PatientId = patientId, AllergenName = "PENICILLIN" })).Valid);
+
+            // A stopped drug is not screened.
+            Ok(await sp.GetRequiredService<IMedicationStatementService>().CreateStatementAsync(new MedicationStatementDto
+            {
+                PatientId = patientId, MedicationId = omeprazole.Id, MedicationName = omeprazole.Name, Status = MedicationStatementStatus.Stopped
+            }));
+            Assert.False(Ok(await drugs.CheckInteractionsAsync(patientId, [metformin.Name])).HasInteractions);
+
+            // Two interacting drugs on the same prescription are reported once.
+            var check = Ok(await drugs.CheckInteractionsAsync(patientId, [metformin.Name, omeprazole.Name]));
+            var interaction = Assert.Single(check.Interactions);
+            Assert.Equal((metformin.Name, omeprazole.Name), (interaction.CheckedDrugName, interaction.OtherDrugName));
+
+            // A deactivated allergy no longer alerts and may be recorded again.
+            Assert.Single(Ok(await drugs.CheckInteractionsAsync(patientId, ["Penicillin V 250 mg"])).AllergyAlerts);
+            Assert.True((await drugs.DeactivateAllergyAsync(allergy.Id)).Valid);
+            Assert.Empty(Ok(await drugs.CheckInteractionsAsync(patientId, ["Penicillin V 250 mg"])).AllergyAlerts);
+            Ok(await drugs.AddAllergyAsync(new PatientAllergyCreateDto { PatientId = patientId, AllergenName = "Penicillin" }));
+        });
+    }
+
+    private static async Task<MedicationDto> FindMedicationAsync(IServiceProvider sp, string name)
+    {
+        var found = Ok(await sp.GetRequiredService<IMedicationService>().SearchMedicationsAsync(name));
+        return Assert.Single(found, m => m.Name == name);
+    }
+
+    private static T Ok<T>(OperationResult<T> result)
+    {
+        Assert.True(result.Valid, result.GetErrorMessage());
+        return result.Response!;
+    }
+
+    private static async Task<Guid> CreatePatientAsync(IServiceProvider sp, string name)
+    {
+        var patients = sp.GetRequiredService<IPatientService>();
+        var created = await patients.CreatePatientAsync(new PatientCreateUpdateDto
+        {
+            Code = await patients.GetNextPatientCodeAsync(),
+            Name = name,
+            BirthDate = new DateTime(1980, 1, 1),
+            Phone01 = "01000000000"
+        });
+        Assert.True(created.Valid, created.GetErrorMessage());
+        return created.Response!.Id;
+    }
+}
