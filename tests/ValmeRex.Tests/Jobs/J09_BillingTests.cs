@@ -1,0 +1,169 @@
+using ValmeRex.Data.Models;
+using ValmeRex.Services;
+using ValmeRex.Services.DTOs;
+using ValmeRex.Services.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace ValmeRex.Tests.Jobs;
+
+[Collection(ServerCollection.Name)]
+public sealed class J09_BillingTests(ServerFixture server)
+{
+    [Fact]
+    public async Task An_invoice_with_items_and_payments_balances_and_the_days_cash_closing_adds_up()
+    {
+        var clinic = await server.CreateClinicAsync("J09 Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var billing = sp.GetRequiredService<IBillingService>();
+            var invoice = await billing.CreateInvoiceAsync(new InvoiceCreateDto
+            {
+                PatientId = await CreatePatientAsync(sp, "J09 Patient"),
+                DiscountPercentage = 10,
+                Items =
+                [
+                    new() { Description = "Consultation", Quantity = 2, UnitPrice = 150m },
+                    new() { Description = "Dressing", Quantity = 1, UnitPrice = 100m, DiscountAmount = 20m }
+                ]
+            });
+            // 2 × 150 + (100 − 20) = 380, less 10 % = 342.
+            Assert.Equal((380m, 38m, 342m, InvoiceStatus.Draft), (invoice.Subtotal, invoice.DiscountAmount, invoice.TotalAmount, invoice.Status));
+            Assert.Equal(2, invoice.Items.Count);
+            Assert.True(await billing.IssueInvoiceAsync(invoice.Id));
+
+            await billing.RecordPaymentAsync(new PaymentCreateDto { InvoiceId = invoice.Id, Amount = 200m, Method = PaymentMethod.Cash }, clinic.UserId);
+            Assert.Equal((InvoiceStatus.PartiallyPaid, 142m), await StatusAndBalanceAsync(billing, invoice.Id));
+            await billing.RecordPaymentAsync(new PaymentCreateDto { InvoiceId = invoice.Id, Amount = 142m, Method = PaymentMethod.Card }, clinic.UserId);
+            Assert.Equal((InvoiceStatus.Paid, 0m), await StatusAndBalanceAsync(billing, invoice.Id));
+
+            var closing = sp.GetRequiredService<ICashClosingService>();
+            var day = Ok(await closing.GetDayAsync(DateTime.Today));
+            Assert.False(day.IsClosed);
+            Assert.Equal(2, day.Payments.Count);
+            Assert.Equal(200m, day.Methods.Single(m => m.Method == PaymentMethod.Cash).Expected);
+            Assert.Equal(142m, day.Methods.Single(m => m.Method == PaymentMethod.Card).Expected);
+            Assert.Equal(342m, day.TotalExpected);
+            Assert.Equal(342m, day.Doctors.Sum(d => d.Collected));
+
+            var closed = Ok(await closing.CloseDayAsync(new CashClosingSaveDto
+            {
+                Date = DateTime.Today,
+                Counted = new() { [PaymentMethod.Cash] = 190m, [PaymentMethod.Card] = 142m }
+            }, clinic.UserId));
+            Assert.True(closed.IsClosed);
+            Assert.Equal(-10m, closed.Methods.Single(m => m.Method == PaymentMethod.Cash).Difference);
+            Assert.Equal(332m, closed.TotalCounted);
+            var history = Ok(await closing.GetClosingsAsync(DateTime.Today.AddDays(-30), DateTime.Today));
+            var summary = Assert.Single(history);
+            Assert.Equal((342m, 332m, false), (summary.Expected, summary.Counted, summary.Reopened));
+        });
+    }
+
+    [Fact]
+    public async Task Invoice_states_and_a_closed_day_refuse_changes_until_reopened()
+    {
+        var clinic = await server.CreateClinicAsync("J09 Rules");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var billing = sp.GetRequiredService<IBillingService>();
+            var invoice = await billing.CreateInvoiceAsync(new InvoiceCreateDto
+            {
+                PatientId = await CreatePatientAsync(sp, "J09 Rules Patient"),
+                TaxPercentage = 14,
+                Items = [new() { Description = "Filling", Quantity = 1, UnitPrice = 500m }]
+            });
+            Assert.Equal((70m, 570m), (invoice.TaxAmount, invoice.TotalAmount));
+            var payment = new PaymentCreateDto { InvoiceId = invoice.Id, Amount = 100m, Method = PaymentMethod.Cash };
+
+            // A draft takes no payment; an issued invoice takes no new items and cannot be issued again.
+            Assert.Null(await billing.RecordPaymentAsync(payment));
+            Assert.True(await billing.IssueInvoiceAsync(invoice.Id));
+            Assert.False(await billing.IssueInvoiceAsync(invoice.Id));
+            Assert.Null(await billing.AddInvoiceItemAsync(invoice.Id, new InvoiceItemCreateDto { Description = "Extra", Quantity = 1, UnitPrice = 1m }));
+
+            // An invoice with money against it cannot be cancelled or deleted.
+            var paid = await billing.RecordPaymentAsync(payment);
+            Assert.NotNull(paid);
+            Assert.False(await billing.CancelInvoiceAsync(invoice.Id));
+            Assert.False(await billing.DeleteInvoiceAsync(invoice.Id));
+
+            var closing = sp.GetRequiredService<ICashClosingService>();
+            Assert.False((await closing.CloseDayAsync(new CashClosingSaveDto { Date = DateTime.Today.AddDays(1) })).Valid);
+            Assert.False((await closing.CloseDayAsync(new CashClosingSaveDto { Date = DateTime.Today, Counted = new() { [PaymentMethod.Cash] = -1m } })).Valid);
+            Ok(await closing.CloseDayAsync(new CashClosingSaveDto { Date = DateTime.Today, Counted = new() { [PaymentMethod.Cash] = 100m } }));
+            Assert.False((await closing.CloseDayAsync(new CashClosingSaveDto { Date = DateTime.Today })).Valid);
+
+            // The closed day takes no payment and no void; reopened, it does.
+            Assert.Null(await billing.RecordPaymentAsync(payment));
+            Assert.False(await billing.VoidPaymentAsync(paid!.Id));
+            Assert.False(Ok(await closing.ReopenDayAsync(DateTime.Today, null, clinic.UserId)).IsClosed);
+            Assert.True(await billing.VoidPaymentAsync(paid.Id));
+            Assert.Equal((InvoiceStatus.Issued, 570m), await StatusAndBalanceAsync(billing, invoice.Id));
+            Assert.True(await billing.CancelInvoiceAsync(invoice.Id));
+            Assert.Empty(Ok(await closing.GetDayAsync(DateTime.Today)).Payments);
+        });
+    }
+
+    [Fact]
+    public async Task A_discount_code_applies_within_its_limits()
+    {
+        var clinic = await server.CreateClinicAsync("J09 Discounts");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var discounts = sp.GetRequiredService<IDiscountService>();
+            Ok(await discounts.CreateDiscountAsync(new DiscountDto
+            {
+                Code = " spring15 ", Name = "Spring", Type = nameof(DiscountType.Percentage), Value = 15m,
+                MaxDiscountAmount = 50m, MinimumAmount = 100m, MaxUses = 1
+            }));
+            Assert.False((await discounts.CreateDiscountAsync(new DiscountDto { Code = "SPRING15", Name = "Again" })).Valid);
+
+            // 15 % of 200 is 30; of 1000 it is capped at 50; below the minimum amount the code is refused.
+            Assert.Equal(30m, Ok(await discounts.ValidateDiscountCodeAsync("Spring15", 200m)).DiscountAmount);
+            Assert.Equal(50m, Ok(await discounts.ValidateDiscountCodeAsync("SPRING15", 1000m)).DiscountAmount);
+            Assert.False(Ok(await discounts.ValidateDiscountCodeAsync("SPRING15", 99m)).IsValid);
+            Assert.False(Ok(await discounts.ValidateDiscountCodeAsync("NOSUCHCODE", 500m)).IsValid);
+
+            var billing = sp.GetRequiredService<IBillingService>();
+            var invoice = await billing.CreateInvoiceAsync(new InvoiceCreateDto
+            {
+                PatientId = await CreatePatientAsync(sp, "J09 Discount Patient"),
+                Items = [new() { Description = "Cleaning", Quantity = 1, UnitPrice = 200m }]
+            });
+            Assert.True(Ok(await discounts.ApplyDiscountAsync("spring15", invoice.Id)).IsValid);
+            var discounted = await billing.GetInvoiceByIdAsync(invoice.Id);
+            Assert.Equal((30m, 170m), (discounted!.DiscountAmount, discounted.TotalAmount));
+
+            // Its one use is spent.
+            var spent = Ok(await discounts.ValidateDiscountCodeAsync("SPRING15", 200m));
+            Assert.False(spent.IsValid);
+        });
+    }
+
+    private static async Task<(InvoiceStatus, decimal)> StatusAndBalanceAsync(IBillingService billing, Guid invoiceId)
+    {
+        var invoice = await billing.GetInvoiceByIdAsync(invoiceId);
+        return (invoice!.Status, invoice.Balance);
+    }
+
+    private static T Ok<T>(OperationResult<T> result)
+    {
+        Assert.True(result.Valid, result.GetErrorMessage());
+        return result.Response!;
+    }
+
+    private static async Task<Guid> CreatePatientAsync(IServiceProvider sp, string name)
+    {
+        var patients = sp.GetRequiredService<IPatientService>();
+        var created = await patients.CreatePatientAsync(new PatientCreateUpdateDto
+        {
+            Code = await patients.GetNextPatientCodeAsync(),
+            Name = name,
+            BirthDate = new DateTime(1980, 1, 1),
+            Phone01 = "01000000000"
+        });
+        Assert.True(created.Valid, created.GetErrorMessage());
+        return created.Response!.Id;
+    }
+}
