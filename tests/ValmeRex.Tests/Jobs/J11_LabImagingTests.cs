@@ -1,0 +1,108 @@
+using ValmeRex.Data.Models;
+using ValmeRex.Services;
+using ValmeRex.Services.DTOs;
+using ValmeRex.Services.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace ValmeRex.Tests.Jobs;
+
+[Collection(ServerCollection.Name)]
+public sealed class J11_LabImagingTests(ServerFixture server)
+{
+    [Fact]
+    public async Task An_imaging_order_moves_through_its_stages()
+    {
+        var clinic = await server.CreateClinicAsync("J11 Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patientId = await CreatePatientAsync(sp, "J11 Patient");
+            var imaging = sp.GetRequiredService<IImagingOrderService>();
+            var order = Ok(await imaging.CreateOrderAsync(new ImagingOrderCreateDto
+            {
+                PatientId = patientId, Modality = ImagingModality.XRay, BodyPart = "Chest", ClinicalIndication = "Cough", Priority = ImagingPriority.Urgent
+            }));
+            Assert.Equal((ImagingOrderStatus.Ordered, "J11 Patient"), (order.Status, order.PatientName));
+            Assert.StartsWith($"IMG-{DateTime.UtcNow:yyyyMMdd}-", order.OrderNumber);
+
+            // The imaging-orders queue advances the order: Ordered → Scheduled → InProgress.
+            foreach (var next in new[] { ImagingOrderStatus.Scheduled, ImagingOrderStatus.InProgress })
+            {
+                Assert.Contains(Ok(await imaging.GetPendingOrdersAsync()), o => o.Id == order.Id);
+                order = Ok(await imaging.UpdateOrderStatusAsync(order.Id, next));
+                Assert.Equal(next, order.Status);
+            }
+            Assert.NotNull(order.PerformedDate);
+
+            // The patient's panel writes the report, which closes the order.
+            order = Ok(await imaging.ReportResultAsync(new ImagingResultUpdateDto
+            {
+                OrderId = order.Id, Findings = "Clear lung fields", Impression = "Normal chest"
+            }));
+            Assert.Equal((ImagingOrderStatus.Reported, "Normal chest"), (order.Status, order.Impression));
+            Assert.NotNull(order.ReportedDate);
+            Assert.DoesNotContain(Ok(await imaging.GetPendingOrdersAsync()), o => o.Id == order.Id);
+            var history = Assert.Single(Ok(await imaging.GetOrdersByPatientAsync(patientId)));
+            Assert.Equal(("Clear lung fields", ImagingOrderStatus.Reported), (history.Findings, history.Status));
+        });
+    }
+
+    [Fact]
+    public async Task A_lab_case_is_validated_and_stamps_the_dates_of_its_stages()
+    {
+        var clinic = await server.CreateClinicAsync("J11 Lab");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patientId = await CreatePatientAsync(sp, "J11 Lab Patient");
+            var cases = sp.GetRequiredService<ILabCaseService>();
+            Assert.False((await cases.SaveLabAsync(new DentalLabDto { Name = "  " })).Valid);
+            var lab = Ok(await cases.SaveLabAsync(new DentalLabDto { Name = "Smile Lab" }));
+
+            var today = DateTime.Today;
+            LabCaseDto New() => new() { PatientId = patientId, DentalLabId = lab.Id, CaseType = LabCaseType.Crown, Teeth = "14" };
+            var badTooth = New(); badTooth.Teeth = "14, 99";
+            var negative = New(); negative.LabCost = -1m;
+            var dueBeforeSent = New(); dueBeforeSent.SentDate = today; dueBeforeSent.DueDate = today.AddDays(-1);
+            var noPatient = New(); noPatient.PatientId = Guid.NewGuid();
+            foreach (var refused in new[] { badTooth, negative, dueBeforeSent, noPatient })
+                Assert.False((await cases.SaveCaseAsync(refused)).Valid);
+
+            // A draft with a sent date goes out as Sent.
+            var labCase = New(); labCase.Teeth = " 14; 15 "; labCase.SentDate = today; labCase.DueDate = today.AddDays(5); labCase.LabCost = 800m;
+            var saved = Ok(await cases.SaveCaseAsync(labCase));
+            Assert.Equal((LabCaseStatus.Sent, "14,15", "Smile Lab"), (saved.Status, saved.Teeth, saved.LabName));
+            Assert.Contains(Ok(await cases.GetDueAsync(today.AddDays(5))), c => c.Id == saved.Id);
+
+            saved = Ok(await cases.SetStatusAsync(saved.Id!.Value, LabCaseStatus.InLab));
+            saved = Ok(await cases.SetStatusAsync(saved.Id!.Value, LabCaseStatus.Received));
+            Assert.Equal(today, saved.ReceivedDate);
+            Assert.DoesNotContain(Ok(await cases.GetDueAsync(today.AddDays(5))), c => c.Id == saved.Id);
+            saved = Ok(await cases.SetStatusAsync(saved.Id!.Value, LabCaseStatus.Fitted));
+            Assert.Equal((LabCaseStatus.Fitted, today), (saved.Status, saved.FittedDate));
+
+            // A fitted case is closed: it leaves the open list but stays in the history.
+            Assert.DoesNotContain(Ok(await cases.GetCasesAsync()), c => c.Id == saved.Id);
+            Assert.Contains(Ok(await cases.GetCasesAsync(openOnly: false, patientId: patientId)), c => c.Id == saved.Id);
+        });
+    }
+
+    private static T Ok<T>(OperationResult<T> result)
+    {
+        Assert.True(result.Valid, result.GetErrorMessage());
+        return result.Response!;
+    }
+
+    private static async Task<Guid> CreatePatientAsync(IServiceProvider sp, string name)
+    {
+        var patients = sp.GetRequiredService<IPatientService>();
+        var created = await patients.CreatePatientAsync(new PatientCreateUpdateDto
+        {
+            Code = await patients.GetNextPatientCodeAsync(),
+            Name = name,
+            BirthDate = new DateTime(1980, 1, 1),
+            Phone01 = "01000000000"
+        });
+        Assert.True(created.Valid, created.GetErrorMessage());
+        return created.Response!.Id;
+    }
+}
