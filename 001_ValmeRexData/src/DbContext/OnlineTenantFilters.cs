@@ -27,6 +27,7 @@ internal static class OnlineTenantFilters
     [
         (typeof(AntenatalVisit), false), (typeof(AssessmentResult), false), (typeof(BackupRecord), false),
         (typeof(BarcodeRegistration), false), (typeof(BreakGlassAccess), false), (typeof(CdsAlert), false),
+        (typeof(CashClosing), false), (typeof(CashClosingLine), false),
         (typeof(ChronicDiseaseRegistry), false), (typeof(ClaimScrubLog), false), (typeof(CustomReport), false),
         (typeof(DentalProcedure), false), (typeof(DictationSession), false), (typeof(EncounterCode), false),
         (typeof(EPrescription), false), (typeof(ExternalLabConfig), false), (typeof(ExternalResultImport), false),

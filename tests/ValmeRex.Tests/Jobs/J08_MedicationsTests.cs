@@ -29,7 +29,7 @@ public sealed class J08_MedicationsTests(ServerFixture server)
             {
                 PatientId = patientId, AllergenName = "Amoxicillin", AllergenType = "Drug", Reaction = "Rash", Severity = "Severe"
             }));
-            Ok(await sp.GetRequiredService<IAllergyService>().CreateInteractionAsync(new DrugInteractionDto
+            var nsaids = Ok(await sp.GetRequiredService<IAllergyService>().CreateInteractionAsync(new DrugInteractionDto
             {
                 MedicationId1 = ibuprofen.Id, MedicationId2 = diclofenac.Id, Severity = InteractionSeverity.Major, Description = "Two NSAIDs"
             }));
@@ -42,7 +42,7 @@ public sealed class J08_MedicationsTests(ServerFixture server)
             var check = Ok(await drugs.CheckInteractionsAsync(patientId, [ibuprofen.Name, "Amoxicillin 500mg 16 Caps"]));
 
             Assert.True(check.HasInteractions);
-            var interaction = Assert.Single(check.Interactions);
+            var interaction = Assert.Single(check.Interactions, i => i.Id == nsaids.Id);
             Assert.Equal((ibuprofen.Name, diclofenac.Name), (interaction.CheckedDrugName, interaction.OtherDrugName));
             Assert.Equal(InteractionSeverity.Major, interaction.Severity);
             var alert = Assert.Single(check.AllergyAlerts);
@@ -62,7 +62,7 @@ public sealed class J08_MedicationsTests(ServerFixture server)
             Assert.Equal((0, 0), (rerun.Added, rerun.Updated));
             var metformin = await FindMedicationAsync(sp, "Metformin 850mg 30 Tab");
             var omeprazole = await FindMedicationAsync(sp, "Omeprazole 20mg 14 Caps");
-            Ok(await sp.GetRequiredService<IAllergyService>().CreateInteractionAsync(new DrugInteractionDto
+            var pair = Ok(await sp.GetRequiredService<IAllergyService>().CreateInteractionAsync(new DrugInteractionDto
             {
                 MedicationId1 = metformin.Id, MedicationId2 = omeprazole.Id, Severity = InteractionSeverity.Minor
             }));
@@ -82,7 +82,7 @@ public sealed class J08_MedicationsTests(ServerFixture server)
 
             // Two interacting drugs on the same prescription are reported once.
             var check = Ok(await drugs.CheckInteractionsAsync(patientId, [metformin.Name, omeprazole.Name]));
-            var interaction = Assert.Single(check.Interactions);
+            var interaction = Assert.Single(check.Interactions, i => i.Id == pair.Id);
             Assert.Equal((metformin.Name, omeprazole.Name), (interaction.CheckedDrugName, interaction.OtherDrugName));
 
             // A deactivated allergy no longer alerts and may be recorded again.

@@ -64,6 +64,7 @@ public sealed class J09_BillingTests(ServerFixture server)
     public async Task Invoice_states_and_a_closed_day_refuse_changes_until_reopened()
     {
         var clinic = await server.CreateClinicAsync("J09 Rules");
+        var neighbour = await server.CreateClinicAsync("J09 Neighbour");
         await server.InTenantAsync(clinic.TenantId, async sp =>
         {
             var billing = sp.GetRequiredService<IBillingService>();
@@ -93,6 +94,9 @@ public sealed class J09_BillingTests(ServerFixture server)
             Assert.False((await closing.CloseDayAsync(new CashClosingSaveDto { Date = DateTime.Today, Counted = new() { [PaymentMethod.Cash] = -1m } })).Valid);
             Ok(await closing.CloseDayAsync(new CashClosingSaveDto { Date = DateTime.Today, Counted = new() { [PaymentMethod.Cash] = 100m } }));
             Assert.False((await closing.CloseDayAsync(new CashClosingSaveDto { Date = DateTime.Today })).Valid);
+            // Another clinic's day stays open.
+            await server.InTenantAsync(neighbour.TenantId, async other =>
+                Assert.False(Ok(await other.GetRequiredService<ICashClosingService>().GetDayAsync(DateTime.Today)).IsClosed));
 
             // The closed day takes no payment and no void; reopened, it does.
             Assert.Null(await billing.RecordPaymentAsync(payment));
@@ -109,20 +113,21 @@ public sealed class J09_BillingTests(ServerFixture server)
     public async Task A_discount_code_applies_within_its_limits()
     {
         var clinic = await server.CreateClinicAsync("J09 Discounts");
+        var code = "SPR" + Guid.NewGuid().ToString("N")[..6].ToUpperInvariant();
         await server.InTenantAsync(clinic.TenantId, async sp =>
         {
             var discounts = sp.GetRequiredService<IDiscountService>();
             Ok(await discounts.CreateDiscountAsync(new DiscountDto
             {
-                Code = " spring15 ", Name = "Spring", Type = nameof(DiscountType.Percentage), Value = 15m,
+                Code = $" {code.ToLowerInvariant()} ", Name = "Spring", Type = nameof(DiscountType.Percentage), Value = 15m,
                 MaxDiscountAmount = 50m, MinimumAmount = 100m, MaxUses = 1
             }));
-            Assert.False((await discounts.CreateDiscountAsync(new DiscountDto { Code = "SPRING15", Name = "Again" })).Valid);
+            Assert.False((await discounts.CreateDiscountAsync(new DiscountDto { Code = code, Name = "Again" })).Valid);
 
             // 15 % of 200 is 30; of 1000 it is capped at 50; below the minimum amount the code is refused.
-            Assert.Equal(30m, Ok(await discounts.ValidateDiscountCodeAsync("Spring15", 200m)).DiscountAmount);
-            Assert.Equal(50m, Ok(await discounts.ValidateDiscountCodeAsync("SPRING15", 1000m)).DiscountAmount);
-            Assert.False(Ok(await discounts.ValidateDiscountCodeAsync("SPRING15", 99m)).IsValid);
+            Assert.Equal(30m, Ok(await discounts.ValidateDiscountCodeAsync(code.ToLowerInvariant(), 200m)).DiscountAmount);
+            Assert.Equal(50m, Ok(await discounts.ValidateDiscountCodeAsync(code, 1000m)).DiscountAmount);
+            Assert.False(Ok(await discounts.ValidateDiscountCodeAsync(code, 99m)).IsValid);
             Assert.False(Ok(await discounts.ValidateDiscountCodeAsync("NOSUCHCODE", 500m)).IsValid);
 
             var billing = sp.GetRequiredService<IBillingService>();
@@ -131,12 +136,12 @@ public sealed class J09_BillingTests(ServerFixture server)
                 PatientId = await CreatePatientAsync(sp, "J09 Discount Patient"),
                 Items = [new() { Description = "Cleaning", Quantity = 1, UnitPrice = 200m }]
             });
-            Assert.True(Ok(await discounts.ApplyDiscountAsync("spring15", invoice.Id)).IsValid);
+            Assert.True(Ok(await discounts.ApplyDiscountAsync(code.ToLowerInvariant(), invoice.Id)).IsValid);
             var discounted = await billing.GetInvoiceByIdAsync(invoice.Id);
             Assert.Equal((30m, 170m), (discounted!.DiscountAmount, discounted.TotalAmount));
 
             // Its one use is spent.
-            var spent = Ok(await discounts.ValidateDiscountCodeAsync("SPRING15", 200m));
+            var spent = Ok(await discounts.ValidateDiscountCodeAsync(code, 200m));
             Assert.False(spent.IsValid);
         });
     }
