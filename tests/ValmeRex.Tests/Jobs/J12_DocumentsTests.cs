@@ -1,0 +1,107 @@
+using System.Text;
+using ValmeRex.Data.Models;
+using ValmeRex.Reporting;
+using ValmeRex.Reporting.Interfaces;
+using ValmeRex.Services.DTOs;
+using ValmeRex.Services.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace ValmeRex.Tests.Jobs;
+
+[Collection(ServerCollection.Name)]
+public sealed class J12_DocumentsTests(ServerFixture server)
+{
+    [Fact]
+    public async Task A_certificate_is_created_issued_and_downloaded_as_pdf()
+    {
+        var clinic = await server.CreateClinicAsync("J12 Certificates");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patient = await AddPatientAsync(sp, "Mona Certified");
+            var certificates = sp.GetRequiredService<IMedicalCertificateService>();
+
+            // As the /certificates page saves its dialog and then issues the row.
+            var saved = await certificates.CreateOrUpdateAsync(new MedicalCertificateCreateUpdateDto
+            {
+                PatientId = patient.Id, CertificateType = MedicalCertificateType.SickLeave,
+                Diagnosis = "Acute tonsillitis", SickLeaveDays = 3,
+                ValidFrom = DateTime.Today, ValidTo = DateTime.Today.AddDays(3)
+            });
+            Assert.True(saved.Valid, saved.GetErrorMessage());
+            Assert.Equal(MedicalCertificateStatus.Draft, saved.Response.Status);
+            Assert.True((await certificates.IssueAsync(saved.Response.Id)).Valid);
+            var listed = Assert.Single((await certificates.GetByPatientAsync(patient.Id)).Response);
+            Assert.Equal(MedicalCertificateStatus.Issued, listed.Status);
+
+            // The row's Print button opens /print/MedicalCertificate/{id}, which renders and downloads the PDF.
+            var render = sp.GetRequiredService<IReportRenderService>();
+            var pdf = await render.RenderAsync(ReportTypes.MedicalCertificate, listed.Id);
+            Assert.True(pdf.Valid, pdf.GetErrorMessage());
+            Assert.Equal("application/pdf", pdf.Response.ContentType);
+            Assert.StartsWith("%PDF-", Encoding.ASCII.GetString(pdf.Response.Data, 0, 5));
+
+            var html = await render.RenderAsync(ReportTypes.MedicalCertificate, listed.Id, "html");
+            Assert.True(html.Valid, html.GetErrorMessage());
+            var text = Encoding.UTF8.GetString(html.Response.Data);
+            Assert.Contains("Mona Certified", text);
+            Assert.Contains("Acute tonsillitis", text);
+            Assert.Contains(listed.CertificateNumber, text);
+        });
+    }
+
+    [Fact]
+    public async Task A_consent_follows_its_templates_signature_and_witness_rules()
+    {
+        var clinic = await server.CreateClinicAsync("J12 Consents");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patient = await AddPatientAsync(sp, "Omar Consenting");
+            var consents = sp.GetRequiredService<IConsentService>();
+            var template = (await consents.CreateTemplateAsync(new ConsentTemplateDto
+            {
+                Name = "Extraction consent", Type = nameof(ConsentType.GeneralTreatment), Language = "en",
+                BodyTemplate = "I agree to the extraction of tooth 36.", RequiresSignature = true,
+                RequiresWitness = true, ValidForDays = 30
+            })).Response;
+            const string signature = "data:image/png;base64,iVBORw0KGgo=";
+            ConsentFormCreateDto Form(string? sig, string? signer, string? witness) => new()
+            {
+                PatientId = patient.Id, ConsentTemplateId = template.Id, Type = nameof(ConsentType.GeneralTreatment),
+                IsGranted = true, SignatureData = sig, SignedByName = signer, WitnessName = witness
+            };
+
+            Assert.False((await consents.CreateConsentAsync(Form(null, "Omar", "Nurse Hala"))).Valid);
+            Assert.False((await consents.CreateConsentAsync(Form(signature, "Omar", null))).Valid);
+            Assert.False((await consents.CreateConsentAsync(Form(signature, null, "Nurse Hala"))).Valid);
+            Assert.False((await consents.CreateConsentAsync(Form("not-an-image", "Omar", "Nurse Hala"))).Valid);
+            // A refusal needs neither signature nor witness.
+            var refusal = Form(null, null, null);
+            refusal.IsGranted = false;
+            Assert.True((await consents.CreateConsentAsync(refusal)).Valid);
+
+            var granted = await consents.CreateConsentAsync(Form(signature, "Omar", "Nurse Hala"), clinic.UserId);
+            Assert.True(granted.Valid, granted.GetErrorMessage());
+            Assert.Equal("I agree to the extraction of tooth 36.", granted.Response.ConsentText);
+            Assert.NotNull(granted.Response.ExpiryDate);
+            Assert.Equal(DateTime.Now.AddDays(30).Date, granted.Response.ExpiryDate!.Value.Date);
+            Assert.Equal(2, (await consents.GetPatientConsentsAsync(patient.Id)).Response.Count());
+
+            var html = await sp.GetRequiredService<IReportRenderService>().RenderAsync(ReportTypes.ConsentForm, granted.Response.Id, "html");
+            Assert.True(html.Valid, html.GetErrorMessage());
+            Assert.Contains("Omar Consenting", Encoding.UTF8.GetString(html.Response.Data));
+        });
+    }
+
+    internal static async Task<PatientDto> AddPatientAsync(IServiceProvider sp, string name)
+    {
+        var patients = sp.GetRequiredService<IPatientService>();
+        var created = await patients.CreatePatientAsync(new PatientCreateUpdateDto
+        {
+            Code = await patients.GetNextPatientCodeAsync(), Name = name, BirthDate = new DateTime(1985, 4, 12),
+            Phone01 = "01000000" + Random.Shared.Next(100, 999)
+        });
+        Assert.True(created.Valid, created.GetErrorMessage());
+        return created.Response;
+    }
+}
