@@ -5522,7 +5522,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("FollowUpData")
-                        .IsRequired()
                         .HasMaxLength(500)
                         .HasColumnType("character varying(500)");
 
@@ -5539,11 +5538,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("ObjectiveData")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("PositiveData")
-                        .IsRequired()
                         .HasMaxLength(2000)
                         .HasColumnType("character varying(2000)");
 
@@ -5554,7 +5551,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("double precision");
 
                     b.Property<string>("SubjectiveData")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<double>("Temperature")

@@ -34,11 +34,11 @@ public class Examination : BaseEntity
     public double SpO2 { get; set; }
 
     // SOAP
-    public string SubjectiveData { get; set; }  // S - Subjective
-    public string ObjectiveData { get; set; }   // O - Objective
-    public string PositiveData { get; set; }     // A - Assessment
+    public string? SubjectiveData { get; set; }  // S - Subjective
+    public string? ObjectiveData { get; set; }   // O - Objective
+    public string? PositiveData { get; set; }     // A - Assessment
     public int FollowUpPeriod { get; set; }      // P - Plan timeframe
-    public string FollowUpData { get; set; }     // P - Plan details
+    public string? FollowUpData { get; set; }     // P - Plan details
 
     // Navigation
     public virtual Booking? Booking { get; set; }
