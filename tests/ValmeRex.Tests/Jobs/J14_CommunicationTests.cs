@@ -1,0 +1,68 @@
+using ValmeRex.Services.DTOs;
+using ValmeRex.Services.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace ValmeRex.Tests.Jobs;
+
+[Collection(ServerCollection.Name)]
+public sealed class J14_CommunicationTests(ServerFixture server)
+{
+    [Fact]
+    public async Task A_message_sent_is_logged()
+    {
+        var clinic = await server.CreateClinicAsync("J14 Messages");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var communication = sp.GetRequiredService<ICommunicationService>();
+            // As the /communication page's send form does.
+            var sent = await communication.SendMessageAsync(new SendMessageDto
+            {
+                RecipientName = "Laila Hassan", RecipientContact = "01001234567", Type = "SMS",
+                Subject = "Results", Body = "Your lab results are ready."
+            });
+            Assert.Equal("Sent", sent.Status);
+
+            // The log is read as the page reads its history; communication logs carry no clinic
+            // filter in the data model, so the clinic's message is picked out by its id.
+            var log = Assert.Single(await communication.GetLogsAsync(), l => l.Id == sent.Id);
+            Assert.Equal(("Laila Hassan", "01001234567", "SMS", "Results", "Your lab results are ready."),
+                (log.RecipientName, log.RecipientContact, log.Type, log.Subject, log.Body));
+            Assert.Contains(await communication.GetLogsAsync(type: "SMS", status: "Sent"), l => l.Id == sent.Id);
+            Assert.DoesNotContain(await communication.GetLogsAsync(type: "Email"), l => l.Id == sent.Id);
+            Assert.Equal(sent.Body, (await communication.GetLogByIdAsync(sent.Id))!.Body);
+            Assert.True((await communication.GetStatisticsAsync()).TodaySent >= 1);
+        });
+    }
+
+    [Fact]
+    public async Task A_template_message_fills_the_patients_placeholders_and_whatsapp_without_an_account_fails()
+    {
+        var clinic = await server.CreateClinicAsync("J14 Templates");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var communication = sp.GetRequiredService<ICommunicationService>();
+            var patient = await J12_DocumentsTests.AddPatientAsync(sp, "Karim Templated");
+            var template = await communication.CreateTemplateAsync(new CommunicationTemplateDto
+            {
+                Name = "Reminder", Type = "SMS", Category = "AppointmentReminder", IsActive = true, Language = "en",
+                Body = "Dear {PatientName}, see you on {Day}."
+            });
+
+            var sent = await communication.SendFromTemplateAsync(template.Id, patient.Id, new() { ["Day"] = "Sunday" });
+            Assert.Equal("Dear Karim Templated, see you on Sunday.", sent.Body);
+            Assert.Equal(patient.Phone01, sent.RecipientContact);
+            Assert.Equal(patient.Id, Assert.Single(await communication.GetLogsAsync(patientId: patient.Id)).PatientId);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => communication.SendFromTemplateAsync(Guid.NewGuid(), patient.Id));
+
+            // A WhatsApp message of a clinic with no connected account is logged as failed, not sent.
+            var whatsapp = await communication.SendMessageAsync(new SendMessageDto
+            {
+                PatientId = patient.Id, RecipientName = patient.Name, RecipientContact = patient.Phone01, Type = "WhatsApp", Body = "Hello"
+            });
+            Assert.Equal("Failed", whatsapp.Status);
+            Assert.False(string.IsNullOrEmpty(whatsapp.ErrorMessage));
+            Assert.Equal(2, (await communication.GetLogsAsync(patientId: patient.Id)).Count);
+        });
+    }
+}
