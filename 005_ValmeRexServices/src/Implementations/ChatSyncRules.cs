@@ -293,14 +293,15 @@ internal sealed class ChatSyncRules(
 
     /// <summary>The display name of an active user of this clinic, or null.</summary>
     private async Task<string?> FindClinicMemberNameAsync(Guid userId, CancellationToken cancellationToken) =>
-        await context.Users
+        await context.UserTenants
             .IgnoreQueryFilters()
             .AsNoTracking()
-            .Where(u => u.Id == userId
-                && u.TenantId == tenantId
-                && !u.IsDeleted
-                && u.IsActive)
-            .Select(u => u.FirstName + " " + u.LastName)
+            .Where(m => m.UserId == userId
+                && m.MemberTenantId == tenantId
+                && !m.IsDeleted
+                && !m.User.IsDeleted
+                && m.User.IsActive)
+            .Select(m => m.User.DisplayName)
             .FirstOrDefaultAsync(cancellationToken);
 
     /// <summary>

@@ -14,14 +14,15 @@ public class ClinicChatDirectory : IChatDirectory
 
     public async Task<List<ChatUserDto>> GetMembersAsync(CancellationToken cancellationToken = default)
     {
-        // With no current tenant the filter passes every user, so staff of all clinics are listed.
-        var users = await context.Set<User>().AsNoTracking()
-            .Where(u => tenantAccessor.CurrentTenantId == null || u.TenantId == tenantAccessor.CurrentTenantId)
-            .Select(u => new { u.Id, DisplayName = u.FirstName + " " + u.LastName, u.Username })
+        // The clinic's staff are the accounts that are members of it. With no current tenant the
+        // filter passes every membership, so staff of all clinics are listed.
+        var users = await context.Set<UserTenant>().AsNoTracking()
+            .Where(m => !m.IsDeleted && (tenantAccessor.CurrentTenantId == null || m.MemberTenantId == tenantAccessor.CurrentTenantId))
+            .Select(m => new { m.User.Id, m.User.DisplayName, m.User.Username })
+            .Distinct()
             .ToListAsync(cancellationToken);
 
-        // Two empty name parts give " ", which Create treats as blank and replaces with the
-        // username.
+        // A blank display name is replaced with the username.
         return users.Select(u => ChatUsers.Create(u.Id, u.DisplayName, u.Username)).ToList();
     }
 }
