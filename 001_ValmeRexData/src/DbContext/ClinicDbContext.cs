@@ -149,6 +149,28 @@ public class ClinicDbContext : ServerDbContext
     public DbSet<WorkflowExecutionLog> WorkflowExecutionLogs { get; set; }
 
     /// <summary>
+    /// The inherited model with its tenant filters, plus a tenant filter on each clinic-only type
+    /// (the sets above): a clinic reads its own rows and the rows that belong to no clinic.
+    /// </summary>
+    protected override void OnModelCreating(ModelBuilder modelBuilder)
+    {
+        base.OnModelCreating(modelBuilder);
+        if (OmitTenantFiltersForCompiledModel)
+            return;
+
+        var context = System.Linq.Expressions.Expression.Constant(this, typeof(ServerDbContext));
+        foreach (var property in typeof(ClinicDbContext).GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+        {
+            if (!property.PropertyType.IsGenericType || property.PropertyType.GetGenericTypeDefinition() != typeof(DbSet<>))
+                continue;
+
+            var entityType = property.PropertyType.GenericTypeArguments[0];
+            if (typeof(BaseEntity).IsAssignableFrom(entityType) && modelBuilder.Model.FindEntityType(entityType)?.BaseType is null)
+                modelBuilder.Entity(entityType).HasQueryFilter(OnlineTenantFilters.Build(entityType, true, context));
+        }
+    }
+
+    /// <summary>
     /// The model for the schema contexts: the shared server schema plus the clinic-only entity
     /// types. includeUserIdentity false leaves out the seeded identity (tenant, roles, admin user
     /// and the other seed rows) and the staff User table, which the server model owns. At run time
