@@ -35,17 +35,14 @@ public static class ServerSetup
     {
         var services = builder.Services;
         var configuration = builder.Configuration;
-        // Read when a context is built, so configuration added after this point (a host's
-        // overrides) chooses the database.
-        static string ConnectionString(IServiceProvider sp) =>
-            sp.GetRequiredService<IConfiguration>().GetConnectionString("DefaultConnection")
+        var connectionString = configuration.GetConnectionString("DefaultConnection")
             ?? throw new InvalidOperationException("ConnectionStrings:DefaultConnection is not set.");
         var provider = configuration["Database:Provider"] ?? "PostgreSql";
         // The UI's _content files are served from the build output too, not only when published.
         builder.WebHost.UseStaticWebAssets();
 
-        services.AddDbContext<ServerDbContext>((sp, o) => o.UseClinicDatabase(ConnectionString(sp), provider));
-        services.AddDbContext<ClinicDbContext>((sp, o) => o.UseClinicDatabase(ConnectionString(sp), provider));
+        services.AddDbContext<ServerDbContext>(o => o.UseClinicDatabase(connectionString, provider));
+        services.AddDbContext<ClinicDbContext>(o => o.UseClinicDatabase(connectionString, provider));
         services.AddScoped(_ => new TenantAccessor(null, null));
         services.AddScoped<ITenantAccessor>(sp => sp.GetRequiredService<TenantAccessor>());
         services.AddServerRepositories();
