@@ -1,0 +1,168 @@
+using System.Net;
+using System.Net.Http.Json;
+using ValmeRex.Server;
+using ValmeRex.Services.DTOs;
+using ValmeRex.Services.Interfaces;
+using ValmeRex.Shared.UI.Services;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace ValmeRex.Tests.Jobs;
+
+[Collection(ServerCollection.Name)]
+public sealed class J02_AccountTests(ServerFixture server)
+{
+    private const string Password = "Secret#123";
+
+    [Fact]
+    public async Task A_new_user_registers_verifies_the_emailed_link_and_signs_in_on_the_api_and_the_web()
+    {
+        var email = J02Accounts.NewEmail("j02");
+        using var anonymous = server.CreateClient();
+
+        // Register: the new account gets only a setup token and is not verified yet.
+        var registered = await ServerFixture.PostAsync<LoginResponse>(anonymous, "api/client-session/register",
+            new RegisterRequest { DisplayName = "Mona Adel", Email = email, Password = Password, DeviceId = "j02" });
+        Assert.True(registered.Success, registered.Message);
+        Assert.True(registered.RequiresOnboarding);
+        Assert.Null(registered.RefreshToken);
+        Assert.False(registered.User!.EmailVerified);
+
+        // The verification mail reaches the SMTP sink; its link verifies the account.
+        using var onboarding = server.CreateClient(registered.Token);
+        var sent = await ServerFixture.PostAsync<AccountEmailResponse>(onboarding, "api/client-session/onboarding/email-verification",
+            new EmailVerificationRequest { Culture = "en" });
+        Assert.True(sent.Success, sent.Message);
+        var token = await server.LinkTokenAsync(email, "/verify-email/");
+        Assert.True(await J02Accounts.VerifyAsync(server, token));
+        var account = await onboarding.GetFromJsonAsync<UserDto>("api/client-session/onboarding/account");
+        Assert.True(account!.EmailVerified);
+
+        // Sign in with the right password; the wrong one is refused.
+        var login = await J02Accounts.LoginAsync(anonymous, email, Password);
+        Assert.True(login.Success, login.Message);
+        Assert.Equal(account.Id, login.User!.Id);
+        var wrong = await anonymous.PostAsJsonAsync("api/client-session/login",
+            new LoginRequest { Username = email, Password = "Wrong#123", DeviceId = "j02" });
+        Assert.Equal(HttpStatusCode.Unauthorized, wrong.StatusCode);
+        Assert.Equal("Invalid email or password", (await wrong.Content.ReadFromJsonAsync<LoginResponse>())!.Message);
+
+        // The web sign-in: the page's bridge signs in, /auth/complete writes the cookie, and an
+        // authorized page answers with it (and sends an anonymous visitor to /login).
+        var next = await server.InTenantAsync(null, async sp =>
+        {
+            var bridge = sp.GetRequiredService<IHostSessionBridge>();
+            var web = await bridge.LoginAsync(new LoginRequest { Username = email, Password = Password });
+            Assert.True(web.Success, web.Message);
+            return bridge.GetPendingNavigationUrl("/modules");
+        });
+        Assert.StartsWith(WebSessionEndpoints.CompletePath, next);
+
+        using var browser = J02Accounts.Browser(server);
+        var complete = await browser.GetAsync(next);
+        Assert.Equal(HttpStatusCode.Redirect, complete.StatusCode);
+        Assert.Equal("/modules", complete.Headers.Location!.OriginalString);
+        var page = await browser.GetAsync("/modules");
+        Assert.Equal(HttpStatusCode.OK, page.StatusCode);
+
+        using var stranger = J02Accounts.Browser(server);
+        var refused = await stranger.GetAsync("/modules");
+        Assert.Equal(HttpStatusCode.Redirect, refused.StatusCode);
+        Assert.Contains("/login", refused.Headers.Location!.OriginalString);
+    }
+
+    [Fact]
+    public async Task Forgot_password_mails_a_single_use_link_that_sets_the_new_password_and_ends_the_old_sessions()
+    {
+        var clinic = await server.CreateClinicAsync("J02 Reset");
+        using var anonymous = server.CreateClient();
+
+        var requested = await ServerFixture.PostAsync<AccountEmailResponse>(anonymous, "api/client-session/password-reset",
+            new PasswordResetRequest { Email = clinic.Email, Culture = "en" });
+        Assert.True(requested.Success, requested.Message);
+        var token = await server.LinkTokenAsync(clinic.Email, "/reset-password/");
+
+        await server.InTenantAsync(null, async sp =>
+        {
+            var emails = sp.GetRequiredService<IAccountEmailService>();
+            Assert.False((await emails.ResetPasswordAsync(token, "short")).Valid);
+            Assert.True((await emails.ResetPasswordAsync(token, "Newer#456")).Valid);
+        });
+        await server.InTenantAsync(null, async sp =>
+            Assert.False((await sp.GetRequiredService<IAccountEmailService>().ResetPasswordAsync(token, "Other#789")).Valid));
+
+        Assert.False((await J02Accounts.LoginAsync(anonymous, clinic.Email, clinic.Password)).Success);
+        Assert.True((await J02Accounts.LoginAsync(anonymous, clinic.Email, "Newer#456", clinic.TenantId)).Success);
+        var refresh = await anonymous.PostAsJsonAsync("api/client-session/refresh",
+            new RefreshSessionRequest { RefreshToken = clinic.RefreshToken, DeviceId = "test-device" });
+        Assert.Equal(HttpStatusCode.Unauthorized, refresh.StatusCode);
+
+        // An unknown address gets the same answer and no mail.
+        var unknown = J02Accounts.NewEmail("nobody");
+        Assert.True((await ServerFixture.PostAsync<AccountEmailResponse>(anonymous, "api/client-session/password-reset",
+            new PasswordResetRequest { Email = unknown })).Success);
+        Assert.DoesNotContain(server.Smtp.ReceivedEmail, m => m.ToAddresses.Any(a => a.Address == unknown));
+    }
+
+    [Fact]
+    public async Task Registration_refuses_bad_input_and_a_taken_email_and_five_wrong_passwords_lock_the_account()
+    {
+        using var anonymous = server.CreateClient();
+        async Task<LoginResponse> Register(string name, string email, string password) =>
+            await ServerFixture.PostAsync<LoginResponse>(anonymous, "api/client-session/register",
+                new RegisterRequest { DisplayName = name, Email = email, Password = password, DeviceId = "j02" });
+
+        Assert.Equal("Enter a valid email address", (await Register("A", "not-an-email", Password)).Message);
+        Assert.Equal("Enter your name", (await Register(" ", J02Accounts.NewEmail("j02"), Password)).Message);
+        Assert.Equal("The password must have at least 6 characters", (await Register("A", J02Accounts.NewEmail("j02"), "12345")).Message);
+
+        var email = J02Accounts.NewEmail("j02lock");
+        Assert.True((await Register("Lock Test", email, Password)).Success);
+        var again = await Register("Other", email.ToUpperInvariant(), Password);
+        Assert.False(again.Success);
+        Assert.Equal("This email is already used by another account", again.Message);
+
+        for (var attempt = 0; attempt < 5; attempt++)
+            Assert.Equal("Invalid email or password", (await J02Accounts.LoginAsync(anonymous, email, "Wrong#123")).Message);
+        var locked = await J02Accounts.LoginAsync(anonymous, email, Password);
+        Assert.False(locked.Success);
+        Assert.Equal("Account is locked. Please try again later.", locked.Message);
+    }
+}
+
+/// <summary>Account steps that the J02/J03 tests share.</summary>
+internal static class J02Accounts
+{
+    public static string NewEmail(string prefix) => $"{prefix}.{Guid.NewGuid():N}"[..30] + "@account.test";
+
+    public static async Task<LoginResponse> LoginAsync(HttpClient client, string email, string password, Guid? tenantId = null)
+    {
+        var response = await client.PostAsJsonAsync("api/client-session/login",
+            new LoginRequest { Username = email, Password = password, TenantId = tenantId, DeviceId = "test-device" });
+        return (await response.Content.ReadFromJsonAsync<LoginResponse>())!;
+    }
+
+    public static Task<bool> VerifyAsync(ServerFixture server, string token) =>
+        server.InTenantAsync(null, async sp => (await sp.GetRequiredService<IAccountEmailService>().VerifyEmailAsync(token)).Valid);
+
+    /// <summary>Registers an account through the API and verifies its email; returns its setup token.</summary>
+    public static async Task<LoginResponse> RegisterVerifiedAsync(ServerFixture server, string name, string email, string password)
+    {
+        using var anonymous = server.CreateClient();
+        var registered = await ServerFixture.PostAsync<LoginResponse>(anonymous, "api/client-session/register",
+            new RegisterRequest { DisplayName = name, Email = email, Password = password, DeviceId = "test-device" });
+        Assert.True(registered.Success, registered.Message);
+        using var onboarding = server.CreateClient(registered.Token);
+        Assert.True((await ServerFixture.PostAsync<AccountEmailResponse>(onboarding,
+            "api/client-session/onboarding/email-verification", new EmailVerificationRequest { Culture = "en" })).Success);
+        Assert.True(await VerifyAsync(server, await server.LinkTokenAsync(email, "/verify-email/")));
+        return registered;
+    }
+
+    /// <summary>A cookie-keeping client that does not follow redirects, like a browser's first hop.</summary>
+    public static HttpClient Browser(ServerFixture server) =>
+        new(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false })
+        {
+            BaseAddress = new Uri(server.BaseUrl + "/")
+        };
+}
