@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Text.RegularExpressions;
 using ValmeRex.Server;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
@@ -77,10 +78,12 @@ public sealed class J02_AccountTests(ServerFixture server)
         var clinic = await server.CreateClinicAsync("J02 Reset");
         using var anonymous = server.CreateClient();
 
+        var before = J02Accounts.MailCount(server, clinic.Email);
         var requested = await ServerFixture.PostAsync<AccountEmailResponse>(anonymous, "api/client-session/password-reset",
             new PasswordResetRequest { Email = clinic.Email, Culture = "en" });
         Assert.True(requested.Success, requested.Message);
-        var token = await server.LinkTokenAsync(clinic.Email, "/reset-password/");
+        await J02Accounts.WaitForMailAsync(server, clinic.Email, before + 1);
+        var token = await J02Accounts.LinkTokenAsync(server, clinic.Email, "/reset-password/");
 
         await server.InTenantAsync(null, async sp =>
         {
@@ -142,6 +145,36 @@ internal static class J02Accounts
         return (await response.Content.ReadFromJsonAsync<LoginResponse>())!;
     }
 
+    public static int MailCount(ServerFixture server, string email) =>
+        server.Smtp.ReceivedEmail.Count(m => m.ToAddresses.Any(a => string.Equals(a.Address, email, StringComparison.OrdinalIgnoreCase)));
+
+    /// <summary>Waits until that address has received <paramref name="count"/> mails.</summary>
+    public static async Task WaitForMailAsync(ServerFixture server, string email, int count)
+    {
+        for (var attempt = 0; attempt < 50 && MailCount(server, email) < count; attempt++)
+            await Task.Delay(100);
+        Assert.True(MailCount(server, email) >= count, "No new mail reached " + email);
+    }
+
+    /// <summary>
+    /// The token of the link with that path in any mail to the address (the sink does not keep
+    /// its mails in arrival order, so the newest is not always the last).
+    /// </summary>
+    public static async Task<string> LinkTokenAsync(ServerFixture server, string email, string pathPrefix)
+    {
+        for (var attempt = 0; attempt < 50; attempt++)
+        {
+            var match = server.Smtp.ReceivedEmail
+                .Where(m => m.ToAddresses.Any(a => string.Equals(a.Address, email, StringComparison.OrdinalIgnoreCase)))
+                .Select(m => Regex.Match(string.Join("\n", m.MessageParts.Select(p => p.BodyData)), Regex.Escape(pathPrefix) + @"([A-Za-z0-9_\-%]+)"))
+                .FirstOrDefault(m => m.Success);
+            if (match is not null)
+                return Uri.UnescapeDataString(match.Groups[1].Value);
+            await Task.Delay(100);
+        }
+        throw new Xunit.Sdk.XunitException($"No {pathPrefix} link reached {email}");
+    }
+
     public static Task<bool> VerifyAsync(ServerFixture server, string token) =>
         server.InTenantAsync(null, async sp => (await sp.GetRequiredService<IAccountEmailService>().VerifyEmailAsync(token)).Valid);
 
@@ -155,7 +188,7 @@ internal static class J02Accounts
         using var onboarding = server.CreateClient(registered.Token);
         Assert.True((await ServerFixture.PostAsync<AccountEmailResponse>(onboarding,
             "api/client-session/onboarding/email-verification", new EmailVerificationRequest { Culture = "en" })).Success);
-        Assert.True(await VerifyAsync(server, await server.LinkTokenAsync(email, "/verify-email/")));
+        Assert.True(await VerifyAsync(server, await LinkTokenAsync(server, email, "/verify-email/")));
         return registered;
     }
 
