@@ -51,6 +51,36 @@ public sealed class J20_SubscriptionGateTests(ServerFixture server)
         Assert.InRange(subscription.CurrentPeriodEnd!.Value, DateTime.UtcNow.AddDays(27), DateTime.UtcNow.AddDays(32));
     }
 
+    [Fact]
+    public async Task A_paid_Stripe_checkout_opens_a_clinic_past_its_trial()
+    {
+        var clinic = await server.CreateClinicAsync("J20 Stripe");
+        var code = "j20-" + Guid.NewGuid().ToString("N")[..8];
+        var price = await server.InTenantAsync(null, sp => sp.GetRequiredService<IBillingGatewayService>().EnsurePlanPriceAsync(
+            new ValmeRex.Services.StripePlanPrice(code, "J20 Card Plan", SubscriptionBillingInterval.Monthly, 4900, "usd", null!)));
+        var plan = await CreatePlanAsync("usd", 49m, code, price);
+        await MoveSubscriptionAsync(clinic.TenantId, s => s
+            .SetProperty(x => x.TrialEndsAt, DateTime.UtcNow.AddDays(-1))
+            .SetProperty(x => x.CurrentPeriodEnd, DateTime.UtcNow.AddDays(-1)));
+        using var anonymous = server.CreateClient();
+        Assert.Equal(TrialEnded, (await J02Accounts.LoginAsync(anonymous, clinic.Email, clinic.Password, clinic.TenantId)).Message);
+
+        var checkout = await StartCheckoutAsync(clinic, plan);
+        Assert.True(checkout.Valid, checkout.GetErrorMessage());
+        var session = new Uri(checkout.Response!).Segments.Last();
+        using var payer = new HttpClient();
+        var paid = await payer.PostAsync($"{server.Outside.BaseUrl}/_test/stripe/checkout/{session}/pay", null);
+        Assert.Equal(HttpStatusCode.OK, paid.StatusCode);
+        var deliveries = JsonNode.Parse(await paid.Content.ReadAsStringAsync())!["deliveries"]!.AsArray();
+        Assert.All(deliveries, d => Assert.Equal(200, (int)d!["statusCode"]!));
+
+        Assert.True((await J02Accounts.LoginAsync(anonymous, clinic.Email, clinic.Password, clinic.TenantId)).Success);
+        var subscription = await SubscriptionAsync(clinic.TenantId);
+        Assert.Equal(SubscriptionStatus.Active, subscription.Status);
+        Assert.Equal(plan, subscription.SubscriptionPlanId);
+        Assert.StartsWith("sub_", subscription.StripeSubscriptionId);
+    }
+
     [Theory]
     [InlineData(SubscriptionStatus.PastDue, -3, null)]
     [InlineData(SubscriptionStatus.PastDue, -8, "The subscription payment is overdue. Update the payment method to continue.")]
@@ -107,15 +137,16 @@ public sealed class J20_SubscriptionGateTests(ServerFixture server)
     }
 
     /// <summary>The platform admin's plan catalogue: a new, offered plan.</summary>
-    private Task<Guid> CreatePlanAsync(string currency, decimal monthly) =>
+    private Task<Guid> CreatePlanAsync(string currency, decimal monthly, string? code = null, string? stripePrice = null) =>
         server.InTenantAsync(null, async sp =>
         {
             var created = await sp.GetRequiredService<ISubscriptionPlanService>().CreateAsync(new SubscriptionPlanDto
             {
-                Code = "j20-" + Guid.NewGuid().ToString("N")[..8],
+                Code = code ?? "j20-" + Guid.NewGuid().ToString("N")[..8],
                 Name = "J20 Plan",
                 MonthlyPrice = monthly,
-                AnnualPrice = monthly * 10,
+                AnnualPrice = stripePrice is null ? monthly * 10 : 0,
+                StripePriceIdMonthly = stripePrice,
                 Currency = currency,
                 IsActive = true
             });
