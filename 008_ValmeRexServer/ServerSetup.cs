@@ -40,8 +40,10 @@ public static class ServerSetup
         // The UI's _content files are served from the build output too, not only when published.
         builder.WebHost.UseStaticWebAssets();
 
-        services.AddDbContext<ServerDbContext>(o => o.UseClinicDatabase(connectionString, provider));
-        services.AddDbContext<ClinicDbContext>(o => o.UseClinicDatabase(connectionString, provider));
+        // The connection string is read when a context is made: a host (the tests) may add
+        // configuration after this point.
+        services.AddDbContext<ServerDbContext>(o => o.UseClinicDatabase(configuration.GetConnectionString("DefaultConnection")!, provider));
+        services.AddDbContext<ClinicDbContext>(o => o.UseClinicDatabase(configuration.GetConnectionString("DefaultConnection")!, provider));
         services.AddScoped(_ => new TenantAccessor(null, null));
         services.AddScoped<ITenantAccessor>(sp => sp.GetRequiredService<TenantAccessor>());
         services.AddServerRepositories();
@@ -112,8 +114,6 @@ public static class ServerSetup
         }
         services.AddAuthorization(o => o.AddClientSessionPolicies());
         services.AddValmeRexWebUi();
-
-        ConfigureStripeClient(configuration);
         return builder;
     }
 
@@ -135,6 +135,7 @@ public static class ServerSetup
 
     public static WebApplication MapValmeRexServer(this WebApplication app)
     {
+        ConfigureStripeClient(app.Configuration);
         app.UseAuthentication();
         app.UseMiddleware<TenantClaimMiddleware>();
         app.UseAuthorization();
