@@ -6,6 +6,7 @@ using ValmeRex.Data.DbContext;
 using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using ValmeRex.Shared.UI.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -35,6 +36,17 @@ public sealed class J20_SubscriptionGateTests(ServerFixture server)
         var refresh = await ServerFixture.PostAsync<LoginResponse>(anonymous, "api/client-session/refresh",
             new RefreshSessionRequest { RefreshToken = clinic.RefreshToken, DeviceId = "test-device" });
         Assert.Equal(TrialEnded, refresh.Message);
+
+        // The web's clinic choice shows the reason on the clinic's card and refuses to enter it.
+        await server.InTenantAsync(null, async sp =>
+        {
+            var bridge = sp.GetRequiredService<IHostSessionBridge>();
+            Assert.True((await bridge.LoginAsync(new LoginRequest { Username = clinic.Email, Password = clinic.Password })).Success);
+            var card = (await bridge.GetAccessibleTenantsAsync()).Single(t => t.Id == clinic.TenantId);
+            Assert.Equal(TrialEnded, card.AccessMessage);
+            var refused = await Assert.ThrowsAsync<InvalidOperationException>(() => bridge.SetSelectedTenantAsync(card));
+            Assert.Equal(TrialEnded, refused.Message);
+        });
 
         // The administrator still reaches the subscription page's checkout and pays on Paymob.
         var checkout = await StartCheckoutAsync(clinic, plan);
