@@ -9,7 +9,9 @@ namespace ValmeRex.Server;
 
 /// <summary>
 /// The api/client-session routes that 002's ClientSessionManager calls. Sign-in routes answer a
-/// failed LoginResponse with 401, which the client reads as a normal credential failure.
+/// failed LoginResponse with 401, which the client reads as a normal credential failure; a refused
+/// clinic choice answers 200 with the failed LoginResponse, since the client takes a 401 there for
+/// an expired access token (it refreshes and retries).
 /// </summary>
 public static class ClientSessionEndpoints
 {
@@ -34,7 +36,7 @@ public static class ClientSessionEndpoints
         session.MapGet("tenants", async (ClaimsPrincipal user, IClientSessionService sessions, CancellationToken ct) =>
             await sessions.GetAccessibleTenantsAsync(UserId(user), ct));
         session.MapPost("select-tenant", async (TenantSelectionRequest request, ClaimsPrincipal user, IClientSessionService sessions, CancellationToken ct) =>
-            SignInResult(await sessions.SelectTenantAsync(UserId(user), FamilyId(user), request, ct)));
+            Results.Ok(await sessions.SelectTenantAsync(UserId(user), FamilyId(user), request, ct)));
         session.MapPost("logout", async (LogoutRequest request, ClaimsPrincipal user, IClientSessionService sessions, CancellationToken ct) =>
         {
             await sessions.LogoutAsync(UserId(user), FamilyId(user), request, ct);
@@ -52,7 +54,7 @@ public static class ClientSessionEndpoints
         onboarding.MapGet("tenants", async (ClaimsPrincipal user, IClientSessionService sessions, CancellationToken ct) =>
             await sessions.GetAccessibleTenantsAsync(UserId(user), ct));
         onboarding.MapPost("select-tenant", async (TenantSelectionRequest request, ClaimsPrincipal user, IClientSessionService sessions, CancellationToken ct) =>
-            SignInResult(await sessions.SelectOnboardingTenantAsync(UserId(user), request, ct)));
+            Results.Ok(await sessions.SelectOnboardingTenantAsync(UserId(user), request, ct)));
         onboarding.MapGet("account", async (ClaimsPrincipal user, IAuthService auth) =>
             await auth.GetAccountByIdAsync(UserId(user)) is { } account ? Results.Ok(account) : Results.NotFound());
         onboarding.MapPost("email-verification", async (EmailVerificationRequest request, ClaimsPrincipal user, IAccountEmailService emails, CancellationToken ct) =>

@@ -99,6 +99,40 @@ public sealed class J23_ClientSessionTests(ServerFixture server)
         Assert.Equal("Invalid email or password", wrong.Message);
         Assert.Null(manager.Current);
     }
+
+    [Fact]
+    public async Task Switching_clinics_rotates_into_a_new_family_and_ends_the_old_one()
+    {
+        var clinic = await server.CreateClinicAsync("J23 First");
+        var (manager, store) = J23Client.Create(server);
+        using var _ = manager;
+        Assert.True((await manager.LoginAsync(new LoginRequest { Username = clinic.Email, Password = clinic.Password, TenantId = clinic.TenantId })).Success);
+
+        // The same owner opens a second clinic from the full session.
+        var second = await manager.CreateClinicAsync(new TenantCreateDto { Key = "j23" + Guid.NewGuid().ToString("N")[..10], Name = "J23 Second" });
+        await manager.SaveClinicSetupAsync(second.Id, new ClinicProfileCreateUpdateDto { ClinicType = ClinicType.GeneralPractice, CurrencyCode = "EGP" });
+        Assert.Equal(2, (await manager.GetAccessibleTenantsAsync()).Count);
+
+        var firstFamily = store.RefreshToken!;
+        var switched = await manager.SelectTenantAsync(second.Id);
+        Assert.True(switched.Success, switched.Message);
+        Assert.Equal(second.Id, manager.Current!.Tenant!.Id);
+        Assert.NotEqual(firstFamily, store.RefreshToken);
+
+        // The first clinic's refresh token was spent by the switch; its family is closed.
+        using var anonymous = server.CreateClient();
+        var old = await anonymous.PostAsJsonAsync("api/client-session/refresh", new RefreshSessionRequest { RefreshToken = firstFamily, DeviceId = "j23" });
+        Assert.Equal(HttpStatusCode.Unauthorized, old.StatusCode);
+        Assert.NotNull(await manager.GetAccessTokenAsync(forceRefresh: true));
+        Assert.Equal(second.Id, manager.Current!.Tenant!.Id);
+
+        // A clinic the account is no member of is refused.
+        var stranger = await server.CreateClinicAsync("J23 Stranger");
+        var refused = await manager.SelectTenantAsync(stranger.TenantId);
+        Assert.False(refused.Success);
+        Assert.Equal("You do not have access to this tenant.", refused.Message);
+        Assert.Equal(second.Id, manager.Current!.Tenant!.Id);
+    }
 }
 
 /// <summary>The desktop's session manager built from 002's own classes over an in-memory secure store.</summary>
