@@ -107,15 +107,44 @@ public sealed class J03_ClinicOnboardingTests(ServerFixture server)
         Assert.False((await J02Accounts.LoginAsync(anonymous, second.User!.Email!, Password, clinic.TenantId)).Success);
     }
 
+    [Fact]
+    public async Task An_account_invitation_shows_in_the_invitees_list_and_a_declined_one_cannot_be_accepted()
+    {
+        var clinic = await server.CreateClinicAsync("J03 Accounts");
+        var email = J02Accounts.NewEmail("j03acct");
+        var invitee = await J02Accounts.RegisterVerifiedAsync(server, "Account Invitee", email, Password);
+        using var setup = server.CreateClient(invitee.Token);
+
+        var declinedInvite = await InviteAsync(clinic.TenantId, clinic.UserId, email, "Accountant", InvitationChannel.Username);
+        Assert.True(declinedInvite.Valid, declinedInvite.GetErrorMessage());
+        Assert.Null(declinedInvite.Response!.Link);
+        var pending = await setup.GetFromJsonAsync<List<TenantInvitationDto>>("api/client-session/onboarding/invitations");
+        Assert.Equal(declinedInvite.Response.Invitation.Id, Assert.Single(pending!).Id);
+        Assert.True(await (await setup.PostAsync($"api/client-session/onboarding/invitations/{pending![0].Id}/decline", null)).Content.ReadFromJsonAsync<bool>());
+        Assert.False(await (await setup.PostAsync($"api/client-session/onboarding/invitations/{pending[0].Id}/accept", null)).Content.ReadFromJsonAsync<bool>());
+        Assert.Empty((await setup.GetFromJsonAsync<List<TenantInvitationDto>>("api/client-session/onboarding/invitations"))!);
+
+        // A new invitation is accepted by id: the account joins with the role it grants.
+        var again = await InviteAsync(clinic.TenantId, clinic.UserId, email, "Accountant", InvitationChannel.Username);
+        Assert.True(again.Valid, again.GetErrorMessage());
+        Assert.True(await (await setup.PostAsync($"api/client-session/onboarding/invitations/{again.Response!.Invitation.Id}/accept", null)).Content.ReadFromJsonAsync<bool>());
+        using var anonymous = server.CreateClient();
+        var joined = await J02Accounts.LoginAsync(anonymous, email, Password, clinic.TenantId);
+        Assert.True(joined.Success, joined.Message);
+        Assert.Equal(["Accountant"], joined.User!.Roles);
+        Assert.Equal($"{email} is already a member of this clinic.",
+            (await InviteAsync(clinic.TenantId, clinic.UserId, email, "Doctor", InvitationChannel.Username)).GetErrorMessage());
+    }
+
     /// <summary>The administration page's call: an invitation by email (or a bare link) for one of the clinic's roles.</summary>
-    private Task<OperationResult<TenantInvitationShareDto>> InviteAsync(Guid tenantId, Guid actorUserId, string? email, string roleName) =>
+    private Task<OperationResult<TenantInvitationShareDto>> InviteAsync(Guid tenantId, Guid actorUserId, string? email, string roleName, InvitationChannel? channel = null) =>
         server.InTenantAsync(tenantId, async sp =>
         {
             var roleId = await sp.GetRequiredService<ClinicDbContext>().Roles.IgnoreQueryFilters()
                 .Where(r => r.TenantId == tenantId && r.Name == roleName).Select(r => r.Id).SingleAsync();
             return await sp.GetRequiredService<ITenantInvitationService>().CreateAsync(new TenantInvitationCreateDto
             {
-                Channel = email is null ? InvitationChannel.Link : InvitationChannel.Email,
+                Channel = channel ?? (email is null ? InvitationChannel.Link : InvitationChannel.Email),
                 Email = email,
                 RoleId = roleId,
                 Culture = "en"
