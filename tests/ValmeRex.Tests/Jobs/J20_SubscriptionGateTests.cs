@@ -67,30 +67,44 @@ public sealed class J20_SubscriptionGateTests(ServerFixture server)
     public async Task A_paid_Stripe_checkout_opens_a_clinic_past_its_trial()
     {
         var clinic = await server.CreateClinicAsync("J20 Stripe");
-        var code = "j20-" + Guid.NewGuid().ToString("N")[..8];
-        var price = await server.InTenantAsync(null, sp => sp.GetRequiredService<IBillingGatewayService>().EnsurePlanPriceAsync(
-            new ValmeRex.Services.StripePlanPrice(code, "J20 Card Plan", SubscriptionBillingInterval.Monthly, 4900, "usd", null!)));
-        var plan = await CreatePlanAsync("usd", 49m, code, price);
         await MoveSubscriptionAsync(clinic.TenantId, s => s
             .SetProperty(x => x.TrialEndsAt, DateTime.UtcNow.AddDays(-1))
             .SetProperty(x => x.CurrentPeriodEnd, DateTime.UtcNow.AddDays(-1)));
         using var anonymous = server.CreateClient();
         Assert.Equal(TrialEnded, (await J02Accounts.LoginAsync(anonymous, clinic.Email, clinic.Password, clinic.TenantId)).Message);
 
-        var checkout = await StartCheckoutAsync(clinic, plan);
-        Assert.True(checkout.Valid, checkout.GetErrorMessage());
-        var session = new Uri(checkout.Response!).Segments.Last();
-        using var payer = new HttpClient();
-        var paid = await payer.PostAsync($"{server.Outside.BaseUrl}/_test/stripe/checkout/{session}/pay", null);
-        Assert.Equal(HttpStatusCode.OK, paid.StatusCode);
-        var deliveries = JsonNode.Parse(await paid.Content.ReadAsStringAsync())!["deliveries"]!.AsArray();
-        Assert.All(deliveries, d => Assert.Equal(200, (int)d!["statusCode"]!));
+        var (plan, stripeSubscription) = await SubscribeOnStripeAsync(clinic);
 
         Assert.True((await J02Accounts.LoginAsync(anonymous, clinic.Email, clinic.Password, clinic.TenantId)).Success);
         var subscription = await SubscriptionAsync(clinic.TenantId);
         Assert.Equal(SubscriptionStatus.Active, subscription.Status);
         Assert.Equal(plan, subscription.SubscriptionPlanId);
-        Assert.StartsWith("sub_", subscription.StripeSubscriptionId);
+        Assert.Equal(stripeSubscription, subscription.StripeSubscriptionId);
+    }
+
+    [Fact]
+    public async Task A_failed_Stripe_renewal_is_past_due_with_grace_then_blocked_and_paying_the_invoice_reopens_it()
+    {
+        var clinic = await server.CreateClinicAsync("J20 Renewal");
+        var (_, stripeSubscription) = await SubscribeOnStripeAsync(clinic);
+        using var stripe = new HttpClient { BaseAddress = new Uri(server.Outside.BaseUrl + "/") };
+        using var anonymous = server.CreateClient();
+
+        var renewal = await StandInCallAsync(stripe, $"_test/stripe/subscriptions/{stripeSubscription}/renew?outcome=failed");
+        var subscription = await SubscriptionAsync(clinic.TenantId);
+        Assert.Equal(SubscriptionStatus.PastDue, subscription.Status);
+        Assert.True((await J02Accounts.LoginAsync(anonymous, clinic.Email, clinic.Password, clinic.TenantId)).Success);
+
+        // Eight days past the period end the grace is over.
+        await MoveSubscriptionAsync(clinic.TenantId, s => s
+            .SetProperty(x => x.CurrentPeriodEnd, DateTime.UtcNow.AddDays(-8))
+            .SetProperty(x => x.PastDueSince, DateTime.UtcNow.AddDays(-8)));
+        Assert.Equal("The subscription payment is overdue. Update the payment method to continue.",
+            (await J02Accounts.LoginAsync(anonymous, clinic.Email, clinic.Password, clinic.TenantId)).Message);
+
+        await StandInCallAsync(stripe, $"_test/stripe/invoices/{(string)renewal["subscription"]!["latest_invoice"]!}/pay");
+        Assert.Equal(SubscriptionStatus.Active, (await SubscriptionAsync(clinic.TenantId)).Status);
+        Assert.True((await J02Accounts.LoginAsync(anonymous, clinic.Email, clinic.Password, clinic.TenantId)).Success);
     }
 
     [Theory]
@@ -146,6 +160,33 @@ public sealed class J20_SubscriptionGateTests(ServerFixture server)
         Assert.False(login.Success);
         Assert.Equal(TrialEnded, login.Message);
         Assert.Equal(SubscriptionStatus.Trialing, (await SubscriptionAsync(clinic.TenantId)).Status);
+    }
+
+    /// <summary>
+    /// A card plan priced on Stripe (as the platform admin publishes it), chosen on the
+    /// /subscription page and paid on Stripe's checkout; returns the plan and the Stripe subscription.
+    /// </summary>
+    private async Task<(Guid Plan, string StripeSubscription)> SubscribeOnStripeAsync(ClinicSession clinic)
+    {
+        var code = "j20-" + Guid.NewGuid().ToString("N")[..8];
+        var price = await server.InTenantAsync(null, sp => sp.GetRequiredService<IBillingGatewayService>().EnsurePlanPriceAsync(
+            new ValmeRex.Services.StripePlanPrice(code, "J20 Card Plan", SubscriptionBillingInterval.Monthly, 4900, "usd", null!)));
+        var plan = await CreatePlanAsync("usd", 49m, code, price);
+        var checkout = await StartCheckoutAsync(clinic, plan);
+        Assert.True(checkout.Valid, checkout.GetErrorMessage());
+        using var stripe = new HttpClient { BaseAddress = new Uri(server.Outside.BaseUrl + "/") };
+        var paid = await StandInCallAsync(stripe, $"_test/stripe/checkout/{new Uri(checkout.Response!).Segments.Last()}/pay");
+        return (plan, (string)paid["session"]!["subscription"]!);
+    }
+
+    /// <summary>A test call on the outside services' stand-in; every webhook it raised must be accepted.</summary>
+    private static async Task<JsonObject> StandInCallAsync(HttpClient standIn, string path)
+    {
+        var response = await standIn.PostAsync(path, null);
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        var body = (JsonObject)JsonNode.Parse(await response.Content.ReadAsStringAsync())!;
+        Assert.All(body["deliveries"]!.AsArray(), d => Assert.Equal(200, (int)d!["statusCode"]!));
+        return body;
     }
 
     /// <summary>The platform admin's plan catalogue: a new, offered plan.</summary>
