@@ -101,6 +101,26 @@ public sealed class J23_ClientSessionTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task A_restarted_client_restores_its_cached_session_and_continues_with_the_stored_refresh_token()
+    {
+        var clinic = await server.CreateClinicAsync("J23 Restart");
+        var (first, store) = J23Client.Create(server);
+        Assert.True((await first.LoginAsync(new LoginRequest { Username = clinic.Email, Password = clinic.Password, TenantId = clinic.TenantId })).Success);
+        first.Dispose();
+
+        // A new process over the same protected store: the cached identity shows at once, offline.
+        using var restarted = J23Client.Create(server, store);
+        var cached = await restarted.RestoreCachedAsync();
+        Assert.Equal(clinic.TenantId, cached!.Tenant!.Id);
+        Assert.Equal(clinic.UserId, cached.User.Id);
+        var stored = store.RefreshToken;
+
+        // The first server call refreshes with the stored token (rotating it).
+        Assert.Contains(await restarted.GetAccessibleTenantsAsync(), t => t.Id == clinic.TenantId);
+        Assert.NotEqual(stored, store.RefreshToken);
+    }
+
+    [Fact]
     public async Task Switching_clinics_rotates_into_a_new_family_and_ends_the_old_one()
     {
         var clinic = await server.CreateClinicAsync("J23 First");
@@ -141,6 +161,11 @@ internal static class J23Client
     public static (ClientSessionManager Manager, MemorySecureStore Store) Create(ServerFixture server)
     {
         var store = new MemorySecureStore();
+        return (Create(server, store), store);
+    }
+
+    public static ClientSessionManager Create(ServerFixture server, MemorySecureStore store)
+    {
         // The profile names "localhost": only that host name passes the insecure-loopback rule.
         var baseUri = new Uri(server.BaseUrl.Replace("127.0.0.1", "localhost") + "/");
         var profiles = new SecureServerProfileStore(store, [new ServerProfile("local", baseUri)], "local", allowInsecureLoopback: true);
@@ -150,8 +175,7 @@ internal static class J23Client
             MetadataDatabasePath = Path.Combine(Path.GetTempPath(), "valmerex-client-metadata.db")
         });
         var http = new ServiceCollection().AddHttpClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
-        var manager = new ClientSessionManager(http, profiles, store, options, TimeProvider.System, NullLogger<ClientSessionManager>.Instance);
-        return (manager, store);
+        return new ClientSessionManager(http, profiles, store, options, TimeProvider.System, NullLogger<ClientSessionManager>.Instance);
     }
 }
 
