@@ -38,6 +38,10 @@ public sealed class J02_AccountTests(ServerFixture server)
         Assert.True(await J02Accounts.VerifyAsync(server, token));
         var account = await onboarding.GetFromJsonAsync<UserDto>("api/client-session/onboarding/account");
         Assert.True(account!.EmailVerified);
+        Assert.False(await J02Accounts.VerifyAsync(server, token));
+        var resent = await ServerFixture.PostAsync<AccountEmailResponse>(onboarding, "api/client-session/onboarding/email-verification",
+            new EmailVerificationRequest { Culture = "en" });
+        Assert.Equal("Your email is already verified", resent.Message);
 
         // Sign in with the right password; the wrong one is refused.
         var login = await J02Accounts.LoginAsync(anonymous, email, Password);
