@@ -70,6 +70,16 @@ public sealed class J02_AccountTests(ServerFixture server)
         var page = await browser.GetAsync("/modules");
         Assert.Equal(HttpStatusCode.OK, page.StatusCode);
 
+        // Signing out (the bridge's pending path) removes the cookie.
+        var signOut = await server.InTenantAsync(null, async sp =>
+        {
+            var bridge = sp.GetRequiredService<IHostSessionBridge>();
+            await bridge.SignOutAsync();
+            return bridge.GetPendingNavigationUrl("/");
+        });
+        Assert.Equal(HttpStatusCode.Redirect, (await browser.GetAsync(signOut)).StatusCode);
+        Assert.Equal(HttpStatusCode.Redirect, (await browser.GetAsync("/modules")).StatusCode);
+
         using var stranger = J02Accounts.Browser(server);
         var refused = await stranger.GetAsync("/modules");
         Assert.Equal(HttpStatusCode.Redirect, refused.StatusCode);
