@@ -42,7 +42,7 @@ internal static class OnlineTenantFilters
         (typeof(PatientRecall), false), (typeof(PatientStatement), false), (typeof(PharmacyTransmission), false),
         (typeof(Pregnancy), false), (typeof(PrescriptionRefill), false), (typeof(PriorAuthorization), false),
         (typeof(ProcedureLog), false), (typeof(ProcurementOrder), false),
-        (typeof(QueueDisplayConfig), false), (typeof(RecallCampaign), false), (typeof(ReferralRecord), false),
+        (typeof(QueueDisplayConfig), false), (typeof(RecallCampaign), false), (typeof(ReferralRecord), false), (typeof(Role), false),
         (typeof(RoomUtilization), false), (typeof(SatisfactionSurvey), false), (typeof(ScannedDocument), false),
         (typeof(SecureMessage), false), (typeof(ServiceMaterial), false), (typeof(StaffSchedule), false),
         (typeof(TherapyGoal), false), (typeof(TherapySession), false), (typeof(ToothRecord), false),

@@ -1,0 +1,115 @@
+using System.Security.Claims;
+using ValmeRex.Server;
+using ValmeRex.Services.DTOs;
+using ValmeRex.Services.Interfaces;
+using ValmeRex.Services.Remoting;
+using ValmeRex.Shared.UI.Services;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace ValmeRex.Tests.Jobs;
+
+[Collection(ServerCollection.Name)]
+public sealed class J17_StaffTests(ServerFixture server)
+{
+    /// <summary>Routes of pages guarded by each grantable permission (local pages and remote groups).</summary>
+    private static readonly (string Route, string Permission)[] GuardedPages =
+    [
+        ("patients", "patients.view"),
+        ("bookings", "bookings.view"),
+        ("examinations", "examinations.view"),
+        ("reports", "reports.view"),
+        ("revenue-analytics", "billing.view"),
+        ("audit-trail", "administration.manage"),
+    ];
+
+    [Fact]
+    public async Task A_user_given_a_role_gets_exactly_that_roles_pages()
+    {
+        var clinic = await server.CreateClinicAsync("J17 Staff");
+        var user = await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var auth = sp.GetRequiredService<IAuthService>();
+            var permissions = await auth.GetAllPermissionsAsync(clinic.UserId);
+            var frontDesk = await auth.CreateRoleAsync("Front desk", "Reception staff",
+                permissions.Where(p => p.Code is "patients.view" or "bookings.view").Select(p => p.Id).ToList(), clinic.UserId);
+            Assert.NotNull(frontDesk);
+            var created = await auth.CreateUserAsync(NewUser("Mona Front", frontDesk!.Id), clinic.UserId);
+            Assert.NotNull(created);
+            Assert.Contains(created!.Id, (await auth.GetAllUsersAsync(clinic.UserId)).Select(u => u.Id));
+            return await auth.GetUserForTenantAsync(created.Id, clinic.TenantId);
+        });
+
+        Assert.Equal(["Front desk"], user!.Roles);
+        var principal = SignedIn(user);
+        foreach (var (route, permission) in GuardedPages)
+            Assert.True(PageAccess.CanOpen(route, principal) == permission is "patients.view" or "bookings.view", route);
+
+        Assert.True(RemoteAccessPolicies.IsGranted(RemoteAccess.Patients, principal));
+        Assert.True(RemoteAccessPolicies.IsGranted(RemoteAccess.FrontDesk, principal));
+        Assert.False(RemoteAccessPolicies.IsGranted(RemoteAccess.Clinical, principal));
+        Assert.False(RemoteAccessPolicies.IsGranted(RemoteAccess.Billing, principal));
+        Assert.False(RemoteAccessPolicies.IsGranted(RemoteAccess.Administration, principal));
+    }
+
+    [Fact]
+    public async Task Role_changes_take_effect_and_only_an_administrator_manages_staff()
+    {
+        var clinic = await server.CreateClinicAsync("J17 Rules");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var auth = sp.GetRequiredService<IAuthService>();
+            var roles = await auth.GetAllRolesAsync(clinic.UserId);
+            var accountant = roles.Single(r => r.Name == "Accountant");
+            var administrator = roles.Single(r => r.Name == "Administrator");
+            var staff = await auth.CreateUserAsync(NewUser("Sami Books", accountant.Id), clinic.UserId);
+            Assert.NotNull(staff);
+
+            // The system Accountant role opens billing and reports, not clinical pages.
+            var principal = SignedIn((await auth.GetUserForTenantAsync(staff!.Id, clinic.TenantId))!);
+            Assert.True(PageAccess.CanOpen("revenue-analytics", principal));
+            Assert.True(PageAccess.CanOpen("reports", principal));
+            Assert.False(PageAccess.CanOpen("patients", principal));
+
+            // Refusals: invalid input, a duplicate email, a non-administrator actor, the admin's own role.
+            Assert.Null(await auth.CreateUserAsync(NewUser("Short", accountant.Id, password: "123"), clinic.UserId));
+            Assert.Null(await auth.CreateUserAsync(NewUser("Dup", accountant.Id, email: clinic.Email), clinic.UserId));
+            Assert.Null(await auth.CreateUserAsync(NewUser("By staff", accountant.Id), staff.Id));
+            Assert.Empty(await auth.GetAllUsersAsync(staff.Id));
+            Assert.False(await auth.UpdateRoleAsync(administrator.Id, "Administrator", "x", [], clinic.UserId));
+            Assert.False(await auth.DeleteUserAsync(clinic.UserId, clinic.UserId));
+            var customRole = await auth.CreateRoleAsync("Temp", "", [], clinic.UserId);
+            Assert.Null(await auth.CreateRoleAsync("Temp", "", [], clinic.UserId));
+
+            // Moving the user to another role replaces their pages.
+            var move = NewUser("Sami Books", customRole!.Id);
+            move.Email = staff.Email;
+            move.Password = string.Empty;
+            Assert.True(await auth.UpdateUserAsync(staff.Id, move, clinic.UserId));
+            Assert.False(await auth.DeleteRoleAsync(customRole.Id, clinic.UserId));
+            var patientsView = (await auth.GetAllPermissionsAsync(clinic.UserId)).Single(p => p.Code == "patients.view");
+            Assert.True(await auth.UpdateRoleAsync(customRole.Id, "Temp", "", [patientsView.Id], clinic.UserId));
+            principal = SignedIn((await auth.GetUserForTenantAsync(staff.Id, clinic.TenantId))!);
+            Assert.True(PageAccess.CanOpen("patients", principal));
+            Assert.False(PageAccess.CanOpen("revenue-analytics", principal));
+            Assert.True(await auth.HasPermissionAsync(staff.Id, "patients.view"));
+            Assert.False(await auth.HasPermissionAsync(staff.Id, "billing.view"));
+
+            // A removed member has no access to the clinic any more.
+            Assert.True(await auth.DeleteUserAsync(staff.Id, clinic.UserId));
+            Assert.Null(await auth.GetUserForTenantAsync(staff.Id, clinic.TenantId));
+        });
+    }
+
+    private static UserCreateDto NewUser(string name, Guid roleId, string? email = null, string password = "Staff#123") => new()
+    {
+        DisplayName = name,
+        Email = email ?? $"staff.{Guid.NewGuid():N}@clinic.test",
+        Password = password,
+        RoleIds = [roleId]
+    };
+
+    /// <summary>The principal the server signs the user in with (cookie and bearer share these claims).</summary>
+    private static ClaimsPrincipal SignedIn(UserDto user) =>
+        new(new ClaimsIdentity(JwtClientAccessTokenIssuer.UserClaims(user), "Cookies"));
+}
