@@ -34,12 +34,15 @@ public static class ServerSetup
     {
         var services = builder.Services;
         var configuration = builder.Configuration;
-        var connectionString = configuration.GetConnectionString("DefaultConnection")
+        // Read when a context is built, so configuration added after this point (a host's
+        // overrides) chooses the database.
+        static string ConnectionString(IServiceProvider sp) =>
+            sp.GetRequiredService<IConfiguration>().GetConnectionString("DefaultConnection")
             ?? throw new InvalidOperationException("ConnectionStrings:DefaultConnection is not set.");
         var provider = configuration["Database:Provider"] ?? "PostgreSql";
 
-        services.AddDbContext<ServerDbContext>(o => o.UseClinicDatabase(connectionString, provider));
-        services.AddDbContext<ClinicDbContext>(o => o.UseClinicDatabase(connectionString, provider));
+        services.AddDbContext<ServerDbContext>((sp, o) => o.UseClinicDatabase(ConnectionString(sp), provider));
+        services.AddDbContext<ClinicDbContext>((sp, o) => o.UseClinicDatabase(ConnectionString(sp), provider));
         services.AddScoped(_ => new TenantAccessor(null, null));
         services.AddScoped<ITenantAccessor>(sp => sp.GetRequiredService<TenantAccessor>());
         services.AddServerRepositories();

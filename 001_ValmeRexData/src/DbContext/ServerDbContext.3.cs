@@ -342,8 +342,9 @@ namespace ValmeRex.Data.DbContext
                 return;
 
             // Accounts and their sign-in records belong to no clinic; they are written before one
-            // is chosen (registration, Google sign-in, email links).
-            if (entity is AppUser or AccountEmailVerification or AccountEmailToken or ExternalLogin or ExternalSignInCode)
+            // is chosen (registration, Google sign-in, email links). Permissions with no tenant are
+            // shared by every clinic's roles (written when a clinic is created).
+            if (entity is AppUser or AccountEmailVerification or AccountEmailToken or ExternalLogin or ExternalSignInCode or Permission)
                 return;
 
             if (!CurrentTenantId.HasValue)

@@ -1,0 +1,111 @@
+using ValmeRex.Data.DbContext;
+using ValmeRex.Services.DTOs;
+using ValmeRex.Services.Interfaces;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace ValmeRex.Tests.Jobs;
+
+[Collection(ServerCollection.Name)]
+public sealed class J19_AdministrationTests(ServerFixture server)
+{
+    [Fact]
+    public async Task A_change_is_audited_and_the_audit_chain_verifies()
+    {
+        var clinic = await server.CreateClinicAsync("J19 Audit");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var auth = sp.GetRequiredService<IAuthService>();
+            Assert.True(await auth.ChangePasswordAsync(new ChangePasswordDto
+            {
+                UserId = clinic.UserId, CurrentPassword = clinic.Password, NewPassword = "Changed#456"
+            }, clinic.UserId));
+
+            var logs = await sp.GetRequiredService<IAuditService>().GetLogsAsync(new AuditFilterDto
+            {
+                UserId = clinic.UserId, EntityType = "AppUser", Page = 1, PageSize = 20
+            });
+            var entry = Assert.Single(logs);
+            Assert.Equal("Update", entry.Action);
+            Assert.Equal("Password changed", entry.Description);
+
+            var chain = sp.GetRequiredService<IAuditChainService>();
+            var first = await chain.AppendEntryAsync(new AuditChainDto
+            {
+                EntityType = "AppUser", EntityId = clinic.UserId, Action = "Update", PerformedBy = clinic.Email, DataSnapshot = "Password changed"
+            });
+            var second = await chain.AppendEntryAsync(new AuditChainDto
+            {
+                EntityType = "AppUser", EntityId = clinic.UserId, Action = "Update", PerformedBy = clinic.Email, DataSnapshot = "Role changed"
+            });
+            Assert.True(first.Valid && second.Valid);
+            Assert.Equal(first.Response!.SequenceNumber + 1, second.Response!.SequenceNumber);
+            Assert.Equal(first.Response.CurrentHash, second.Response.PreviousHash);
+            Assert.True((await chain.VerifyChainIntegrityAsync()).Response);
+            var listed = (await chain.GetAuditChainAsync("AppUser")).Response!.ToList();
+            Assert.Contains(listed, e => e.Id == second.Response.Id);
+        });
+    }
+
+    /// <summary>Each kind of tampering breaks verification; undoing it restores the chain.</summary>
+    [Theory]
+    [InlineData("snapshot")]
+    [InlineData("link")]
+    [InlineData("removed")]
+    public async Task Tampering_with_the_chain_breaks_verification(string tampering)
+    {
+        var clinic = await server.CreateClinicAsync("J19 Tamper");
+        var middle = await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var chain = sp.GetRequiredService<IAuditChainService>();
+            var entries = new List<AuditChainDto>();
+            foreach (var snapshot in new[] { "a", "b", "c" })
+                entries.Add((await chain.AppendEntryAsync(new AuditChainDto
+                {
+                    EntityType = "Patient", EntityId = Guid.NewGuid(), Action = "Create", DataSnapshot = snapshot
+                })).Response!);
+            return entries[1].Id;
+        });
+        Assert.True(await VerifyAsync(clinic.TenantId));
+
+        var original = await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var rows = sp.GetRequiredService<ClinicDbContext>().AuditChains.Where(e => e.Id == middle);
+            var row = await rows.AsNoTracking().SingleAsync();
+            _ = tampering switch
+            {
+                "snapshot" => await rows.ExecuteUpdateAsync(s => s.SetProperty(e => e.DataSnapshot, "forged")),
+                "link" => await rows.ExecuteUpdateAsync(s => s.SetProperty(e => e.PreviousHash, new string('0', 64))),
+                _ => await rows.ExecuteDeleteAsync()
+            };
+            return row;
+        });
+        Assert.False(await VerifyAsync(clinic.TenantId));
+
+        // Put the row back as it was, so the chain verifies again.
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var db = sp.GetRequiredService<ClinicDbContext>();
+            if (tampering == "removed")
+            {
+                db.AuditChains.Add(original);
+                await db.SaveChangesAsync();
+            }
+            else
+            {
+                await db.AuditChains.Where(e => e.Id == middle).ExecuteUpdateAsync(s => s
+                    .SetProperty(e => e.DataSnapshot, original.DataSnapshot)
+                    .SetProperty(e => e.PreviousHash, original.PreviousHash));
+            }
+        });
+        Assert.True(await VerifyAsync(clinic.TenantId));
+    }
+
+    private Task<bool> VerifyAsync(Guid tenantId) => server.InTenantAsync(tenantId, async sp =>
+    {
+        var verdict = await sp.GetRequiredService<IAuditChainService>().VerifyChainIntegrityAsync();
+        Assert.True(verdict.Valid, verdict.GetErrorMessage());
+        return verdict.Response;
+    });
+}
