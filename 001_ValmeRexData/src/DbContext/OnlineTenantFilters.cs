@@ -29,7 +29,7 @@ internal static class OnlineTenantFilters
         (typeof(BarcodeRegistration), false), (typeof(BreakGlassAccess), false), (typeof(CdsAlert), false),
         (typeof(ChronicDiseaseRegistry), false), (typeof(ClaimScrubLog), false), (typeof(CustomReport), false),
         (typeof(DentalProcedure), false), (typeof(DictationSession), false), (typeof(EncounterCode), false),
-        (typeof(EPrescription), false), (typeof(ExternalLabConfig), false), (typeof(ExternalResultImport), false),
+        (typeof(EPrescription), false), (typeof(Expense), false), (typeof(ExpenseCategory), false), (typeof(ExternalLabConfig), false), (typeof(ExternalResultImport), false),
         (typeof(EyePrescription), false), (typeof(FamilyAccount), false), (typeof(FamilyAccountMember), false),
         (typeof(FeeScheduleItem), false), (typeof(ImagingOrder), false), (typeof(InfectionRecord), false),
         (typeof(InsuranceClaim), false), (typeof(InsuranceFeeSchedule), false), (typeof(InventoryItem), false),

@@ -1,0 +1,119 @@
+using ValmeRex.Data.Models;
+using ValmeRex.Services.DTOs;
+using ValmeRex.Services.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace ValmeRex.Tests.Jobs;
+
+[Collection(ServerCollection.Name)]
+public sealed class J18_AnalyticsTests(ServerFixture server)
+{
+    private static readonly DateTime From = DateTime.Today.AddDays(-1);
+    private static readonly DateTime To = DateTime.Today.AddDays(2);
+
+    [Fact]
+    public async Task Revenue_and_no_show_figures_are_computed_from_the_clinics_data()
+    {
+        var clinic = await server.CreateClinicAsync("J18 Analytics");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patient = await AddPatientAsync(sp, "Karim Analytics");
+            await BillAsync(sp, patient, 250m, ("Consultation", 1, 200m), ("X-ray", 2, 50m));
+            await BillAsync(sp, patient, 50m, ("Consultation", 1, 200m));
+            await AddExpenseAsync(sp, 120m);
+            var bookings = sp.GetRequiredService<IBookingService>();
+            var kept = await BookAsync(sp, patient, 10);
+            var missed = await BookAsync(sp, patient, 11);
+            await BookAsync(sp, patient, 12);
+            Assert.True((await bookings.MarkAsExaminedAsync(kept)).Valid);
+            Assert.True((await bookings.MarkAsAbsentAsync(missed)).Valid);
+
+            var revenue = await sp.GetRequiredService<IRevenueAnalyticsService>().GetAnalyticsAsync(From, To);
+            Assert.True(revenue.Valid, revenue.GetErrorMessage());
+            Assert.Equal(300m, revenue.Response!.TotalRevenue);
+            Assert.Equal(120m, revenue.Response.TotalExpenses);
+            Assert.Equal(180m, revenue.Response.NetProfit);
+            var consultation = revenue.Response.RevenueByService.Single(s => s.ServiceName == "Consultation");
+            Assert.Equal((400m, 2), (consultation.Revenue, consultation.Count));
+            Assert.Equal(100m, revenue.Response.RevenueByService.Single(s => s.ServiceName == "X-ray").Revenue);
+            Assert.Equal(300m, revenue.Response.MonthlyTrend.Sum(t => t.Revenue));
+
+            var noShows = await sp.GetRequiredService<INoShowAnalyticsService>().GetAnalyticsAsync(From, To);
+            Assert.True(noShows.Valid, noShows.GetErrorMessage());
+            Assert.Equal(3, noShows.Response!.TotalAppointments);
+            Assert.Equal(1, noShows.Response.NoShowCount);
+            Assert.Equal(0.333m, noShows.Response.NoShowRate);
+            Assert.Equal(1, Assert.Single(noShows.Response.TopNoShowPatients).Value);
+        });
+    }
+
+    /// <summary>Another clinic's invoices, expenses and bookings never enter this clinic's figures.</summary>
+    [Fact]
+    public async Task Figures_hold_only_the_clinics_own_data()
+    {
+        var other = await server.CreateClinicAsync("J18 Other");
+        await server.InTenantAsync(other.TenantId, async sp =>
+        {
+            var patient = await AddPatientAsync(sp, "Other Patient");
+            await BillAsync(sp, patient, 500m, ("Consultation", 1, 500m));
+            await AddExpenseAsync(sp, 70m);
+            Assert.True((await sp.GetRequiredService<IBookingService>().MarkAsAbsentAsync(await BookAsync(sp, patient, 9))).Valid);
+        });
+
+        var clinic = await server.CreateClinicAsync("J18 Empty");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var revenue = (await sp.GetRequiredService<IRevenueAnalyticsService>().GetAnalyticsAsync(From, To)).Response!;
+            Assert.Equal((0m, 0m, 0m, 0m), (revenue.TotalRevenue, revenue.TotalExpenses, revenue.NetProfit, revenue.AverageRevenuePerVisit));
+            Assert.Empty(revenue.RevenueByService);
+            var noShows = (await sp.GetRequiredService<INoShowAnalyticsService>().GetAnalyticsAsync(From, To)).Response!;
+            Assert.Equal((0, 0, 0m), (noShows.TotalAppointments, noShows.NoShowCount, noShows.NoShowRate));
+        });
+    }
+
+    private static async Task<Guid> AddPatientAsync(IServiceProvider sp, string name)
+    {
+        var created = await sp.GetRequiredService<IPatientService>().CreatePatientAsync(new PatientCreateUpdateDto
+        {
+            Name = name + " " + Guid.NewGuid().ToString("N")[..6], BirthDate = new DateTime(1990, 1, 1), Phone01 = "01001234567"
+        });
+        Assert.True(created.Valid, created.GetErrorMessage());
+        return created.Response!.Id;
+    }
+
+    private static async Task BillAsync(IServiceProvider sp, Guid patientId, decimal paid, params (string Description, int Quantity, decimal Price)[] items)
+    {
+        var billing = sp.GetRequiredService<IBillingService>();
+        var invoice = await billing.CreateInvoiceAsync(new InvoiceCreateDto
+        {
+            PatientId = patientId,
+            Items = items.Select(i => new InvoiceItemCreateDto { Description = i.Description, Quantity = i.Quantity, UnitPrice = i.Price }).ToList()
+        });
+        Assert.True(await billing.IssueInvoiceAsync(invoice.Id));
+        Assert.NotNull(await billing.RecordPaymentAsync(new PaymentCreateDto { InvoiceId = invoice.Id, Amount = paid, Method = PaymentMethod.Cash }));
+    }
+
+    private static async Task AddExpenseAsync(IServiceProvider sp, decimal amount)
+    {
+        var expenses = sp.GetRequiredService<IExpenseService>();
+        var category = await expenses.CreateCategoryAsync(new ExpenseCategoryDto { Name = "Supplies", IsActive = true });
+        Assert.True(category.Valid, category.GetErrorMessage());
+        var expense = await expenses.CreateExpenseAsync(new ExpenseCreateDto
+        {
+            CategoryId = category.Response!.Id, Title = "Gloves", Amount = amount, ExpenseDate = DateTime.Today
+        });
+        Assert.True(expense.Valid, expense.GetErrorMessage());
+    }
+
+    private static async Task<Guid> BookAsync(IServiceProvider sp, Guid patientId, int hour)
+    {
+        var start = DateTime.Today.AddHours(hour);
+        var booking = await sp.GetRequiredService<IBookingService>().CreateBookingAsync(new BookingCreateUpdateDto
+        {
+            PatientId = patientId, Date = start, StartDate = start, EndDate = start.AddMinutes(30), DurationMinutes = 30
+        });
+        Assert.True(booking.Valid, booking.GetErrorMessage());
+        return booking.Response!.Id;
+    }
+}
