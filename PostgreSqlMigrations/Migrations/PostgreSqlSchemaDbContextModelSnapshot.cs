@@ -16525,9 +16525,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
                     b.HasKey("Id");
 
-                    b.HasIndex("SubscriptionPlanId");
+                    b.HasIndex("ClinicTenantId");
 
-                    b.HasIndex("TenantId");
+                    b.HasIndex("SubscriptionPlanId");
 
                     b.ToTable("TenantSubscriptions", (string)null);
                 });
@@ -21044,15 +21044,17 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
             modelBuilder.Entity("ValmeRex.Data.Models.TenantSubscription", b =>
                 {
+                    b.HasOne("ValmeRex.Data.Models.Tenant", "Tenant")
+                        .WithMany()
+                        .HasForeignKey("ClinicTenantId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
                     b.HasOne("ValmeRex.Data.Models.SubscriptionPlan", "SubscriptionPlan")
                         .WithMany()
                         .HasForeignKey("SubscriptionPlanId")
                         .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
-
-                    b.HasOne("ValmeRex.Data.Models.Tenant", "Tenant")
-                        .WithMany()
-                        .HasForeignKey("TenantId");
 
                     b.Navigation("SubscriptionPlan");
 

@@ -267,6 +267,11 @@ public partial class ServerDbContext : Microsoft.EntityFrameworkCore.DbContext
     /// </summary>
     private static void ConfigureServerEntities(ModelBuilder modelBuilder)
     {
+        // A subscription's Tenant is the clinic it pays for (ClinicTenantId); its own TenantId
+        // stays empty, as platform billing rows are not stamped.
+        modelBuilder.Entity<TenantSubscription>()
+            .HasOne(e => e.Tenant).WithMany().HasForeignKey(e => e.ClinicTenantId);
+
         // The seeded clinic has no currency, country or time zone yet, so the codes are optional.
         modelBuilder.Entity<ClinicProfile>(entity =>
         {

@@ -12,7 +12,7 @@ using ValmeRex.Data.DbContext;
 namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 {
     [DbContext(typeof(PostgreSqlSchemaDbContext))]
-    [Migration("20261215072427_PostgreSqlBaseline")]
+    [Migration("20261215080252_PostgreSqlBaseline")]
     partial class PostgreSqlBaseline
     {
         /// <inheritdoc />
@@ -16528,9 +16528,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
                     b.HasKey("Id");
 
-                    b.HasIndex("SubscriptionPlanId");
+                    b.HasIndex("ClinicTenantId");
 
-                    b.HasIndex("TenantId");
+                    b.HasIndex("SubscriptionPlanId");
 
                     b.ToTable("TenantSubscriptions", (string)null);
                 });
@@ -21047,15 +21047,17 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
             modelBuilder.Entity("ValmeRex.Data.Models.TenantSubscription", b =>
                 {
+                    b.HasOne("ValmeRex.Data.Models.Tenant", "Tenant")
+                        .WithMany()
+                        .HasForeignKey("ClinicTenantId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
                     b.HasOne("ValmeRex.Data.Models.SubscriptionPlan", "SubscriptionPlan")
                         .WithMany()
                         .HasForeignKey("SubscriptionPlanId")
                         .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
-
-                    b.HasOne("ValmeRex.Data.Models.Tenant", "Tenant")
-                        .WithMany()
-                        .HasForeignKey("TenantId");
 
                     b.Navigation("SubscriptionPlan");
 

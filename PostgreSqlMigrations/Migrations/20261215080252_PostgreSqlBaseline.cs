@@ -3606,10 +3606,11 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
                     table.ForeignKey(
-                        name: "FK_TenantSubscriptions_Tenants_TenantId",
-                        column: x => x.TenantId,
+                        name: "FK_TenantSubscriptions_Tenants_ClinicTenantId",
+                        column: x => x.ClinicTenantId,
                         principalTable: "Tenants",
-                        principalColumn: "Id");
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
                 });
 
             migrationBuilder.CreateTable(
@@ -11282,14 +11283,14 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 unique: true);
 
             migrationBuilder.CreateIndex(
+                name: "IX_TenantSubscriptions_ClinicTenantId",
+                table: "TenantSubscriptions",
+                column: "ClinicTenantId");
+
+            migrationBuilder.CreateIndex(
                 name: "IX_TenantSubscriptions_SubscriptionPlanId",
                 table: "TenantSubscriptions",
                 column: "SubscriptionPlanId");
-
-            migrationBuilder.CreateIndex(
-                name: "IX_TenantSubscriptions_TenantId",
-                table: "TenantSubscriptions",
-                column: "TenantId");
 
             migrationBuilder.CreateIndex(
                 name: "IX_TherapyGoals_PatientId",
