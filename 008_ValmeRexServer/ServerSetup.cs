@@ -40,6 +40,8 @@ public static class ServerSetup
             sp.GetRequiredService<IConfiguration>().GetConnectionString("DefaultConnection")
             ?? throw new InvalidOperationException("ConnectionStrings:DefaultConnection is not set.");
         var provider = configuration["Database:Provider"] ?? "PostgreSql";
+        // The UI's _content files are served from the build output too, not only when published.
+        builder.WebHost.UseStaticWebAssets();
 
         services.AddDbContext<ServerDbContext>((sp, o) => o.UseClinicDatabase(ConnectionString(sp), provider));
         services.AddDbContext<ClinicDbContext>((sp, o) => o.UseClinicDatabase(ConnectionString(sp), provider));
