@@ -139,7 +139,8 @@ public class PlatformDirectoryService : IPlatformDirectoryService
         try
         {
             // Only soft-deleted users are left out, so inactive users still appear.
-            var users = await _context.AppUsers
+            // The platform view spans every clinic, so the clinics' role filters are bypassed.
+            var users = await _context.AppUsers.IgnoreQueryFilters()
                 .Where(u => !u.IsDeleted)
                 .Include(u => u.UserRoles)
                     .ThenInclude(ur => ur.Role)
