@@ -117,8 +117,6 @@ public static class ServerSetup
             o.AddPagePolicies();
         });
         services.AddValmeRexWebUi();
-
-        ConfigureStripeClient(configuration);
         return builder;
     }
 
@@ -140,6 +138,8 @@ public static class ServerSetup
 
     public static WebApplication MapValmeRexServer(this WebApplication app)
     {
+        // Read here, with the host's configuration complete (the tests add theirs after setup).
+        ConfigureStripeClient(app.Configuration);
         app.UseAuthentication();
         app.UseMiddleware<TenantClaimMiddleware>();
         app.UseAuthorization();
