@@ -9,7 +9,9 @@ namespace ValmeRex.Server;
 
 /// <summary>
 /// The api/client-session routes that 002's ClientSessionManager calls. Sign-in routes answer a
-/// failed LoginResponse with 401, which the client reads as a normal credential failure.
+/// failed LoginResponse with 401, which the client reads as a normal credential failure; a refused
+/// clinic choice answers 200 with the failed LoginResponse, since the client takes a 401 there for
+/// an expired access token (it refreshes and retries).
 /// </summary>
 public static class ClientSessionEndpoints
 {
@@ -34,7 +36,7 @@ public static class ClientSessionEndpoints
         session.MapGet("tenants", async (ClaimsPrincipal user, IClientSessionService sessions, CancellationToken ct) =>
             await sessions.GetAccessibleTenantsAsync(UserId(user), ct));
         session.MapPost("select-tenant", async (TenantSelectionRequest request, ClaimsPrincipal user, IClientSessionService sessions, CancellationToken ct) =>
-            SignInResult(await sessions.SelectTenantAsync(UserId(user), FamilyId(user), request, ct)));
+            Results.Ok(await sessions.SelectTenantAsync(UserId(user), FamilyId(user), request, ct)));
         session.MapPost("logout", async (LogoutRequest request, ClaimsPrincipal user, IClientSessionService sessions, CancellationToken ct) =>
         {
             await sessions.LogoutAsync(UserId(user), FamilyId(user), request, ct);
@@ -52,7 +54,7 @@ public static class ClientSessionEndpoints
         onboarding.MapGet("tenants", async (ClaimsPrincipal user, IClientSessionService sessions, CancellationToken ct) =>
             await sessions.GetAccessibleTenantsAsync(UserId(user), ct));
         onboarding.MapPost("select-tenant", async (TenantSelectionRequest request, ClaimsPrincipal user, IClientSessionService sessions, CancellationToken ct) =>
-            SignInResult(await sessions.SelectOnboardingTenantAsync(UserId(user), request, ct)));
+            Results.Ok(await sessions.SelectOnboardingTenantAsync(UserId(user), request, ct)));
         onboarding.MapGet("account", async (ClaimsPrincipal user, IAuthService auth) =>
             await auth.GetAccountByIdAsync(UserId(user)) is { } account ? Results.Ok(account) : Results.NotFound());
         onboarding.MapPost("email-verification", async (EmailVerificationRequest request, ClaimsPrincipal user, IAccountEmailService emails, CancellationToken ct) =>
@@ -70,11 +72,12 @@ public static class ClientSessionEndpoints
         onboarding.MapPost("invitations/accept-link", async (InvitationTokenRequest request, ClaimsPrincipal user, ITenantInvitationService invitations, CancellationToken ct) =>
             InvitationResult(await invitations.AcceptLinkAsync(request.Token, UserId(user), ct)));
         onboarding.MapGet("tenants/{id:guid}/setup", async (Guid id, ClaimsPrincipal user, IServiceProvider services, CancellationToken ct) =>
-            await ForOwnTenantAsync(id, user, services, async () => new ClinicSetupDto
+            await ForOwnTenantAsync(id, user, services, async () => Results.Ok(new ClinicSetupDto
             {
                 Profile = await services.GetRequiredService<ValmeRexProfileService>().GetCurrentProfileAsync(ct),
-                ClinicTypes = (await services.GetRequiredService<ValmeRexProfileService>().GetClinicTypesAsync(ct)).ToList()
-            }, ct));
+                ClinicTypes = (await services.GetRequiredService<ValmeRexProfileService>().GetClinicTypesAsync(ct)).ToList(),
+                Templates = (await services.GetRequiredService<ValmeRexProfileService>().GetExaminationTemplatesAsync(ct)).ToList()
+            }), ct));
         onboarding.MapPut("tenants/{id:guid}/setup", async (Guid id, ClinicProfileCreateUpdateDto request, ClaimsPrincipal user, IServiceProvider services, CancellationToken ct) =>
             await ForOwnTenantAsync(id, user, services, async () =>
                 Value(await services.GetRequiredService<ValmeRexProfileService>().SaveProfileAsync(request, ct)), ct));
@@ -95,14 +98,14 @@ public static class ClientSessionEndpoints
     /// <summary>
     /// Runs the setup call with the tenant set, only for a tenant that the signed-in user may open.
     /// </summary>
-    private static async Task<IResult> ForOwnTenantAsync<T>(Guid tenantId, ClaimsPrincipal user, IServiceProvider services, Func<Task<T>> action, CancellationToken ct)
+    private static async Task<IResult> ForOwnTenantAsync(Guid tenantId, ClaimsPrincipal user, IServiceProvider services, Func<Task<IResult>> action, CancellationToken ct)
     {
         var tenants = await services.GetRequiredService<IClientSessionService>().GetAccessibleTenantsAsync(UserId(user), ct);
         var tenant = tenants.FirstOrDefault(t => t.Id == tenantId);
         if (tenant is null)
             return Results.Forbid();
         services.GetRequiredService<TenantAccessor>().SetTenant(tenant.Id, tenant.Key);
-        return Results.Ok(await action());
+        return await action();
     }
 
     internal static IResult SignInResult(LoginResponse response) =>

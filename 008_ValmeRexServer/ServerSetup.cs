@@ -11,6 +11,7 @@ using ValmeRex.Services.Implementations;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Services.Messaging;
 using ValmeRex.Services.Remoting;
+using ValmeRex.Shared.UI.Services;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
@@ -37,6 +38,8 @@ public static class ServerSetup
         var connectionString = configuration.GetConnectionString("DefaultConnection")
             ?? throw new InvalidOperationException("ConnectionStrings:DefaultConnection is not set.");
         var provider = configuration["Database:Provider"] ?? "PostgreSql";
+        // The UI's _content files are served from the build output too, not only when published.
+        builder.WebHost.UseStaticWebAssets();
 
         services.AddDbContext<ServerDbContext>(o => o.UseClinicDatabase(connectionString, provider));
         services.AddDbContext<ClinicDbContext>(o => o.UseClinicDatabase(connectionString, provider));
@@ -108,10 +111,12 @@ public static class ServerSetup
             });
             authentication.AddCookie(ExternalSignInEndpoints.ExternalScheme);
         }
-        services.AddAuthorization(o => o.AddClientSessionPolicies());
+        services.AddAuthorization(o =>
+        {
+            o.AddClientSessionPolicies();
+            o.AddPagePolicies();
+        });
         services.AddValmeRexWebUi();
-
-        ConfigureStripeClient(configuration);
         return builder;
     }
 
@@ -133,6 +138,8 @@ public static class ServerSetup
 
     public static WebApplication MapValmeRexServer(this WebApplication app)
     {
+        // Read here, with the host's configuration complete (the tests add theirs after setup).
+        ConfigureStripeClient(app.Configuration);
         app.UseAuthentication();
         app.UseMiddleware<TenantClaimMiddleware>();
         app.UseAuthorization();

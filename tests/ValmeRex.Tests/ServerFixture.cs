@@ -36,6 +36,9 @@ public sealed class ServerFixture : IAsyncLifetime
     public SimpleSmtpServer Smtp { get; private set; } = null!;
     public IServiceProvider Services => _factory!.Services;
 
+    /// <summary>The server's registrations, as Program built them.</summary>
+    public IServiceCollection Registrations { get; private set; } = null!;
+
     public async Task InitializeAsync()
     {
         await using (var admin = new NpgsqlConnection(AdminConnection))
@@ -73,10 +76,13 @@ public sealed class ServerFixture : IAsyncLifetime
             ["WhatsApp:GraphApiBaseUrl"] = Outside.BaseUrl,
             ["MedicationCatalog:CsvUrl"] = Outside.BaseUrl + "/catalog/egyptian-drugs.csv"
         };
+        // Environment variables reach the server's configuration before Program reads it.
+        foreach (var (key, value) in settings)
+            Environment.SetEnvironmentVariable(key.Replace(":", "__"), value);
         _factory = new WebApplicationFactory<Program>().WithWebHostBuilder(builder =>
         {
             builder.UseEnvironment("Development");
-            builder.ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(settings));
+            builder.ConfigureServices(services => Registrations = services);
         });
         _factory.UseKestrel();
         _factory.StartServer();

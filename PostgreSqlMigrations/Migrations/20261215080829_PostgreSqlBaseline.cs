@@ -3606,10 +3606,11 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
                     table.ForeignKey(
-                        name: "FK_TenantSubscriptions_Tenants_TenantId",
-                        column: x => x.TenantId,
+                        name: "FK_TenantSubscriptions_Tenants_ClinicTenantId",
+                        column: x => x.ClinicTenantId,
                         principalTable: "Tenants",
-                        principalColumn: "Id");
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
                 });
 
             migrationBuilder.CreateTable(
@@ -9140,11 +9141,11 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     BloodPressureLow = table.Column<double>(type: "double precision", nullable: false),
                     HeartRate = table.Column<double>(type: "double precision", nullable: false),
                     SpO2 = table.Column<double>(type: "double precision", nullable: false),
-                    SubjectiveData = table.Column<string>(type: "text", nullable: false),
-                    ObjectiveData = table.Column<string>(type: "text", nullable: false),
-                    PositiveData = table.Column<string>(type: "character varying(2000)", maxLength: 2000, nullable: false),
+                    SubjectiveData = table.Column<string>(type: "text", nullable: true),
+                    ObjectiveData = table.Column<string>(type: "text", nullable: true),
+                    PositiveData = table.Column<string>(type: "character varying(2000)", maxLength: 2000, nullable: true),
                     FollowUpPeriod = table.Column<int>(type: "integer", nullable: false),
-                    FollowUpData = table.Column<string>(type: "character varying(500)", maxLength: 500, nullable: false),
+                    FollowUpData = table.Column<string>(type: "character varying(500)", maxLength: 500, nullable: true),
                     TenantId = table.Column<Guid>(type: "uuid", nullable: true),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
@@ -11282,14 +11283,14 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 unique: true);
 
             migrationBuilder.CreateIndex(
+                name: "IX_TenantSubscriptions_ClinicTenantId",
+                table: "TenantSubscriptions",
+                column: "ClinicTenantId");
+
+            migrationBuilder.CreateIndex(
                 name: "IX_TenantSubscriptions_SubscriptionPlanId",
                 table: "TenantSubscriptions",
                 column: "SubscriptionPlanId");
-
-            migrationBuilder.CreateIndex(
-                name: "IX_TenantSubscriptions_TenantId",
-                table: "TenantSubscriptions",
-                column: "TenantId");
 
             migrationBuilder.CreateIndex(
                 name: "IX_TherapyGoals_PatientId",

@@ -12,7 +12,7 @@ using ValmeRex.Data.DbContext;
 namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 {
     [DbContext(typeof(PostgreSqlSchemaDbContext))]
-    [Migration("20261215072427_PostgreSqlBaseline")]
+    [Migration("20261215080829_PostgreSqlBaseline")]
     partial class PostgreSqlBaseline
     {
         /// <inheritdoc />
@@ -5525,7 +5525,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("uuid");
 
                     b.Property<string>("FollowUpData")
-                        .IsRequired()
                         .HasMaxLength(500)
                         .HasColumnType("character varying(500)");
 
@@ -5542,11 +5541,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("timestamp without time zone");
 
                     b.Property<string>("ObjectiveData")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<string>("PositiveData")
-                        .IsRequired()
                         .HasMaxLength(2000)
                         .HasColumnType("character varying(2000)");
 
@@ -5557,7 +5554,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("double precision");
 
                     b.Property<string>("SubjectiveData")
-                        .IsRequired()
                         .HasColumnType("text");
 
                     b.Property<double>("Temperature")
@@ -16528,9 +16524,9 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
                     b.HasKey("Id");
 
-                    b.HasIndex("SubscriptionPlanId");
+                    b.HasIndex("ClinicTenantId");
 
-                    b.HasIndex("TenantId");
+                    b.HasIndex("SubscriptionPlanId");
 
                     b.ToTable("TenantSubscriptions", (string)null);
                 });
@@ -21047,15 +21043,17 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
             modelBuilder.Entity("ValmeRex.Data.Models.TenantSubscription", b =>
                 {
+                    b.HasOne("ValmeRex.Data.Models.Tenant", "Tenant")
+                        .WithMany()
+                        .HasForeignKey("ClinicTenantId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
                     b.HasOne("ValmeRex.Data.Models.SubscriptionPlan", "SubscriptionPlan")
                         .WithMany()
                         .HasForeignKey("SubscriptionPlanId")
                         .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
-
-                    b.HasOne("ValmeRex.Data.Models.Tenant", "Tenant")
-                        .WithMany()
-                        .HasForeignKey("TenantId");
 
                     b.Navigation("SubscriptionPlan");
 
