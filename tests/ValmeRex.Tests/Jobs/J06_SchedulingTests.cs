@@ -92,4 +92,30 @@ public sealed class J06_SchedulingTests(ServerFixture server)
             Assert.Equal(1, calendarDay.AbsentCount);
         });
     }
+
+    [Fact]
+    public async Task Waiting_list_entries_stay_active_until_booked_or_cancelled()
+    {
+        var clinic = await server.CreateClinicAsync("Waiting List Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var waiting = sp.GetRequiredService<IWaitingListService>();
+            var first = await AddPatientAsync(sp, "Waiting First");
+            var second = await AddPatientAsync(sp, "Waiting Second");
+            var a = (await waiting.CreateAsync(new WaitingListEntryCreateDto { PatientId = first, PreferredDateFrom = Day })).Response!;
+            var b = (await waiting.CreateAsync(new WaitingListEntryCreateDto { PatientId = second, Priority = "Urgent" })).Response!;
+            Assert.Equal("Waiting", a.Status);
+            Assert.Equal("Normal", a.Priority);
+
+            Assert.Equal("Notified", (await waiting.NotifyAsync(a.Id)).Response!.Status);
+            Assert.Equal(2, (await waiting.GetActiveEntriesAsync()).Response!.Count());
+
+            // The notified patient takes a slot: the entry is booked and leaves the active list.
+            var booking = (await sp.GetRequiredService<IBookingService>().CreateBookingAsync(At(first, 11))).Response!;
+            Assert.Equal("Booked", (await waiting.BookAsync(a.Id, booking.Id)).Response!.Status);
+            Assert.True((await waiting.CancelAsync(b.Id)).Valid);
+            Assert.Empty((await waiting.GetActiveEntriesAsync()).Response!);
+            Assert.Single((await waiting.GetByPatientAsync(first)).Response!);
+        });
+    }
 }
