@@ -30,6 +30,8 @@ public sealed class HybridRoutePolicy
 		"ValmeRex.Shared.UI.Pages.Auth.Register",
 		"ValmeRex.Shared.UI.Pages.Auth.ForgotPassword",
 		"ValmeRex.Shared.UI.Pages.Auth.JoinClinic",
+		"ValmeRex.Shared.UI.Pages.Auth.ResetPassword",
+		"ValmeRex.Shared.UI.Pages.Auth.VerifyEmail",
 		"ValmeRex.Shared.UI.Pages.Auth.TenantSelection",
 		"ValmeRex.Shared.UI.Pages.ClinicProfile",
 		"ValmeRex.Shared.UI.Pages.Modules",
@@ -56,6 +58,8 @@ public sealed class HybridRoutePolicy
 		"ValmeRex.Shared.UI.Pages.Auth.Register",
 		"ValmeRex.Shared.UI.Pages.Auth.ForgotPassword",
 		"ValmeRex.Shared.UI.Pages.Auth.JoinClinic",
+		"ValmeRex.Shared.UI.Pages.Auth.ResetPassword",
+		"ValmeRex.Shared.UI.Pages.Auth.VerifyEmail",
 	};
 
 	private sealed record RouteAccessRequirement(string Permission, string[] LegacyRoles);
