@@ -1,0 +1,172 @@
+using System.Collections.Concurrent;
+using ValmeRex.Data.DbContext;
+using ValmeRex.Data.Repositories;
+using ValmeRex.Data.Tenancy;
+using ValmeRex.Reporting;
+using ValmeRex.Services;
+using ValmeRex.Services.DTOs;
+using ValmeRex.Shared.UI;
+using ValmeRex.Shared.UI.Services;
+using ValmeRex.Sync.Client;
+using ValmeRex.Sync.Client.Abstractions;
+using ValmeRex.Sync.Client.Persistence;
+using ValmeRex.Sync.Client.Session;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Localization;
+using MudBlazor.Services;
+using Xunit;
+
+namespace ValmeRex.Tests.Jobs;
+
+/// <summary>
+/// The desktop client's container, wired as 007's MainWindow wires it, against the test server.
+/// Only the Windows adapters are replaced: the DPAPI secure store by <see cref="MemorySecureClientStore"/>,
+/// the server profile store by 002's SecureServerProfileStore seeded with the test server (as
+/// WpfServerProfileStore seeds it from configuration), and connectivity by 002's default. The
+/// WPF-only host services (web view, zoom, sensor folder, updates, printing, browser) are left out.
+/// </summary>
+internal sealed class DesktopClient : IAsyncDisposable
+{
+    public const string ProfileId = "test-server";
+
+    private DesktopClient(ServiceProvider services, IServiceCollection registrations, string databasePath, MemorySecureClientStore store)
+    {
+        Services = services;
+        Registrations = registrations;
+        DatabasePath = databasePath;
+        SecureStore = store;
+    }
+
+    public ServiceProvider Services { get; }
+    public IServiceCollection Registrations { get; }
+    public string DatabasePath { get; }
+    public MemorySecureClientStore SecureStore { get; }
+
+    public static string NewDataDirectory() =>
+        Path.Combine(Path.GetTempPath(), "valmerex-desktop-" + Guid.NewGuid().ToString("N"));
+
+    /// <summary>Builds the container; with <paramref name="initialize"/> it opens the database as WpfDatabaseInitializer does.</summary>
+    public static async Task<DesktopClient> StartAsync(ServerFixture server, string? dataDirectory = null,
+        MemorySecureClientStore? store = null, bool initialize = true)
+    {
+        dataDirectory ??= NewDataDirectory();
+        Directory.CreateDirectory(dataDirectory);
+        var databasePath = Path.Combine(dataDirectory, "clinic-cache.db3");
+        store ??= new MemorySecureClientStore();
+        // ServerProfile accepts plain HTTP only for the host name localhost.
+        var profile = new ServerProfile(ProfileId, new Uri($"http://localhost:{new Uri(server.BaseUrl).Port}/"));
+
+        IConfigurationRoot configuration = new ConfigurationBuilder().AddInMemoryCollection().Build();
+        ServiceCollection services = new();
+        services.AddSingleton<IConfiguration>(configuration);
+        services.AddLogging();
+        services.AddMudServices();
+        services.AddLocalization();
+        services.AddSingleton(new HostMode { IsHybrid = true });
+        services.AddSingleton<HybridRoutePolicy>();
+        services.AddSingleton<CultureState>();
+        services.AddScoped<ThemeState>();
+        services.AddSingleton<IHostSessionBridge, HybridHostSessionBridge>();
+        services.AddScoped<AppSessionState>();
+        services.AddScoped<CircuitDataGate>();
+        services.AddScoped<BackNavigation>();
+        services.AddScoped<BranchSelection>();
+        services.AddScoped<CurrencyFormatter>();
+        services.AddSingleton<IncomingCallNotifier>();
+        services.AddScoped<CallerIdLookup>();
+        services.AddSingleton<ICallerIdDevice, NoOpCallerIdDevice>();
+        services.AddSingleton<ISavedPasswordStore, NoOpSavedPasswordStore>();
+        services.AddScoped<AuthenticationStateProvider, AppAuthenticationStateProvider>();
+        services.AddAuthorizationCore();
+        services.AddScoped<IStringLocalizer<AppStrings>, AppStringsLocalizer>();
+        services.AddClinicUiLocalization();
+        services.AddSingleton<ISecureClientStore>(store);
+        services.AddSingleton<IServerProfileStore>(serviceProvider => new SecureServerProfileStore(
+            serviceProvider.GetRequiredService<ISecureClientStore>(), [profile], allowInsecureLoopback: true));
+        services.AddValmeRexSyncClient(options =>
+        {
+            options.MetadataDatabasePath = databasePath;
+            options.AllowInsecureLoopback = true;
+        });
+        services.AddScoped(serviceProvider => serviceProvider.GetRequiredService<IEncryptedSqliteConnectionFactory>().OpenInitialized(databasePath));
+        services.AddDbContext<ClientDbContext>((serviceProvider, options) =>
+        {
+            options.UseClinicSqlite(serviceProvider.GetRequiredService<SqliteConnection>(), contextOwnsConnection: false);
+            options.AddInterceptors(serviceProvider.GetRequiredService<ClientDbContextSyncInterceptor>());
+        });
+        services.AddScoped<ServerDbContext>(serviceProvider => serviceProvider.GetRequiredService<ClientDbContext>());
+        services.AddScoped<DbContext>(serviceProvider => serviceProvider.GetRequiredService<ClientDbContext>());
+        services.AddSingleton(new TenantAccessor(TenantConstants.DefaultTenantId, "default"));
+        services.AddSingleton<ITenantAccessor>(serviceProvider => serviceProvider.GetRequiredService<TenantAccessor>());
+        services.AddOfflineCoreClientRepositories();
+        services.AddOfflineCoreClientServices();
+        services.AddOfflineCoreReporting();
+        services.AddRemoteClinicServices();
+        services.AddSingleton<IReportDesignerAddressProvider, NoOpReportDesignerAddressProvider>();
+        services.AddLocalServiceOffloading();
+
+        var client = new DesktopClient(services.BuildServiceProvider(validateScopes: true), services, databasePath, store);
+        if (initialize)
+            await client.InitializeDatabaseAsync();
+        return client;
+    }
+
+    /// <summary>What WpfDatabaseInitializer does before the web view starts.</summary>
+    public async Task<ClientDatabaseProvisioningResult> InitializeDatabaseAsync()
+    {
+        var result = await Services.GetRequiredService<IClientDatabaseProvisioningService>().EnsureReadyAsync();
+        await using (await Services.GetRequiredService<IEncryptedSqliteConnectionFactory>().OpenAsync(DatabasePath))
+        {
+        }
+        return result;
+    }
+
+    /// <summary>Signs in through ClientSessionManager and points the tenant accessor at the clinic, as HybridHostSessionBridge does.</summary>
+    public async Task<LoginResponse> SignInAsync(string email, string password, Guid tenantId)
+    {
+        var response = await Services.GetRequiredService<IClientSessionManager>().LoginAsync(
+            new LoginRequest { Username = email, Password = password, TenantId = tenantId });
+        Assert.True(response.Success, response.Message);
+        Services.GetRequiredService<TenantAccessor>().SetTenant(response.Tenant!.Id, response.Tenant.Key);
+        return response;
+    }
+
+    public Task<LoginResponse> SignInAsync(ClinicSession clinic) => SignInAsync(clinic.Email, clinic.Password, clinic.TenantId);
+
+    public async Task<T> InScopeAsync<T>(Func<IServiceProvider, Task<T>> action)
+    {
+        await using var scope = Services.CreateAsyncScope();
+        return await action(scope.ServiceProvider);
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        await Services.DisposeAsync();
+        SqliteConnection.ClearAllPools();
+    }
+}
+
+/// <summary>Stands in for the desktop's DPAPI-protected store (WpfDpapiSecureClientStore): kept in memory.</summary>
+internal sealed class MemorySecureClientStore : ISecureClientStore
+{
+    private readonly ConcurrentDictionary<string, string> _values = new();
+
+    public Task<string?> GetAsync(string key, CancellationToken cancellationToken = default) =>
+        Task.FromResult(_values.TryGetValue(key, out var value) ? value : null);
+
+    public Task SetAsync(string key, string value, CancellationToken cancellationToken = default)
+    {
+        _values[key] = value;
+        return Task.CompletedTask;
+    }
+
+    public Task RemoveAsync(string key, CancellationToken cancellationToken = default)
+    {
+        _values.TryRemove(key, out _);
+        return Task.CompletedTask;
+    }
+}
