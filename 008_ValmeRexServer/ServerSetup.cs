@@ -11,6 +11,7 @@ using ValmeRex.Services.Implementations;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Services.Messaging;
 using ValmeRex.Services.Remoting;
+using ValmeRex.Shared.UI.Services;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
@@ -34,14 +35,17 @@ public static class ServerSetup
     {
         var services = builder.Services;
         var configuration = builder.Configuration;
-        var connectionString = configuration.GetConnectionString("DefaultConnection")
+        // Read when a context is built, so configuration added after this point (a host's
+        // overrides) chooses the database.
+        static string ConnectionString(IServiceProvider sp) =>
+            sp.GetRequiredService<IConfiguration>().GetConnectionString("DefaultConnection")
             ?? throw new InvalidOperationException("ConnectionStrings:DefaultConnection is not set.");
         var provider = configuration["Database:Provider"] ?? "PostgreSql";
         // The UI's _content files are served from the build output too, not only when published.
         builder.WebHost.UseStaticWebAssets();
 
-        services.AddDbContext<ServerDbContext>(o => o.UseClinicDatabase(connectionString, provider));
-        services.AddDbContext<ClinicDbContext>(o => o.UseClinicDatabase(connectionString, provider));
+        services.AddDbContext<ServerDbContext>((sp, o) => o.UseClinicDatabase(ConnectionString(sp), provider));
+        services.AddDbContext<ClinicDbContext>((sp, o) => o.UseClinicDatabase(ConnectionString(sp), provider));
         services.AddScoped(_ => new TenantAccessor(null, null));
         services.AddScoped<ITenantAccessor>(sp => sp.GetRequiredService<TenantAccessor>());
         services.AddServerRepositories();
@@ -110,7 +114,11 @@ public static class ServerSetup
             });
             authentication.AddCookie(ExternalSignInEndpoints.ExternalScheme);
         }
-        services.AddAuthorization(o => o.AddClientSessionPolicies());
+        services.AddAuthorization(o =>
+        {
+            o.AddClientSessionPolicies();
+            o.AddPagePolicies();
+        });
         services.AddValmeRexWebUi();
 
         ConfigureStripeClient(configuration);
