@@ -11,12 +11,14 @@ using ValmeRex.Sync.Client;
 using ValmeRex.Sync.Client.Abstractions;
 using ValmeRex.Sync.Client.Persistence;
 using ValmeRex.Sync.Client.Session;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
+using Microsoft.JSInterop;
 using MudBlazor.Services;
 using Xunit;
 
@@ -25,7 +27,7 @@ namespace ValmeRex.Tests.Jobs;
 /// <summary>
 /// The desktop client's container, wired as 007's MainWindow wires it, against the test server.
 /// Only the Windows adapters are replaced: the DPAPI secure store by <see cref="MemorySecureClientStore"/>,
-/// the server profile store by 002's SecureServerProfileStore seeded with the test server (as
+/// the URI launcher by RecordingUriLauncher, the server profile store by 002's SecureServerProfileStore seeded with the test server (as
 /// WpfServerProfileStore seeds it from configuration), and connectivity by 002's default. The
 /// WPF-only host services (web view, zoom, sensor folder, updates, printing, browser) are left out.
 /// </summary>
@@ -64,6 +66,9 @@ internal sealed class DesktopClient : IAsyncDisposable
         ServiceCollection services = new();
         services.AddSingleton<IConfiguration>(configuration);
         services.AddLogging();
+        // Stand in for the scoped navigation and JS runtime that AddWpfBlazorWebView registers.
+        services.AddScoped<NavigationManager, WebViewNavigationManager>();
+        services.AddScoped<IJSRuntime, NoPageJSRuntime>();
         services.AddMudServices();
         services.AddLocalization();
         services.AddSingleton(new HostMode { IsHybrid = true });
@@ -87,6 +92,7 @@ internal sealed class DesktopClient : IAsyncDisposable
         services.AddSingleton<ISecureClientStore>(store);
         services.AddSingleton<IServerProfileStore>(serviceProvider => new SecureServerProfileStore(
             serviceProvider.GetRequiredService<ISecureClientStore>(), [profile], allowInsecureLoopback: true));
+        services.AddSingleton<IExternalUriLauncher, RecordingUriLauncher>();
         services.AddValmeRexSyncClient(options =>
         {
             options.MetadataDatabasePath = databasePath;
@@ -167,6 +173,34 @@ internal sealed class MemorySecureClientStore : ISecureClientStore
     public Task RemoveAsync(string key, CancellationToken cancellationToken = default)
     {
         _values.TryRemove(key, out _);
+        return Task.CompletedTask;
+    }
+}
+
+/// <summary>Stands in for the BlazorWebView's navigation manager (0.0.0.0 is the web view's app origin).</summary>
+internal sealed class WebViewNavigationManager : NavigationManager
+{
+    public WebViewNavigationManager() => Initialize("https://0.0.0.0/", "https://0.0.0.0/");
+}
+
+/// <summary>Stands in for the web view's JS runtime: there is no page in these tests, so no call reaches it.</summary>
+internal sealed class NoPageJSRuntime : IJSRuntime
+{
+    public ValueTask<TValue> InvokeAsync<TValue>(string identifier, object?[]? args) =>
+        throw new NotSupportedException("No web view page is loaded.");
+
+    public ValueTask<TValue> InvokeAsync<TValue>(string identifier, CancellationToken cancellationToken, object?[]? args) =>
+        throw new NotSupportedException("No web view page is loaded.");
+}
+
+/// <summary>Stands in for WpfExternalUriLauncher: records the address instead of opening a browser.</summary>
+internal sealed class RecordingUriLauncher : IExternalUriLauncher
+{
+    public List<Uri> Opened { get; } = [];
+
+    public Task OpenAsync(Uri uri, CancellationToken cancellationToken = default)
+    {
+        Opened.Add(uri);
         return Task.CompletedTask;
     }
 }
