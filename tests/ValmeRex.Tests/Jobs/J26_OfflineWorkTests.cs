@@ -1,0 +1,84 @@
+using ValmeRex.Services.DTOs;
+using ValmeRex.Services.Interfaces;
+using ValmeRex.Sync.Client.Abstractions;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace ValmeRex.Tests.Jobs;
+
+[Collection(ServerCollection.Name)]
+public sealed class J26_OfflineWorkTests(ServerFixture server)
+{
+    [Fact]
+    public async Task A_patient_added_offline_enters_the_outbox_and_syncs_to_the_server()
+    {
+        var clinic = await server.CreateClinicAsync("J26 Offline Work");
+        await using var desktop = await DesktopClient.StartAsync(server);
+        await desktop.SignInAsync(clinic);
+        var sync = desktop.Services.GetRequiredService<IClientSyncCoordinator>();
+        Assert.True((await sync.SyncAsync()).Success);
+
+        // The page's IPatientService is the offline PatientService over the encrypted ClientDbContext.
+        var patient = await desktop.InScopeAsync(async sp =>
+        {
+            var patients = sp.GetRequiredService<IPatientService>();
+            var added = await patients.CreatePatientAsync(new PatientCreateUpdateDto
+            {
+                Code = await patients.GetNextPatientCodeAsync(), Name = "Offline Patient", BirthDate = new DateTime(1975, 6, 7), Phone01 = "01234567890"
+            });
+            Assert.True(added.Valid, added.GetErrorMessage());
+            Assert.Contains((await patients.SearchPatientsAsync("Offline")).Response!, p => p.Id == added.Response!.Id);
+            return added.Response!;
+        });
+        Assert.Null(await server.InTenantAsync(clinic.TenantId, async sp => (await sp.GetRequiredService<IPatientService>().GetPatientByIdAsync(patient.Id)).Response));
+        Assert.Equal(1, (await sync.GetStatusAsync()).PendingChanges);
+
+        var result = await sync.SyncAsync();
+        Assert.True(result.Success, result.ErrorMessage);
+        Assert.Equal(1, result.Uploaded);
+        Assert.Equal(0, (await sync.GetStatusAsync()).PendingChanges);
+        var onServer = await J24_SyncV2Tests.OnServerAsync(server, clinic, patient.Id);
+        Assert.Equal(("Offline Patient", "01234567890", patient.Code), (onServer.Name, onServer.Phone01, onServer.Code));
+    }
+
+    [Fact]
+    public async Task Unsent_edits_of_a_row_go_as_one_change_and_a_row_deleted_before_it_was_sent_never_reaches_the_server()
+    {
+        var clinic = await server.CreateClinicAsync("J26 Outbox Rules");
+        await using var desktop = await DesktopClient.StartAsync(server);
+        await desktop.SignInAsync(clinic);
+        var sync = desktop.Services.GetRequiredService<IClientSyncCoordinator>();
+        Assert.True((await sync.SyncAsync()).Success);
+
+        var (kept, dropped) = await desktop.InScopeAsync(async sp =>
+        {
+            var patients = sp.GetRequiredService<IPatientService>();
+            var first = (await patients.CreatePatientAsync(new PatientCreateUpdateDto
+            {
+                Code = await patients.GetNextPatientCodeAsync(), Name = "First Name", BirthDate = new DateTime(1999, 9, 9)
+            })).Response!;
+            foreach (var name in new[] { "Second Name", "Final Name" })
+            {
+                var edit = await patients.UpdatePatientAsync(new PatientCreateUpdateDto
+                {
+                    Id = first.Id, Code = first.Code, Name = name, BirthDate = first.BirthDate
+                });
+                Assert.True(edit.Valid, edit.GetErrorMessage());
+            }
+            var mistake = (await patients.CreatePatientAsync(new PatientCreateUpdateDto
+            {
+                Code = await patients.GetNextPatientCodeAsync(), Name = "Entered By Mistake", BirthDate = new DateTime(2001, 1, 1)
+            })).Response!;
+            Assert.True((await patients.DeletePatientAsync(mistake.Id)).Valid);
+            return (first, mistake);
+        });
+        Assert.Equal(1, (await sync.GetStatusAsync()).PendingChanges);
+
+        var result = await sync.SyncAsync();
+        Assert.True(result.Success, result.ErrorMessage);
+        Assert.Equal((1, 0), (result.Uploaded, result.Conflicts));
+        Assert.Equal("Final Name", (await J24_SyncV2Tests.OnServerAsync(server, clinic, kept.Id)).Name);
+        Assert.Null(await server.InTenantAsync(clinic.TenantId, async sp =>
+            (await sp.GetRequiredService<IPatientService>().GetPatientByIdAsync(dropped.Id)).Response));
+    }
+}
