@@ -137,6 +137,7 @@ internal sealed class DesktopClient : IAsyncDisposable
         var response = await Services.GetRequiredService<IClientSessionManager>().LoginAsync(
             new LoginRequest { Username = email, Password = password, TenantId = tenantId });
         Assert.True(response.Success, response.Message);
+        Assert.False(response.RequiresOnboarding, response.Message);
         Services.GetRequiredService<TenantAccessor>().SetTenant(response.Tenant!.Id, response.Tenant.Key);
         return response;
     }

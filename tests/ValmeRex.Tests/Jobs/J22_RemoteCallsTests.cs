@@ -1,6 +1,7 @@
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Sync.Client.Remoting;
+using ValmeRex.Sync.Client.Session;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -44,17 +45,23 @@ public sealed class J22_RemoteCallsTests(ServerFixture server)
         Assert.Contains("Utilities", await server.InTenantAsync(clinic.TenantId, async sp =>
             (await sp.GetRequiredService<IExpenseService>().GetCategoriesAsync()).Response!.Select(c => c.Name).ToList()));
 
-        // The Doctor role lacks billing.view: the Billing group is refused, the Patients group is open.
+        // The Doctor role lacks billing.view: the Billing group is refused, a clinical group is open.
+        // The new account verifies its email first (until then sign-in leads to onboarding).
         await using var doctorDesktop = await DesktopClient.StartAsync(server, initialize: false);
-        await doctorDesktop.SignInAsync(doctor!.Email!, "Doctor#123", clinic.TenantId);
+        var unverified = await doctorDesktop.Services.GetRequiredService<IClientSessionManager>().LoginAsync(
+            new LoginRequest { Username = doctor!.Email!, Password = "Doctor#123", TenantId = clinic.TenantId });
+        Assert.True(unverified.RequiresOnboarding);
+        Assert.NotNull(await doctorDesktop.Services.GetRequiredService<IClientOnboarding>().SendEmailVerificationAsync("en"));
+        var token = await server.LinkTokenAsync(doctor.Email!, "/verify-email/");
+        Assert.True(await server.InTenantAsync(null, async sp => (await sp.GetRequiredService<IAccountEmailService>().VerifyEmailAsync(token)).Valid));
+        await doctorDesktop.SignInAsync(doctor.Email!, "Doctor#123", clinic.TenantId);
         await doctorDesktop.InScopeAsync(async sp =>
         {
             var refused = await sp.GetRequiredService<IExpenseService>().GetCategoriesAsync();
             Assert.False(refused.Valid);
             Assert.Equal(NoPermission, refused.GetErrorMessage());
-            var invoker = sp.GetRequiredService<RemoteServiceInvoker>();
-            var patients = await invoker.InvokeAsync<IEnumerable<PatientDto>>("PatientService", "GetAllPatientsAsync", RemoteServiceInvoker.NoArguments);
-            Assert.True(patients.Valid, patients.GetErrorMessage());
+            var allergens = await sp.GetRequiredService<IAllergyService>().GetAllAllergensAsync();
+            Assert.True(allergens.Valid, allergens.GetErrorMessage());
             return true;
         });
     }
@@ -72,10 +79,10 @@ public sealed class J22_RemoteCallsTests(ServerFixture server)
         var unknownMethod = await invoker.InvokeAsync("ExpenseService", "DropEverythingAsync", RemoteServiceInvoker.NoArguments);
         Assert.Contains("does not offer ExpenseService.DropEverythingAsync", unknownMethod.GetErrorMessage());
 
-        // Even the clinic's administrator cannot reach a ServerOnly method such as sign-in.
+        // A ServerOnly method such as sign-in is not offered remotely at all, even to the clinic's administrator.
         var serverOnly = await invoker.InvokeAsync<LoginResponse>("AuthService", "LoginAsync",
             new Dictionary<string, object?> { ["request"] = new LoginRequest { Username = clinic.Email, Password = clinic.Password } });
-        Assert.Equal(NoPermission, serverOnly.GetErrorMessage());
+        Assert.Contains("does not offer AuthService.LoginAsync", serverOnly.GetErrorMessage());
 
         // A missing required argument and an argument the method does not take are refused as invalid.
         var missing = await invoker.InvokeAsync<ExpenseDto>("ExpenseService", "GetExpenseByIdAsync", RemoteServiceInvoker.NoArguments);
