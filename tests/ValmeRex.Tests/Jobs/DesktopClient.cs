@@ -27,26 +27,26 @@ namespace ValmeRex.Tests.Jobs;
 /// <summary>
 /// The desktop client's container, wired as 007's MainWindow wires it, against the test server.
 /// Only the Windows adapters are replaced: the DPAPI secure store by <see cref="MemorySecureClientStore"/>,
-/// the URI launcher by RecordingUriLauncher, the server profile store by 002's SecureServerProfileStore seeded with the test server (as
-/// WpfServerProfileStore seeds it from configuration), and connectivity by 002's default. The
-/// WPF-only host services (web view, zoom, sensor folder, updates, printing, browser) are left out.
+/// the URI launcher by <see cref="RecordingUriLauncher"/>, the server profile store by 002's
+/// SecureServerProfileStore seeded with the test server (as WpfServerProfileStore seeds it from
+/// configuration), connectivity by 002's default, and the web view's navigation and JS runtime by
+/// small stand-ins. The other WPF host services (zoom, sensor folder, updates, printing, browser
+/// sign-in) are left out.
 /// </summary>
 internal sealed class DesktopClient : IAsyncDisposable
 {
     public const string ProfileId = "test-server";
 
-    private DesktopClient(ServiceProvider services, IServiceCollection registrations, string databasePath, MemorySecureClientStore store)
+    private DesktopClient(ServiceProvider services, IServiceCollection registrations, string databasePath)
     {
         Services = services;
         Registrations = registrations;
         DatabasePath = databasePath;
-        SecureStore = store;
     }
 
     public ServiceProvider Services { get; }
     public IServiceCollection Registrations { get; }
     public string DatabasePath { get; }
-    public MemorySecureClientStore SecureStore { get; }
 
     public static string NewDataDirectory() =>
         Path.Combine(Path.GetTempPath(), "valmerex-desktop-" + Guid.NewGuid().ToString("N"));
@@ -115,7 +115,7 @@ internal sealed class DesktopClient : IAsyncDisposable
         services.AddSingleton<IReportDesignerAddressProvider, NoOpReportDesignerAddressProvider>();
         services.AddLocalServiceOffloading();
 
-        var client = new DesktopClient(services.BuildServiceProvider(validateScopes: true), services, databasePath, store);
+        var client = new DesktopClient(services.BuildServiceProvider(validateScopes: true), services, databasePath);
         if (initialize)
             await client.InitializeDatabaseAsync();
         return client;

@@ -67,7 +67,7 @@ public sealed class J22_RemoteCallsTests(ServerFixture server)
     }
 
     [Fact]
-    public async Task Unknown_services_and_methods_are_not_found_and_server_only_methods_are_refused_to_everyone()
+    public async Task Unknown_and_server_only_methods_are_not_found_and_bad_arguments_are_refused_as_invalid()
     {
         var clinic = await server.CreateClinicAsync("J22 Refusals");
         await using var desktop = await DesktopClient.StartAsync(server, initialize: false);
