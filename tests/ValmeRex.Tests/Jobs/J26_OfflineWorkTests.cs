@@ -1,5 +1,6 @@
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using ValmeRex.Shared.UI.Services;
 using ValmeRex.Sync.Client.Abstractions;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -39,6 +40,45 @@ public sealed class J26_OfflineWorkTests(ServerFixture server)
         Assert.Equal(0, (await sync.GetStatusAsync()).PendingChanges);
         var onServer = await J24_SyncV2Tests.OnServerAsync(server, clinic, patient.Id);
         Assert.Equal(("Offline Patient", "01234567890", patient.Code), (onServer.Name, onServer.Phone01, onServer.Code));
+    }
+
+    [Fact]
+    public async Task Signed_in_through_the_host_bridge_the_background_sync_pushes_a_local_save_by_itself()
+    {
+        var clinic = await server.CreateClinicAsync("J26 Background Sync");
+        await using var desktop = await DesktopClient.StartAsync(server);
+        // The sign-in page calls the host bridge, which starts the sync runtime and asks for a first pass.
+        var signedIn = await desktop.Services.GetRequiredService<IHostSessionBridge>().LoginAsync(
+            new LoginRequest { Username = clinic.Email, Password = clinic.Password, TenantId = clinic.TenantId });
+        Assert.True(signedIn.Success, signedIn.Message);
+        var sync = desktop.Services.GetRequiredService<IClientSyncCoordinator>();
+        await WaitForAsync(async () => (await sync.GetStatusAsync()).LastSuccessAt is not null);
+
+        var patient = await desktop.InScopeAsync(async sp =>
+        {
+            var patients = sp.GetRequiredService<IPatientService>();
+            return (await patients.CreatePatientAsync(new PatientCreateUpdateDto
+            {
+                Code = await patients.GetNextPatientCodeAsync(), Name = "Saved While Online", BirthDate = new DateTime(1988, 8, 8)
+            })).Response!;
+        });
+
+        // SaveDebounce after the save, the runtime runs a pass without being asked.
+        await WaitForAsync(async () => await server.InTenantAsync(clinic.TenantId, async sp =>
+            (await sp.GetRequiredService<IPatientService>().GetPatientByIdAsync(patient.Id)).Response is not null));
+        Assert.Equal(0, (await sync.GetStatusAsync()).PendingChanges);
+        await desktop.Services.GetRequiredService<IClientSyncRuntime>().StopAsync();
+    }
+
+    private static async Task WaitForAsync(Func<Task<bool>> condition)
+    {
+        for (var attempt = 0; attempt < 150; attempt++)
+        {
+            if (await condition())
+                return;
+            await Task.Delay(100);
+        }
+        Assert.Fail("The background sync did not run.");
     }
 
     [Fact]
