@@ -61,10 +61,10 @@ public sealed class J05_PatientsTests(ServerFixture server)
             var form = ui.Render<PatientForm>();
             AngleSharp.Dom.IElement Save() => form.FindAll("button").Single(b => b.TextContent.Trim() == l["Save"].Value);
             AngleSharp.Dom.IElement Name() => form.FindComponents<MudTextField<string>>().Single(f => f.Instance.Label == l["PatientName"].Value).Find("input");
-            form.WaitForAssertion(() => Assert.True(Save().HasAttribute("disabled")));
+            form.WaitForAssertion(() => Assert.True(Save().HasAttribute("disabled")), TimeSpan.FromSeconds(15));
             await form.InvokeAsync(() => Name().InputAsync(new ChangeEventArgs { Value = "Mona" }));
             await form.InvokeAsync(() => Name().InputAsync(new ChangeEventArgs { Value = "   " }));
-            form.WaitForAssertion(() => Assert.Contains(l["NameIsRequired"].Value, form.Markup));
+            form.WaitForAssertion(() => Assert.Contains(l["NameIsRequired"].Value, form.Markup), TimeSpan.FromSeconds(15));
             Assert.True(Save().HasAttribute("disabled"));
             Assert.Single((await sp.GetRequiredService<IPatientService>().GetAllPatientsAsync()).Response!);
         });

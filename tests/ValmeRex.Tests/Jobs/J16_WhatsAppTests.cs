@@ -23,7 +23,7 @@ public sealed class J16_WhatsAppTests(ServerFixture server)
         // A patient writes to the clinic's number: Meta (the stand-in) posts the signed webhook.
         var delivered = await InboundAsync(number, "201001112233", "Nour Adel", "Can I come tomorrow at 5?");
         Assert.Equal(HttpStatusCode.OK, delivered);
-        await RunWorkerAsync();
+        await WaitForInboxAsync(clinic.TenantId);
 
         await server.InTenantAsync(clinic.TenantId, async sp =>
         {
@@ -59,7 +59,7 @@ public sealed class J16_WhatsAppTests(ServerFixture server)
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.PostAsync("webhooks/whatsapp", new StringContent("{}"))).StatusCode);
 
         Assert.Equal(HttpStatusCode.OK, await InboundAsync(number, "201002223344", "Hala", "Hello"));
-        await RunWorkerAsync();
+        await WaitForInboxAsync(clinic.TenantId);
         await server.InTenantAsync(other.TenantId, async sp =>
             Assert.Empty((await sp.GetRequiredService<IWhatsAppInboxService>().GetConversationsAsync()).Response));
         await server.InTenantAsync(clinic.TenantId, async sp =>
@@ -113,6 +113,18 @@ public sealed class J16_WhatsAppTests(ServerFixture server)
     }
 
     /// <summary>One cycle of the server's WhatsApp worker, which files the received webhooks.</summary>
-    private Task RunWorkerAsync() =>
-        server.Services.GetServices<IHostedService>().OfType<WhatsAppWorker>().Single().RunCycleAsync(CancellationToken.None);
+    /// <summary>
+    /// The server's own WhatsApp worker files received events every 15 seconds; a second cycle run
+    /// by hand at the same time would file them twice.
+    /// </summary>
+    private async Task WaitForInboxAsync(Guid tenantId)
+    {
+        for (var attempt = 0; attempt < 300; attempt++)
+        {
+            if (await server.InTenantAsync(tenantId, async sp =>
+                    (await sp.GetRequiredService<IWhatsAppInboxService>().GetConversationsAsync()).Response.Any()))
+                return;
+            await Task.Delay(200);
+        }
+    }
 }

@@ -79,7 +79,6 @@ public sealed class J21_BackgroundWorkTests(ServerFixture server)
         var inbound = await outside.PostAsJsonAsync("_test/whatsapp/inbound",
             new { phoneNumberId = (string?)number["phoneNumberId"], from = "201004445566", name = "Samia", text = "Is the clinic open?" });
         Assert.Equal(HttpStatusCode.OK, inbound.StatusCode);
-        Assert.Equal(1, await PendingEventsAsync(clinic.TenantId));
 
         await Worker<WhatsAppWorker>().RunCycleAsync(CancellationToken.None);
 

@@ -66,7 +66,8 @@ public sealed class J26_OfflineWorkTests(ServerFixture server)
         // SaveDebounce after the save, the runtime runs a pass without being asked.
         await WaitForAsync(async () => await server.InTenantAsync(clinic.TenantId, async sp =>
             (await sp.GetRequiredService<IPatientService>().GetPatientByIdAsync(patient.Id)).Response is not null));
-        Assert.Equal(0, (await sync.GetStatusAsync()).PendingChanges);
+        // The outbox entry is acknowledged once the pass has read the server's reply.
+        await WaitForAsync(async () => (await sync.GetStatusAsync()).PendingChanges == 0);
         await desktop.Services.GetRequiredService<IClientSyncRuntime>().StopAsync();
     }
 
