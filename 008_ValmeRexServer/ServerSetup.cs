@@ -107,6 +107,9 @@ public static class ServerSetup
                 o.ClientSecret = google.ClientSecret!;
                 o.SignInScheme = ExternalSignInEndpoints.ExternalScheme;
                 o.CallbackPath = "/auth/google/callback";
+                o.AuthorizationEndpoint = configuration["Authentication:Google:AuthorizationEndpoint"] ?? o.AuthorizationEndpoint;
+                o.TokenEndpoint = configuration["Authentication:Google:TokenEndpoint"] ?? o.TokenEndpoint;
+                o.UserInformationEndpoint = configuration["Authentication:Google:UserInformationEndpoint"] ?? o.UserInformationEndpoint;
                 o.ClaimActions.MapJsonKey(ExternalSignInEndpoints.EmailVerifiedClaim, ExternalSignInEndpoints.EmailVerifiedClaim);
             });
             authentication.AddCookie(ExternalSignInEndpoints.ExternalScheme);

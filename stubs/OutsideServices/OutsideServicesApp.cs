@@ -1,7 +1,8 @@
 // Builds the local stand-in server for the outside HTTP services ValmeRex calls (Stripe API, Paymob,
-// Meta WhatsApp Graph API, the medication catalog CSV). Used by Program (dotnet run) and by
+// Meta WhatsApp Graph API, Google sign-in, the medication catalog CSV). Used by Program (dotnet run) and by
 // OutsideServicesHost (in-process, from tests).
 using ValmeRex.OutsideServices.Catalog;
+using ValmeRex.OutsideServices.Google;
 using ValmeRex.OutsideServices.Paymob;
 using ValmeRex.OutsideServices.Stripe;
 using ValmeRex.OutsideServices.WhatsApp;
@@ -17,6 +18,7 @@ public sealed class OutsideServicesApp
         Stripe = new StripeStandIn(options, Webhooks);
         Paymob = new PaymobStandIn(options, Webhooks);
         WhatsApp = new MetaGraphStandIn(options, Webhooks);
+        Google = new GoogleOAuthStandIn(options);
     }
 
     public OutsideServicesOptions Options { get; }
@@ -24,12 +26,14 @@ public sealed class OutsideServicesApp
     public StripeStandIn Stripe { get; }
     public PaymobStandIn Paymob { get; }
     public MetaGraphStandIn WhatsApp { get; }
+    public GoogleOAuthStandIn Google { get; }
 
     public void Map(IEndpointRouteBuilder app)
     {
         Stripe.Map(app);
         Paymob.Map(app);
         WhatsApp.Map(app);
+        Google.Map(app);
         MedicationCatalogStandIn.Map(app);
         app.MapGet("/_test/deliveries", () => Results.Json(Webhooks.Deliveries));
         app.MapGet("/_test/health", () => Results.Text("ok"));

@@ -31,4 +31,10 @@ public sealed class OutsideServicesOptions
 
     public string WhatsAppAppId { get; set; } = string.Empty;
     public string WhatsAppAppSecret { get; set; } = string.Empty;
+
+    public string GoogleClientId { get; set; } = string.Empty;
+    public string GoogleClientSecret { get; set; } = string.Empty;
+
+    /// <summary>The redirect URI registered for the Google client (blank accepts any http(s) address).</summary>
+    public string GoogleRedirectUri { get; set; } = string.Empty;
 }

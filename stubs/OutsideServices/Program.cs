@@ -1,4 +1,4 @@
-// Runs the local stand-in for the outside HTTP services (Stripe API, Paymob, Meta WhatsApp Graph API,
+// Runs the local stand-in for the outside HTTP services (Stripe API, Paymob, Meta WhatsApp Graph API, Google sign-in,
 // the medication catalog CSV) as a program: `dotnet run` listens on http://localhost:5090 and posts
 // its signed callbacks to OutsideServices:CallbackBaseUrl (outsideservices.json).
 using ValmeRex.OutsideServices;
