@@ -97,7 +97,7 @@ public sealed class GoogleOAuthStandIn
             ["scope"] = p.GetValueOrDefault("scope"),
             ["authuser"] = "0",
             ["prompt"] = "consent"
-        });
+        }.Where(f => f.Value is not null));
         return Results.Redirect(redirectUri + (back.Query.Length > 0 ? "&" + query.Value![1..] : query.Value));
     }
 
