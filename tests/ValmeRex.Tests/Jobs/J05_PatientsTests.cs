@@ -66,8 +66,10 @@ public sealed class J05_PatientsTests(ServerFixture server)
             await form.InvokeAsync(() => Name().InputAsync(new ChangeEventArgs { Value = "   " }));
             form.WaitForAssertion(() => Assert.Contains(l["NameIsRequired"].Value, form.Markup), TimeSpan.FromSeconds(15));
             Assert.True(Save().HasAttribute("disabled"));
-            Assert.Single((await sp.GetRequiredService<IPatientService>().GetAllPatientsAsync()).Response!);
         });
+        // A fresh scope: the form may still be loading its lists through the first scope's context.
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+            Assert.Single((await sp.GetRequiredService<IPatientService>().GetAllPatientsAsync()).Response!));
     }
 
     [Fact]
