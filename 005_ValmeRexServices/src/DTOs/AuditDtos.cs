@@ -9,7 +9,7 @@ public class AuditFilterDto
     public string? Action { get; set; }
     public DateTime? FromDate { get; set; }
     public DateTime? ToDate { get; set; }
-    public int Page { get; set; }
+    public int Page { get; set; } = 1;
     public int PageSize { get; set; }
 }
 

@@ -8,7 +8,7 @@ using ValmeRex.Services.Interfaces;
 
 namespace ValmeRex.Shared.UI.Pages.Documents;
 
-[Authorize(Roles = "Admin,Doctor,Receptionist")]
+[Authorize(Roles = "Administrator,Doctor,Receptionist")]
 public partial class Export : ComponentBase
 {
     [Inject] private IStringLocalizer<AppStrings> L { get; set; } = default!;

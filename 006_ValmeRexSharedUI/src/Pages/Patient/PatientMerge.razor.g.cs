@@ -68,7 +68,7 @@ using ValmeRex.Shared.UI.Components.Primitives;
             __builder.AddComponentParameter(1, "Title", 
 #nullable restore
 #line 10 "C:\src\ValmeRex.Shared.UI\Pages\Patient\PatientMerge.razor"
-              L["PatientMergeDuplicates"]
+              L["PatientMergeDuplicates"].Value
 
 #line default
 #line hidden
