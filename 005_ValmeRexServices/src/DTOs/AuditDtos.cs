@@ -18,7 +18,7 @@ public class AuditStatisticsDto
     public int TotalActions { get; set; }
     public int TodayActions { get; set; }
     public int UniqueUsers { get; set; }
-    public Dictionary<string, int> ActionsByType { get; set; }
-    public Dictionary<string, int> ActionsByEntity { get; set; }
+    public Dictionary<string, int> ActionsByType { get; set; } = new();
+    public Dictionary<string, int> ActionsByEntity { get; set; } = new();
     public List<AuditLogDto> RecentActivity { get; set; } = new();
 }

@@ -111,7 +111,7 @@ using ValmeRex.Shared.UI.Components.Primitives;
                     __builder3.AddComponentParameter(11, "CountLabel", 
 #nullable restore
 #line 16 "C:\src\ValmeRex.Shared.UI\Pages\Patient\PatientMerge.razor"
-                                L["SuspectedDuplicates"]
+                                L["SuspectedDuplicates"].Value
 
 #line default
 #line hidden
@@ -120,7 +120,7 @@ using ValmeRex.Shared.UI.Components.Primitives;
                     __builder3.AddComponentParameter(12, "EmptyTitle", 
 #nullable restore
 #line 17 "C:\src\ValmeRex.Shared.UI\Pages\Patient\PatientMerge.razor"
-                                L["NoDataAvailable"]
+                                L["NoDataAvailable"].Value
 
 #line default
 #line hidden
@@ -265,7 +265,7 @@ using ValmeRex.Shared.UI.Components.Primitives;
                         __builder4.AddComponentParameter(51, "DataLabel", 
 #nullable restore
 #line 36 "C:\src\ValmeRex.Shared.UI\Pages\Patient\PatientMerge.razor"
-                                             L["Confidence"]
+                                             L["Confidence"].Value
 
 #line default
 #line hidden
@@ -309,7 +309,7 @@ using ValmeRex.Shared.UI.Components.Primitives;
                         __builder4.AddComponentParameter(61, "DataLabel", 
 #nullable restore
 #line 42 "C:\src\ValmeRex.Shared.UI\Pages\Patient\PatientMerge.razor"
-                                             L["MatchFields"]
+                                             L["MatchFields"].Value
 
 #line default
 #line hidden
@@ -331,7 +331,7 @@ using ValmeRex.Shared.UI.Components.Primitives;
                         __builder4.AddComponentParameter(66, "DataLabel", 
 #nullable restore
 #line 44 "C:\src\ValmeRex.Shared.UI\Pages\Patient\PatientMerge.razor"
-                                             L["Status"]
+                                             L["Status"].Value
 
 #line default
 #line hidden
@@ -366,7 +366,7 @@ using ValmeRex.Shared.UI.Components.Primitives;
                         __builder4.AddComponentParameter(73, "DataLabel", 
 #nullable restore
 #line 46 "C:\src\ValmeRex.Shared.UI\Pages\Patient\PatientMerge.razor"
-                                             L["Actions"]
+                                             L["Actions"].Value
 
 #line default
 #line hidden
