@@ -9,7 +9,7 @@ public class AuditFilterDto
     public string? Action { get; set; }
     public DateTime? FromDate { get; set; }
     public DateTime? ToDate { get; set; }
-    public int Page { get; set; }
+    public int Page { get; set; } = 1;
     public int PageSize { get; set; }
 }
 
@@ -18,7 +18,7 @@ public class AuditStatisticsDto
     public int TotalActions { get; set; }
     public int TodayActions { get; set; }
     public int UniqueUsers { get; set; }
-    public Dictionary<string, int> ActionsByType { get; set; }
-    public Dictionary<string, int> ActionsByEntity { get; set; }
+    public Dictionary<string, int> ActionsByType { get; set; } = new();
+    public Dictionary<string, int> ActionsByEntity { get; set; } = new();
     public List<AuditLogDto> RecentActivity { get; set; } = new();
 }
