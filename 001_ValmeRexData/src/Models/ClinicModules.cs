@@ -239,6 +239,8 @@ public static class ClinicModules
             ClinicType.Rheumatology => [.. core, Lab, Insurance, ImagingOrders, TherapySessions, ChronicDiseaseRegistry],
             ClinicType.Oncology => [.. core, Lab, Insurance, ImagingOrders, ClinicModules.ProcedureLog, ClinicalNotes],
             ClinicType.Custom => core,
+            ClinicType.Pharmacy => [.. core, Insurance, Inventory],
+            ClinicType.HomeCare => [.. core, Lab, Insurance, Inventory],
             _ => throw new ArgumentOutOfRangeException(nameof(clinicType))
         };
     }

@@ -184,6 +184,8 @@ public static class ExaminationTemplateDefaults
             ClinicType.Rheumatology => ("Rheumatology", new[] { "Joint symptoms", "Joint examination", "Extra-articular findings", "Functional assessment", "Management plan" }),
             ClinicType.Oncology => ("Oncology", new[] { "Oncological history", "Examination findings", "Pathology and imaging", "Current treatment", "Treatment tolerance", "Management plan" }),
             ClinicType.Custom => ("Custom", new[] { "Examination findings", "Management plan" }),
+            ClinicType.Pharmacy => ("Pharmacy", new[] { "Medication review", "Counselling", "Management plan" }),
+            ClinicType.HomeCare => ("Home Care", new[] { "Home assessment", "Examination findings", "Care plan" }),
             _ => throw new ArgumentOutOfRangeException(nameof(type)),
         };
 

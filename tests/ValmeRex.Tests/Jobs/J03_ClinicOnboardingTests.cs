@@ -36,6 +36,9 @@ public sealed class J03_ClinicOnboardingTests(ServerFixture server)
         // Until its first setup is saved, signing in to it only gives a setup token.
         using var anonymous = server.CreateClient();
         Assert.True((await J02Accounts.LoginAsync(anonymous, ownerEmail, Password, tenant.Id)).RequiresOnboarding);
+        // The setup form's catalog lists every clinic type with its default modules.
+        var catalog = await ownerSetup.GetFromJsonAsync<ClinicSetupDto>($"api/client-session/onboarding/tenants/{tenant.Id}/setup");
+        Assert.Equal(Enum.GetValues<ClinicType>().Length, catalog!.ClinicTypes.Count);
         var setup = await ownerSetup.PutAsJsonAsync($"api/client-session/onboarding/tenants/{tenant.Id}/setup",
             new ClinicProfileCreateUpdateDto { ClinicType = ClinicType.GeneralPractice, CurrencyCode = "EGP" });
         Assert.Equal(HttpStatusCode.OK, setup.StatusCode);

@@ -26,6 +26,7 @@ namespace ValmeRex.Shared.UI.Components.Layout
         [Inject] private NavigationManager Navigation { get; set; } = default!;
         [Inject] private AppSessionState Session { get; set; } = default!;
         [Inject] private HybridRoutePolicy RoutePolicy { get; set; } = default!;
+        [Inject] private HostMode Host { get; set; } = default!;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -60,7 +61,10 @@ namespace ValmeRex.Shared.UI.Components.Layout
 
         private void RenderAuthorized(RenderTreeBuilder builder, AuthenticationState authenticatedUser)
         {
-            if (RoutePolicy.IsAuthorized(RouteData, authenticatedUser.User))
+            // The website serves the pages that the policy counts neither local nor remote; their
+            // own authorization rules still apply through AuthorizeRouteView.
+            var websitePage = !Host.IsHybrid && !RoutePolicy.IsLocal(RouteData) && !RoutePolicy.IsRemote(RouteData);
+            if (websitePage || RoutePolicy.IsAuthorized(RouteData, authenticatedUser.User))
             {
                 // Local pages render without a network. Any other page needs HasNetwork, otherwise
                 // ConnectionRequired is shown.
@@ -113,7 +117,7 @@ namespace ValmeRex.Shared.UI.Components.Layout
                 return;
             }
 
-            // The route is neither local nor remote by policy.
+            // The route is neither local nor remote by policy, in the desktop app.
             builder.OpenComponent<LayoutView>(24);
             builder.AddComponentParameter(25, "Layout", typeof(MainLayout));
             builder.AddAttribute(26, "ChildContent", (RenderFragment)(layout =>
