@@ -253,8 +253,9 @@ namespace ValmeRex.Services.Implementations
             {
                 var entity = new DrugInteraction
                 {
-                    MedicationId1 = dto.MedicationId1,
-                    MedicationId2 = dto.MedicationId2,
+                    // The form names the medications; a name is looked up in the master list.
+                    MedicationId1 = dto.MedicationId1 != Guid.Empty ? dto.MedicationId1 : await MedicationIdAsync(dto.MedicationName1, cancellationToken),
+                    MedicationId2 = dto.MedicationId2 != Guid.Empty ? dto.MedicationId2 : await MedicationIdAsync(dto.MedicationName2, cancellationToken),
                     Severity = dto.Severity.ToString(),
                     Description = dto.Description,
                     Recommendation = dto.Recommendation
@@ -267,6 +268,10 @@ namespace ValmeRex.Services.Implementations
                 return OperationResult<DrugInteractionDto>.Failure(ex.Message);
             }
         }
+
+        private Task<Guid> MedicationIdAsync(string? name, CancellationToken cancellationToken) =>
+            _context.Medications.Where(m => m.Name.ToLower() == (name ?? string.Empty).Trim().ToLower())
+                .Select(m => m.Id).FirstOrDefaultAsync(cancellationToken);
 
         public async Task<OperationResult> DeleteInteractionAsync(Guid id, CancellationToken cancellationToken = default)
         {

@@ -185,10 +185,12 @@ public class DrugInteractionService : IDrugInteractionService
             if (exists)
                 return OperationResult<DrugInteractionDto>.Failure("This drug interaction already exists.");
 
-            // No master-list ids are copied from the DTO. Severity is stored as the enum's name
-            // and parsed back by MapInteraction.
+            // The master-list ids are looked up by name, not copied from the DTO. Severity is
+            // stored as the enum's name and parsed back by MapInteraction.
             var interaction = new DrugInteraction
             {
+                MedicationId1    = await MedicationIdAsync(d1, ct),
+                MedicationId2    = await MedicationIdAsync(d2, ct),
                 Drug1Name        = dto.Drug1Name,
                 Drug2Name        = dto.Drug2Name,
                 Severity         = dto.Severity.ToString(),
@@ -205,6 +207,10 @@ public class DrugInteractionService : IDrugInteractionService
             return OperationResult<DrugInteractionDto>.Failure(ex.Message);
         }
     }
+
+    private Task<Guid> MedicationIdAsync(string lowerName, CancellationToken ct) =>
+        _context.Medications.Where(m => m.Name.ToLower() == lowerName.Trim())
+            .Select(m => m.Id).FirstOrDefaultAsync(ct);
 
     public async Task<OperationResult> DeleteInteractionAsync(Guid id, CancellationToken ct = default)
     {

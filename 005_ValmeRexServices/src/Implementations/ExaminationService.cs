@@ -133,6 +133,7 @@ namespace ValmeRex.Services.Implementations
             {
                 var examination = new Examination
                 {
+                    Id = Guid.NewGuid(),
                     Date = dto.Date,
                     BookingId = dto.BookingId,
                     EmployeeId = dto.EmployeeId,

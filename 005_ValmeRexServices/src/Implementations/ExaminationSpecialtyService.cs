@@ -151,6 +151,7 @@ public sealed class ExaminationSpecialtyService : IExaminationSpecialtyService
         var tenantId = _tenants.CurrentTenantId;
         var ids = examinations.Select(e => e.Id).ToArray();
         var values = await _db.Set<CustomFieldValue>()
+            .Include(v => v.Definition)
             .Where(v => v.TenantId == tenantId && ids.Contains(v.EntityId) && v.Definition.EntityType == CustomFieldEntityType.Examination && v.Definition.FieldName.StartsWith(Prefix))
             .ToListAsync(cancellationToken);
         var grouped = values.ToLookup(v => v.EntityId);

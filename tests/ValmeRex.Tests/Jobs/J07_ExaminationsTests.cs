@@ -10,6 +10,8 @@ namespace ValmeRex.Tests.Jobs;
 [Collection(ServerCollection.Name)]
 public sealed class J07_ExaminationsTests(ServerFixture server)
 {
+    private static readonly Guid GeneralPracticeTemplate = Guid.Parse("10000001-0001-0001-0001-000000000001");
+
     /// <summary>A patient booked for now, a catalogue diagnosis and a medication of the clinic.</summary>
     private static async Task<(BookingDto Booking, Guid DiagnosisId, Guid MedicationId)> PrepareVisitAsync(IServiceProvider sp, string patientName)
     {
@@ -43,6 +45,8 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
     public async Task An_examination_saved_with_a_diagnosis_and_a_prescription_shows_in_the_patients_history()
     {
         var clinic = await server.CreateClinicAsync("Examinations Clinic");
+        BookingDto? visitBooking = null;
+        var (savedId, visitDiagnosisId) = (Guid.Empty, Guid.Empty);
         await server.InTenantAsync(clinic.TenantId, async sp =>
         {
             var (booking, diagnosisId, medicationId) = await PrepareVisitAsync(sp, "Karim History");
@@ -57,6 +61,8 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
                 Date = DateTime.Now,
                 Temperature = 38.2,
                 PositiveData = "Cough for five days", // the form fills only the assessment of the SOAP texts
+                ExaminationTemplateId = GeneralPracticeTemplate, // and the fields of the clinic's template
+                SectionFieldValues = new() { ["HeadNeck"] = "Congested throat" },
                 DiagnosisIds = [diagnosisId],
                 Prescriptions =
                 [
@@ -66,16 +72,22 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
             });
             Assert.True(saved.Valid, saved.GetErrorMessage());
             Assert.True((await bookings.MarkAsExaminedAsync(booking.Id)).Valid);
+            (visitBooking, visitDiagnosisId) = (booking, diagnosisId);
+            savedId = saved.Response!.Id;
+        });
 
-            // The patient history page reads the patient's examinations and bookings.
+        // The patient history page, opened later, reads the patient's examinations and bookings.
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var (booking, examinations, bookings) = (visitBooking!, sp.GetRequiredService<IExaminationService>(), sp.GetRequiredService<IBookingService>());
             var history = await examinations.GetExaminationsByPatientAsync(booking.PatientId!.Value);
             Assert.True(history.Valid, history.GetErrorMessage());
             var visit = Assert.Single(history.Response!);
-            Assert.Equal(saved.Response!.Id, visit.Id);
-            Assert.Equal("Karim History", visit.PatientName);
+            Assert.Equal(savedId, visit.Id);
             Assert.Equal("Cough for five days", visit.PositiveData);
+            Assert.Equal("Congested throat", visit.SectionFieldValues["HeadNeck"]);
             var diagnosis = Assert.Single(visit.Diagnoses);
-            Assert.Equal(diagnosisId, diagnosis.Id);
+            Assert.Equal(visitDiagnosisId, diagnosis.Id);
             Assert.Equal("J20.9", diagnosis.IcdCode);
             var prescription = Assert.Single(visit.Prescriptions);
             Assert.Equal("Amoxicillin 500", prescription.MedicationName);

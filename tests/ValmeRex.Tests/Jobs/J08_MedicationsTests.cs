@@ -29,9 +29,10 @@ public sealed class J08_MedicationsTests(ServerFixture server)
             {
                 PatientId = patientId, AllergenName = "Amoxicillin", AllergenType = "Drug", Reaction = "Rash", Severity = "Severe"
             }));
+            // The allergies page's form names the two medications.
             var nsaids = Ok(await sp.GetRequiredService<IAllergyService>().CreateInteractionAsync(new DrugInteractionDto
             {
-                MedicationId1 = ibuprofen.Id, MedicationId2 = diclofenac.Id, Severity = InteractionSeverity.Major, Description = "Two NSAIDs"
+                MedicationName1 = ibuprofen.Name, MedicationName2 = diclofenac.Name, Severity = InteractionSeverity.Major, Description = "Two NSAIDs"
             }));
             Ok(await sp.GetRequiredService<IMedicationStatementService>().CreateStatementAsync(new MedicationStatementDto
             {
@@ -62,9 +63,10 @@ public sealed class J08_MedicationsTests(ServerFixture server)
             Assert.Equal((0, 0), (rerun.Added, rerun.Updated));
             var metformin = await FindMedicationAsync(sp, "Metformin 850mg 30 Tab");
             var omeprazole = await FindMedicationAsync(sp, "Omeprazole 20mg 14 Caps");
-            var pair = Ok(await sp.GetRequiredService<IAllergyService>().CreateInteractionAsync(new DrugInteractionDto
+            // The interaction database form adds a pair by name.
+            var pair = Ok(await sp.GetRequiredService<IDrugInteractionService>().AddInteractionAsync(new DrugInteractionDto
             {
-                MedicationId1 = metformin.Id, MedicationId2 = omeprazole.Id, Severity = InteractionSeverity.Minor
+                Drug1Name = metformin.Name, Drug2Name = omeprazole.Name.ToUpperInvariant(), Severity = InteractionSeverity.Minor
             }));
 
             var patientId = await CreatePatientAsync(sp, "J08 Rules Patient");
