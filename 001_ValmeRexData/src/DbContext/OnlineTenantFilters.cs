@@ -25,7 +25,7 @@ internal static class OnlineTenantFilters
     /// </summary>
     public static readonly IReadOnlyList<(Type Entity, bool AllowGlobal)> Entities =
     [
-        (typeof(AntenatalVisit), false), (typeof(AssessmentResult), false), (typeof(BackupRecord), false),
+        (typeof(AntenatalVisit), false), (typeof(AssessmentResult), false), (typeof(AuditLog), false), (typeof(BackupRecord), false),
         (typeof(BarcodeRegistration), false), (typeof(BreakGlassAccess), false), (typeof(CdsAlert), false),
         (typeof(CashClosing), false), (typeof(CashClosingLine), false),
         (typeof(ChronicDiseaseRegistry), false), (typeof(ClaimScrubLog), false), (typeof(CustomReport), false),
@@ -36,7 +36,7 @@ internal static class OnlineTenantFilters
         (typeof(InsuranceClaim), false), (typeof(InsuranceFeeSchedule), false), (typeof(InventoryItem), false),
         (typeof(InventoryTransaction), false), (typeof(Invoice), false), (typeof(LabIntegrationOrder), false),
         (typeof(LabOrder), false), (typeof(LabResult), false), (typeof(LensOrder), false),
-        (typeof(LowStockAlert), false), (typeof(MaintenanceLog), false), (typeof(MedicalEquipment), false),
+        (typeof(LowStockAlert), false), (typeof(MaintenanceLog), false), (typeof(MedicalEquipment), false), (typeof(Payment), false),
         (typeof(MedicalInvestigation), false),
         (typeof(MedicalService), false),
         (typeof(PatientEducationAssignment), false), (typeof(PatientIntakeForm), false), (typeof(PatientPathway), false),

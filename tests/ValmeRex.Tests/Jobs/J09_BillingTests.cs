@@ -94,9 +94,13 @@ public sealed class J09_BillingTests(ServerFixture server)
             Assert.False((await closing.CloseDayAsync(new CashClosingSaveDto { Date = DateTime.Today, Counted = new() { [PaymentMethod.Cash] = -1m } })).Valid);
             Ok(await closing.CloseDayAsync(new CashClosingSaveDto { Date = DateTime.Today, Counted = new() { [PaymentMethod.Cash] = 100m } }));
             Assert.False((await closing.CloseDayAsync(new CashClosingSaveDto { Date = DateTime.Today })).Valid);
-            // Another clinic's day stays open.
+            // Another clinic's day stays open and lists none of this clinic's payments.
             await server.InTenantAsync(neighbour.TenantId, async other =>
-                Assert.False(Ok(await other.GetRequiredService<ICashClosingService>().GetDayAsync(DateTime.Today)).IsClosed));
+            {
+                Assert.False(Ok(await other.GetRequiredService<ICashClosingService>().GetDayAsync(DateTime.Today)).IsClosed);
+                var summary = Ok(await other.GetRequiredService<IFinancialReportService>().GetFinancialSummaryAsync(DateTime.Today, DateTime.Today.AddDays(1)));
+                Assert.Equal(0, summary.PaymentCount);
+            });
 
             // The closed day takes no payment and no void; reopened, it does.
             Assert.Null(await billing.RecordPaymentAsync(payment));

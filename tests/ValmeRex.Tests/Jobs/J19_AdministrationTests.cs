@@ -29,6 +29,10 @@ public sealed class J19_AdministrationTests(ServerFixture server)
             var entry = Assert.Single(logs);
             Assert.Equal("Update", entry.Action);
             Assert.Equal("Password changed", entry.Description);
+            // Another clinic's audit trail does not show it.
+            var neighbour = await server.CreateClinicAsync("J19 Neighbour");
+            await server.InTenantAsync(neighbour.TenantId, async other => Assert.Empty(await other.GetRequiredService<IAuditService>()
+                .GetLogsAsync(new AuditFilterDto { UserId = clinic.UserId, Page = 1, PageSize = 20 })));
 
             var chain = sp.GetRequiredService<IAuditChainService>();
             var first = await chain.AppendEntryAsync(new AuditChainDto
