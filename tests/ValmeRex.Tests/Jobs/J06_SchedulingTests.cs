@@ -56,6 +56,12 @@ public sealed class J06_SchedulingTests(ServerFixture server)
             Assert.False(refused.Valid);
             Assert.Contains("already booked at 10:00", refused.GetErrorMessage());
             Assert.Single((await calendar.GetDayAsync(Day)).Appointments);
+
+            // A check-in here does not take a number from another clinic's queue.
+            await sp.GetRequiredService<IQueueService>().CheckInAsync(new QueueCheckInDto { BookingId = made.Response.Id });
+            var neighbour = await server.CreateClinicAsync("J06 Neighbour");
+            await server.InTenantAsync(neighbour.TenantId, async other =>
+                Assert.Equal(1, await other.GetRequiredService<IQueueService>().GetNextQueueNumberAsync()));
         });
     }
 

@@ -48,6 +48,10 @@ public sealed class J08_MedicationsTests(ServerFixture server)
             Assert.Equal(InteractionSeverity.Major, interaction.Severity);
             var alert = Assert.Single(check.AllergyAlerts);
             Assert.Equal(("Amoxicillin 500mg 16 Caps", "Amoxicillin"), (alert.DrugName, alert.AllergenName));
+            // Another clinic does not see this patient's allergies.
+            var neighbour = await server.CreateClinicAsync("J08 Neighbour");
+            await server.InTenantAsync(neighbour.TenantId, async other =>
+                Assert.Empty(Ok(await other.GetRequiredService<IDrugInteractionService>().GetPatientAllergiesAsync(patientId))));
         });
     }
 

@@ -94,9 +94,13 @@ public sealed class J09_BillingTests(ServerFixture server)
             Assert.False((await closing.CloseDayAsync(new CashClosingSaveDto { Date = DateTime.Today, Counted = new() { [PaymentMethod.Cash] = -1m } })).Valid);
             Ok(await closing.CloseDayAsync(new CashClosingSaveDto { Date = DateTime.Today, Counted = new() { [PaymentMethod.Cash] = 100m } }));
             Assert.False((await closing.CloseDayAsync(new CashClosingSaveDto { Date = DateTime.Today })).Valid);
-            // Another clinic's day stays open and lists none of this clinic's payments.
+            var insurance = sp.GetRequiredService<IInsuranceService>();
+            var provider = await insurance.CreateProviderAsync(new InsuranceProviderDto { Name = "Nile Mutual", IsActive = true });
+            await insurance.CreatePolicyAsync(new InsurancePolicyDto { PolicyNumber = "POL-1", PatientId = invoice.PatientId, InsuranceProviderId = provider.Id, StartDate = DateTime.Today });
+            // Another clinic's day stays open and lists none of this clinic's payments or policies.
             await server.InTenantAsync(neighbour.TenantId, async other =>
             {
+                Assert.Equal(0, (await other.GetRequiredService<IInsuranceService>().GetStatisticsAsync()).ActivePolicies);
                 Assert.False(Ok(await other.GetRequiredService<ICashClosingService>().GetDayAsync(DateTime.Today)).IsClosed);
                 var summary = Ok(await other.GetRequiredService<IFinancialReportService>().GetFinancialSummaryAsync(DateTime.Today, DateTime.Today.AddDays(1)));
                 Assert.Equal(0, summary.PaymentCount);

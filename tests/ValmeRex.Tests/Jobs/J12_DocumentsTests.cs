@@ -47,6 +47,12 @@ public sealed class J12_DocumentsTests(ServerFixture server)
             Assert.Contains("Mona Certified", text);
             Assert.Contains("Acute tonsillitis", text);
             Assert.Contains(listed.CertificateNumber, text);
+
+            // Another clinic's document search does not find this clinic's documents.
+            await sp.GetRequiredService<IDocumentService>().UploadDocumentAsync(new DocumentUploadDto { PatientId = patient.Id, FileName = "sick-note.pdf", FileData = [1] });
+            var neighbour = await server.CreateClinicAsync("J12 Neighbour");
+            await server.InTenantAsync(neighbour.TenantId, async other =>
+                Assert.Empty(await other.GetRequiredService<IDocumentService>().SearchDocumentsAsync("sick-note")));
         });
     }
 

@@ -23,8 +23,7 @@ public sealed class J14_CommunicationTests(ServerFixture server)
             });
             Assert.Equal("Sent", sent.Status);
 
-            // The log is read as the page reads its history; communication logs carry no clinic
-            // filter in the data model, so the clinic's message is picked out by its id.
+            // The log is read as the page reads its history.
             var log = Assert.Single(await communication.GetLogsAsync(), l => l.Id == sent.Id);
             Assert.Equal(("Laila Hassan", "01001234567", "SMS", "Results", "Your lab results are ready."),
                 (log.RecipientName, log.RecipientContact, log.Type, log.Subject, log.Body));
@@ -32,6 +31,16 @@ public sealed class J14_CommunicationTests(ServerFixture server)
             Assert.DoesNotContain(await communication.GetLogsAsync(type: "Email"), l => l.Id == sent.Id);
             Assert.Equal(sent.Body, (await communication.GetLogByIdAsync(sent.Id))!.Body);
             Assert.True((await communication.GetStatisticsAsync()).TodaySent >= 1);
+
+            // Another clinic sees neither the message nor this clinic's referrals.
+            var patient = await J12_DocumentsTests.AddPatientAsync(sp, "Laila Hassan");
+            await sp.GetRequiredService<IReferralService>().CreateReferralAsync(new ReferralDto { PatientId = patient.Id, ReferralDate = DateTime.Today, Reason = "Cardiology" });
+            var neighbour = await server.CreateClinicAsync("J14 Neighbour");
+            await server.InTenantAsync(neighbour.TenantId, async other =>
+            {
+                Assert.Null(await other.GetRequiredService<ICommunicationService>().GetLogByIdAsync(sent.Id));
+                Assert.Equal(0, (await other.GetRequiredService<IReferralService>().GetStatisticsAsync()).TotalReferrals);
+            });
         });
     }
 

@@ -29,10 +29,14 @@ public sealed class J19_AdministrationTests(ServerFixture server)
             var entry = Assert.Single(logs);
             Assert.Equal("Update", entry.Action);
             Assert.Equal("Password changed", entry.Description);
-            // Another clinic's audit trail does not show it.
+            // Another clinic's audit trail and incident reports do not show this clinic's.
+            Assert.True((await sp.GetRequiredService<IIncidentReportingService>().CreateOrUpdateAsync(new IncidentReportCreateUpdateDto { IncidentDate = DateTime.Today, Title = "Slip" })).Valid);
             var neighbour = await server.CreateClinicAsync("J19 Neighbour");
-            await server.InTenantAsync(neighbour.TenantId, async other => Assert.Empty(await other.GetRequiredService<IAuditService>()
-                .GetLogsAsync(new AuditFilterDto { UserId = clinic.UserId, Page = 1, PageSize = 20 })));
+            await server.InTenantAsync(neighbour.TenantId, async other =>
+            {
+                Assert.Empty(await other.GetRequiredService<IAuditService>().GetLogsAsync(new AuditFilterDto { UserId = clinic.UserId, Page = 1, PageSize = 20 }));
+                Assert.Empty((await other.GetRequiredService<IIncidentReportingService>().GetAllAsync()).Response);
+            });
 
             var chain = sp.GetRequiredService<IAuditChainService>();
             var first = await chain.AppendEntryAsync(new AuditChainDto
