@@ -137,6 +137,16 @@ public sealed class J05_PatientsTests(ServerFixture server)
             Assert.True((await merge.ResolveDuplicateAsync(pair.Id, DuplicateDetectionStatus.Merged)).Valid);
             Assert.Empty((await merge.GetDuplicateCandidatesAsync(DuplicateDetectionStatus.Pending)).Response!);
             Assert.Equal("Nour Rules", Assert.Single((await merge.GetMergeLogsAsync()).Response!).SurvivorPatientName);
+
+            // Another clinic opens neither this patient's care plan nor care episode by its id.
+            var plan = (await sp.GetRequiredService<ICarePlanService>().CreateAsync(new CarePlanCreateDto { PatientId = nour.Id, Title = "Diet", StartDate = DateTime.Today })).Response!;
+            var episode = (await sp.GetRequiredService<ICareEpisodeService>().CreateEpisodeAsync(new CareEpisodeCreateUpdateDto { PatientId = nour.Id, Name = "Knee", StartDate = DateTime.Today })).Response!;
+            var neighbour = await server.CreateClinicAsync("J05 Neighbour");
+            await server.InTenantAsync(neighbour.TenantId, async other =>
+            {
+                Assert.False((await other.GetRequiredService<ICarePlanService>().GetByIdAsync(plan.Id)).Valid);
+                Assert.False((await other.GetRequiredService<ICareEpisodeService>().CompleteEpisodeAsync(episode.Id)).Valid);
+            });
         });
     }
 }

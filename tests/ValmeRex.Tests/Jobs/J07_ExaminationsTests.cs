@@ -74,6 +74,13 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
             Assert.True((await bookings.MarkAsExaminedAsync(booking.Id)).Valid);
             (visitBooking, visitDiagnosisId) = (booking, diagnosisId);
             savedId = saved.Response!.Id;
+
+            // Another clinic's active alerts do not list this patient's.
+            var cds = sp.GetRequiredService<ValmeRexalDecisionSupportService>();
+            Assert.True((await cds.CreateAlertAsync(new ClinicalAlertCreateDto { PatientId = booking.PatientId!.Value, Title = "Fever", Message = "Recheck" })).Valid);
+            var neighbour = await server.CreateClinicAsync("J07 Neighbour");
+            await server.InTenantAsync(neighbour.TenantId, async other =>
+                Assert.Empty((await other.GetRequiredService<ValmeRexalDecisionSupportService>().GetActiveAlertsAsync()).Response!));
         });
 
         // The patient history page, opened later, reads the patient's examinations and bookings.

@@ -29,13 +29,15 @@ public sealed class J19_AdministrationTests(ServerFixture server)
             var entry = Assert.Single(logs);
             Assert.Equal("Update", entry.Action);
             Assert.Equal("Password changed", entry.Description);
-            // Another clinic's audit trail and incident reports do not show this clinic's.
+            // Another clinic's audit trail, incident reports and notifications do not show this clinic's.
             Assert.True((await sp.GetRequiredService<IIncidentReportingService>().CreateOrUpdateAsync(new IncidentReportCreateUpdateDto { IncidentDate = DateTime.Today, Title = "Slip" })).Valid);
+            await sp.GetRequiredService<INotificationService>().CreateAsync(new CreateNotificationDto { Title = "Fire drill", Message = "At noon", ExpiresAt = DateTime.UtcNow.AddDays(1) });
             var neighbour = await server.CreateClinicAsync("J19 Neighbour");
             await server.InTenantAsync(neighbour.TenantId, async other =>
             {
                 Assert.Empty(await other.GetRequiredService<IAuditService>().GetLogsAsync(new AuditFilterDto { UserId = clinic.UserId, Page = 1, PageSize = 20 }));
                 Assert.Empty((await other.GetRequiredService<IIncidentReportingService>().GetAllAsync()).Response);
+                Assert.Equal(0, (await other.GetRequiredService<INotificationService>().GetUserSummaryAsync(neighbour.UserId)).TotalCount);
             });
 
             var chain = sp.GetRequiredService<IAuditChainService>();
