@@ -1,3 +1,4 @@
+using ValmeRex.Data.DbContext;
 using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
@@ -138,14 +139,21 @@ public sealed class J05_PatientsTests(ServerFixture server)
             Assert.Empty((await merge.GetDuplicateCandidatesAsync(DuplicateDetectionStatus.Pending)).Response!);
             Assert.Equal("Nour Rules", Assert.Single((await merge.GetMergeLogsAsync()).Response!).SurvivorPatientName);
 
-            // Another clinic opens neither this patient's care plan nor care episode by its id.
+            // Another clinic opens neither this patient's care plan, care episode nor health goal by
+            // its id, and reads none of the patient's timeline.
             var plan = (await sp.GetRequiredService<ICarePlanService>().CreateAsync(new CarePlanCreateDto { PatientId = nour.Id, Title = "Diet", StartDate = DateTime.Today })).Response!;
             var episode = (await sp.GetRequiredService<ICareEpisodeService>().CreateEpisodeAsync(new CareEpisodeCreateUpdateDto { PatientId = nour.Id, Name = "Knee", StartDate = DateTime.Today })).Response!;
+            var goal = (await sp.GetRequiredService<IHealthGoalService>().CreateGoalAsync(new PatientHealthGoalDto { PatientId = nour.Id, GoalType = "Weight" })).Response!;
+            var db = sp.GetRequiredService<ServerDbContext>(); // timeline events arrive by sync; no page adds them
+            db.Add(new PatientTimelineEvent { PatientId = nour.Id, EventType = "Visit", Title = "Seen", EventDate = DateTime.Today });
+            await db.SaveChangesAsync();
             var neighbour = await server.CreateClinicAsync("J05 Neighbour");
             await server.InTenantAsync(neighbour.TenantId, async other =>
             {
                 Assert.False((await other.GetRequiredService<ICarePlanService>().GetByIdAsync(plan.Id)).Valid);
                 Assert.False((await other.GetRequiredService<ICareEpisodeService>().CompleteEpisodeAsync(episode.Id)).Valid);
+                Assert.False((await other.GetRequiredService<IHealthGoalService>().UpdateGoalAsync(goal.Id, goal)).Valid);
+                Assert.Empty((await other.GetRequiredService<IPatientTimelineService>().GetTimelineAsync(nour.Id)).Response!);
             });
         });
     }

@@ -97,10 +97,13 @@ public sealed class J09_BillingTests(ServerFixture server)
             var insurance = sp.GetRequiredService<IInsuranceService>();
             var provider = await insurance.CreateProviderAsync(new InsuranceProviderDto { Name = "Nile Mutual", IsActive = true });
             await insurance.CreatePolicyAsync(new InsurancePolicyDto { PolicyNumber = "POL-1", PatientId = invoice.PatientId, InsuranceProviderId = provider.Id, StartDate = DateTime.Today });
-            // Another clinic's day stays open and lists none of this clinic's payments or policies.
+            var online = Ok(await sp.GetRequiredService<IOnlinePaymentService>().InitiatePaymentAsync(new OnlinePaymentDto { PatientId = invoice.PatientId, Amount = 5m, Gateway = "Stripe" }));
+            // Another clinic's day stays open and lists none of this clinic's payments or policies;
+            // it cannot refund this clinic's online payment either.
             await server.InTenantAsync(neighbour.TenantId, async other =>
             {
                 Assert.Equal(0, (await other.GetRequiredService<IInsuranceService>().GetStatisticsAsync()).ActivePolicies);
+                Assert.False((await other.GetRequiredService<IOnlinePaymentService>().RefundPaymentAsync(online.Id, 5m)).Valid);
                 Assert.False(Ok(await other.GetRequiredService<ICashClosingService>().GetDayAsync(DateTime.Today)).IsClosed);
                 var summary = Ok(await other.GetRequiredService<IFinancialReportService>().GetFinancialSummaryAsync(DateTime.Today, DateTime.Today.AddDays(1)));
                 Assert.Equal(0, summary.PaymentCount);
