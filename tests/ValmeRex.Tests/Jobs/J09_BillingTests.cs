@@ -98,12 +98,14 @@ public sealed class J09_BillingTests(ServerFixture server)
             var provider = await insurance.CreateProviderAsync(new InsuranceProviderDto { Name = "Nile Mutual", IsActive = true });
             await insurance.CreatePolicyAsync(new InsurancePolicyDto { PolicyNumber = "POL-1", PatientId = invoice.PatientId, InsuranceProviderId = provider.Id, StartDate = DateTime.Today });
             var online = Ok(await sp.GetRequiredService<IOnlinePaymentService>().InitiatePaymentAsync(new OnlinePaymentDto { PatientId = invoice.PatientId, Amount = 5m, Gateway = "Stripe" }));
+            var plan = Ok(await sp.GetRequiredService<IPaymentPlanService>().CreatePlanAsync(new PaymentPlanDto { PatientId = invoice.PatientId, InvoiceId = invoice.Id, TotalAmount = 570m, NumberOfInstallments = 2 }));
             // Another clinic's day stays open and lists none of this clinic's payments or policies;
-            // it cannot refund this clinic's online payment either.
+            // it cannot refund this clinic's online payment or cancel its payment plan either.
             await server.InTenantAsync(neighbour.TenantId, async other =>
             {
                 Assert.Equal(0, (await other.GetRequiredService<IInsuranceService>().GetStatisticsAsync()).ActivePolicies);
                 Assert.False((await other.GetRequiredService<IOnlinePaymentService>().RefundPaymentAsync(online.Id, 5m)).Valid);
+                Assert.False((await other.GetRequiredService<IPaymentPlanService>().CancelPlanAsync(plan.Id)).Valid);
                 Assert.False(Ok(await other.GetRequiredService<ICashClosingService>().GetDayAsync(DateTime.Today)).IsClosed);
                 var summary = Ok(await other.GetRequiredService<IFinancialReportService>().GetFinancialSummaryAsync(DateTime.Today, DateTime.Today.AddDays(1)));
                 Assert.Equal(0, summary.PaymentCount);

@@ -44,6 +44,14 @@ public sealed class J11_LabImagingTests(ServerFixture server)
             Assert.DoesNotContain(Ok(await imaging.GetPendingOrdersAsync()), o => o.Id == order.Id);
             var history = Assert.Single(Ok(await imaging.GetOrdersByPatientAsync(patientId)));
             Assert.Equal(("Clear lung fields", ImagingOrderStatus.Reported), (history.Findings, history.Status));
+
+            // Another clinic cannot delete this patient's growth measurement by its id.
+            var growth = Ok(await sp.GetRequiredService<IGrowthChartService>().AddMeasurementAsync(new GrowthMeasurementCreateDto { PatientId = patientId, WeightKg = 70 }));
+            var neighbour = await server.CreateClinicAsync("J11 Neighbour");
+            await server.InTenantAsync(neighbour.TenantId, async other =>
+            {
+                Assert.False((await other.GetRequiredService<IGrowthChartService>().DeleteMeasurementAsync(growth.Id)).Valid);
+            });
         });
     }
 
