@@ -139,12 +139,13 @@ public sealed class J05_PatientsTests(ServerFixture server)
             Assert.Empty((await merge.GetDuplicateCandidatesAsync(DuplicateDetectionStatus.Pending)).Response!);
             Assert.Equal("Nour Rules", Assert.Single((await merge.GetMergeLogsAsync()).Response!).SurvivorPatientName);
 
-            // Another clinic opens neither this patient's care plan, care episode, health goal nor
-            // relationship by its id, and reads none of the patient's timeline.
+            // Another clinic opens neither this patient's care plan, care episode, health goal,
+            // relationship nor SDOH screening by its id, and reads none of the patient's timeline.
             var plan = (await sp.GetRequiredService<ICarePlanService>().CreateAsync(new CarePlanCreateDto { PatientId = nour.Id, Title = "Diet", StartDate = DateTime.Today })).Response!;
             var episode = (await sp.GetRequiredService<ICareEpisodeService>().CreateEpisodeAsync(new CareEpisodeCreateUpdateDto { PatientId = nour.Id, Name = "Knee", StartDate = DateTime.Today })).Response!;
             var goal = (await sp.GetRequiredService<IHealthGoalService>().CreateGoalAsync(new PatientHealthGoalDto { PatientId = nour.Id, GoalType = "Weight" })).Response!;
             var link = (await sp.GetRequiredService<IPatientRelationshipService>().CreateRelationshipAsync(new PatientRelationshipCreateUpdateDto { PatientId = nour.Id, RelatedPatientId = other.Id, RelationshipType = (int)RelationshipType.Parent })).Response!;
+            var sdoh = (await sp.GetRequiredService<ISdohScreeningService>().CreateOrUpdateAsync(new SdohScreeningCreateUpdateDto { PatientId = nour.Id, ScreeningDate = DateTime.Today })).Response!;
             var db = sp.GetRequiredService<ServerDbContext>(); // timeline events arrive by sync; no page adds them
             db.Add(new PatientTimelineEvent { PatientId = nour.Id, EventType = "Visit", Title = "Seen", EventDate = DateTime.Today });
             await db.SaveChangesAsync();
@@ -155,6 +156,7 @@ public sealed class J05_PatientsTests(ServerFixture server)
                 Assert.False((await other.GetRequiredService<ICareEpisodeService>().CompleteEpisodeAsync(episode.Id)).Valid);
                 Assert.False((await other.GetRequiredService<IHealthGoalService>().UpdateGoalAsync(goal.Id, goal)).Valid);
                 Assert.False((await other.GetRequiredService<IPatientRelationshipService>().DeleteRelationshipAsync(link.Id)).Valid);
+                Assert.False((await other.GetRequiredService<ISdohScreeningService>().DeleteAsync(sdoh.Id)).Valid);
                 Assert.Empty((await other.GetRequiredService<IPatientTimelineService>().GetTimelineAsync(nour.Id)).Response!);
             });
         });

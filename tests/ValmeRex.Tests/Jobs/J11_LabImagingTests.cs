@@ -45,12 +45,15 @@ public sealed class J11_LabImagingTests(ServerFixture server)
             var history = Assert.Single(Ok(await imaging.GetOrdersByPatientAsync(patientId)));
             Assert.Equal(("Clear lung fields", ImagingOrderStatus.Reported), (history.Findings, history.Status));
 
-            // Another clinic cannot delete this patient's growth measurement by its id.
+            // Another clinic can neither delete this patient's growth measurement nor deactivate
+            // their wearable by its id.
             var growth = Ok(await sp.GetRequiredService<IGrowthChartService>().AddMeasurementAsync(new GrowthMeasurementCreateDto { PatientId = patientId, WeightKg = 70 }));
+            var band = Ok(await sp.GetRequiredService<IWearableDeviceService>().RegisterDeviceAsync(new WearableDeviceDto { PatientId = patientId, DeviceName = "Band", DeviceType = "Fitness" }));
             var neighbour = await server.CreateClinicAsync("J11 Neighbour");
             await server.InTenantAsync(neighbour.TenantId, async other =>
             {
                 Assert.False((await other.GetRequiredService<IGrowthChartService>().DeleteMeasurementAsync(growth.Id)).Valid);
+                Assert.False((await other.GetRequiredService<IWearableDeviceService>().DeactivateDeviceAsync(band.Id)).Valid);
             });
         });
     }
