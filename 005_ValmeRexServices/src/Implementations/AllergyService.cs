@@ -254,8 +254,8 @@ namespace ValmeRex.Services.Implementations
                 var entity = new DrugInteraction
                 {
                     // The form names the medications; a name is looked up in the master list.
-                    MedicationId1 = dto.MedicationId1 != Guid.Empty ? dto.MedicationId1 : await MedicationIdAsync(dto.MedicationName1, cancellationToken),
-                    MedicationId2 = dto.MedicationId2 != Guid.Empty ? dto.MedicationId2 : await MedicationIdAsync(dto.MedicationName2, cancellationToken),
+                    MedicationId1 = dto.MedicationId1 != Guid.Empty ? dto.MedicationId1 : await DrugInteractionService.MedicationIdAsync(_context, dto.MedicationName1, cancellationToken),
+                    MedicationId2 = dto.MedicationId2 != Guid.Empty ? dto.MedicationId2 : await DrugInteractionService.MedicationIdAsync(_context, dto.MedicationName2, cancellationToken),
                     Severity = dto.Severity.ToString(),
                     Description = dto.Description,
                     Recommendation = dto.Recommendation
@@ -268,10 +268,6 @@ namespace ValmeRex.Services.Implementations
                 return OperationResult<DrugInteractionDto>.Failure(ex.Message);
             }
         }
-
-        private Task<Guid> MedicationIdAsync(string? name, CancellationToken cancellationToken) =>
-            _context.Medications.Where(m => m.Name.ToLower() == (name ?? string.Empty).Trim().ToLower())
-                .Select(m => m.Id).FirstOrDefaultAsync(cancellationToken);
 
         public async Task<OperationResult> DeleteInteractionAsync(Guid id, CancellationToken cancellationToken = default)
         {

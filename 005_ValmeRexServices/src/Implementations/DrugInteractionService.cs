@@ -189,8 +189,8 @@ public class DrugInteractionService : IDrugInteractionService
             // stored as the enum's name and parsed back by MapInteraction.
             var interaction = new DrugInteraction
             {
-                MedicationId1    = await MedicationIdAsync(d1, ct),
-                MedicationId2    = await MedicationIdAsync(d2, ct),
+                MedicationId1    = await MedicationIdAsync(_context, d1, ct),
+                MedicationId2    = await MedicationIdAsync(_context, d2, ct),
                 Drug1Name        = dto.Drug1Name,
                 Drug2Name        = dto.Drug2Name,
                 Severity         = dto.Severity.ToString(),
@@ -208,8 +208,9 @@ public class DrugInteractionService : IDrugInteractionService
         }
     }
 
-    private Task<Guid> MedicationIdAsync(string lowerName, CancellationToken ct) =>
-        _context.Medications.Where(m => m.Name.ToLower() == lowerName.Trim())
+    /// <summary>The master-list medication of that name, in any case; empty when there is none.</summary>
+    internal static Task<Guid> MedicationIdAsync(ClinicDbContext context, string? name, CancellationToken ct) =>
+        context.Medications.Where(m => m.Name.ToLower() == (name ?? string.Empty).Trim().ToLower())
             .Select(m => m.Id).FirstOrDefaultAsync(ct);
 
     public async Task<OperationResult> DeleteInteractionAsync(Guid id, CancellationToken ct = default)

@@ -162,6 +162,9 @@ internal sealed class MemorySecureClientStore : ISecureClientStore
 {
     private readonly ConcurrentDictionary<string, string> _values = new();
 
+    /// <summary>The stored refresh token of the (single) server profile, if any.</summary>
+    public string? RefreshToken => _values.FirstOrDefault(v => v.Key.StartsWith("valmerex.client.refresh.", StringComparison.Ordinal)).Value;
+
     public Task<string?> GetAsync(string key, CancellationToken cancellationToken = default) =>
         Task.FromResult(_values.TryGetValue(key, out var value) ? value : null);
 

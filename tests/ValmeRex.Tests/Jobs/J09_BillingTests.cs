@@ -5,6 +5,8 @@ using ValmeRex.Services.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
+using static ValmeRex.Tests.Jobs.JobSteps;
+
 namespace ValmeRex.Tests.Jobs;
 
 [Collection(ServerCollection.Name)]
@@ -163,25 +165,5 @@ public sealed class J09_BillingTests(ServerFixture server)
     {
         var invoice = await billing.GetInvoiceByIdAsync(invoiceId);
         return (invoice!.Status, invoice.Balance);
-    }
-
-    private static T Ok<T>(OperationResult<T> result)
-    {
-        Assert.True(result.Valid, result.GetErrorMessage());
-        return result.Response!;
-    }
-
-    private static async Task<Guid> CreatePatientAsync(IServiceProvider sp, string name)
-    {
-        var patients = sp.GetRequiredService<IPatientService>();
-        var created = await patients.CreatePatientAsync(new PatientCreateUpdateDto
-        {
-            Code = await patients.GetNextPatientCodeAsync(),
-            Name = name,
-            BirthDate = new DateTime(1980, 1, 1),
-            Phone01 = "01000000000"
-        });
-        Assert.True(created.Valid, created.GetErrorMessage());
-        return created.Response!.Id;
     }
 }

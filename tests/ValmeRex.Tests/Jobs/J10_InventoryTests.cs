@@ -4,6 +4,8 @@ using ValmeRex.Services.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
+using static ValmeRex.Tests.Jobs.JobSteps;
+
 namespace ValmeRex.Tests.Jobs;
 
 [Collection(ServerCollection.Name)]
@@ -75,11 +77,5 @@ public sealed class J10_InventoryTests(ServerFixture server)
             Assert.NotEqual(open.Id, Assert.Single(Ok(await alerts.GetActiveAlertsAsync())).Id);
             Assert.False((await alerts.AcknowledgeAlertAsync(Guid.NewGuid())).Valid);
         });
-    }
-
-    private static T Ok<T>(OperationResult<T> result)
-    {
-        Assert.True(result.Valid, result.GetErrorMessage());
-        return result.Response!;
     }
 }

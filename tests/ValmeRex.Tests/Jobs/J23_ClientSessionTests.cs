@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Http.Json;
 using ValmeRex.Data.Models;
@@ -158,13 +157,13 @@ public sealed class J23_ClientSessionTests(ServerFixture server)
 /// <summary>The desktop's session manager built from 002's own classes over an in-memory secure store.</summary>
 internal static class J23Client
 {
-    public static (ClientSessionManager Manager, MemorySecureStore Store) Create(ServerFixture server)
+    public static (ClientSessionManager Manager, MemorySecureClientStore Store) Create(ServerFixture server)
     {
-        var store = new MemorySecureStore();
+        var store = new MemorySecureClientStore();
         return (Create(server, store), store);
     }
 
-    public static ClientSessionManager Create(ServerFixture server, MemorySecureStore store)
+    public static ClientSessionManager Create(ServerFixture server, MemorySecureClientStore store)
     {
         // The profile names "localhost": only that host name passes the insecure-loopback rule.
         var baseUri = new Uri(server.BaseUrl.Replace("127.0.0.1", "localhost") + "/");
@@ -176,29 +175,5 @@ internal static class J23Client
         });
         var http = new ServiceCollection().AddHttpClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
         return new ClientSessionManager(http, profiles, store, options, TimeProvider.System, NullLogger<ClientSessionManager>.Instance);
-    }
-}
-
-/// <summary>An in-memory stand-in for the platform's protected store (DPAPI on Windows).</summary>
-internal sealed class MemorySecureStore : ISecureClientStore
-{
-    private readonly ConcurrentDictionary<string, string> _values = new();
-
-    /// <summary>The stored refresh token of the (single) server profile, if any.</summary>
-    public string? RefreshToken => _values.FirstOrDefault(v => v.Key.StartsWith("valmerex.client.refresh.", StringComparison.Ordinal)).Value;
-
-    public Task<string?> GetAsync(string key, CancellationToken cancellationToken = default) =>
-        Task.FromResult(_values.TryGetValue(key, out var value) ? value : null);
-
-    public Task SetAsync(string key, string value, CancellationToken cancellationToken = default)
-    {
-        _values[key] = value;
-        return Task.CompletedTask;
-    }
-
-    public Task RemoveAsync(string key, CancellationToken cancellationToken = default)
-    {
-        _values.TryRemove(key, out _);
-        return Task.CompletedTask;
     }
 }
