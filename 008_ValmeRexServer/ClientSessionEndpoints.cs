@@ -117,7 +117,7 @@ public static class ClientSessionEndpoints
         Message = result.Valid ? null : result.GetErrorMessage()
     };
 
-    private static IResult Value<T>(OperationResult<T> result) =>
+    internal static IResult Value<T>(OperationResult<T> result) =>
         result.Valid ? Results.Ok(result.Response) : Results.BadRequest(new { success = false, message = result.GetErrorMessage() });
 
     private static IResult InvitationResult(OperationResult<TenantInvitationPreviewDto> result) =>

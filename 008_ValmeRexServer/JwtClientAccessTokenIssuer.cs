@@ -34,6 +34,9 @@ public sealed class JwtClientAccessTokenIssuer(IOptions<JwtOptions> options, Tim
         return Create(claims);
     }
 
+    /// <summary>A platform administrator's bearer: no user, no tenant, only the platform-admin claims.</summary>
+    internal IssuedClientAccessToken IssuePlatformAdmin(List<Claim> claims) => Create(claims);
+
     /// <summary>The user's identity, roles and permissions, as the cookie sign-in also uses them.</summary>
     internal static List<Claim> UserClaims(UserDto user)
     {

@@ -151,6 +151,7 @@ public static class ServerSetup
         app.MapStaticAssets();
         app.MapHealthChecks("/health");
         app.MapClientSessionEndpoints();
+        app.MapPlatformEndpoints();
         app.MapRemoteEndpoints();
         app.MapSyncEndpoints();
         app.MapWebhookEndpoints();

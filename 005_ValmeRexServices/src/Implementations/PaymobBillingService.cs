@@ -167,6 +167,7 @@ public class PaymobBillingService : IPaymobBillingService
                 ClinicTenantId = tenantId,
                 SubscriptionPlanId = plan.Id,
                 Status = SubscriptionStatus.Suspended,
+                CreatedAt = DateTime.UtcNow,
             }).Entity;
 
             // The invoice id is fixed before the intention so the same reference goes to Paymob

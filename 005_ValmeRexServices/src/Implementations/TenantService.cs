@@ -159,6 +159,7 @@ public class TenantService : ITenantService
             Name = dto.Name.Trim(),
             Description = dto.Description?.Trim(),
             IsActive = true,
+            CreatedAt = DateTime.UtcNow,
         };
         _context.Tenants.Add(tenant);
 
@@ -231,6 +232,7 @@ public class TenantService : ITenantService
             Status = SubscriptionStatus.Trialing,
             TrialEndsAt = trialEnd,
             CurrentPeriodEnd = trialEnd,
+            CreatedAt = DateTime.UtcNow,
         });
         await _serverContext.SaveChangesAsync();
 

@@ -95,6 +95,7 @@ public class TenantSubscriptionService : ITenantSubscriptionService
                     ClinicTenantId = tenantId,
                     SubscriptionPlanId = plan.Id,
                     Status = SubscriptionStatus.Suspended,
+                    CreatedAt = DateTime.UtcNow,
                 };
                 _context.TenantSubscriptions.Add(subscription);
             }

@@ -2,7 +2,7 @@
 // POST /v1/intention/ with "Authorization: Token <secret key>", answered with the intention's id and
 // client_secret, and the hosted page /unifiedcheckout/?publicKey=…&clientSecret=… the payer is sent
 // to. Nothing is ever paid by itself: an intention stays unpaid until a test call pays or declines it
-// (POST /_test/paymob/intentions/{id}/pay[?success=false], or the buttons on the hosted page), which
+// (POST /_test/paymob/intentions/{id}/pay[?success=false]; the hosted page only shows what is bought), which
 // posts the transaction-processed callback, signed with HMAC-SHA512 over the fields 005's PaymobHmac
 // reads, to the intention's notification_url (else {CallbackBaseUrl}/webhooks/paymob) with ?hmac=….
 using System.Globalization;
@@ -157,14 +157,11 @@ public sealed class PaymobStandIn
 
         var detail = intention["intention_detail"]!;
         var id = Html((string)intention["id"]!);
-        var paid = (string?)intention["status"] == "paid";
         var lines = string.Concat((detail["items"] as JsonArray ?? []).Select(i =>
             $"<li>{Html((string?)i?["name"] ?? string.Empty)} × {i?["quantity"]}: {(Number(i?["amount"]) ?? 0) / 100m:0.00}</li>"));
         var page = $"<h1>Paymob checkout (local stand-in)</h1><ul>{lines}</ul>" +
                    $"<p>Total: {(Number(detail["amount"]) ?? 0) / 100m:0.00} {Html((string)detail["currency"]!)}</p><p>Status: {Html((string)intention["status"]!)}</p>" +
-                   (paid ? string.Empty :
-                       $"<form method=\"post\" action=\"/_test/paymob/intentions/{id}/pay?redirect=1\"><button>Pay</button></form>" +
-                       $"<form method=\"post\" action=\"/_test/paymob/intentions/{id}/pay?redirect=1&amp;success=false\"><button>Decline</button></form>");
+                   $"<p>Intention: {id}</p>";
         return Results.Content($"<!doctype html><html><body>{page}</body></html>", "text/html");
     }
 
@@ -230,8 +227,6 @@ public sealed class PaymobStandIn
         }
 
         var delivery = await CallbackAsync(intention, transaction);
-        if (ctx.Request.Query.ContainsKey("redirect") && (string?)intention["redirection_url"] is { Length: > 0 } back)
-            return Results.Redirect($"{back}{(back.Contains('?') ? '&' : '?')}id={transaction["id"]}&success={(success ? "true" : "false")}");
         return Results.Json(new { transaction, delivery });
     }
 

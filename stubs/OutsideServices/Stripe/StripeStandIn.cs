@@ -3,8 +3,10 @@
 // (create), subscriptions (get, update, cancel), billing portal sessions and configurations (create,
 // list, update), products and prices (create, get, update). It keeps everything in memory and
 // answers with the objects Stripe.net deserializes. Nothing is ever paid by itself: a checkout stays
-// open and unpaid until a test call pays it (POST /_test/stripe/checkout/{id}/pay, or the button on
-// the checkout page), which then posts the signed webhook events to {CallbackBaseUrl}/webhooks/stripe.
+// open and unpaid until a test call pays it (POST /_test/stripe/checkout/{id}/pay; the hosted page
+// only shows what is bought), which then posts the signed webhook events to {CallbackBaseUrl}/webhooks/stripe.
+// A change of billing interval leaves the new period's invoice open and the subscription past due
+// until POST /_test/stripe/invoices/{id}/pay.
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -380,8 +382,6 @@ public sealed class StripeStandIn
         }
 
         var deliveries = await DeliverAllAsync(events);
-        if (ctx.Request.Query.ContainsKey("redirect") && (string?)session["success_url"] is { Length: > 0 } success)
-            return Results.Redirect(success.Replace("{CHECKOUT_SESSION_ID}", id));
         return Results.Json(new { session = Find(id), deliveries });
     }
 
@@ -528,8 +528,9 @@ public sealed class StripeStandIn
             }
             previous["items"] = before;
 
-            // A change of billing interval starts a new period now, billed at once (left open:
-            // the stand-in never takes a payment by itself).
+            // A change of billing interval starts a new period now, billed at once; the payment
+            // fails (the stand-in never takes one by itself), so the subscription is past due
+            // until a test call pays the invoice.
             var oldRecurring = before["data"]![0]!["price"]!["recurring"]!;
             var newRecurring = Items(subscription)[0]!["price"]!["recurring"]!;
             if ((string?)oldRecurring["interval"] != (string?)newRecurring["interval"]
@@ -542,7 +543,9 @@ public sealed class StripeStandIn
                     item["current_period_end"] = Unix(PeriodEnd(item["price"]!, start));
                 }
                 subscription["billing_cycle_anchor"] = Unix(start);
-                NewInvoice(self, subscription, paid: false, "subscription_update");
+                previous["status"] = subscription["status"]!.DeepClone();
+                subscription["status"] = "past_due";
+                events.Add(Event("invoice.payment_failed", NewInvoice(self, subscription, paid: false, "subscription_update"), null));
             }
         }
 
@@ -777,9 +780,7 @@ public sealed class StripeStandIn
                 return $"<li>{Html(product ?? l.PriceId)} × {l.Quantity}: {(long)price["unit_amount"]! / 100m:0.00} {Html(((string)price["currency"]!).ToUpperInvariant())}" +
                        $"{(price["recurring"] is { } r ? " / " + Html((string)r["interval"]!) : string.Empty)}</li>";
             }));
-            var open = (string?)session["status"] == "open";
             var body = $"<h1>Stripe checkout (local stand-in)</h1><ul>{lines}</ul><p>Status: {Html((string)session["status"]!)}, {Html((string)session["payment_status"]!)}</p>" +
-                       (open ? $"<form method=\"post\" action=\"/_test/stripe/checkout/{Html(id)}/pay?redirect=1\"><button>Pay</button></form>" : string.Empty) +
                        ((string?)session["cancel_url"] is { Length: > 0 } cancel ? $"<p><a href=\"{Html(cancel)}\">Cancel</a></p>" : string.Empty);
             return Results.Content($"<!doctype html><html><body>{body}</body></html>", "text/html");
         }

@@ -162,6 +162,43 @@ public sealed class J20_SubscriptionGateTests(ServerFixture server)
         Assert.Equal(SubscriptionStatus.Trialing, (await SubscriptionAsync(clinic.TenantId)).Status);
     }
 
+    [Fact]
+    public async Task The_platform_admin_signs_in_offers_a_plan_and_grants_an_add_on_and_clinic_users_are_refused()
+    {
+        var clinic = await server.CreateClinicAsync("J20 Platform");
+        using var clinicUser = server.CreateClient(clinic.AccessToken);
+        Assert.Equal(HttpStatusCode.Forbidden, (await clinicUser.GetAsync("api/platform/plans")).StatusCode);
+        using var browser = server.CreateClient();
+        Assert.Equal(HttpStatusCode.Unauthorized, (await browser.GetAsync("api/platform/plans")).StatusCode);
+
+        var login = await ServerFixture.PostAsync<JsonObject>(browser, "api/platform/login",
+            new PlatformAdminLoginRequest { Username = "platform-admin", Password = ServerFixture.PlatformAdminPassword });
+        Assert.Equal(HttpStatusCode.OK, (await browser.GetAsync("api/platform/clinics")).StatusCode);
+        using var admin = server.CreateClient((string)login["token"]!);
+        var plan = await ServerFixture.PostAsync<SubscriptionPlanDto>(admin, "api/platform/plans", new SubscriptionPlanDto
+        {
+            Code = "j20-" + Guid.NewGuid().ToString("N")[..8], Name = "J20 Monthly", MonthlyPrice = 500m, Currency = "EGP", IsActive = true
+        });
+        var page = await server.InTenantAsync(clinic.TenantId, sp =>
+            sp.GetRequiredService<ValmeRexSubscriptionService>().GetAsync(clinic.TenantId, clinic.UserId));
+        Assert.Contains(page.Response!.Plans, p => p.Id == plan.Id);
+
+        var whatsApp = (await admin.GetFromJsonAsync<List<AddOnProductDto>>("api/platform/add-ons"))!.Single(p => p.Code == AddOnCodes.WhatsApp);
+        var granted = await admin.PostAsJsonAsync($"api/platform/clinics/{clinic.TenantId}/add-ons", new { AddOnProductId = whatsApp.Id });
+        Assert.Equal(HttpStatusCode.OK, granted.StatusCode);
+        Assert.True(await server.InTenantAsync(null, sp => sp.GetRequiredService<IAddOnService>().IsActiveAsync(clinic.TenantId, AddOnCodes.WhatsApp)));
+    }
+
+    [Fact]
+    public async Task A_new_clinic_and_its_trial_carry_the_time_they_were_created()
+    {
+        var before = DateTime.UtcNow.AddMinutes(-1);
+        var clinic = await server.CreateClinicAsync("J20 Created");
+        var detail = await server.InTenantAsync(null, sp => sp.GetRequiredService<IPlatformDirectoryService>().GetClinicDetailAsync(clinic.TenantId));
+        Assert.InRange(detail.Response!.CreatedAt, before, DateTime.UtcNow);
+        Assert.InRange((await SubscriptionAsync(clinic.TenantId)).CreatedAt, before, DateTime.UtcNow);
+    }
+
     /// <summary>
     /// A card plan priced on Stripe (as the platform admin publishes it), chosen on the
     /// /subscription page and paid on Stripe's checkout; returns the plan and the Stripe subscription.
@@ -212,12 +249,12 @@ public sealed class J20_SubscriptionGateTests(ServerFixture server)
         server.InTenantAsync(clinic.TenantId, sp =>
             sp.GetRequiredService<ValmeRexSubscriptionService>().StartCheckoutAsync(clinic.TenantId, planId, "monthly", clinic.UserId));
 
-    /// <summary>The payer opens the hosted checkout page and presses Pay (or the bank declines).</summary>
+    /// <summary>The payer opens the hosted checkout page, which only shows the order; the test pays (or the bank declines).</summary>
     private async Task<JsonObject> PayOnPaymobAsync(string checkoutUrl, bool success)
     {
         using var payer = new HttpClient();
         var page = await payer.GetStringAsync(checkoutUrl);
-        var intention = Regex.Match(page, "/_test/paymob/intentions/([A-Za-z0-9_]+)/pay").Groups[1].Value;
+        var intention = Regex.Match(page, "Intention: ([A-Za-z0-9_]+)").Groups[1].Value;
         var response = await payer.PostAsync($"{server.Outside.BaseUrl}/_test/paymob/intentions/{intention}/pay{(success ? "" : "?success=false")}", null);
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         return (JsonObject)JsonNode.Parse(await response.Content.ReadAsStringAsync())!;
