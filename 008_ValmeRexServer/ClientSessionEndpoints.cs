@@ -59,8 +59,11 @@ public static class ClientSessionEndpoints
             await auth.GetAccountByIdAsync(UserId(user)) is { } account ? Results.Ok(account) : Results.NotFound());
         onboarding.MapPost("email-verification", async (EmailVerificationRequest request, ClaimsPrincipal user, IAccountEmailService emails, CancellationToken ct) =>
             EmailResult(await emails.SendVerificationAsync(UserId(user), request.Culture ?? "en", ct)));
+        // The service answers null for a clinic it refuses (details not valid, key taken, email not verified).
         onboarding.MapPost("tenants", async (TenantCreateDto request, ClaimsPrincipal user, ITenantService tenants) =>
-            await tenants.CreateTenantAsync(request, UserId(user)));
+            await tenants.CreateTenantAsync(request, UserId(user)) is { } created
+                ? Results.Ok(created)
+                : Results.BadRequest(new { success = false, message = "Unable to create the clinic. Check its name, and that no other clinic uses its key" }));
         onboarding.MapGet("invitations", async (ClaimsPrincipal user, ITenantInvitationService invitations, CancellationToken ct) =>
             Value(await invitations.GetPendingForUserAsync(UserId(user), ct)));
         onboarding.MapPost("invitations/{id:guid}/accept", async (Guid id, ClaimsPrincipal user, ITenantInvitationService invitations, CancellationToken ct) =>

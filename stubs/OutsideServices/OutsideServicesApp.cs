@@ -1,8 +1,9 @@
 // Builds the local stand-in server for the outside HTTP services ValmeRex calls (Stripe API, Paymob,
-// Meta WhatsApp Graph API, Google sign-in, the medication catalog CSV). Used by Program (dotnet run) and by
-// OutsideServicesHost (in-process, from tests).
+// Meta WhatsApp Graph API, Google sign-in, the medication catalog CSV), and the SMTP sink when
+// OutsideServices:SmtpPort is set. Used by Program (dotnet run) and by OutsideServicesHost (in-process, from tests).
 using ValmeRex.OutsideServices.Catalog;
 using ValmeRex.OutsideServices.Google;
+using ValmeRex.OutsideServices.Mail;
 using ValmeRex.OutsideServices.Paymob;
 using ValmeRex.OutsideServices.Stripe;
 using ValmeRex.OutsideServices.WhatsApp;
@@ -19,6 +20,7 @@ public sealed class OutsideServicesApp
         Paymob = new PaymobStandIn(options, Webhooks);
         WhatsApp = new MetaGraphStandIn(options, Webhooks);
         Google = new GoogleOAuthStandIn(options);
+        Mail = options.SmtpPort > 0 ? new MailSinkStandIn(options.SmtpPort) : null;
     }
 
     public OutsideServicesOptions Options { get; }
@@ -27,6 +29,8 @@ public sealed class OutsideServicesApp
     public PaymobStandIn Paymob { get; }
     public MetaGraphStandIn WhatsApp { get; }
     public GoogleOAuthStandIn Google { get; }
+    /// <summary>The SMTP sink; null unless <see cref="OutsideServicesOptions.SmtpPort"/> is set.</summary>
+    public MailSinkStandIn? Mail { get; }
 
     public void Map(IEndpointRouteBuilder app)
     {
@@ -34,6 +38,7 @@ public sealed class OutsideServicesApp
         Paymob.Map(app);
         WhatsApp.Map(app);
         Google.Map(app);
+        Mail?.Map(app);
         MedicationCatalogStandIn.Map(app);
         app.MapGet("/_test/deliveries", () => Results.Json(Webhooks.Deliveries));
         app.MapGet("/_test/health", () => Results.Text("ok"));

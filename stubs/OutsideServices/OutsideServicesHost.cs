@@ -54,5 +54,6 @@ public sealed class OutsideServicesHost : IAsyncDisposable
     {
         await _app.StopAsync();
         await _app.DisposeAsync();
+        Services.Mail?.Dispose();
     }
 }

@@ -37,4 +37,10 @@ public sealed class OutsideServicesOptions
 
     /// <summary>The redirect URI registered for the Google client (blank accepts any http(s) address).</summary>
     public string GoogleRedirectUri { get; set; } = string.Empty;
+
+    /// <summary>
+    /// The port of the SMTP sink that keeps the server's mails (listed on /mail); 0 starts none
+    /// (the tests run their own sink).
+    /// </summary>
+    public int SmtpPort { get; set; }
 }

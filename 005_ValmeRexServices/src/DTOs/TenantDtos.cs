@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace ValmeRex.Services.DTOs;
 
 /// <summary>
@@ -20,17 +22,24 @@ public class TenantDto
     public string? AccessMessage { get; set; }
 }
 
+/// <summary>The clinic choice page's create form; the lengths are those of the Tenant columns.</summary>
 public class TenantCreateDto
 {
     /// <summary>Trimmed and lower-cased before use.</summary>
+    [Required, MaxLength(100)]
     public string Key { get; set; } = string.Empty;
+    [Required, MaxLength(200)]
     public string Name { get; set; } = string.Empty;
+    [MaxLength(500)]
     public string? Description { get; set; }
 }
 
+/// <summary>The clinic details form; the lengths are those of the Tenant columns.</summary>
 public class TenantUpdateDto
 {
+    [Required, MaxLength(200)]
     public string Name { get; set; } = string.Empty;
+    [MaxLength(500)]
     public string? Description { get; set; }
 }
 

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using ValmeRex.Data.Models;
 
 namespace ValmeRex.Services.DTOs;
@@ -9,6 +10,8 @@ namespace ValmeRex.Services.DTOs;
 public class TenantInvitationCreateDto
 {
     public InvitationChannel Channel { get; set; }
+    /// <summary>Required by the Email and Username channels (checked by the service); as long as the InvitedEmail column.</summary>
+    [MaxLength(200)]
     public string? Email { get; set; }
     public Guid? RoleId { get; set; }
     /// <summary>Culture of the invitation email.</summary>

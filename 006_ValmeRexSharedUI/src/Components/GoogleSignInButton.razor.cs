@@ -129,7 +129,7 @@ public class GoogleSignInButton : ComponentBase, IDisposable
             // invite value, then again as part of returnUrl.
             var returnTarget = InviteDestination is null
                 ? ReturnPath
-                : ReturnPath + "?invite=" + Uri.EscapeDataString(Invite!);
+                : ReturnPath + (ReturnPath.Contains('?') ? "&invite=" : "?invite=") + Uri.EscapeDataString(Invite!);
             // forceLoad is needed because "/auth/google" is a server endpoint, not a routed page.
             NavigationManager.NavigateTo("/auth/google?returnUrl=" + Uri.EscapeDataString(returnTarget),
                 forceLoad: true);

@@ -1,10 +1,17 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Security.Claims;
 using System.Text.RegularExpressions;
+using Bunit;
+using MudBlazor.Services;
 using ValmeRex.Server;
+using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using ValmeRex.Shared.UI.Pages.Auth;
 using ValmeRex.Shared.UI.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -84,6 +91,42 @@ public sealed class J02_AccountTests(ServerFixture server)
         var refused = await stranger.GetAsync("/modules");
         Assert.Equal(HttpStatusCode.Redirect, refused.StatusCode);
         Assert.Contains("/login", refused.Headers.Location!.OriginalString);
+    }
+
+    [Fact]
+    public async Task The_register_page_mails_the_verification_link_and_goes_on_to_the_invitation_it_came_with()
+    {
+        var email = J02Accounts.NewEmail("j02page");
+        var invite = TenantInvitationLinks.CreateToken();
+        var next = await server.InTenantAsync(null, async sp =>
+        {
+            await using var ui = J02Accounts.Pages(sp, "/register?invite=" + invite);
+            var page = ui.Render<Register>();
+            foreach (var (index, value) in new[] { (0, "Page User"), (1, email), (2, Password) })
+                await page.InvokeAsync(() => page.FindAll("form input")[index].ChangeAsync(new ChangeEventArgs { Value = value }));
+            await page.InvokeAsync(() => page.Find("form").SubmitAsync());
+            var navigation = ui.Services.GetRequiredService<NavigationManager>();
+            page.WaitForAssertion(() => Assert.Contains(WebSessionEndpoints.CompletePath, navigation.Uri), TimeSpan.FromSeconds(15));
+            return navigation.Uri;
+        });
+        await J02Accounts.WaitForMailAsync(server, email, 1);
+        Assert.True(await J02Accounts.VerifyAsync(server, await J02Accounts.LinkTokenAsync(server, email, "/verify-email/")));
+        Assert.EndsWith("returnUrl=" + Uri.EscapeDataString("/tenant-selection?invite=" + invite), next);
+    }
+
+    [Fact]
+    public async Task The_sign_in_page_sends_a_signed_in_visitor_on_to_the_invitation_it_came_with()
+    {
+        var account = await J02Accounts.RegisterVerifiedAsync(server, "Signed In", J02Accounts.NewEmail("j02in"), Password);
+        var invite = TenantInvitationLinks.CreateToken();
+        await server.InTenantAsync(null, async sp =>
+        {
+            await using var ui = J02Accounts.Pages(sp, "/login?invite=" + invite,
+                new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, account.User!.Id.ToString())], "Cookies"));
+            var page = ui.Render<Login>();
+            var navigation = ui.Services.GetRequiredService<NavigationManager>();
+            page.WaitForAssertion(() => Assert.Equal("/tenant-selection?invite=" + invite, new Uri(navigation.Uri).PathAndQuery), TimeSpan.FromSeconds(15));
+        });
     }
 
     [Fact]
@@ -204,6 +247,24 @@ internal static class J02Accounts
             "api/client-session/onboarding/email-verification", new EmailVerificationRequest { Culture = "en" })).Success);
         Assert.True(await VerifyAsync(server, await LinkTokenAsync(server, email, "/verify-email/")));
         return registered;
+    }
+
+    /// <summary>
+    /// A renderer for the web UI's pages on the server's services, opened at <paramref name="uri"/>
+    /// for the cookie session of <paramref name="identity"/> (none: signed out).
+    /// </summary>
+    public static BunitContext Pages(IServiceProvider sp, string uri, ClaimsIdentity? identity = null)
+    {
+        ((IHostEnvironmentAuthenticationStateProvider)sp.GetRequiredService<AuthenticationStateProvider>())
+            .SetAuthenticationState(Task.FromResult(new AuthenticationState(new ClaimsPrincipal(identity ?? new ClaimsIdentity()))));
+        var ui = new BunitContext();
+        ui.JSInterop.Mode = JSRuntimeMode.Loose;
+        ui.Services.AddMudServices();
+        ui.Services.AddFallbackServiceProvider(sp);
+        // The account pages resolve the mail service through their own IServiceProvider, which has no fallback.
+        ui.Services.AddSingleton(sp.GetRequiredService<IAccountEmailService>());
+        ui.Services.GetRequiredService<NavigationManager>().NavigateTo(uri);
+        return ui;
     }
 
     /// <summary>A cookie-keeping client that does not follow redirects, like a browser's first hop.</summary>

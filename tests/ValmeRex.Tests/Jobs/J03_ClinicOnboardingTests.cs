@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Text.Json;
 using ValmeRex.Data.DbContext;
 using ValmeRex.Data.Models;
 using ValmeRex.Services;
@@ -83,9 +84,20 @@ public sealed class J03_ClinicOnboardingTests(ServerFixture server)
         using var unverifiedSetup = server.CreateClient(unverified.Token);
         var refused = await unverifiedSetup.PostAsJsonAsync("api/client-session/onboarding/tenants",
             new TenantCreateDto { Key = "j03" + Guid.NewGuid().ToString("N")[..10], Name = "Never" });
-        Assert.Equal("null", await refused.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
 
         var clinic = await server.CreateClinicAsync("J03 Refusals");
+
+        // A verified account is refused, with a message, a clinic without a name or with another clinic's key.
+        var takenKey = await server.InTenantAsync(null, sp => sp.GetRequiredService<ClinicDbContext>().Tenants.IgnoreQueryFilters()
+            .Where(t => t.Id == clinic.TenantId).Select(t => t.Key).SingleAsync());
+        using (var clinicSetup = server.CreateClient(clinic.AccessToken))
+            foreach (var dto in new[] { new TenantCreateDto { Key = "j03" + Guid.NewGuid().ToString("N")[..10], Name = " " }, new TenantCreateDto { Key = takenKey, Name = "Copy" } })
+            {
+                var response = await clinicSetup.PostAsJsonAsync("api/client-session/onboarding/tenants", dto);
+                Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+                Assert.StartsWith("Unable to create the clinic", (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("message").GetString());
+            }
 
         // A link invitation is used once; a second account gets "already used".
         var link = await InviteAsync(clinic.TenantId, clinic.UserId, null, "Receptionist");
