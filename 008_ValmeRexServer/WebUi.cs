@@ -1,7 +1,9 @@
 using ValmeRex.Reporting.Interfaces;
+using ValmeRex.ReportDesigner;
 using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Services;
 using ValmeRex.Sync.Client.Abstractions;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using MudBlazor.Services;
 
@@ -42,13 +44,14 @@ public static class WebUi
         services.AddScoped<IStringLocalizer<AppStrings>, AppStringsLocalizer>();
         services.AddClinicUiLocalization();
         services.AddScoped<IReportPrintService, BrowserReportPrintService>();
-        services.AddSingleton<IReportDesignerAddressProvider, NoOpReportDesignerAddressProvider>();
+        services.AddScoped<IReportDesignerAddressProvider, ServerReportDesignerAddressProvider>();
         return services;
     }
 
     public static WebApplication MapValmeRexWebUi(this WebApplication app)
     {
         app.MapWebSessionEndpoints();
+        app.MapReportDesignerStandIn();
         app.MapRazorComponents<App>()
             .AddInteractiveServerRenderMode();
         return app;
@@ -60,4 +63,11 @@ public sealed class ServerConnectivity : IClientConnectivity
 {
     public bool IsOnline => true;
     public event EventHandler<bool>? ConnectivityChanged { add { } remove { } }
+}
+
+/// <summary>The report designer (stubs/ReportDesigner) is served by this site, at its own address.</summary>
+public sealed class ServerReportDesignerAddressProvider(NavigationManager navigation) : IReportDesignerAddressProvider
+{
+    public Task<string?> GetBaseUrlAsync(CancellationToken cancellationToken = default) =>
+        Task.FromResult<string?>(navigation.BaseUri.TrimEnd('/'));
 }

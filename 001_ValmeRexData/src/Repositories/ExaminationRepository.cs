@@ -85,7 +85,8 @@ public class ExaminationRepository : Repository<Examination>, IExaminationReposi
             .Include(e => e.Booking)
                 .ThenInclude(b => b!.Patient)
             .Include(e => e.Diagnoses)
-                .ThenInclude(d => d.Diagnosis);
+                .ThenInclude(d => d.Diagnosis)
+            .Include(e => e.Prescriptions);
 
         if (fromDate.HasValue)
         {

@@ -1,3 +1,5 @@
+using ValmeRex.Data.Models;
+
 namespace ValmeRex.Services.DTOs;
 
 public class EPrescriptionDto
@@ -23,9 +25,9 @@ public class EPrescriptionDto
     public string? Dosage { get; set; }
     public string? Frequency { get; set; }
     public int? Duration { get; set; }
-    public string? DurationUnit { get; set; }
+    public DurationUnit? DurationUnit { get; set; }
     public int? Quantity { get; set; }
-    public int? Refills { get; set; }
+    public int Refills { get; set; }
     public string? Instructions { get; set; }
     public List<EPrescriptionItemDto> Items { get; set; } = new();
     public DateTime PrescriptionDate { get; set; }

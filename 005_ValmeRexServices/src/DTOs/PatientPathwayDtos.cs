@@ -20,5 +20,5 @@ public class PatientPathwayCreateDto
 {
     public Guid ClinicalPathwayId { get; set; }
     public Guid PatientId { get; set; }
-    public DateTime StartDate { get; set; }
+    public DateTime StartDate { get; set; } = DateTime.Today;
 }

@@ -95,7 +95,7 @@ public class EPrescribingService : IEPrescribingService
                 Dosage = dto.Dosage,
                 Frequency = dto.Frequency,
                 Duration = dto.Duration,
-                DurationUnit = dto.DurationUnit,
+                DurationUnit = dto.DurationUnit?.ToString(),
                 Quantity = dto.Quantity,
                 Refills = dto.Refills,
                 Instructions = dto.Instructions,
@@ -145,7 +145,7 @@ public class EPrescribingService : IEPrescribingService
             entity.Dosage = dto.Dosage;
             entity.Frequency = dto.Frequency;
             entity.Duration = dto.Duration;
-            entity.DurationUnit = dto.DurationUnit;
+            entity.DurationUnit = dto.DurationUnit?.ToString();
             entity.Quantity = dto.Quantity;
             entity.Refills = dto.Refills;
             entity.Instructions = dto.Instructions;
@@ -288,9 +288,9 @@ public class EPrescribingService : IEPrescribingService
         Dosage = p.Dosage,
         Frequency = p.Frequency,
         Duration = p.Duration,
-        DurationUnit = p.DurationUnit,
+        DurationUnit = Enum.TryParse(p.DurationUnit, out DurationUnit unit) ? unit : null,
         Quantity = p.Quantity,
-        Refills = p.Refills,
+        Refills = p.Refills ?? 0,
         Instructions = p.Instructions,
         Items = p.Items?.Select(i => new EPrescriptionItemDto
         {

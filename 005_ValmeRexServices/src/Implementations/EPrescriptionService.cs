@@ -173,9 +173,9 @@ public class EPrescriptionService : IEPrescriptionService
         Dosage = p.Dosage,
         Frequency = p.Frequency,
         Duration = p.Duration,
-        DurationUnit = p.DurationUnit,
+        DurationUnit = Enum.TryParse(p.DurationUnit, out DurationUnit unit) ? unit : null,
         Quantity = p.Quantity,
-        Refills = p.Refills,
+        Refills = p.Refills ?? 0,
         Instructions = p.Instructions,
         PharmacyName = p.PharmacyName,
         Status = p.Status.ToString()

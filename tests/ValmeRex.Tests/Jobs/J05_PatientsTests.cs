@@ -5,7 +5,6 @@ using ValmeRex.Services.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using Bunit;
 using MudBlazor;
-using MudBlazor.Services;
 using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Components.Patient;
 using ValmeRex.Shared.UI.Services;
@@ -53,11 +52,8 @@ public sealed class J05_PatientsTests(ServerFixture server)
         await server.InTenantAsync(clinic.TenantId, async sp =>
         {
             var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
-            await using var ui = new BunitContext();
-            ui.JSInterop.Mode = JSRuntimeMode.Loose;
-            ui.Services.AddMudServices();
+            await using var ui = JobSteps.Ui(sp);
             ui.Services.AddScoped<BackNavigation>();
-            ui.Services.AddFallbackServiceProvider(sp);
             ui.Render<MudPopoverProvider>();
             var form = ui.Render<PatientForm>();
             AngleSharp.Dom.IElement Save() => form.FindAll("button").Single(b => b.TextContent.Trim() == l["Save"].Value);

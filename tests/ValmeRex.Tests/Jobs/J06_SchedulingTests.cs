@@ -1,5 +1,8 @@
+using Bunit;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using ValmeRex.Shared.UI.Pages;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -122,6 +125,27 @@ public sealed class J06_SchedulingTests(ServerFixture server)
             Assert.True((await waiting.CancelAsync(b.Id)).Valid);
             Assert.Empty((await waiting.GetActiveEntriesAsync()).Response!);
             Assert.Single((await waiting.GetByPatientAsync(first)).Response!);
+        });
+    }
+
+    [Fact]
+    public async Task The_queue_counts_a_finished_visit_as_seen_and_reopens_it()
+    {
+        var clinic = await server.CreateClinicAsync("Queue Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var bookings = sp.GetRequiredService<IBookingService>();
+            var seen = (await bookings.CreateBookingAsync(new BookingCreateUpdateDto { PatientId = await AddPatientAsync(sp, "Queue Seen"), Date = DateTime.Today })).Response!;
+            await bookings.CreateBookingAsync(new BookingCreateUpdateDto { PatientId = await AddPatientAsync(sp, "Queue Waiting"), Date = DateTime.Today });
+            Assert.True((await bookings.MarkAsExaminedAsync(seen.Id)).Valid);
+
+            // /queue: the Seen tab counts the finished visit, and its row opens the encounter again.
+            await using var ui = JobSteps.Ui(sp);
+            var queue = ui.Render<Queue>();
+            queue.WaitForAssertion(() => Assert.Equal("1", queue.FindAll(".enc-queue-tab .enc-count")[2].TextContent), TimeSpan.FromSeconds(15));
+            await queue.InvokeAsync(() => queue.FindAll(".enc-queue-tab")[2].ClickAsync(new()));
+            await queue.InvokeAsync(() => queue.Find(".enc-qrow").ClickAsync(new()));
+            Assert.EndsWith($"encounter/{seen.Id}", ui.Services.GetRequiredService<NavigationManager>().Uri);
         });
     }
 }

@@ -5,6 +5,8 @@ using ValmeRex.Services.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
+using static ValmeRex.Tests.Jobs.JobSteps;
+
 namespace ValmeRex.Tests.Jobs;
 
 [Collection(ServerCollection.Name)]
@@ -87,7 +89,9 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
         await server.InTenantAsync(clinic.TenantId, async sp =>
         {
             var (booking, examinations, bookings) = (visitBooking!, sp.GetRequiredService<IExaminationService>(), sp.GetRequiredService<IBookingService>());
-            var history = await examinations.GetExaminationsByPatientAsync(booking.PatientId!.Value);
+            // /all-visits shows the print icon of a visit that has prescriptions.
+            Assert.Single(Assert.Single(Ok(await examinations.GetAllVisitsAsync(new ExaminationFilterDto { PatientId = booking.PatientId!.Value }))).Prescriptions);
+            var history = await examinations.GetExaminationsByPatientAsync(booking.PatientId.Value);
             Assert.True(history.Valid, history.GetErrorMessage());
             var visit = Assert.Single(history.Response!);
             Assert.Equal(savedId, visit.Id);
@@ -136,6 +140,40 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
             Assert.True((await examinations.DeleteExaminationAsync(created.Id)).Valid);
             Assert.Empty((await examinations.GetExaminationsByPatientAsync(booking.PatientId.Value)).Response!);
             Assert.False((await examinations.DeleteExaminationAsync(created.Id)).Valid);
+        });
+    }
+
+    [Fact]
+    public async Task A_pathway_enrolment_starts_today()
+    {
+        var clinic = await server.CreateClinicAsync("J07 Pathways");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var pathways = sp.GetRequiredService<ValmeRexalPathwayService>();
+            var pathway = Ok(await pathways.CreateOrUpdateAsync(new ClinicalPathwayCreateUpdateDto { Name = "Hypertension follow-up", IsActive = true }));
+            // The enrol dialog of /clinical-pathways fills in the pathway and the patient only.
+            var enrolment = Ok(await pathways.EnrollPatientAsync(new PatientPathwayCreateDto
+            {
+                PatientId = await CreatePatientAsync(sp, "Pathway Patient"), ClinicalPathwayId = pathway.Id
+            }));
+            Assert.Equal(DateTime.Today, enrolment.StartDate);
+        });
+    }
+
+    [Fact]
+    public async Task A_file_attached_on_the_encounter_keeps_the_category_the_attachments_tab_finds_it_by()
+    {
+        var clinic = await server.CreateClinicAsync("J07 Attachments");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var documents = sp.GetRequiredService<IDocumentService>();
+            var patientId = await CreatePatientAsync(sp, "Attachment Patient");
+            // As the encounter's Attachments tab uploads before the visit's first save.
+            await documents.UploadDocumentAsync(new DocumentUploadDto
+            {
+                PatientId = patientId, FileName = "referral.pdf", ContentType = "application/pdf", FileData = [1, 2, 3], Category = "Encounter"
+            });
+            Assert.Equal("Encounter", Assert.Single(await documents.GetPatientDocumentsAsync(patientId)).Category);
         });
     }
 }

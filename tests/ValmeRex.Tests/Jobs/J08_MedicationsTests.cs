@@ -1,8 +1,13 @@
+using Bunit;
+using MudBlazor;
 using ValmeRex.Data.Models;
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using ValmeRex.Shared.UI;
+using ValmeRex.Shared.UI.Pages.Medications;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Localization;
 using Xunit;
 
 using static ValmeRex.Tests.Jobs.JobSteps;
@@ -98,6 +103,32 @@ public sealed class J08_MedicationsTests(ServerFixture server)
             Assert.True((await drugs.DeactivateAllergyAsync(allergy.Id)).Valid);
             Assert.Empty(Ok(await drugs.CheckInteractionsAsync(patientId, ["Penicillin V 250 mg"])).AllergyAlerts);
             Ok(await drugs.AddAllergyAsync(new PatientAllergyCreateDto { PatientId = patientId, AllergenName = "Penicillin" }));
+        });
+    }
+
+    [Fact]
+    public async Task An_e_prescription_is_created_on_the_e_prescribing_page()
+    {
+        var clinic = await server.CreateClinicAsync("J08 E-prescribing");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
+            var patient = Ok(await sp.GetRequiredService<IPatientService>().GetPatientByIdAsync(await CreatePatientAsync(sp, "Erx Patient")));
+            await using var ui = JobSteps.Ui(sp);
+            ui.Render<MudPopoverProvider>();
+            var dialogs = ui.Render<MudDialogProvider>();
+            var page = ui.Render<EPrescribing>();
+            await page.InvokeAsync(() => page.FindComponent<MudAutocomplete<PatientDto>>().Instance.ValueChanged.InvokeAsync(patient));
+            await page.InvokeAsync(() => page.FindAll("button").First(b => b.TextContent.Trim() == l["Add"].Value).ClickAsync(new()));
+
+            // The Add dialog: a medication name and a duration unit, then Save.
+            dialogs.WaitForAssertion(() => dialogs.FindComponent<MudSelect<DurationUnit?>>(), TimeSpan.FromSeconds(15));
+            var name = dialogs.FindComponents<MudTextField<string>>().Single(f => f.Instance.Label == l["MedicationName"].Value);
+            await dialogs.InvokeAsync(() => name.Instance.ValueChanged.InvokeAsync("Paracetolix 500"));
+            await dialogs.InvokeAsync(() => dialogs.FindComponent<MudSelect<DurationUnit?>>().Instance.ValueChanged.InvokeAsync(DurationUnit.Weeks));
+            await dialogs.InvokeAsync(() => dialogs.FindAll("button").Single(b => b.TextContent.Trim() == l["Save"].Value).ClickAsync(new()));
+            var created = Assert.Single(Ok(await sp.GetRequiredService<IEPrescribingService>().GetPatientPrescriptionsAsync(patient.Id)));
+            Assert.Equal(("Paracetolix 500", "Weeks"), (created.MedicationName, created.DurationUnit.ToString()));
         });
     }
 

@@ -1,6 +1,9 @@
+using System.Net;
+using System.Net.Http.Json;
 using System.Text;
 using System.Text.RegularExpressions;
 using ValmeRex.Reporting;
+using ValmeRex.Reporting.DTOs;
 using ValmeRex.Reporting.Interfaces;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
@@ -81,6 +84,35 @@ public sealed class J13_ReportsTests(ServerFixture server)
 
             Assert.False((await render.RenderParametricAsync("NoSuchReport", parameters)).Valid);
             Assert.False((await render.RenderPrescriptionAsync(Guid.NewGuid())).Valid);
+        });
+    }
+
+    [Fact]
+    public async Task A_template_edited_in_the_report_designer_prints_with_the_edit()
+    {
+        var clinic = await server.CreateClinicAsync("J13 Designer");
+        // The report designer page opens the clinic's editable copy in the designer frame.
+        var templateId = await server.InTenantAsync(clinic.TenantId, async sp =>
+            JobSteps.Ok(await sp.GetRequiredService<IReportTemplateService>().GetOrCreateEditableTemplateIdAsync(ReportTypes.Prescription)));
+        using var api = server.CreateClient(clinic.AccessToken);
+        var handoff = await ServerFixture.PostAsync<WebHandoffTicketResponse>(api, "api/client-session/handoff", new WebHandoffTicketRequest());
+        using var browser = J02Accounts.Browser(server);
+        await browser.GetAsync(handoff.RedemptionUrl);
+        Assert.Equal(HttpStatusCode.OK, (await browser.GetAsync("designer/index.html")).StatusCode);
+        var template = await browser.GetFromJsonAsync<ReportTemplateDetailDto>($"_fr/templates/{templateId}");
+        var edited = template!.FrxContent.Replace("Text=\"Medication\"", "Text=\"Drug (edited)\"");
+        Assert.Equal(HttpStatusCode.OK, (await browser.PutAsync($"_fr/templates/{templateId}", new StringContent(edited))).StatusCode);
+
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var booking = await BookAsync(sp, (await J12_DocumentsTests.AddPatientAsync(sp, "Designer Patient")).Id, DateTime.Today);
+            var examination = JobSteps.Ok(await sp.GetRequiredService<IExaminationService>().CreateExaminationAsync(new ExaminationCreateUpdateDto
+            {
+                BookingId = booking.Id, Date = DateTime.Today,
+                Prescriptions = [new PrescriptionCreateDto { MedicationId = await MedicationAsync(sp, "Paracetolix 500"), Duration = 3 }]
+            }));
+            var html = await sp.GetRequiredService<IReportRenderService>().RenderPrescriptionAsync(examination.Id, "html");
+            Assert.Contains("Drug (edited)", Encoding.UTF8.GetString(html.Response.Data));
         });
     }
 

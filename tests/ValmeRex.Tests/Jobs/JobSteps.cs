@@ -1,3 +1,5 @@
+using Bunit;
+using MudBlazor.Services;
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
@@ -27,5 +29,15 @@ internal static class JobSteps
         });
         Assert.True(created.Valid, created.GetErrorMessage());
         return created.Response!.Id;
+    }
+
+    /// <summary>A renderer for a page or component over the clinic's scope, as the web UI renders it.</summary>
+    public static BunitContext Ui(IServiceProvider sp)
+    {
+        var ui = new BunitContext();
+        ui.JSInterop.Mode = JSRuntimeMode.Loose;
+        ui.Services.AddMudServices();
+        ui.Services.AddFallbackServiceProvider(sp);
+        return ui;
     }
 }
