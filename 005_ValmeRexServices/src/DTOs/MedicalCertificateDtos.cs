@@ -6,7 +6,7 @@ public class MedicalCertificateDto
 {
     public string CertificateNumber { get; set; } = string.Empty;
     public MedicalCertificateType CertificateType { get; set; }
-    public string? CertificateTypeName { get; set; }
+    public string CertificateTypeName => CertificateType.ToString();
     public string Content { get; set; } = string.Empty;
     public string Diagnosis { get; set; } = string.Empty;
     public DateTime? EndDate { get; set; }
@@ -24,7 +24,7 @@ public class MedicalCertificateDto
     public int? SickLeaveDays { get; set; }
     public DateTime? StartDate { get; set; }
     public MedicalCertificateStatus Status { get; set; }
-    public string? StatusName { get; set; }
+    public string StatusName => Status.ToString();
     public string Type { get; set; } = string.Empty;
     public DateTime? ValidFrom { get; set; }
     public DateTime? ValidTo { get; set; }

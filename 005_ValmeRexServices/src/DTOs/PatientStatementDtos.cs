@@ -14,7 +14,7 @@ public class PatientStatementDto
     public DateTime StatementDate { get; set; }
     public string StatementNumber { get; set; } = string.Empty;
     public StatementStatus Status { get; set; }
-    public string? StatusName { get; set; }
+    public string StatusName => Status.ToString();
     public decimal TotalCharges { get; set; }
     public decimal TotalPayments { get; set; }
 }

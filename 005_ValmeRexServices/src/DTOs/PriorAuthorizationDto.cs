@@ -15,7 +15,7 @@ public class PriorAuthorizationDto
     public string ServiceCode { get; set; } = string.Empty;
     public string? ServiceDescription { get; set; }
     public PriorAuthStatus Status { get; set; }
-    public string? StatusName { get; set; }
+    public string StatusName => Status.ToString();
     public DateTime? SubmittedDate { get; set; }
     public int UsedUnits { get; set; }
 }

@@ -23,7 +23,31 @@ public class RecurringAppointmentDto
     /// <summary>RecurringAppointmentStatus member name, e.g. "Active" or "Paused".</summary>
     public string Status { get; set; } = string.Empty;
     public string? Notes { get; set; }
-    public DateTime? NextOccurrenceDate { get; set; }
+    /// <summary>
+    /// The first date of the series from today on: StartDate stepped by IntervalValue (at least 1)
+    /// days, weeks, two weeks, months or quarters as Pattern says (Custom counts days); null once
+    /// that date is past EndDate.
+    /// </summary>
+    public DateTime? NextOccurrenceDate
+    {
+        get
+        {
+            var step = Math.Max(IntervalValue, 1);
+            var next = StartDate.Date;
+            for (var n = 1; next < DateTime.Today; n++)
+            {
+                next = Pattern switch
+                {
+                    "Daily" or "Custom" => StartDate.Date.AddDays(step * n),
+                    "BiWeekly" => StartDate.Date.AddDays(14 * step * n),
+                    "Monthly" => StartDate.Date.AddMonths(step * n),
+                    "Quarterly" => StartDate.Date.AddMonths(3 * step * n),
+                    _ => StartDate.Date.AddDays(7 * step * n)
+                };
+            }
+            return EndDate is { } end && next > end.Date ? null : next;
+        }
+    }
 
     /// <summary>The UI's name for Pattern.</summary>
     public string RecurrencePattern { get => Pattern; set => Pattern = value; }

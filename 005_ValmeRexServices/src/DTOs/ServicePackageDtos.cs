@@ -36,7 +36,11 @@ public class PatientPackageDto
     public string? PackageName { get; set; }
     public DateTime PurchaseDate { get; set; }
     public DateTime? ExpiryDate { get; set; }
-    public int SessionsUsed { get; set; }
+    private int? _sessionsUsed;
+    /// <summary>
+    /// Sessions used: the value a mapping sets, otherwise TotalSessions less RemainingSessions.
+    /// </summary>
+    public int SessionsUsed { get => _sessionsUsed ?? TotalSessions - RemainingSessions; set => _sessionsUsed = value; }
     /// <summary>
     /// Second name for SessionsUsed, backed by the same value.
     /// </summary>

@@ -25,7 +25,7 @@ public class AdverseEventService : IAdverseEventService
                 .Include(e => e.Patient)
                 .Include(e => e.RecordedByEmployee)
                 .Include(e => e.SuspectEntities)
-                .Where(e => e.PatientId == patientId)
+                .Where(e => patientId == Guid.Empty || e.PatientId == patientId)
                 .OrderByDescending(e => e.EventDate)
                 .ToListAsync(ct);
 

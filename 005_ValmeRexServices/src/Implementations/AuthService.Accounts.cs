@@ -76,6 +76,13 @@ namespace ValmeRex.Services.Implementations
                 .ToListAsync();
             var dto = MapToUserDto(user, tenant, accessibleTenantIds);
             dto.EmailVerified = await AccountEmailVerificationQueries.HasVerifiedEmailAsync(_context, userId);
+            // The account's staff record in this clinic, as MapToUserDtoAsync gives it.
+            var employee = await _context.Employees.IgnoreQueryFilters().AsNoTracking()
+                .Where(e => e.UserId == userId && e.TenantId == tenantId && !e.IsDeleted)
+                .Select(e => new { e.Id, e.Name })
+                .FirstOrDefaultAsync();
+            dto.EmployeeId = employee?.Id;
+            dto.EmployeeName = employee?.Name;
             return dto;
         }
 

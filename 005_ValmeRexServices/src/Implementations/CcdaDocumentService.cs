@@ -24,7 +24,7 @@ public class CcdaDocumentService : ICcdaDocumentService
             // come newest first by GeneratedDate.
             var entities = await _repository.Query()
                 .Include(e => e.Patient).Include(e => e.GeneratedByEmployee)
-                .Where(e => e.PatientId == patientId)
+                .Where(e => patientId == Guid.Empty || e.PatientId == patientId)
                 .OrderByDescending(e => e.GeneratedDate)
                 .ToListAsync(ct);
             return OperationResult<IEnumerable<CcdaDocumentDto>>.Success(entities.Select(MapToDto));

@@ -27,7 +27,7 @@ public class ImplantableDeviceService : IImplantableDeviceService
             // Devices are listed most recent implant first. A patient with no devices, or an
             // unknown id, gives a successful empty list.
             var list = await _repository.Query().Include(e => e.Patient).Include(e => e.ImplantedByEmployee)
-                .Where(e => e.PatientId == patientId).OrderByDescending(e => e.ImplantDate).ToListAsync(ct);
+                .Where(e => patientId == Guid.Empty || e.PatientId == patientId).OrderByDescending(e => e.ImplantDate).ToListAsync(ct);
             return OperationResult<IEnumerable<ImplantableDeviceDto>>.Success(list.Select(MapToDto));
         }
         catch (Exception ex) { return OperationResult<IEnumerable<ImplantableDeviceDto>>.Failure(ex.Message); }

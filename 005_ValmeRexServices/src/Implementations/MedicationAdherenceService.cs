@@ -27,7 +27,7 @@ public class MedicationAdherenceService : IMedicationAdherenceService
             // unknown patientId yields an empty, successful list.
             var entities = await _repository.Query()
                 .Include(e => e.Patient)
-                .Where(e => e.PatientId == patientId)
+                .Where(e => patientId == Guid.Empty || e.PatientId == patientId)
                 .OrderByDescending(e => e.ScheduledDate)
                 .ToListAsync(ct);
 

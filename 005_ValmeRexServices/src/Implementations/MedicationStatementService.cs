@@ -29,7 +29,7 @@ public class MedicationStatementService : IMedicationStatementService
                 .Include(e => e.Patient)
                 .Include(e => e.Medication)
                 .Include(e => e.RecordedByEmployee)
-                .Where(e => e.PatientId == patientId)
+                .Where(e => patientId == Guid.Empty || e.PatientId == patientId)
                 .OrderByDescending(e => e.DateAsserted)
                 .ToListAsync(ct);
 

@@ -31,7 +31,7 @@ public class PatientAccountService : IPatientAccountService
             var account = await _accountRepo.Query()
                 .Include(x => x.Patient)
                 .Include(x => x.Transactions.OrderByDescending(t => t.TransactionDate).Take(20))
-                .FirstOrDefaultAsync(x => x.PatientId == patientId, ct);
+                .FirstOrDefaultAsync(x => patientId == Guid.Empty || x.PatientId == patientId, ct);
             if (account == null)
             {
                 var notFound = new OperationResult<PatientAccountDto>();

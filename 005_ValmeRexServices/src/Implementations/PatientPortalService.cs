@@ -43,7 +43,7 @@ public class PatientPortalService : IPatientPortalService
         // Failure carrying the exception message instead of propagating.
         try
         {
-            var patient = await _patientRepository.GetByIdAsync(patientId, cancellationToken);
+            var patient = await _patientRepository.Query().Include(p => p.Gender).FirstOrDefaultAsync(p => p.Id == patientId, cancellationToken);
             if (patient == null)
             {
                 // A missing patient is reported as a not-found error, not a plain failure message,
@@ -67,7 +67,7 @@ public class PatientPortalService : IPatientPortalService
                 Phone = patient.Phone,
                 Email = patient.Email,
                 BirthDate = patient.BirthDate,
-                Gender = patient.Gender?.ToString() ?? string.Empty,
+                Gender = patient.Gender?.Name ?? string.Empty,
                 BloodType = patient.BloodType?.ToString() ?? string.Empty,
                 Allergies = allergies.Select(a => new PatientAllergyDto
                 {

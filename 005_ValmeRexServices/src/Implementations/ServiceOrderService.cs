@@ -25,8 +25,8 @@ public class ServiceOrderService : IServiceOrderService
                 .Include(e => e.Patient)
                 .Include(e => e.RequestedByEmployee)
                 .Include(e => e.PerformerEmployee)
-                .Where(e => e.PatientId == patientId)
-                .OrderByDescending(e => e.OrderDate)
+                .Where(e => patientId == Guid.Empty || e.PatientId == patientId)
+                .OrderByDescending(e => e.OrderedDate)
                 .ToListAsync(ct);
             
             return OperationResult<IEnumerable<ServiceOrderDto>>.Success(items.Select(MapToDto));

@@ -286,7 +286,6 @@ public class WebhookService : IWebhookService
         if (string.IsNullOrWhiteSpace(dto.Name)) return "Name is required.";
         if (!Uri.TryCreate(dto.Url?.Trim(), UriKind.Absolute, out var url) || (url.Scheme != Uri.UriSchemeHttp && url.Scheme != Uri.UriSchemeHttps))
             return "Enter an absolute http or https URL.";
-        if (string.IsNullOrWhiteSpace(dto.EventTypes)) return "Choose at least one event type.";
         if (!string.IsNullOrWhiteSpace(dto.HeadersJson))
         {
             try { JsonSerializer.Deserialize<Dictionary<string, string>>(dto.HeadersJson); }

@@ -26,8 +26,10 @@ public class InsuranceFeeSchedules : ComponentBase
     [Inject] private CurrencyFormatter Money { get; set; } = default!;
     [Inject] private IDialogService DialogService { get; set; } = default!;
     [Inject] private IInsuranceFeeScheduleService Service { get; set; } = default!;
+    [Inject] private IInsuranceService InsuranceService { get; set; } = default!;
     [Inject] private IStringLocalizer<AppStrings> L { get; set; } = default!;
     private List<InsuranceFeeScheduleDto> _schedules = new();
+    private List<InsuranceProviderDto> _providers = new();
     private InsuranceFeeScheduleCreateUpdateDto _dto = new();
     private InsuranceFeeScheduleDto? _detail;
     private DateTime? _effectiveDate = DateTime.Today;
@@ -222,6 +224,24 @@ public class InsuranceFeeSchedules : ComponentBase
         }));
         content.AddAttribute(187, "DialogContent", (RenderFragment)(form =>
         {
+            form.OpenComponent<MudSelect<Guid>>(229);
+            form.AddComponentParameter(230, "Variant", Variant.Outlined);
+            form.AddComponentParameter(231, "Label", (string)L["InsuranceProvider"]);
+            form.AddComponentParameter(232, "Margin", Margin.Dense);
+            form.AddComponentParameter(233, "Value", _dto.InsuranceProviderId);
+            form.AddComponentParameter(234, "ValueChanged", EventCallback.Factory.Create<Guid>(this, value => { _dto.InsuranceProviderId = value; }));
+            form.AddAttribute(235, "ChildContent", (RenderFragment)(items =>
+            {
+                foreach (var provider in _providers)
+                {
+                    items.OpenComponent<MudSelectItem<Guid>>(236);
+                    items.AddComponentParameter(237, "Value", provider.Id);
+                    items.AddAttribute(238, "ChildContent", (RenderFragment)(text => text.AddContent(239, provider.Name)));
+                    items.CloseComponent();
+                }
+            }));
+            form.CloseComponent();
+
             form.OpenComponent<MudTextField<string>>(188);
             form.AddComponentParameter(189, "Variant", Variant.Outlined);
             form.AddComponentParameter(190, "Label", (string)L["Name"]);
@@ -313,8 +333,21 @@ public class InsuranceFeeSchedules : ComponentBase
         await LoadData();
     }
 
+    /// <summary>
+    /// The service lists schedules per insurance provider, so the schedules of every provider are
+    /// gathered; the providers also fill the dialog's provider list.
+    /// </summary>
     private async Task LoadData()
     {
+        _providers = await InsuranceService.GetProvidersAsync();
+        var schedules = new List<InsuranceFeeScheduleDto>();
+        foreach (var provider in _providers)
+        {
+            var result = await Service.GetByProviderAsync(provider.Id);
+            if (result.Valid && result.Response is not null)
+                schedules.AddRange(result.Response);
+        }
+        _schedules = schedules;
     }
 
     private void NewSchedule()

@@ -8,6 +8,7 @@ using MudBlazor;
 using MudBlazor.Services;
 using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Components.Patient;
+using ValmeRex.Shared.UI.Components.PatientRecord;
 using ValmeRex.Shared.UI.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -159,6 +160,44 @@ public sealed class J05_PatientsTests(ServerFixture server)
                 Assert.False((await other.GetRequiredService<ISdohScreeningService>().DeleteAsync(sdoh.Id)).Valid);
                 Assert.Empty((await other.GetRequiredService<IPatientTimelineService>().GetTimelineAsync(nour.Id)).Response!);
             });
+        });
+    }
+
+    [Fact]
+    public async Task A_pregnancy_is_recorded_and_a_package_sold_and_used_on_the_patient_panels()
+    {
+        var clinic = await server.CreateClinicAsync("J05 Panels");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patientId = await JobSteps.CreatePatientAsync(sp, "Salma Panels");
+            var package = JobSteps.Ok(await sp.GetRequiredService<IBillingPackageService>().CreatePackageAsync(
+                new BillingPackageCreateUpdateDto { Name = "Physio five", SessionCount = 5, Price = 500, IsActive = true }));
+            var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
+            await using var ui = new BunitContext();
+            ui.JSInterop.Mode = JSRuntimeMode.Loose;
+            ui.Services.AddMudServices();
+            ui.Services.AddFallbackServiceProvider(sp);
+            ui.Render<MudPopoverProvider>();
+            Task Click<T>(IRenderedComponent<T> panel, string key) where T : IComponent =>
+                panel.InvokeAsync(() => panel.FindAll("button").First(b => b.TextContent.Trim() == l[key].Value).ClickAsync(new MouseEventArgs()));
+
+            // /pregnancy-tracking: Add, an LMP ten weeks back, Save.
+            var pregnancy = ui.Render<PatientPregnancyPanel>(p => p.Add(x => x.PatientId, patientId));
+            pregnancy.WaitForAssertion(() => Assert.Contains(l["NoDataAvailable"].Value, pregnancy.Markup), TimeSpan.FromSeconds(15));
+            await Click(pregnancy, "Add");
+            await pregnancy.InvokeAsync(() => pregnancy.FindComponent<MudDatePicker>().Instance.DateChanged.InvokeAsync(DateTime.Today.AddDays(-70)));
+            await Click(pregnancy, "Save");
+            pregnancy.WaitForAssertion(() => Assert.Contains(DateTime.Today.AddDays(210).ToString("d"), pregnancy.Markup), TimeSpan.FromSeconds(15));
+
+            // /patient-packages: Add, the billing package, Save; a session used shows 1 / 5.
+            var packages = ui.Render<PatientPackagesPanel>(p => p.Add(x => x.PatientId, patientId));
+            packages.WaitForAssertion(() => Assert.Contains(l["NoDataAvailable"].Value, packages.Markup), TimeSpan.FromSeconds(15));
+            await Click(packages, "Add");
+            await packages.InvokeAsync(() => packages.FindComponent<MudSelect<Guid>>().Instance.ValueChanged.InvokeAsync(package.Id));
+            await Click(packages, "Save");
+            packages.WaitForAssertion(() => Assert.Contains("0 / 5", packages.Markup), TimeSpan.FromSeconds(15));
+            await Click(packages, "DeductSession");
+            packages.WaitForAssertion(() => Assert.Contains("1 / 5", packages.Markup), TimeSpan.FromSeconds(15));
         });
     }
 }

@@ -2,6 +2,7 @@ using ValmeRex.Data.DbContext;
 using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -136,6 +137,29 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
             Assert.True((await examinations.DeleteExaminationAsync(created.Id)).Valid);
             Assert.Empty((await examinations.GetExaminationsByPatientAsync(booking.PatientId.Value)).Response!);
             Assert.False((await examinations.DeleteExaminationAsync(created.Id)).Valid);
+        });
+    }
+
+    [Fact]
+    public async Task An_adverse_event_and_a_service_order_saved_as_their_pages_do_are_listed()
+    {
+        var clinic = await server.CreateClinicAsync("J07 Orders");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patientId = await JobSteps.CreatePatientAsync(sp, "Adel Ordered");
+            var employee = JobSteps.Ok(await sp.GetRequiredService<IEmployeeService>().CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = "Dr Orders", IsActive = true }));
+            var db = sp.GetRequiredService<ServerDbContext>(); // /employees links the staff record to the account
+            (await db.Employees.SingleAsync(e => e.Id == employee.Id)).UserId = clinic.UserId;
+            await db.SaveChangesAsync();
+
+            // The pages list with Guid.Empty; the order is requested by the signed-in user's staff record.
+            var events = sp.GetRequiredService<IAdverseEventService>();
+            JobSteps.Ok(await events.CreateAdverseEventAsync(new AdverseEventDto { PatientId = patientId, EventType = "Medication", Description = "Rash" }));
+            Assert.Equal("Rash", Assert.Single(JobSteps.Ok(await events.GetPatientAdverseEventsAsync(Guid.Empty))).Description);
+            var user = await sp.GetRequiredService<IAuthService>().GetUserForTenantAsync(clinic.UserId, clinic.TenantId);
+            var orders = sp.GetRequiredService<IServiceOrderService>();
+            JobSteps.Ok(await orders.CreateOrderAsync(new ServiceOrderDto { PatientId = patientId, RequestedByEmployeeId = user!.EmployeeId ?? Guid.Empty, OrderNumber = "SO-1", OrderDescription = "Chest X-ray" }));
+            Assert.Equal("Dr Orders", Assert.Single(JobSteps.Ok(await orders.GetPatientOrdersAsync(Guid.Empty))).RequestedByName);
         });
     }
 }

@@ -1,7 +1,13 @@
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using MudBlazor.Services;
+using ValmeRex.Shared.UI.Pages;
 using Xunit;
 
 using static ValmeRex.Tests.Jobs.JobSteps;
@@ -76,6 +82,32 @@ public sealed class J10_InventoryTests(ServerFixture server)
             await alerts.CheckAndGenerateAlertsAsync();
             Assert.NotEqual(open.Id, Assert.Single(Ok(await alerts.GetActiveAlertsAsync())).Id);
             Assert.False((await alerts.AcknowledgeAlertAsync(Guid.NewGuid())).Valid);
+        });
+    }
+
+    [Fact]
+    public async Task A_registered_barcode_is_found_by_the_lookup_fields_search_icon()
+    {
+        var clinic = await server.CreateClinicAsync("J10 Barcodes");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patientId = await CreatePatientAsync(sp, "Hany Scanned");
+            Ok(await sp.GetRequiredService<IBarcodeService>().RegisterAsync(new BarcodeRegistrationCreateDto
+            {
+                BarcodeValue = "6221234567890", BarcodeType = "EAN13", EntityType = "Patient", EntityId = patientId
+            }));
+            await using var ui = new BunitContext();
+            ui.JSInterop.Mode = JSRuntimeMode.Loose;
+            ui.Services.AddMudServices();
+            ui.Services.AddFallbackServiceProvider(sp);
+            ui.Render<MudPopoverProvider>();
+            var page = ui.Render<Barcodes>();
+
+            // The code is typed (the field is not left) and the search icon is clicked.
+            page.WaitForAssertion(() => page.Find(".mud-input-adornment button"), TimeSpan.FromSeconds(15));
+            await page.InvokeAsync(() => page.Find("input").InputAsync(new ChangeEventArgs { Value = "6221234567890" }));
+            await page.InvokeAsync(() => page.Find(".mud-input-adornment button").ClickAsync(new MouseEventArgs()));
+            page.WaitForAssertion(() => Assert.Contains("Hany Scanned", page.Markup), TimeSpan.FromSeconds(15));
         });
     }
 }

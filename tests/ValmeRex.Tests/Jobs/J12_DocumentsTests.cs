@@ -47,6 +47,8 @@ public sealed class J12_DocumentsTests(ServerFixture server)
             Assert.Contains("Mona Certified", text);
             Assert.Contains("Acute tonsillitis", text);
             Assert.Contains(listed.CertificateNumber, text);
+            // The type is printed by name (the list shows it through L[name]).
+            Assert.Contains(">SickLeave<", text);
 
             // Another clinic's document search does not find this clinic's documents.
             await sp.GetRequiredService<IDocumentService>().UploadDocumentAsync(new DocumentUploadDto { PatientId = patient.Id, FileName = "sick-note.pdf", FileData = [1] });

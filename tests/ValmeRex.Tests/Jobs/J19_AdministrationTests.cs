@@ -58,6 +58,27 @@ public sealed class J19_AdministrationTests(ServerFixture server)
         });
     }
 
+    [Fact]
+    public async Task A_webhook_saves_from_the_integrations_form_and_the_portal_names_the_gender()
+    {
+        var clinic = await server.CreateClinicAsync("J19 Integrations");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            // The /integrations form has a name, a URL and a secret, no event types.
+            var webhooks = sp.GetRequiredService<IWebhookService>();
+            JobSteps.Ok(await webhooks.CreateSubscriptionAsync(new WebhookSubscriptionCreateDto { Name = "Lab hook", Url = "http://localhost/hook" }));
+            Assert.Equal("Lab hook", Assert.Single(JobSteps.Ok(await webhooks.GetSubscriptionsAsync())).Name);
+
+            var female = (await sp.GetRequiredService<ILookupService>().GetGendersAsync()).First(g => g.Name == "Female");
+            var patients = sp.GetRequiredService<IPatientService>();
+            var patient = JobSteps.Ok(await patients.CreatePatientAsync(new PatientCreateUpdateDto
+            {
+                Code = await patients.GetNextPatientCodeAsync(), Name = "Rania Portal", BirthDate = new DateTime(1990, 1, 1), GenderId = female.Id
+            }));
+            Assert.Equal("Female", JobSteps.Ok(await sp.GetRequiredService<IPatientPortalService>().GetProfileAsync(patient.Id)).Gender);
+        });
+    }
+
     /// <summary>Each kind of tampering breaks verification; undoing it restores the chain.</summary>
     [Theory]
     [InlineData("snapshot")]

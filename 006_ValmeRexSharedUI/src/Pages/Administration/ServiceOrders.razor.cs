@@ -3,6 +3,7 @@ using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Services;
+using ValmeRex.Shared.UI.Components.Patient;
 using ValmeRex.Shared.UI.Components.Primitives;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -32,6 +33,7 @@ public class ServiceOrders : ComponentBase
     [Inject] private ISnackbar Snackbar { get; set; } = null!;
     [Inject] private IDialogService DialogService { get; set; } = null!;
     [Inject] private IStringLocalizer<AppStrings> L { get; set; } = null!;
+    [Inject] private AppSessionState Session { get; set; } = null!;
     private List<ServiceOrderDto> _items = new();
     private ServiceOrderDto? _editing;
     private bool _isLoading;
@@ -89,6 +91,14 @@ public class ServiceOrders : ComponentBase
         {
             // _editing is read when a setter runs, not when it is captured. Each field therefore
             // writes into whichever order is being edited at that moment.
+            // A new order takes its patient from the picker; an update keeps the stored one.
+            if (_editing!.Id == Guid.Empty)
+                AddGridItem(grid, 6, field =>
+                {
+                    field.OpenComponent<PatientPicker>(0);
+                    field.AddComponentParameter(1, "PatientIdChanged", EventCallback.Factory.Create<Guid>(this, id => { _editing!.PatientId = id; }));
+                    field.CloseComponent();
+                });
             AddGridItem(grid, 6, field => AddTextField(field, L["OrderNumber"], _editing!.OrderNumber, v => _editing!.OrderNumber = v));
             AddGridItem(grid, 6, field => AddEnumSelect(field, L["Category"], _editing!.Category, v => _editing!.Category = v));
             AddGridItem(grid, 6, field => AddEnumSelect(field, L["Priority"], _editing!.Priority, v => _editing!.Priority = v));
@@ -253,7 +263,8 @@ public class ServiceOrders : ComponentBase
     {
         // The new order's Id is left unset. Save relies on an Empty Id to choose create rather
         // than update.
-        _editing = new ServiceOrderDto { OrderDate = DateTime.UtcNow };
+        // The signed-in user's employee requests the order.
+        _editing = new ServiceOrderDto { OrderDate = DateTime.UtcNow, RequestedByEmployeeId = Session.CurrentUser?.EmployeeId ?? Guid.Empty };
         _showForm = true;
     }
 

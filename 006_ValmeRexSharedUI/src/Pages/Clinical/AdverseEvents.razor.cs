@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Authorization;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using ValmeRex.Shared.UI.Components.Patient;
 using ValmeRex.Shared.UI.Components.Primitives;
 using ValmeRex.Data.Models;
 using Microsoft.AspNetCore.Components;
@@ -113,6 +114,17 @@ public class AdverseEvents : ComponentBase
                 }));
                 item.CloseComponent();
             });
+
+            // A new event takes its patient from the picker; an update keeps the stored one.
+            if (_editing!.Id == Guid.Empty)
+            {
+                AddGridItem(grid, 5, true, item =>
+                {
+                    item.OpenComponent<PatientPicker>(0);
+                    item.AddComponentParameter(1, "PatientIdChanged", EventCallback.Factory.Create<Guid>(this, id => { _editing!.PatientId = id; }));
+                    item.CloseComponent();
+                });
+            }
 
             AddGridItem(grid, 10, true, EnumSelect(L["Severity"].Value, _editing!.Severity, value => { _editing!.Severity = value; }));
 

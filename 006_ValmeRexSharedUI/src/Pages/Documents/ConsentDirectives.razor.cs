@@ -294,8 +294,10 @@ public class ConsentDirectives : ComponentBase
     private void Add()
     {
         // ProvisionStart defaults to the current UTC time. The table shows it with
-        // ToShortDateString, which formats it but does not convert it to local time.
-        _editing = new ConsentDirectiveDto { ProvisionStart = DateTime.UtcNow };
+        // ToShortDateString, which formats it but does not convert it to local time. The patient is
+        // the one typed into the filter box (Guid.Empty while it holds no id).
+        Guid.TryParse(_filterPatientId, out var patientId);
+        _editing = new ConsentDirectiveDto { PatientId = patientId, ProvisionStart = DateTime.UtcNow };
         _showForm = true;
     }
 
