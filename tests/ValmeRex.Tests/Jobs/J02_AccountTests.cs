@@ -3,7 +3,6 @@ using System.Net.Http.Json;
 using System.Security.Claims;
 using System.Text.RegularExpressions;
 using Bunit;
-using MudBlazor.Services;
 using ValmeRex.Server;
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
@@ -257,10 +256,7 @@ internal static class J02Accounts
     {
         ((IHostEnvironmentAuthenticationStateProvider)sp.GetRequiredService<AuthenticationStateProvider>())
             .SetAuthenticationState(Task.FromResult(new AuthenticationState(new ClaimsPrincipal(identity ?? new ClaimsIdentity()))));
-        var ui = new BunitContext();
-        ui.JSInterop.Mode = JSRuntimeMode.Loose;
-        ui.Services.AddMudServices();
-        ui.Services.AddFallbackServiceProvider(sp);
+        var ui = JobSteps.Ui(sp);
         // The account pages resolve the mail service through their own IServiceProvider, which has no fallback.
         ui.Services.AddSingleton(sp.GetRequiredService<IAccountEmailService>());
         ui.Services.GetRequiredService<NavigationManager>().NavigateTo(uri);

@@ -169,10 +169,7 @@ public sealed class J05_PatientsTests(ServerFixture server)
             var package = JobSteps.Ok(await sp.GetRequiredService<IBillingPackageService>().CreatePackageAsync(
                 new BillingPackageCreateUpdateDto { Name = "Physio five", SessionCount = 5, Price = 500, IsActive = true }));
             var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
-            await using var ui = new BunitContext();
-            ui.JSInterop.Mode = JSRuntimeMode.Loose;
-            ui.Services.AddMudServices();
-            ui.Services.AddFallbackServiceProvider(sp);
+            await using var ui = JobSteps.Ui(sp);
             ui.Render<MudPopoverProvider>();
             Task Click<T>(IRenderedComponent<T> panel, string key) where T : IComponent =>
                 panel.InvokeAsync(() => panel.FindAll("button").First(b => b.TextContent.Trim() == l[key].Value).ClickAsync(new MouseEventArgs()));

@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
-using MudBlazor.Services;
 using ValmeRex.Shared.UI.Pages;
 using Xunit;
 
@@ -96,10 +95,7 @@ public sealed class J10_InventoryTests(ServerFixture server)
             {
                 BarcodeValue = "6221234567890", BarcodeType = "EAN13", EntityType = "Patient", EntityId = patientId
             }));
-            await using var ui = new BunitContext();
-            ui.JSInterop.Mode = JSRuntimeMode.Loose;
-            ui.Services.AddMudServices();
-            ui.Services.AddFallbackServiceProvider(sp);
+            await using var ui = Ui(sp);
             ui.Render<MudPopoverProvider>();
             var page = ui.Render<Barcodes>();
 
