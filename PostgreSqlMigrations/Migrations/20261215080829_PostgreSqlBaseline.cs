@@ -8298,7 +8298,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     Status = table.Column<int>(type: "integer", nullable: false),
                     AssignedToEmployeeId = table.Column<Guid>(type: "uuid", nullable: true),
                     DueDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
-                    PatientId = table.Column<Guid>(type: "uuid", nullable: false),
+                    PatientId = table.Column<Guid>(type: "uuid", nullable: true),
                     RelatedEntityType = table.Column<string>(type: "text", nullable: true),
                     RelatedEntityId = table.Column<Guid>(type: "uuid", nullable: true),
                     Notes = table.Column<string>(type: "text", nullable: true),
@@ -8327,8 +8327,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         name: "FK_ClinicTasks_Patients_PatientId",
                         column: x => x.PatientId,
                         principalTable: "Patients",
-                        principalColumn: "Id",
-                        onDelete: ReferentialAction.Cascade);
+                        principalColumn: "Id");
                 });
 
             migrationBuilder.CreateTable(

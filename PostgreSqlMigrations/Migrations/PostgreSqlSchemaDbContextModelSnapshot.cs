@@ -2693,7 +2693,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                     b.Property<string>("Notes")
                         .HasColumnType("text");
 
-                    b.Property<Guid>("PatientId")
+                    b.Property<Guid?>("PatientId")
                         .HasColumnType("uuid");
 
                     b.Property<int>("Priority")
@@ -18711,9 +18711,7 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
                     b.HasOne("ValmeRex.Data.Models.Patient", "Patient")
                         .WithMany()
-                        .HasForeignKey("PatientId")
-                        .OnDelete(DeleteBehavior.Cascade)
-                        .IsRequired();
+                        .HasForeignKey("PatientId");
 
                     b.Navigation("AssignedToEmployee");
 

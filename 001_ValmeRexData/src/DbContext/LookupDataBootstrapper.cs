@@ -49,6 +49,23 @@ public static class LookupDataBootstrapper
             context.Chronics.Add(new Chronic { Id = id, Name = name, CreatedAt = SeedTimestamp });
         }
 
+        // The global diagnoses are the ones the default rules suggest; their ids derive from the
+        // rule, so a repeated seed finds the same rows.
+        var diagnoses = BuildDefaultClinicalRules(Guid.Empty, stableIds: true);
+        var diagnosisIds = diagnoses.Select(rule => rule.Id).ToList();
+        var existingDiagnoses = await context.Diagnoses.IgnoreQueryFilters()
+            .Where(diagnosis => diagnosisIds.Contains(diagnosis.Id))
+            .Select(diagnosis => diagnosis.Id)
+            .ToListAsync(cancellationToken);
+        foreach (var rule in diagnoses.Where(rule => !existingDiagnoses.Contains(rule.Id)))
+        {
+            context.Diagnoses.Add(new Diagnosis
+            {
+                Id = rule.Id, Name = rule.SuggestedDiagnosis!, Description = rule.Name,
+                IcdCode = rule.SuggestedIcdCode, CreatedAt = SeedTimestamp
+            });
+        }
+
         var defaultTenantExists = await context.Tenants.IgnoreQueryFilters()
             .AnyAsync(tenant => tenant.Id == TenantConstants.DefaultTenantId, cancellationToken);
         var defaultTenantHasRules = await context.ClinicalRules.IgnoreQueryFilters()

@@ -10,7 +10,7 @@ public class ClinicBranch : NamedEntity
     public string? Address { get; set; }
     public string? Phone { get; set; }
     public string? Email { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public double? Latitude { get; set; }
     public double? Longitude { get; set; }
     public string? WorkingHoursJson { get; set; }

@@ -6,5 +6,5 @@ public class CptCode : BaseEntity
     public string? Description { get; set; }
     public string? Category { get; set; }
     public decimal? StandardFee { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
 }

@@ -13,7 +13,7 @@ namespace ValmeRex.Data.Models
         public DateTime? OnsetDate { get; set; }
         public DateTime? ResolvedDate { get; set; }
         public string? VerifiedBy { get; set; }
-        public bool IsActive { get; set; }
+        public bool IsActive { get; set; } = true;
         public string? Notes { get; set; }
 
         public Patient Patient { get; set; } = null!;

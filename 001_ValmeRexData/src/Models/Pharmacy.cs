@@ -9,6 +9,6 @@ namespace ValmeRex.Data.Models
         public string? Email { get; set; }
         public string? LicenseNumber { get; set; }
         public bool SupportsElectronic { get; set; }
-        public bool IsActive { get; set; }
+        public bool IsActive { get; set; } = true;
     }
 }

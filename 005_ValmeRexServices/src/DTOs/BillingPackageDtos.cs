@@ -10,7 +10,7 @@ public class BillingPackageCreateUpdateDto
     public decimal Price { get; set; }
     public int? ValidityDays { get; set; }
     public int? ClinicType { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public Guid? Id { get; set; }
 }
 

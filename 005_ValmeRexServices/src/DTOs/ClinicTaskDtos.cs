@@ -10,7 +10,7 @@ public class ClinicTaskCreateDto
     public string Priority { get; set; } = string.Empty;
     public Guid? AssignedToEmployeeId { get; set; }
     public DateTime DueDate { get; set; }
-    public Guid PatientId { get; set; }
+    public Guid? PatientId { get; set; }
     public string? RelatedEntityType { get; set; }
     public Guid? RelatedEntityId { get; set; }
     public string? Notes { get; set; }
@@ -30,7 +30,7 @@ public class ClinicTaskDto
     public string? CreatedByName { get; set; }
     public DateTime DueDate { get; set; }
     public DateTime? CompletedDate { get; set; }
-    public Guid PatientId { get; set; }
+    public Guid? PatientId { get; set; }
     public string? PatientName { get; set; }
     public string? RelatedEntityType { get; set; }
     public Guid? RelatedEntityId { get; set; }

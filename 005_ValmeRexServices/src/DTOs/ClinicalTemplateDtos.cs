@@ -10,7 +10,7 @@ public class ClinicalTemplateCreateUpdateDto
     public string? TemplateType { get; set; }
     public string? Description { get; set; }
     public string? ContentJson { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
 }
 
 public class ClinicalTemplateDto

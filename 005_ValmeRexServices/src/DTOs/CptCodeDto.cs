@@ -8,6 +8,6 @@ public class CptCodeDto
     public string? Description { get; set; }
     public string? Category { get; set; }
     public decimal? StandardFee { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public Guid Id { get; set; }
 }

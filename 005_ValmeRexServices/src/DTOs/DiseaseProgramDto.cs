@@ -7,6 +7,6 @@ public class DiseaseProgramDto
     public string? Description { get; set; }
     public string? DiseaseType { get; set; }
     public int? DurationMonths { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public int EnrollmentCount { get; set; }
 }

@@ -47,6 +47,6 @@ public class ExpenseCategoryDto
     public string? Code { get; set; }
     public Guid? ParentCategoryId { get; set; }
     public string? ParentCategoryName { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public string? Description { get; set; }
 }

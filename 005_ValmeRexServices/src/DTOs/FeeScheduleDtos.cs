@@ -26,7 +26,7 @@ public class FeeScheduleItemDto
     public decimal? InsurancePrice { get; set; }
     public decimal? MinPrice { get; set; }
     public decimal? MaxPrice { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public string? Notes { get; set; }
     public string? ProcedureCode { get; set; }
     public string? ProcedureDescription { get; set; }

@@ -7,7 +7,7 @@ public class MedicalServiceDto
     public string? Description { get; set; }
     public int DurationMinutes { get; set; }
     public Guid Id { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public string Name { get; set; } = string.Empty;
     public decimal Price { get; set; }
 }

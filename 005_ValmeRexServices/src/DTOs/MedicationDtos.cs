@@ -20,7 +20,7 @@ public class MedicationCreateUpdateDto
     public string DosageForm { get; set; } = string.Empty;
     public string GenericName { get; set; } = string.Empty;
     public Guid? Id { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public string Manufacturer { get; set; } = string.Empty;
     public Guid? MedicationTypeId { get; set; }
     public string Name { get; set; } = string.Empty;

@@ -6,7 +6,7 @@ public class PharmacyDto
     public string? Email { get; set; }
     public string Fax { get; set; } = string.Empty;
     public Guid Id { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public string LicenseNumber { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
     public string? Phone { get; set; }

@@ -713,11 +713,6 @@ public class ClinicProfileService : ValmeRex.Services.Interfaces.ValmeRexProfile
             new("GestationalAge", "Gestational Age", CustomFieldType.Number, "Birth"),
             new("APGARScore", "APGAR Score", CustomFieldType.Number, "Birth"),
         ],
-        ClinicType.Custom =>
-        [
-            new("EmergencyContactRequired", "Emergency Contact Required", CustomFieldType.Bool, "Safety", IsRequired: true),
-            new("CurrentMedications", "Current Medications", CustomFieldType.Text, "Clinical"),
-        ],
         _ => [],
     };
 

@@ -31,7 +31,7 @@ public class WaitingListService : IWaitingListService
     {
         try
         {
-            var list = await _repository.Query()
+            var list = await _repository.Query().Include(w => w.Patient)
                 .Where(w => w.Status == WaitingListStatus.Waiting || w.Status == WaitingListStatus.Notified)
                 .OrderBy(w => w.Priority)
                 .ThenBy(w => w.RequestedDate)
@@ -51,7 +51,7 @@ public class WaitingListService : IWaitingListService
     {
         try
         {
-            var list = await _repository.Query()
+            var list = await _repository.Query().Include(w => w.Patient)
                 .Where(w => w.PatientId == patientId)
                 .OrderByDescending(w => w.RequestedDate)
                 .ToListAsync(cancellationToken);
@@ -67,7 +67,7 @@ public class WaitingListService : IWaitingListService
     {
         try
         {
-            var entity = await _repository.Query().FirstOrDefaultAsync(w => w.Id == id, cancellationToken);
+            var entity = await _repository.Query().Include(w => w.Patient).FirstOrDefaultAsync(w => w.Id == id, cancellationToken);
             if (entity == null)
                 return OperationResult<WaitingListEntryDto>.Failure("Waiting list entry not found");
             return OperationResult<WaitingListEntryDto>.Success(MapToDto(entity));

@@ -58,7 +58,7 @@ namespace ValmeRex.Shared.UI.Pages
                 __builder2.AddComponentParameter(4, "Title", (object)(
 #nullable restore
 #line 4 "Pages/LowStockAlerts.razor"
-            L["LowStockAlerts"]
+            L["LowStockAlerts"].Value
 
 #line default
 #line hidden
@@ -110,7 +110,7 @@ namespace ValmeRex.Shared.UI.Pages
                     __builder3.AddComponentParameter(13, "Text", (object)(
 #nullable restore
 #line 7 "Pages/LowStockAlerts.razor"
-         L["LowStockAlerts"]
+         L["LowStockAlerts"].Value
 
 #line default
 #line hidden
@@ -153,7 +153,7 @@ namespace ValmeRex.Shared.UI.Pages
                         __builder4.AddComponentParameter(19, "CountLabel", (object)(
 #nullable restore
 #line 11 "Pages/LowStockAlerts.razor"
-                         L["LowStockAlerts"]
+                         L["LowStockAlerts"].Value
 
 #line default
 #line hidden
@@ -162,7 +162,7 @@ namespace ValmeRex.Shared.UI.Pages
                         __builder4.AddComponentParameter(20, "EmptyTitle", (object)(
 #nullable restore
 #line 12 "Pages/LowStockAlerts.razor"
-                          L["NoDataAvailable"]
+                          L["NoDataAvailable"].Value
 
 #line default
 #line hidden
@@ -323,7 +323,7 @@ namespace ValmeRex.Shared.UI.Pages
                             __builder5.AddComponentParameter(59, "DataLabel", (object)(
 #nullable restore
 #line 29 "Pages/LowStockAlerts.razor"
-                          L["ItemName"]
+                          L["ItemName"].Value
 
 #line default
 #line hidden
@@ -347,7 +347,7 @@ namespace ValmeRex.Shared.UI.Pages
                             __builder5.AddComponentParameter(64, "DataLabel", (object)(
 #nullable restore
 #line 30 "Pages/LowStockAlerts.razor"
-                          L["CurrentQuantity"]
+                          L["CurrentQuantity"].Value
 
 #line default
 #line hidden
@@ -371,7 +371,7 @@ namespace ValmeRex.Shared.UI.Pages
                             __builder5.AddComponentParameter(69, "DataLabel", (object)(
 #nullable restore
 #line 31 "Pages/LowStockAlerts.razor"
-                          L["ReorderThreshold"]
+                          L["ReorderThreshold"].Value
 
 #line default
 #line hidden
@@ -395,7 +395,7 @@ namespace ValmeRex.Shared.UI.Pages
                             __builder5.AddComponentParameter(74, "DataLabel", (object)(
 #nullable restore
 #line 32 "Pages/LowStockAlerts.razor"
-                          L["Deficit"]
+                          L["Deficit"].Value
 
 #line default
 #line hidden
@@ -429,7 +429,7 @@ namespace ValmeRex.Shared.UI.Pages
                             __builder5.AddComponentParameter(83, "DataLabel", (object)(
 #nullable restore
 #line 36 "Pages/LowStockAlerts.razor"
-                          L["AlertDate"]
+                          L["AlertDate"].Value
 
 #line default
 #line hidden
@@ -456,7 +456,7 @@ namespace ValmeRex.Shared.UI.Pages
                             __builder5.AddComponentParameter(88, "DataLabel", (object)(
 #nullable restore
 #line 37 "Pages/LowStockAlerts.razor"
-                          L["Acknowledged"]
+                          L["Acknowledged"].Value
 
 #line default
 #line hidden
@@ -495,7 +495,7 @@ namespace ValmeRex.Shared.UI.Pages
                             __builder5.AddComponentParameter(95, "DataLabel", (object)(
 #nullable restore
 #line 38 "Pages/LowStockAlerts.razor"
-                          L["Actions"]
+                          L["Actions"].Value
 
 #line default
 #line hidden

@@ -103,7 +103,7 @@ public sealed class J06_SchedulingTests(ServerFixture server)
     public async Task Waiting_list_entries_stay_active_until_booked_or_cancelled()
     {
         var clinic = await server.CreateClinicAsync("Waiting List Clinic");
-        await server.InTenantAsync(clinic.TenantId, async sp =>
+        var patient = await server.InTenantAsync(clinic.TenantId, async sp =>
         {
             var waiting = sp.GetRequiredService<IWaitingListService>();
             var first = await AddPatientAsync(sp, "Waiting First");
@@ -122,6 +122,10 @@ public sealed class J06_SchedulingTests(ServerFixture server)
             Assert.True((await waiting.CancelAsync(b.Id)).Valid);
             Assert.Empty((await waiting.GetActiveEntriesAsync()).Response!);
             Assert.Single((await waiting.GetByPatientAsync(first)).Response!);
+            return first;
         });
+        // The waiting list page, opened later, names each entry's patient.
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+            Assert.Equal("Waiting First", Assert.Single((await sp.GetRequiredService<IWaitingListService>().GetByPatientAsync(patient)).Response!).PatientName));
     }
 }

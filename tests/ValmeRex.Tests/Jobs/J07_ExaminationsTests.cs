@@ -1,4 +1,3 @@
-using ValmeRex.Data.DbContext;
 using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
@@ -27,11 +26,8 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
         });
         Assert.True(booking.Valid, booking.GetErrorMessage());
 
-        // The diagnosis catalogue has no page of its own; its rows come with the clinic's data.
-        var db = sp.GetRequiredService<ServerDbContext>();
-        var diagnosis = new Diagnosis { Name = "Acute bronchitis " + Guid.NewGuid().ToString("N")[..6], Description = "Bronchial inflammation", IcdCode = "J20.9" };
-        db.Add(diagnosis);
-        await db.SaveChangesAsync();
+        // The examination form's diagnosis picker lists the global diagnoses.
+        var diagnosis = Assert.Single(await sp.GetRequiredService<ILookupService>().GetDiagnosesAsync(), d => d.IcdCode == "J06.9");
 
         var medication = await sp.GetRequiredService<IMedicationService>().CreateMedicationAsync(new MedicationCreateUpdateDto
         {
@@ -95,7 +91,7 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
             Assert.Equal("Congested throat", visit.SectionFieldValues["HeadNeck"]);
             var diagnosis = Assert.Single(visit.Diagnoses);
             Assert.Equal(visitDiagnosisId, diagnosis.Id);
-            Assert.Equal("J20.9", diagnosis.IcdCode);
+            Assert.Equal("J06.9", diagnosis.IcdCode);
             var prescription = Assert.Single(visit.Prescriptions);
             Assert.Equal("Amoxicillin 500", prescription.MedicationName);
             Assert.Equal(7, prescription.Duration);

@@ -3,6 +3,12 @@ using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using Bunit;
+using MudBlazor;
+using MudBlazor.Services;
+using ValmeRex.Shared.UI.Components.Encounters;
 using Xunit;
 
 using static ValmeRex.Tests.Jobs.JobSteps;
@@ -98,6 +104,57 @@ public sealed class J08_MedicationsTests(ServerFixture server)
             Assert.True((await drugs.DeactivateAllergyAsync(allergy.Id)).Valid);
             Assert.Empty(Ok(await drugs.CheckInteractionsAsync(patientId, ["Penicillin V 250 mg"])).AllergyAlerts);
             Ok(await drugs.AddAllergyAsync(new PatientAllergyCreateDto { PatientId = patientId, AllergenName = "Penicillin" }));
+        });
+    }
+
+    [Fact]
+    public async Task What_the_medication_patient_and_pharmacy_forms_save_is_listed_and_screened()
+    {
+        var clinic = await server.CreateClinicAsync("J08 Forms");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            // Each form starts from a fresh dto and saves it as it is.
+            var medications = sp.GetRequiredService<IMedicationService>();
+            var cefalexin = Ok(await medications.CreateMedicationAsync(new MedicationCreateUpdateDto { Name = "Cefalexin 500mg" }));
+            Assert.Contains(Ok(await medications.GetAllMedicationsAsync()), m => m.Id == cefalexin.Id);
+            var prescribing = sp.GetRequiredService<IEPrescribingService>();
+            var pharmacy = Ok(await prescribing.CreatePharmacyAsync(new PharmacyDto { Name = "Corner Pharmacy" }));
+            Assert.Contains(Ok(await prescribing.GetPharmaciesAsync()), p => p.Id == pharmacy.Id);
+
+            // An allergy typed on the patient form is screened when the drug is prescribed.
+            var patientId = await CreatePatientAsync(sp, "J08 Forms Patient");
+            Ok(await sp.GetRequiredService<IPatientMedicalHistoryService>().SaveMedicalHistoryAsync(
+                new PatientMedicalHistoryDto { PatientId = patientId, Allergies = ["Cefalexin"] }));
+            var check = Ok(await sp.GetRequiredService<IDrugInteractionService>().CheckInteractionsAsync(patientId, [cefalexin.Name]));
+            Assert.Equal("Cefalexin", Assert.Single(check.AllergyAlerts).AllergenName);
+        });
+    }
+
+    [Fact]
+    public async Task The_prescription_tab_warns_only_for_the_drug_that_meets_an_allergy()
+    {
+        var clinic = await server.CreateClinicAsync("J08 Rx Tab");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var medications = sp.GetRequiredService<IMedicationService>();
+            var ibuprofen = Ok(await medications.CreateMedicationAsync(new MedicationCreateUpdateDto { Name = "Ibuprofen 400mg", IsActive = true }));
+            Ok(await medications.CreateMedicationAsync(new MedicationCreateUpdateDto { Name = "Paracetamol 500mg", IsActive = true }));
+            var patientId = await CreatePatientAsync(sp, "J08 Rx Tab Patient");
+            Ok(await sp.GetRequiredService<IDrugInteractionService>().AddAllergyAsync(new PatientAllergyCreateDto { PatientId = patientId, AllergenName = "Ibuprofen" }));
+            var visit = new ExaminationCreateUpdateDto { Prescriptions = [new PrescriptionCreateDto { MedicationId = ibuprofen.Id }] };
+
+            // Paracetamol, added after ibuprofen, goes on without an allergy prompt.
+            await using var ui = new BunitContext();
+            ui.JSInterop.Mode = JSRuntimeMode.Loose;
+            ui.Services.AddMudServices();
+            ui.Services.AddFallbackServiceProvider(sp);
+            ui.Render<MudDialogProvider>();
+            var tab = ui.Render<RxTab>(p => p.Add(t => t.Dto, visit).Add(t => t.PatientId, patientId));
+            await tab.InvokeAsync(() => tab.Find("input[type=search]").InputAsync(new ChangeEventArgs { Value = "Paracetamol" }));
+            var paracetamol = tab.WaitForElement(".enc-combo-item");
+            // Not awaited: a prompt would wait for an answer.
+            _ = tab.InvokeAsync(() => paracetamol.MouseDownAsync(new MouseEventArgs()));
+            tab.WaitForAssertion(() => Assert.Equal(2, visit.Prescriptions.Count), TimeSpan.FromSeconds(15));
         });
     }
 

@@ -161,6 +161,22 @@ public sealed class J09_BillingTests(ServerFixture server)
         });
     }
 
+    [Fact]
+    public async Task Icd_and_cpt_codes_saved_on_their_pages_are_listed()
+    {
+        var clinic = await server.CreateClinicAsync("J09 Codes");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            // The medical coding page's ICD tab and the CPT codes page save what their forms hold.
+            var coding = sp.GetRequiredService<IMedicalCodingService>();
+            Ok(await coding.CreateIcdCodeAsync(new IcdCodeDto { Code = "J20.9", Description = "Acute bronchitis", IsActive = true }));
+            Assert.Equal("Acute bronchitis", Assert.Single(Ok(await coding.SearchIcdCodesAsync("J20"))).Description);
+            var cpt = sp.GetRequiredService<ICptCodeService>();
+            var visit = Ok(await cpt.CreateCodeAsync(new CptCodeDto { Code = "99213", Description = "Office visit", StandardFee = 300m }));
+            Assert.Equal(visit.Id, Assert.Single(Ok(await cpt.SearchCodesAsync("99213"))).Id);
+        });
+    }
+
     private static async Task<(InvoiceStatus, decimal)> StatusAndBalanceAsync(IBillingService billing, Guid invoiceId)
     {
         var invoice = await billing.GetInvoiceByIdAsync(invoiceId);

@@ -1,6 +1,9 @@
+using Bunit;
+using MudBlazor.Services;
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using ValmeRex.Shared.UI.Pages;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -41,6 +44,13 @@ public sealed class J10_InventoryTests(ServerFixture server)
             Assert.True((await alerts.CheckAndGenerateAlertsAsync()).Valid);
             var alert = Assert.Single(Ok(await alerts.GetActiveAlertsAsync()));
             Assert.Equal(("Nitrile gloves", 5, 10, 20, 5), (alert.ItemName, alert.CurrentQuantity, alert.ReorderThreshold, alert.ReorderQuantity, alert.Deficit));
+
+            await using var ui = new BunitContext();
+            ui.JSInterop.Mode = JSRuntimeMode.Loose;
+            ui.Services.AddMudServices();
+            ui.Services.AddFallbackServiceProvider(sp);
+            var page = ui.Render<LowStockAlerts>();
+            page.WaitForAssertion(() => Assert.Contains("Nitrile gloves", page.Markup), TimeSpan.FromSeconds(15));
         });
     }
 

@@ -1,9 +1,12 @@
 using ValmeRex.Data.DbContext;
+using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+
+using static ValmeRex.Tests.Jobs.JobSteps;
 
 namespace ValmeRex.Tests.Jobs;
 
@@ -110,6 +113,31 @@ public sealed class J19_AdministrationTests(ServerFixture server)
             }
         });
         Assert.True(await VerifyAsync(clinic.TenantId));
+    }
+
+    [Fact]
+    public async Task A_task_without_a_patient_is_kept()
+    {
+        var clinic = await server.CreateClinicAsync("J19 Tasks");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            // The tasks page's form has no patient field.
+            var tasks = sp.GetRequiredService<ITaskService>();
+            var task = Ok(await tasks.CreateTaskAsync(new ClinicTaskCreateDto { Title = "Order gloves", Category = "Administrative", DueDate = DateTime.Today }));
+            Assert.Null(Assert.Single(Ok(await tasks.GetTasksAsync()), t => t.Id == task.Id).PatientId);
+        });
+    }
+
+    [Fact]
+    public async Task A_custom_clinic_gets_no_suggested_patient_fields()
+    {
+        var clinic = await server.CreateClinicAsync("J19 Custom");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var profiles = sp.GetRequiredService<ValmeRexProfileService>();
+            Ok(await profiles.SaveProfileAsync(new ClinicProfileCreateUpdateDto { ClinicType = ClinicType.Custom, CurrencyCode = "EGP" }));
+            Assert.Empty(await profiles.GetCustomFieldDefinitionsAsync(CustomFieldEntityType.Patient));
+        });
     }
 
     private Task<bool> VerifyAsync(Guid tenantId) => server.InTenantAsync(tenantId, async sp =>

@@ -80,9 +80,10 @@ namespace ValmeRex.Shared.UI.Components.Encounters
             var interactionResult = await DrugInteractionService.CheckInteractionsAsync(PatientId, allNames);
 
             // Hard-stop: patient allergy match — requires override with reason
-            if (interactionResult.Valid && interactionResult.Response?.AllergyAlerts.Count > 0)
+            var alert = interactionResult.Valid ? interactionResult.Response?.AllergyAlerts
+                .FirstOrDefault(a => string.Equals(a.DrugName, (med.Name ?? "").Trim(), StringComparison.OrdinalIgnoreCase)) : null;
+            if (alert != null)
             {
-                var alert = interactionResult.Response.AllergyAlerts[0];
                 var reason = await ShowAllergyOverrideDialog(med.Name ?? "", alert);
                 // A blank or cancelled reason stops the add and writes no audit entry.
                 if (string.IsNullOrWhiteSpace(reason)) return; // User cancelled

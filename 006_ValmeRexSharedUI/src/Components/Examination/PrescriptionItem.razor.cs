@@ -96,7 +96,7 @@ public class PrescriptionItem : ComponentBase
                     item.AddComponentParameter(19, "CoerceText", false);
                     // Programmatic focus from RequestFocus does not pop the menu open.
                     item.AddComponentParameter(20, "OpenOnFocus", false);
-                    item.AddComponentParameter(21, "DebounceInterval", 50d);
+                    item.AddComponentParameter(21, "DebounceInterval", 50);
                     // Caps the menu at 20 entries. This also cuts templates, which come first,
                     // since they share the same list.
                     item.AddComponentParameter(22, "MaxItems", (int?)20);
@@ -179,7 +179,7 @@ public class PrescriptionItem : ComponentBase
                     item.AddComponentParameter(67, "CoerceText", false);
                     item.AddComponentParameter(68, "Strict", false);
                     item.AddComponentParameter(69, "MaxItems", (int?)50);
-                    item.AddComponentParameter(70, "DebounceInterval", 0d);
+                    item.AddComponentParameter(70, "DebounceInterval", 0);
                     item.AddComponentParameter(71, "Margin", Margin.Dense);
                     item.AddComponentParameter(72, "Clearable", true);
                     item.AddComponentReferenceCapture(73,

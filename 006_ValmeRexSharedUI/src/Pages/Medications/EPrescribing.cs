@@ -1337,13 +1337,13 @@ _showRxDialog
                     __builder3.AddAttribute(354, "Value", 
 #nullable restore
 #line 186 "F:\Projects\ValmeRex\src\Shared\ValmeRex.Shared.UI\Pages\Medications\EPrescribing.razor"
-                                                                                         _editingRx.DurationUnit
+                                                                                         (Enum.TryParse<DurationUnit>(_editingRx.DurationUnit, out var unit) ? unit : (DurationUnit?)null)
 
 #line default
 #line hidden
 #nullable disable
                     );
-                    __builder3.AddAttribute(355, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _editingRx.DurationUnit = __value, _editingRx.DurationUnit)));
+                    __builder3.AddAttribute(355, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DurationUnit?>(this, __value => _editingRx.DurationUnit = __value?.ToString()));
                     __builder3.AddAttribute(356, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
                         
 #nullable restore
@@ -1405,13 +1405,13 @@ _showRxDialog
                     __builder3.AddAttribute(366, "Value", 
 #nullable restore
 #line 191 "F:\Projects\ValmeRex\src\Shared\ValmeRex.Shared.UI\Pages\Medications\EPrescribing.razor"
-                                                                     _editingRx.Refills
+                                                                     _editingRx.Refills ?? 0
 
 #line default
 #line hidden
 #nullable disable
                     );
-                    __builder3.AddAttribute(367, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _editingRx.Refills = __value, _editingRx.Refills)));
+                    __builder3.AddAttribute(367, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<int>(this, __value => _editingRx.Refills = __value));
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(368, "\r\n        ");
                     __builder3.OpenComponent<global::MudBlazor.MudSelect<System.Nullable<System.Guid>>>(369);

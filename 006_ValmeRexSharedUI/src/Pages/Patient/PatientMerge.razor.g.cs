@@ -221,7 +221,7 @@ using ValmeRex.Shared.UI.Components.Primitives;
                         __builder4.AddComponentParameter(41, "DataLabel", 
 #nullable restore
 #line 32 "C:\src\ValmeRex.Shared.UI\Pages\Patient\PatientMerge.razor"
-                                             L["Patient1"]
+                                             L["Patient1"].Value
 
 #line default
 #line hidden
@@ -243,7 +243,7 @@ using ValmeRex.Shared.UI.Components.Primitives;
                         __builder4.AddComponentParameter(46, "DataLabel", 
 #nullable restore
 #line 34 "C:\src\ValmeRex.Shared.UI\Pages\Patient\PatientMerge.razor"
-                                             L["Patient2"]
+                                             L["Patient2"].Value
 
 #line default
 #line hidden
@@ -351,7 +351,7 @@ using ValmeRex.Shared.UI.Components.Primitives;
                             __builder5.AddComponentParameter(70, "Label", 
 #nullable restore
 #line 45 "C:\src\ValmeRex.Shared.UI\Pages\Patient\PatientMerge.razor"
-                                                                                        L[context.Status.ToString()]
+                                                                                        L[context.Status.ToString()].Value
 
 #line default
 #line hidden
