@@ -8,6 +8,9 @@ using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Pages.Medications;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using ValmeRex.Shared.UI.Components.Encounters;
 using Xunit;
 
 using static ValmeRex.Tests.Jobs.JobSteps;
@@ -129,6 +132,54 @@ public sealed class J08_MedicationsTests(ServerFixture server)
             await dialogs.InvokeAsync(() => dialogs.FindAll("button").Single(b => b.TextContent.Trim() == l["Save"].Value).ClickAsync(new()));
             var created = Assert.Single(Ok(await sp.GetRequiredService<IEPrescribingService>().GetPatientPrescriptionsAsync(patient.Id)));
             Assert.Equal(("Paracetolix 500", "Weeks"), (created.MedicationName, created.DurationUnit.ToString()));
+        });
+    }
+
+    [Fact]
+    public async Task What_the_medication_patient_and_pharmacy_forms_save_is_listed_and_screened()
+    {
+        var clinic = await server.CreateClinicAsync("J08 Forms");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            // Each form starts from a fresh dto and saves it as it is.
+            var medications = sp.GetRequiredService<IMedicationService>();
+            var cefalexin = Ok(await medications.CreateMedicationAsync(new MedicationCreateUpdateDto { Name = "Cefalexin 500mg" }));
+            Assert.Contains(Ok(await medications.GetAllMedicationsAsync()), m => m.Id == cefalexin.Id);
+            var prescribing = sp.GetRequiredService<IEPrescribingService>();
+            var pharmacy = Ok(await prescribing.CreatePharmacyAsync(new PharmacyDto { Name = "Corner Pharmacy" }));
+            Assert.Contains(Ok(await prescribing.GetPharmaciesAsync()), p => p.Id == pharmacy.Id);
+
+            // An allergy typed on the patient form is screened when the drug is prescribed.
+            var patientId = await CreatePatientAsync(sp, "J08 Forms Patient");
+            Ok(await sp.GetRequiredService<IPatientMedicalHistoryService>().SaveMedicalHistoryAsync(
+                new PatientMedicalHistoryDto { PatientId = patientId, Allergies = ["Cefalexin"] }));
+            var check = Ok(await sp.GetRequiredService<IDrugInteractionService>().CheckInteractionsAsync(patientId, [cefalexin.Name]));
+            Assert.Equal("Cefalexin", Assert.Single(check.AllergyAlerts).AllergenName);
+        });
+    }
+
+    [Fact]
+    public async Task The_prescription_tab_warns_only_for_the_drug_that_meets_an_allergy()
+    {
+        var clinic = await server.CreateClinicAsync("J08 Rx Tab");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var medications = sp.GetRequiredService<IMedicationService>();
+            var ibuprofen = Ok(await medications.CreateMedicationAsync(new MedicationCreateUpdateDto { Name = "Ibuprofen 400mg", IsActive = true }));
+            Ok(await medications.CreateMedicationAsync(new MedicationCreateUpdateDto { Name = "Paracetamol 500mg", IsActive = true }));
+            var patientId = await CreatePatientAsync(sp, "J08 Rx Tab Patient");
+            Ok(await sp.GetRequiredService<IDrugInteractionService>().AddAllergyAsync(new PatientAllergyCreateDto { PatientId = patientId, AllergenName = "Ibuprofen" }));
+            var visit = new ExaminationCreateUpdateDto { Prescriptions = [new PrescriptionCreateDto { MedicationId = ibuprofen.Id }] };
+
+            // Paracetamol, added after ibuprofen, goes on without an allergy prompt.
+            await using var ui = JobSteps.Ui(sp);
+            ui.Render<MudDialogProvider>();
+            var tab = ui.Render<RxTab>(p => p.Add(t => t.Dto, visit).Add(t => t.PatientId, patientId));
+            await tab.InvokeAsync(() => tab.Find("input[type=search]").InputAsync(new ChangeEventArgs { Value = "Paracetamol" }));
+            var paracetamol = tab.WaitForElement(".enc-combo-item");
+            // Not awaited: a prompt would wait for an answer.
+            _ = tab.InvokeAsync(() => paracetamol.MouseDownAsync(new MouseEventArgs()));
+            tab.WaitForAssertion(() => Assert.Equal(2, visit.Prescriptions.Count), TimeSpan.FromSeconds(15));
         });
     }
 

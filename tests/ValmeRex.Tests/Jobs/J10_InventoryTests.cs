@@ -1,7 +1,7 @@
+using Bunit;
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
-using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
@@ -46,6 +46,10 @@ public sealed class J10_InventoryTests(ServerFixture server)
             Assert.True((await alerts.CheckAndGenerateAlertsAsync()).Valid);
             var alert = Assert.Single(Ok(await alerts.GetActiveAlertsAsync()));
             Assert.Equal(("Nitrile gloves", 5, 10, 20, 5), (alert.ItemName, alert.CurrentQuantity, alert.ReorderThreshold, alert.ReorderQuantity, alert.Deficit));
+
+            await using var ui = Ui(sp);
+            var page = ui.Render<LowStockAlerts>();
+            page.WaitForAssertion(() => Assert.Contains("Nitrile gloves", page.Markup), TimeSpan.FromSeconds(15));
         });
     }
 
