@@ -1,7 +1,9 @@
 using ValmeRex.Reporting.Interfaces;
+using ValmeRex.Services;
 using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Services;
 using ValmeRex.Sync.Client.Abstractions;
+using Microsoft.AspNetCore.Localization;
 using Microsoft.Extensions.Localization;
 using MudBlazor.Services;
 
@@ -48,6 +50,24 @@ public static class WebUi
 
     public static WebApplication MapValmeRexWebUi(this WebApplication app)
     {
+        // The UI language chosen in the user menu is kept in the culture cookie; each request, and
+        // so each circuit (CultureState starts from it), reads it. Without it the server's own
+        // culture stays.
+        var cultures = ClinicCultures.Supported.Select(ClinicCultures.Get).ToList();
+        app.UseRequestLocalization(o =>
+        {
+            o.SupportedCultures = cultures;
+            o.SupportedUICultures = cultures;
+            o.RequestCultureProviders = [new CookieRequestCultureProvider()];
+        });
+        app.MapGet("/culture", (string name, string? returnUrl, HttpContext http) =>
+        {
+            if (ClinicCultures.Supported.Contains(name))
+                http.Response.Cookies.Append(CookieRequestCultureProvider.DefaultCookieName,
+                    CookieRequestCultureProvider.MakeCookieValue(new RequestCulture(name)),
+                    new CookieOptions { Expires = DateTimeOffset.UtcNow.AddYears(1), IsEssential = true });
+            return Results.LocalRedirect(WebSessionEndpoints.IsLocal(returnUrl) ? returnUrl! : "/");
+        }).AllowAnonymous();
         app.MapWebSessionEndpoints();
         app.MapRazorComponents<App>()
             .AddInteractiveServerRenderMode();

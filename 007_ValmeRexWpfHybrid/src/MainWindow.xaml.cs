@@ -69,7 +69,12 @@ public partial class MainWindow : Window
             services.AddLocalization();
             services.AddSingleton(new HostMode { IsHybrid = true });
             services.AddSingleton<HybridRoutePolicy>();
-            services.AddSingleton<CultureState>();
+            // The language chosen in the user menu is kept in the data folder for the next start.
+            string culturePath = Path.Combine(appDataDirectory, "culture.txt");
+            CultureState cultureState = new();
+            cultureState.SetCulture(File.Exists(culturePath) ? File.ReadAllText(culturePath).Trim() : null);
+            cultureState.Changed += () => File.WriteAllText(culturePath, cultureState.CurrentCultureName);
+            services.AddSingleton(cultureState);
             services.AddScoped<ThemeState>();
             services.AddSingleton<IHostSessionBridge, HybridHostSessionBridge>();
             // Takes the web view instance, so InitializeComponent must already have run.

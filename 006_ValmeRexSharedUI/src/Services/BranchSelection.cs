@@ -59,7 +59,7 @@ public sealed class BranchSelection
                 return;
             }
 
-            var branches = await branchService.GetActiveBranchesAsync();
+            var branches = await Gated(() => branchService.GetActiveBranchesAsync());
             Branches = branches.Response ?? new List<ClinicBranchDto>();
             // With one branch or none, no saved selection is restored and Changed is not raised.
             if (!HasBranches)
@@ -71,7 +71,7 @@ public sealed class BranchSelection
             var settings = _services.GetService<IUserSettingsService>();
             // A blank, unparsable or no-longer-active saved id keeps the whole-clinic view.
             if (settings is not null
-                && Guid.TryParse(await settings.GetSettingAsync(SettingKey, _session.CurrentUser?.Id), out var saved)
+                && Guid.TryParse(await Gated(() => settings.GetSettingAsync(SettingKey, _session.CurrentUser?.Id)), out var saved)
                 && Branches.Any(b => b.Id == saved))
             {
                 SelectedBranchId = saved;
@@ -99,13 +99,20 @@ public sealed class BranchSelection
             if (settings is not null && _session.CurrentUser is { } user)
             {
                 // A null branchId is saved as a null value, meaning the whole clinic.
-                await settings.SetSettingAsync(SettingKey, branchId?.ToString(), user.Id);
+                await Gated(async () => { await settings.SetSettingAsync(SettingKey, branchId?.ToString(), user.Id); return true; });
             }
         }
         catch (Exception)
         {
         }
     }
+
+    /// <summary>
+    /// The shell loads branches while the page does its first load on the circuit's one DbContext,
+    /// so each call waits its turn at the circuit's data gate, as the pages' calls do.
+    /// </summary>
+    private Task<T> Gated<T>(Func<Task<T>> call)
+        => _services.GetService<CircuitDataGate>() is { } gate ? gate.RunAsync(call) : call();
 
     /// <summary>
     /// Whether a row recorded at <paramref name="branchId"/> belongs to the view

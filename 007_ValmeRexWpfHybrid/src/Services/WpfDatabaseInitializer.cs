@@ -4,7 +4,8 @@ using ValmeRex.Sync.Client.Persistence;
 namespace ValmeRex.WpfHybrid.Services;
 
 /// <summary>
-/// Provisions the encrypted client database (creating it, or migrating a plaintext one) and opens
+/// Provisions the encrypted client database (creating it, or replacing an unreadable file; no
+/// legacy watermark is passed, so a plaintext file is refused rather than migrated) and opens
 /// it once through the encrypted connection factory, which then hands every scope its connection
 /// through OpenInitialized. Must finish before any page resolves a DbContext.
 /// </summary>

@@ -4,8 +4,12 @@ using System.Text.RegularExpressions;
 using ValmeRex.Server;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using Bunit;
+using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Services;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Localization;
 using Xunit;
 
 namespace ValmeRex.Tests.Jobs;
@@ -119,6 +123,38 @@ public sealed class J02_AccountTests(ServerFixture server)
         Assert.True((await ServerFixture.PostAsync<AccountEmailResponse>(anonymous, "api/client-session/password-reset",
             new PasswordResetRequest { Email = unknown })).Success);
         Assert.DoesNotContain(server.Smtp.ReceivedEmail, m => m.ToAddresses.Any(a => a.Address == unknown));
+    }
+
+    [Fact]
+    public async Task The_user_menu_changes_the_password_and_keeps_the_chosen_language_in_the_web_cookie()
+    {
+        var clinic = await server.CreateClinicAsync("J02 Menu");
+        var chosen = await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
+            await using var ui = await JobSteps.SignedInUiAsync(sp, clinic);
+            var shell = JobSteps.RenderShell(ui);
+
+            JobSteps.ChooseFromUserMenu(shell, l["Account"], l["ChangePassword"]);
+            shell.WaitForAssertion(() => Assert.Equal(2, shell.FindAll(".mud-dialog input[type=password]").Count));
+            shell.FindAll(".mud-dialog input[type=password]")[0].Input(clinic.Password);
+            shell.FindAll(".mud-dialog input[type=password]")[1].Input("Menu#4567");
+            shell.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == l["ChangePassword"].Value).Click();
+            shell.WaitForAssertion(() => Assert.Empty(shell.FindAll(".mud-dialog")), TimeSpan.FromSeconds(15));
+
+            JobSteps.ChooseFromUserMenu(shell, l["Account"], l["Arabic"]);
+            return new Uri(ui.Services.GetRequiredService<NavigationManager>().Uri).PathAndQuery;
+        });
+        using var anonymous = server.CreateClient();
+        Assert.False((await J02Accounts.LoginAsync(anonymous, clinic.Email, clinic.Password)).Success);
+        Assert.True((await J02Accounts.LoginAsync(anonymous, clinic.Email, "Menu#4567", clinic.TenantId)).Success);
+
+        // The web keeps the language in its culture cookie, apart from the sign-in cookie, and goes back.
+        using var browser = J02Accounts.Browser(server);
+        var kept = await browser.GetAsync(chosen.TrimStart('/'));
+        Assert.Equal(HttpStatusCode.Redirect, kept.StatusCode);
+        Assert.Equal("/", kept.Headers.Location!.OriginalString);
+        Assert.StartsWith(".AspNetCore.Culture=c%3Dar%7Cuic%3Dar;", kept.Headers.GetValues("Set-Cookie").Single());
     }
 
     [Fact]

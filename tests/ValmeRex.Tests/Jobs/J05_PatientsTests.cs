@@ -7,6 +7,7 @@ using Bunit;
 using MudBlazor;
 using MudBlazor.Services;
 using ValmeRex.Shared.UI;
+using ValmeRex.Shared.UI.Components.Layout;
 using ValmeRex.Shared.UI.Components.Patient;
 using ValmeRex.Shared.UI.Services;
 using Microsoft.AspNetCore.Components;
@@ -160,5 +161,44 @@ public sealed class J05_PatientsTests(ServerFixture server)
                 Assert.Empty((await other.GetRequiredService<IPatientTimelineService>().GetTimelineAsync(nour.Id)).Response!);
             });
         });
+    }
+
+    [Fact]
+    public async Task In_a_clinic_with_branches_a_page_starts_its_first_load_after_the_shells_branch_picker()
+    {
+        var clinic = await server.CreateClinicAsync("Branch Shell Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var branches = sp.GetRequiredService<ValmeRexBranchService>();
+            foreach (var (name, main) in new[] { ("North", true), ("South", false) })
+            {
+                // A new branch starts inactive; the Branches tab's edit activates it.
+                var branch = JobSteps.Ok(await branches.CreateBranchAsync(new ClinicBranchDto { Name = name, IsMainBranch = main }));
+                branch.IsActive = true;
+                JobSteps.Ok(await branches.UpdateBranchAsync(branch.Id, branch));
+            }
+        });
+
+        // The shell's branch picker and the page (/patients, /bookings ...) load on the circuit's one
+        // DbContext, so the picker's load is over before the page's first load starts.
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            await using var ui = await JobSteps.SignedInUiAsync(sp, clinic);
+            // The shell finds the picker's service with GetService, which the renderer answers itself.
+            ui.Services.AddSingleton(sp.GetRequiredService<BranchSelection>());
+            var view = ui.Render<HybridRouteView>(p => p.Add(v => v.RouteData, new RouteData(typeof(FirstLoadProbe), new Dictionary<string, object?>())));
+            view.WaitForAssertion(() => Assert.NotEmpty(view.FindAll(".branch-picker")), TimeSpan.FromSeconds(15));
+            Assert.Equal(2, view.FindComponent<FirstLoadProbe>().Instance.BranchesAtFirstLoad);
+        });
+    }
+
+    /// <summary>A page that notes how many branches the shell had loaded when its own first load began.</summary>
+    private sealed class FirstLoadProbe : ComponentBase
+    {
+        [Inject] private BranchSelection Branches { get; set; } = null!;
+
+        public int BranchesAtFirstLoad { get; private set; } = -1;
+
+        protected override void OnInitialized() => BranchesAtFirstLoad = Branches.Branches.Count;
     }
 }

@@ -1,7 +1,12 @@
+using Bunit;
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using ValmeRex.Shared.UI.Components.Layout;
+using ValmeRex.Shared.UI.Services;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using MudBlazor.Services;
 using Xunit;
 
 namespace ValmeRex.Tests.Jobs;
@@ -27,5 +32,41 @@ internal static class JobSteps
         });
         Assert.True(created.Valid, created.GetErrorMessage());
         return created.Response!.Id;
+    }
+
+    /// <summary>
+    /// A renderer over the clinic's scope, signed in as the clinic's user the way the web's session
+    /// bridge signs a circuit in, for the shell (MainLayout) and the pages inside it.
+    /// </summary>
+    public static async Task<BunitContext> SignedInUiAsync(IServiceProvider sp, ClinicSession clinic)
+    {
+        var ui = new BunitContext();
+        ui.JSInterop.Mode = JSRuntimeMode.Loose;
+        ui.Services.AddMudServices();
+        ui.AddAuthorization().SetAuthorized(clinic.Email);
+        ui.Services.AddFallbackServiceProvider(sp);
+        var user = await sp.GetRequiredService<IAuthService>().GetUserForTenantAsync(clinic.UserId, clinic.TenantId);
+        var tenant = (await sp.GetRequiredService<IClientSessionService>().GetAccessibleTenantsAsync(clinic.UserId)).Single(t => t.Id == clinic.TenantId);
+        sp.GetRequiredService<AppSessionState>().ApplyHostSession(user!, tenant);
+        return ui;
+    }
+
+    /// <summary>The shell (MainLayout) around an empty page.</summary>
+    public static IRenderedComponent<MainLayout> RenderShell(BunitContext ui) =>
+        ui.Render<MainLayout>(p => p.Add(s => s.Body, (RenderFragment)(_ => { })));
+
+    /// <summary>Opens the shell's user menu (the user's name) and returns the texts of its items.</summary>
+    public static List<string> OpenUserMenu(IRenderedComponent<MainLayout> shell, string account)
+    {
+        shell.Find($"button[aria-label='{account}']").Click();
+        shell.WaitForAssertion(() => Assert.NotEmpty(shell.FindAll(".mud-menu-item")));
+        return shell.FindAll(".mud-menu-item").Select(i => i.TextContent.Trim()).ToList();
+    }
+
+    /// <summary>Opens the shell's user menu and picks the item with that text.</summary>
+    public static void ChooseFromUserMenu(IRenderedComponent<MainLayout> shell, string account, string item)
+    {
+        OpenUserMenu(shell, account);
+        shell.FindAll(".mud-menu-item").Single(i => i.TextContent.Trim() == item).Click();
     }
 }

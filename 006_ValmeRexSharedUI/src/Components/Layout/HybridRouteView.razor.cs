@@ -27,6 +27,7 @@ namespace ValmeRex.Shared.UI.Components.Layout
         [Inject] private AppSessionState Session { get; set; } = default!;
         [Inject] private HybridRoutePolicy RoutePolicy { get; set; } = default!;
         [Inject] private HostMode Host { get; set; } = default!;
+        [Inject] private IServiceProvider Services { get; set; } = default!;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -140,6 +141,11 @@ namespace ValmeRex.Shared.UI.Components.Layout
             // while the session initializes and the redirect is decided.
             _ready = false;
             await Session.EnsureInitializedAsync();
+            // The shell's branch picker loads with the session, before the page, so its load never
+            // meets the page's first load on the circuit's one DbContext.
+            if (Session.SelectedTenant is not null && !RoutePolicy.IsAnonymous(RouteData)
+                && Services.GetService(typeof(BranchSelection)) is BranchSelection branches)
+                await branches.EnsureLoadedAsync();
             var redirect = ClinicOnboardingNavigation.RequiredRedirect(
                 RouteData.PageType.FullName,
                 Session.IsAuthenticated,

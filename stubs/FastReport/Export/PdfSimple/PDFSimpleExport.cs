@@ -1,6 +1,6 @@
 // Stand-in for FastReport.Export.PdfSimple.PDFSimpleExport (the FastReport renderer is not served
-// here): draws the laid-out pages into a PDF with PDFsharp. Text is drawn as given: Arabic letters
-// are not joined or reordered (PDFsharp does no text shaping).
+// here): draws the laid-out pages into a PDF with PDFsharp. Text is drawn as PageLayout gives it:
+// Arabic already shaped and in visual order (PDFsharp does no text shaping itself).
 using FastReport.Engine;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
