@@ -183,7 +183,9 @@ public sealed class J02_AccountTests(ServerFixture server)
             shell.WaitForAssertion(() => Assert.Empty(shell.FindAll(".mud-dialog")), TimeSpan.FromSeconds(15));
 
             JobSteps.ChooseFromUserMenu(shell, l["Account"], l["Arabic"]);
-            return new Uri(ui.Services.GetRequiredService<NavigationManager>().Uri).PathAndQuery;
+            var navigation = ui.Services.GetRequiredService<NavigationManager>();
+            shell.WaitForAssertion(() => Assert.Contains("/culture?", navigation.Uri), TimeSpan.FromSeconds(15));
+            return new Uri(navigation.Uri).PathAndQuery;
         });
         using var anonymous = server.CreateClient();
         Assert.False((await J02Accounts.LoginAsync(anonymous, clinic.Email, clinic.Password)).Success);
