@@ -64,12 +64,13 @@ public sealed partial class WhatsAppOutbox
             : null;
         var businessScopedUserId = contact?.BusinessScopedUserId ?? string.Empty;
         JsonObject payload;
-        if (template is not null && WhatsAppMessageComposer.IsApproved(template))
+        var usesTemplate = template is not null && WhatsAppMessageComposer.IsApproved(template);
+        if (usesTemplate)
         {
             payload = WhatsAppPayloads.Template(
                 log.RecipientContact,
                 businessScopedUserId,
-                template.ProviderTemplateName,
+                template!.ProviderTemplateName,
                 string.IsNullOrWhiteSpace(template.Language) ? "ar" : template.Language,
                 WhatsAppMessageComposer.Deserialize(log.PlaceholderValuesJson).ToList());
         }
@@ -93,11 +94,27 @@ public sealed partial class WhatsAppOutbox
             log.ErrorCode = string.Empty;
             log.ErrorMessage = null;
             log.NextAttemptAt = null;
-            if (contact is not null)
+            // The thread shows the sent message from its row, which the webhook's status updates
+            // advance by the provider's id.
+            contact ??= await _contacts.GetOrCreateAsync(log.RecipientContact, null, null, null, log.PatientId, cancellationToken);
+            contact.LastMessageAt = now;
+            contact.LastMessagePreview = Preview(log.Body);
+            _context.WhatsAppMessages.Add(new WhatsAppMessage
             {
-                contact.LastMessageAt = now;
-                contact.LastMessagePreview = Preview(log.Body);
-            }
+                Contact = contact,
+                PatientId = log.PatientId ?? contact.PatientId,
+                Direction = WhatsAppMessageDirection.Outbound,
+                Source = WhatsAppMessageSource.Api,
+                Kind = usesTemplate ? WhatsAppMessageKind.Template : WhatsAppMessageKind.Text,
+                Status = DeliveryStatus.Sent,
+                Body = log.Body,
+                TemplateName = usesTemplate ? template!.ProviderTemplateName : null,
+                ProviderMessageId = result.Value,
+                Timestamp = now,
+                IsReadByStaff = true,
+                SentByUserId = log.SentByUserId,
+                CommunicationLogId = log.Id,
+            });
             await _context.SaveChangesAsync(cancellationToken);
             return true;
         }

@@ -1,6 +1,12 @@
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
+using Bunit;
+using MudBlazor;
+using MudBlazor.Services;
+using ValmeRex.Shared.UI;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Localization;
 using Xunit;
 
 namespace ValmeRex.Tests.Jobs;
@@ -73,5 +79,42 @@ public sealed class J14_CommunicationTests(ServerFixture server)
             Assert.False(string.IsNullOrEmpty(whatsapp.ErrorMessage));
             Assert.Equal(2, (await communication.GetLogsAsync(patientId: patient.Id)).Count);
         });
+    }
+
+    [Fact]
+    public async Task A_template_is_created_from_the_communication_pages_dialog()
+    {
+        var clinic = await server.CreateClinicAsync("J14 Template Dialog");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
+            await using var ui = new BunitContext();
+            ui.JSInterop.Mode = JSRuntimeMode.Loose;
+            ui.Services.AddMudServices();
+            ui.Services.AddFallbackServiceProvider(sp);
+            ui.Render<MudPopoverProvider>();
+            var dialogs = ui.Render<MudDialogProvider>();
+            var page = ui.Render<ValmeRex.Shared.UI.Pages.Communication.Communication>();
+
+            // The Templates tab's "New template" opens the dialog; what it saves is listed.
+            page.WaitForAssertion(() => Assert.NotEmpty(page.FindComponents<MudTabPanel>()), TimeSpan.FromSeconds(15));
+            await page.InvokeAsync(() => page.FindComponent<MudTabs>().Instance.ActivatePanelAsync(1));
+            Task Press(IRenderedComponent<IComponent> where, string text) => where.InvokeAsync(() =>
+                where.FindComponents<MudButton>().Single(b => b.Markup.Contains(l[text].Value)).Instance.OnClick.InvokeAsync(new()));
+            page.WaitForAssertion(() => Assert.Contains(l["NewTemplate"].Value, page.Markup), TimeSpan.FromSeconds(15));
+            // The handler runs until the dialog closes.
+            var opened = Press(page, "NewTemplate");
+            dialogs.WaitForAssertion(() => Assert.NotEmpty(dialogs.FindComponents<MudTextField<string>>()), TimeSpan.FromSeconds(15));
+            AngleSharp.Dom.IElement Field(string label) =>
+                dialogs.FindComponents<MudTextField<string>>().Single(f => f.Instance.Label == l[label].Value).Find(label == "MessageContent" ? "textarea" : "input");
+            await dialogs.InvokeAsync(() => Field("TemplateName").InputAsync(new ChangeEventArgs { Value = "Recall visit" }));
+            await dialogs.InvokeAsync(() => Field("MessageContent").InputAsync(new ChangeEventArgs { Value = "Dear {PatientName}, it is time for your check-up." }));
+            await Press(dialogs, "Save");
+            await opened;
+            page.WaitForAssertion(() => Assert.Contains("Recall visit", page.Markup), TimeSpan.FromSeconds(15));
+        });
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+            Assert.Equal("Dear {PatientName}, it is time for your check-up.",
+                Assert.Single(await sp.GetRequiredService<ICommunicationService>().GetTemplatesAsync(), t => t.Name == "Recall visit").Body));
     }
 }

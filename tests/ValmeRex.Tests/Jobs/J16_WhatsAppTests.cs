@@ -42,6 +42,12 @@ public sealed class J16_WhatsAppTests(ServerFixture server)
 
             Assert.True((await inbox.MarkConversationReadAsync(conversation.ContactId)).Valid);
             Assert.Equal(0, (await inbox.GetUnreadCountAsync()).Response);
+
+            // The reply typed in the inbox goes out once and shows in the thread.
+            var reply = await inbox.SendTextAsync(conversation.ContactId, "Yes, see you at 5.", clinic.UserId);
+            Assert.True(reply.Valid, reply.GetErrorMessage());
+            var thread = (await inbox.GetConversationAsync(conversation.ContactId)).Response!.Messages;
+            Assert.Equal("Yes, see you at 5.", Assert.Single(thread, m => !m.IsInbound).Body);
         });
     }
 

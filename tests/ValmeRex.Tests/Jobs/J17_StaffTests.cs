@@ -1,5 +1,8 @@
+using System.Globalization;
 using System.Security.Claims;
+using ValmeRex.Data.Models;
 using ValmeRex.Server;
+using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Services.Remoting;
@@ -108,6 +111,33 @@ public sealed class J17_StaffTests(ServerFixture server)
         Password = password,
         RoleIds = [roleId]
     };
+
+    [Fact]
+    public void Values_the_pages_name_by_code_have_words_in_both_languages()
+    {
+        // The role dialog (Permission.{code}), /subscription, /whatsapp and the booking form build
+        // these keys from a code or an enum member.
+        var keys = ClinicRoleDefaults.GrantablePermissions.SelectMany(code => new[] { "Permission." + code, "PermissionHint." + code })
+            .Concat(Enum.GetNames<SubscriptionStatus>().Select(status => "SubscriptionStatus" + status))
+            .Concat(Enum.GetNames<WhatsAppAccountStatus>().Select(status => "WhatsAppAccountStatus" + status))
+            .Concat(Enum.GetNames<WhatsAppOnboardingMethod>().Select(method => "WhatsAppOnboarding" + method))
+            .Concat(["Scheduled", "WalkIn", "Recurring", "FollowUp"]).ToList();
+        var (ui, format) = (CultureInfo.CurrentUICulture, CultureInfo.CurrentCulture);
+        try
+        {
+            foreach (var culture in new[] { "en", "ar" })
+            {
+                var state = new CultureState();
+                state.SetCulture(culture);
+                var strings = new AppStringsLocalizer(state).GetAllStrings(includeParentCultures: culture == "en").Select(s => s.Name).ToHashSet();
+                Assert.Empty(keys.Where(key => !strings.Contains(key)));
+            }
+        }
+        finally
+        {
+            (CultureInfo.CurrentUICulture, CultureInfo.CurrentCulture) = (ui, format);
+        }
+    }
 
     /// <summary>The principal the server signs the user in with (cookie and bearer share these claims).</summary>
     private static ClaimsPrincipal SignedIn(UserDto user) =>

@@ -2,6 +2,7 @@ using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Layout;
 using ValmeRex.Shared.UI.Components.Primitives;
+using ValmeRex.Shared.UI.Components.Referrals;
 using MudBlazor;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -16,6 +17,7 @@ public partial class Referrals : ComponentBase
     [Inject] private IStringLocalizer<AppStrings> L { get; set; } = null!;
     [Inject] private NavigationManager Navigation { get; set; } = null!;
     [Inject] private ISnackbar Snackbar { get; set; } = null!;
+    [Inject] private IDialogService DialogService { get; set; } = null!;
     [Inject] private IReferralService ReferralService { get; set; } = null!;
 
     private List<ReferralDto> _referrals = new();
@@ -49,16 +51,39 @@ public partial class Referrals : ComponentBase
         _specialties = await ReferralService.GetSpecialtiesAsync();
     }
 
-    private void OpenNewReferralDialog()
-    {
-    }
+    private Task OpenNewReferralDialog() => OpenReferralDialog(null, readOnly: false);
 
-    private void ViewReferral(ReferralDto referral)
-    {
-    }
+    private Task ViewReferral(ReferralDto referral) => OpenReferralDialog(referral.Id, readOnly: true);
 
-    private void EditReferral(ReferralDto referral)
+    private Task EditReferral(ReferralDto referral) => OpenReferralDialog(referral.Id, readOnly: false);
+
+    private async Task OpenReferralDialog(Guid? referralId, bool readOnly)
     {
+        // View and edit work on the referral as stored, so a cancelled edit leaves the list as it was.
+        var referral = referralId is { } id ? await ReferralService.GetReferralByIdAsync(id) : null;
+        if (referralId is not null && referral is null) return;
+        var parameters = new DialogParameters<ReferralDialog>
+        {
+            { x => x.Referral, referral },
+            { x => x.ReadOnly, readOnly },
+            { x => x.Specialties, _specialties },
+        };
+        var title = referral is null ? L["NewReferral"] : readOnly ? L["ReferralDetails"] : L["EditReferral"];
+        var dialog = await DialogService.ShowAsync<ReferralDialog>(title, parameters, new DialogOptions { MaxWidth = MaxWidth.Medium, FullWidth = true });
+        var result = await dialog.Result;
+        if (readOnly || result is null || result.Canceled || result.Data is not ReferralDto saved) return;
+
+        try
+        {
+            if (referral is null) await ReferralService.CreateReferralAsync(saved);
+            else await ReferralService.UpdateReferralAsync(saved);
+            Snackbar.Add(L["ReferralSaved"], Severity.Success);
+            await LoadData();
+        }
+        catch (Exception ex)
+        {
+            Snackbar.Add(L["ErrorWithDetails", ex.Message], Severity.Error);
+        }
     }
 
     private void PrintReferral(ReferralDto referral)

@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using ValmeRex.Shared.UI.Components.Communication;
 using ValmeRex.Shared.UI.Components.Layout;
 using ValmeRex.Shared.UI.Services;
 using MudBlazor;
@@ -103,12 +104,32 @@ public partial class Communication
         }
     }
 
-    private void OpenTemplateDialog()
-    {
-    }
+    private Task OpenTemplateDialog() => ShowTemplateDialog(null);
 
-    private void EditTemplate(CommunicationTemplateDto template)
+    private Task EditTemplate(CommunicationTemplateDto template) => ShowTemplateDialog(template.Id);
+
+    private async Task ShowTemplateDialog(Guid? templateId)
     {
+        // An edit works on the template as stored, so a cancelled dialog leaves the list as it was.
+        var template = templateId is { } id ? await CommunicationService.GetTemplateByIdAsync(id) : null;
+        if (templateId is not null && template is null) return;
+        var parameters = new DialogParameters<CommunicationTemplateDialog> { { x => x.Template, template } };
+        var dialog = await DialogService.ShowAsync<CommunicationTemplateDialog>(
+            template is null ? L["NewTemplate"] : L["EditTemplate"], parameters, new DialogOptions { MaxWidth = MaxWidth.Medium, FullWidth = true });
+        var result = await dialog.Result;
+        if (result is null || result.Canceled || result.Data is not CommunicationTemplateDto saved) return;
+
+        try
+        {
+            if (template is null) await CommunicationService.CreateTemplateAsync(saved);
+            else await CommunicationService.UpdateTemplateAsync(saved);
+            Snackbar.Add(L["TemplateSaved"], Severity.Success);
+            await LoadData();
+        }
+        catch (Exception ex)
+        {
+            Snackbar.Add(L["ErrorWithDetails", ex.Message], Severity.Error);
+        }
     }
 
     /// <summary>
@@ -142,8 +163,10 @@ public partial class Communication
         }
     }
 
-    private void ViewLog(CommunicationLogDto log)
+    private async Task ViewLog(CommunicationLogDto log)
     {
+        var parameters = new DialogParameters<CommunicationLogDialog> { { x => x.Log, await CommunicationService.GetLogByIdAsync(log.Id) ?? log } };
+        await DialogService.ShowAsync<CommunicationLogDialog>(L["MessageDetails"], parameters, new DialogOptions { MaxWidth = MaxWidth.Small, FullWidth = true });
     }
 
     private async Task CancelScheduled(Guid id)
