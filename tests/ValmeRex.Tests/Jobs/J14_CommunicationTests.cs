@@ -3,7 +3,6 @@ using ValmeRex.Services.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using Bunit;
 using MudBlazor;
-using MudBlazor.Services;
 using ValmeRex.Shared.UI;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
@@ -88,10 +87,7 @@ public sealed class J14_CommunicationTests(ServerFixture server)
         await server.InTenantAsync(clinic.TenantId, async sp =>
         {
             var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
-            await using var ui = new BunitContext();
-            ui.JSInterop.Mode = JSRuntimeMode.Loose;
-            ui.Services.AddMudServices();
-            ui.Services.AddFallbackServiceProvider(sp);
+            await using var ui = JobSteps.Ui(sp);
             ui.Render<MudPopoverProvider>();
             var dialogs = ui.Render<MudDialogProvider>();
             var page = ui.Render<ValmeRex.Shared.UI.Pages.Communication.Communication>();
