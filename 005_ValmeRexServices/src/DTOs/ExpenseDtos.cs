@@ -30,7 +30,7 @@ public class ExpenseCreateDto
     public string Title { get; set; } = string.Empty;
     public string? Description { get; set; }
     public decimal Amount { get; set; }
-    public DateTime ExpenseDate { get; set; }
+    public DateTime ExpenseDate { get; set; } = DateTime.Today;
     public string? Vendor { get; set; }
     public string? ReferenceNumber { get; set; }
     public string? ReceiptUrl { get; set; }

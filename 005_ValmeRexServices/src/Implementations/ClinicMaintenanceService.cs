@@ -81,7 +81,9 @@ public class ClinicMaintenanceService : BackgroundService
             _logger.LogInformation("Auto-cancelled {Count} stale telehealth sessions", staleSessions.Count);
 
         // 3. Deactivate expired discounts
+        // No clinic is selected here, so the clinic filter on Discounts would hide every row.
         var expiredDiscounts = await context.Discounts
+            .IgnoreQueryFilters()
             .Where(d => d.IsActive && d.EndDate < now && !d.IsDeleted)
             .ToListAsync(ct);
 

@@ -138,4 +138,19 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
             Assert.False((await examinations.DeleteExaminationAsync(created.Id)).Valid);
         });
     }
+
+    [Fact]
+    public async Task Each_clinic_lists_only_its_own_clinical_rules()
+    {
+        var ruleIds = new List<Guid>();
+        foreach (var name in new[] { "J07 Rules A", "J07 Rules B" })
+        {
+            var clinic = await server.CreateClinicAsync(name);
+            ruleIds.AddRange(await server.InTenantAsync(clinic.TenantId, async sp =>
+                (await sp.GetRequiredService<ValmeRexalDecisionSupportService>().GetRulesAsync()).Response!.Select(r => r.Id)));
+        }
+        // Each new clinic gets its own default rules and sees no other clinic's.
+        Assert.NotEmpty(ruleIds);
+        Assert.Equal(ruleIds.Count, ruleIds.Distinct().Count());
+    }
 }

@@ -2,7 +2,14 @@ using ValmeRex.Data.Models;
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using ValmeRex.Shared.UI;
+using ValmeRex.Shared.UI.Pages.Billing;
+using Bunit;
+using MudBlazor;
+using MudBlazor.Services;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Localization;
 using Xunit;
 
 using static ValmeRex.Tests.Jobs.JobSteps;
@@ -158,6 +165,69 @@ public sealed class J09_BillingTests(ServerFixture server)
             // Its one use is spent.
             var spent = Ok(await discounts.ValidateDiscountCodeAsync(code, 200m));
             Assert.False(spent.IsValid);
+        });
+    }
+
+    [Fact]
+    public async Task The_billing_page_opens_the_invoice_named_in_its_address_and_records_its_payment()
+    {
+        var clinic = await server.CreateClinicAsync("J09 Billing Page");
+        var invoiceId = await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var billing = sp.GetRequiredService<IBillingService>();
+            var invoice = await billing.CreateInvoiceAsync(new InvoiceCreateDto
+            {
+                PatientId = await CreatePatientAsync(sp, "J09 Page Patient"),
+                Items = [new() { Description = "Scaling", Quantity = 1, UnitPrice = 250m }]
+            });
+            Assert.True(await billing.IssueInvoiceAsync(invoice.Id));
+            return invoice.Id;
+        });
+
+        // /billing?invoiceId=… opens it with its items; "Record payment" pays its balance (in cash, the first method).
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            await using var ui = new BunitContext();
+            ui.JSInterop.Mode = JSRuntimeMode.Loose;
+            ui.Services.AddMudServices();
+            ui.Services.AddFallbackServiceProvider(sp);
+            ui.Render<MudPopoverProvider>();
+            ui.Services.GetRequiredService<NavigationManager>().NavigateTo($"/billing?invoiceId={invoiceId}");
+            var page = ui.Render<Invoices>();
+            page.WaitForAssertion(() => Assert.Contains("Scaling", page.Markup), TimeSpan.FromSeconds(15));
+            var record = sp.GetRequiredService<IStringLocalizer<AppStrings>>()["RecordPayment"].Value;
+            await page.InvokeAsync(() => page.FindAll("button").Single(b => b.TextContent.Trim() == record).Click());
+            page.WaitForAssertion(() => Assert.Contains("PAY000001", page.Markup), TimeSpan.FromSeconds(15));
+        });
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+            Assert.Equal((InvoiceStatus.Paid, 0m), await StatusAndBalanceAsync(sp.GetRequiredService<IBillingService>(), invoiceId)));
+    }
+
+    [Fact]
+    public async Task Each_clinic_numbers_its_own_invoices_and_patients()
+    {
+        foreach (var name in new[] { "J09 Numbers A", "J09 Numbers B" })
+        {
+            var clinic = await server.CreateClinicAsync(name);
+            await server.InTenantAsync(clinic.TenantId, async sp =>
+            {
+                var billing = sp.GetRequiredService<IBillingService>();
+                Assert.Equal("P000001", await sp.GetRequiredService<IPatientService>().GetNextPatientCodeAsync());
+                Assert.Equal(("INV000001", "INV000002"), (await billing.GenerateInvoiceNumberAsync(), await billing.GenerateInvoiceNumberAsync()));
+            });
+        }
+    }
+
+    [Fact]
+    public async Task A_new_expense_without_a_date_is_dated_today()
+    {
+        var clinic = await server.CreateClinicAsync("J09 Expenses");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var expenses = sp.GetRequiredService<IExpenseService>();
+            var category = Ok(await expenses.CreateCategoryAsync(new ExpenseCategoryDto { Name = "Supplies", IsActive = true }));
+            var expense = Ok(await expenses.CreateExpenseAsync(new ExpenseCreateDto { CategoryId = category.Id, Title = "Gloves", Amount = 120m }));
+            Assert.Equal(DateTime.Today, expense.ExpenseDate);
         });
     }
 

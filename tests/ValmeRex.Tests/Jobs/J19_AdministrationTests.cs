@@ -112,6 +112,21 @@ public sealed class J19_AdministrationTests(ServerFixture server)
         Assert.True(await VerifyAsync(clinic.TenantId));
     }
 
+    [Fact]
+    public async Task A_clinic_lists_only_its_own_branches()
+    {
+        var clinic = await server.CreateClinicAsync("J19 Branches");
+        var neighbour = await server.CreateClinicAsync("J19 Branch Neighbour");
+        var branch = await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var created = await sp.GetRequiredService<ValmeRexBranchService>().CreateBranchAsync(new ClinicBranchDto { Name = "Nasr City", IsActive = true });
+            Assert.True(created.Valid, created.GetErrorMessage());
+            return created.Response!.Id;
+        });
+        await server.InTenantAsync(neighbour.TenantId, async sp =>
+            Assert.DoesNotContain((await sp.GetRequiredService<ValmeRexBranchService>().GetBranchesAsync()).Response!, b => b.Id == branch));
+    }
+
     private Task<bool> VerifyAsync(Guid tenantId) => server.InTenantAsync(tenantId, async sp =>
     {
         var verdict = await sp.GetRequiredService<IAuditChainService>().VerifyChainIntegrityAsync();

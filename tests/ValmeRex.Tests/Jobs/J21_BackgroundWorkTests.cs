@@ -27,11 +27,16 @@ namespace ValmeRex.Tests.Jobs;
 public sealed class J21_BackgroundWorkTests(ServerFixture server)
 {
     [Fact]
-    public async Task Clinic_maintenance_expires_overdue_patient_packages()
+    public async Task Clinic_maintenance_expires_overdue_patient_packages_and_discounts()
     {
         var clinic = await server.CreateClinicAsync("J21 Maintenance");
         var (expiring, lasting) = await server.InTenantAsync(clinic.TenantId, async sp =>
         {
+            Assert.True((await sp.GetRequiredService<IDiscountService>().CreateDiscountAsync(new DiscountDto
+            {
+                Code = "J21" + Guid.NewGuid().ToString("N")[..6], Name = "Ended", Type = nameof(DiscountType.Percentage), Value = 5m, IsActive = true,
+                EndDate = DateTime.Today.AddDays(-1)
+            })).Valid);
             var patient = await sp.GetRequiredService<IPatientService>().CreatePatientAsync(new PatientCreateUpdateDto
             {
                 Name = "Package Patient " + Guid.NewGuid().ToString("N")[..6], BirthDate = new DateTime(1985, 5, 5), Phone01 = "01005556666"
@@ -49,6 +54,7 @@ public sealed class J21_BackgroundWorkTests(ServerFixture server)
             var packages = sp.GetRequiredService<ClinicDbContext>().PatientPackages;
             Assert.Equal(PackageStatus.Expired, (await packages.SingleAsync(p => p.Id == expiring)).Status);
             Assert.Equal(PackageStatus.Active, (await packages.SingleAsync(p => p.Id == lasting)).Status);
+            Assert.False(Assert.Single((await sp.GetRequiredService<IDiscountService>().GetAllDiscountsAsync()).Response!).IsActive);
         });
     }
 

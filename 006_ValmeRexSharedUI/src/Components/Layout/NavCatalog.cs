@@ -85,6 +85,7 @@ public static class NavCatalog
         ]),
         new("Billing", Icons.Material.Outlined.ReceiptLong, NavSection.Main, null,
         [
+            new("/billing", Icons.Material.Outlined.ReceiptLong, "Invoices"),
             new("/cash-closing", Icons.Material.Outlined.ReceiptLong, "CashClosing"),
             new("/commissions", Icons.Material.Outlined.ReceiptLong, "Commissions"),
             new("/cpt-codes", Icons.Material.Outlined.ReceiptLong, "CptCodes"),

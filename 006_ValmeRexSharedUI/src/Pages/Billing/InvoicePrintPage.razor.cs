@@ -15,8 +15,7 @@ namespace ValmeRex.Shared.UI.Pages.Billing;
 /// <summary>
 ///     Print preview of an issued invoice rendered as PDF.
 /// </summary>
-[Authorize(AuthenticationSchemes = "Cookies")]
-[Authorize(Roles = "Receptionist,Academic")]
+[Authorize]
 [Route("/billing/invoice/{InvoiceId:guid}/print")]
 public class InvoicePrintPage : ComponentBase
 {
