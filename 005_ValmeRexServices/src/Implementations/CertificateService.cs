@@ -279,6 +279,8 @@ public class CertificateService : ICertificateService
         IssuedByEmployeeId = c.IssuedByEmployeeId,
         IssuedByName = c.IssuedByEmployee?.Name,
         Type = c.Type.ToString(),
+        CertificateType = c.CertificateType,
+        Status = c.Status,
         IssuedDate = c.IssuedDate,
         StartDate = c.StartDate,
         EndDate = c.EndDate,

@@ -128,6 +128,7 @@ public class ClinicalDecisionSupportService : ValmeRexalDecisionSupportService
             // Rule is included so that MapAlertToDto can fill RuleName, which is otherwise null.
             var query = _alertRepo.Query()
                 .Include(a => a.Rule)
+                .Include(a => a.Patient)
                 .Where(a => a.Status == ClinicalAlertStatus.Active);
             if (patientId.HasValue)
                 query = query.Where(a => a.PatientId == patientId.Value);
@@ -329,6 +330,7 @@ public class ClinicalDecisionSupportService : ValmeRexalDecisionSupportService
     {
         Id = a.Id,
         PatientId = a.PatientId,
+        PatientName = a.Patient?.Name,
         ExaminationId = a.ExaminationId,
         RuleName = a.Rule?.Name,
         AlertType = a.AlertType.ToString(),
@@ -337,6 +339,8 @@ public class ClinicalDecisionSupportService : ValmeRexalDecisionSupportService
         Message = a.Message,
         Recommendation = a.Recommendation,
         Status = a.Status.ToString(),
-        AcknowledgedAt = a.AcknowledgedAt
+        AcknowledgedAt = a.AcknowledgedAt,
+        AcknowledgedDate = a.AcknowledgedAt,
+        CreatedAt = a.CreatedAt
     };
 }

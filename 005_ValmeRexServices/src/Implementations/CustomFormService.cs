@@ -360,8 +360,8 @@ public class CustomFormService : ICustomFormService
     }
 
     /// <summary>
-    /// Field entries here omit FormId and ValidationRulesJson. Version is not exposed. Field order
-    /// is whatever the query's ordered Include produced, and unloaded fields map to an empty list.
+    /// Field entries here omit FormId and ValidationRulesJson. Field order is whatever the query's
+    /// ordered Include produced, and unloaded fields map to an empty list.
     /// </summary>
     private static CustomFormDto MapFormToDto(CustomForm f) => new()
     {
@@ -372,6 +372,7 @@ public class CustomFormService : ICustomFormService
         Specialty = f.Specialty,
         IsPublished = f.IsPublished,
         IsActive = f.IsActive,
+        Version = f.Version,
         Fields = f.Fields?.Select(ff => new FormFieldDto
         {
             Id = ff.Id,

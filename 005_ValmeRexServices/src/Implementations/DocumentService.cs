@@ -24,7 +24,7 @@ public class DocumentService : IDocumentService
         var documents = await Metadata(_context.PatientDocuments.AsNoTracking().Where(d => d.PatientId == patientId))
             .OrderByDescending(d => d.UploadedAt)
             .ToListAsync();
-        return documents.Select(MapToDto).ToList();
+        return documents.Select(d => MapToDto(d)).ToList();
     }
 
     public async Task<PatientDocumentDto?> GetDocumentByIdAsync(Guid id)
@@ -112,7 +112,9 @@ public class DocumentService : IDocumentService
         var documents = await Metadata(query)
             .OrderByDescending(d => d.UploadedAt)
             .ToListAsync();
-        return documents.Select(MapToDto).ToList();
+        var patientIds = documents.Select(d => d.PatientId).Distinct().ToList();
+        var patientNames = await _context.Set<Patient>().Where(p => patientIds.Contains(p.Id)).ToDictionaryAsync(p => p.Id, p => p.Name);
+        return documents.Select(d => MapToDto(d, patientNames.GetValueOrDefault(d.PatientId))).ToList();
     }
 
     public Task<List<string>> GetDocumentCategoriesAsync() =>
@@ -142,10 +144,11 @@ public class DocumentService : IDocumentService
             UploadedAt = d.UploadedAt
         });
 
-    private static PatientDocumentDto MapToDto(PatientDocument d) => new()
+    private static PatientDocumentDto MapToDto(PatientDocument d, string? patientName = null) => new()
     {
         Id = d.Id,
         PatientId = d.PatientId,
+        PatientName = patientName,
         ExaminationId = d.ExaminationId,
         FileName = d.FileName,
         OriginalFileName = d.OriginalFileName,

@@ -178,6 +178,7 @@ public class EPrescriptionService : IEPrescriptionService
         Refills = p.Refills ?? 0,
         Instructions = p.Instructions,
         PharmacyName = p.PharmacyName,
+        PharmacyPhone = p.PharmacyPhone,
         Status = p.Status.ToString()
     };
 }

@@ -43,7 +43,7 @@ public class PatientPortalService : IPatientPortalService
         // Failure carrying the exception message instead of propagating.
         try
         {
-            var patient = await _patientRepository.Query().Include(p => p.Gender).FirstOrDefaultAsync(p => p.Id == patientId, cancellationToken);
+            var patient = await _patientRepository.Query().Include(p => p.Gender).Include(p => p.BloodType).FirstOrDefaultAsync(p => p.Id == patientId, cancellationToken);
             if (patient == null)
             {
                 // A missing patient is reported as a not-found error, not a plain failure message,
@@ -68,7 +68,7 @@ public class PatientPortalService : IPatientPortalService
                 Email = patient.Email,
                 BirthDate = patient.BirthDate,
                 Gender = patient.Gender?.Name ?? string.Empty,
-                BloodType = patient.BloodType?.ToString() ?? string.Empty,
+                BloodType = patient.BloodType?.Name ?? string.Empty,
                 Allergies = allergies.Select(a => new PatientAllergyDto
                 {
                     Id = a.Id,
@@ -106,6 +106,7 @@ public class PatientPortalService : IPatientPortalService
             {
                 Id = b.Id,
                 Date = b.Date,
+                Time = b.StartDate?.TimeOfDay,
                 DoctorName = b.Resource?.Name,
                 Status = "Scheduled"
             });

@@ -13,12 +13,14 @@ public class PaymentPlanService : IPaymentPlanService
     private readonly IRepository<PaymentPlan> _planRepo;
     private readonly IRepository<PaymentPlanInstallment> _installmentRepo;
     private readonly IBillingService _billing;
+    private readonly IRepository<Invoice> _invoiceRepo;
 
-    public PaymentPlanService(IRepository<PaymentPlan> planRepo, IRepository<PaymentPlanInstallment> installmentRepo, IBillingService billing)
+    public PaymentPlanService(IRepository<PaymentPlan> planRepo, IRepository<PaymentPlanInstallment> installmentRepo, IBillingService billing, IRepository<Invoice> invoiceRepo)
     {
         _planRepo = planRepo;
         _installmentRepo = installmentRepo;
         _billing = billing;
+        _invoiceRepo = invoiceRepo;
     }
 
     public async Task<OperationResult<IEnumerable<PaymentPlanDto>>> GetPatientPlansAsync(Guid patientId, CancellationToken cancellationToken = default)
@@ -31,7 +33,8 @@ public class PaymentPlanService : IPaymentPlanService
                 .Where(p => p.PatientId == patientId)
                 .OrderByDescending(p => p.CreatedAt)
                 .ToListAsync(cancellationToken);
-            return OperationResult<IEnumerable<PaymentPlanDto>>.Success(all.Select(MapPlanToDto));
+            var numbers = await InvoiceNumbersAsync(all, cancellationToken);
+            return OperationResult<IEnumerable<PaymentPlanDto>>.Success(all.Select(p => MapPlanToDto(p, numbers.GetValueOrDefault(p.InvoiceId))));
         }
         catch (Exception ex)
         {
@@ -48,10 +51,11 @@ public class PaymentPlanService : IPaymentPlanService
                 .Include(p => p.Installments)
                 .Where(p => p.Status == PaymentPlanStatus.Active)
                 .ToListAsync(cancellationToken);
+            var numbers = await InvoiceNumbersAsync(all, cancellationToken);
             // Order by the next unpaid installment's due date.
             var ordered = all
                 .OrderBy(p => p.Installments.Where(i => i.Status != InstallmentStatus.Paid).Select(i => (DateTime?)i.DueDate).Min() ?? DateTime.MaxValue)
-                .Select(MapPlanToDto);
+                .Select(p => MapPlanToDto(p, numbers.GetValueOrDefault(p.InvoiceId)));
             return OperationResult<IEnumerable<PaymentPlanDto>>.Success(ordered);
         }
         catch (Exception ex)
@@ -161,12 +165,20 @@ public class PaymentPlanService : IPaymentPlanService
         }
     }
 
-    private static PaymentPlanDto MapPlanToDto(PaymentPlan p) => new()
+    /// <summary>The numbers of the invoices the plans cover, by invoice id.</summary>
+    private Task<Dictionary<Guid, string>> InvoiceNumbersAsync(List<PaymentPlan> plans, CancellationToken cancellationToken)
+    {
+        var invoiceIds = plans.Select(p => p.InvoiceId).ToList();
+        return _invoiceRepo.Query().Where(i => invoiceIds.Contains(i.Id)).ToDictionaryAsync(i => i.Id, i => i.InvoiceNumber, cancellationToken);
+    }
+
+    private static PaymentPlanDto MapPlanToDto(PaymentPlan p, string? invoiceNumber = null) => new()
     {
         Id = p.Id,
         PatientId = p.PatientId,
         PatientName = p.Patient?.Name,
         InvoiceId = p.InvoiceId,
+        InvoiceNumber = invoiceNumber,
         TotalAmount = p.TotalAmount,
         NumberOfInstallments = p.NumberOfInstallments,
         InstallmentAmount = p.InstallmentAmount,

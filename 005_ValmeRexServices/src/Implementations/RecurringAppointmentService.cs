@@ -44,6 +44,7 @@ namespace ValmeRex.Services.Implementations
                 // Only Active series, oldest start first. Paused and Cancelled series are
                 // excluded.
                 var items = await _repository.Query()
+                    .Include(r => r.Patient)
                     .Where(r => r.Status == RecurringAppointmentStatus.Active)
                     .OrderBy(r => r.StartDate)
                     .ToListAsync(cancellationToken);

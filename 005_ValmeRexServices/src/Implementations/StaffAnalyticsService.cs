@@ -47,12 +47,24 @@ public class StaffAnalyticsService : IStaffAnalyticsService
                                  examinationIds.Contains(inv.ExaminationId!.Value))))
                 .SumAsync(ii => ii.LineTotal, cancellationToken);
 
+            // A visit is completed once its booking is marked examined; the rating is the mean
+            // overall rating of the satisfaction surveys given for the loaded examinations.
+            var completed = exams.Count(e => e.Booking?.IsExamined == true);
+            var rating = await _context.Set<Data.Models.SatisfactionSurvey>()
+                .Where(s => s.ExaminationId != null && examinationIds.Contains(s.ExaminationId.Value))
+                .AverageAsync(s => (double?)s.OverallRating, cancellationToken);
+
             return OperationResult<StaffPerformanceDto>.Success(new StaffPerformanceDto(
                 employee.Id, employee.Name,
                 exams.Count,
                 exams.Where(e => e.Booking != null && e.Booking.PatientId != null)
                     .Select(e => e.Booking!.PatientId).Distinct().Count(),
-                revenue));
+                revenue)
+            {
+                CompletedAppointments = completed,
+                CompletionRate = exams.Count > 0 ? (double)completed / exams.Count : 0,
+                AverageRating = rating ?? 0
+            });
         }
         catch (Exception ex)
         {

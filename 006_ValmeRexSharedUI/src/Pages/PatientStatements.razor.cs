@@ -57,6 +57,7 @@ public partial class PatientStatements
         var result = await Service.GenerateStatementAsync(new PatientStatementCreateDto
         {
             PatientId = _selectedPatient.Id,
+            StatementNumber = $"ST-{DateTime.UtcNow:yyyyMMdd}-{Guid.NewGuid().ToString("N")[..6].ToUpper()}",
             PeriodStart = _periodStart.Value,
             PeriodEnd = _periodEnd.Value,
             Notes = _notes

@@ -112,12 +112,12 @@ public sealed class GoogleOAuthStandIn
                    "<p><label><input name=\"email_verified\" type=\"checkbox\" value=\"true\" checked> Email verified</label>" +
                    "<input name=\"email_verified\" type=\"hidden\" value=\"false\"></p>" +
                    "<button>Continue</button></form>";
-        return Results.Content($"<!doctype html><html><body>{page}</body></html>", "text/html");
+        return Results.Content($"<!doctype html><html><body>{page}</body></html>", "text/html; charset=utf-8");
     }
 
     private static IResult ErrorPage(string error, string description, int status) =>
         Results.Content($"<!doctype html><html><body><h1>Error {status}: {Html(error)}</h1><p>{Html(description)}</p></body></html>",
-            "text/html", statusCode: status);
+            "text/html; charset=utf-8", statusCode: status);
 
     /// <summary>
     /// The authorization-code exchange (form-encoded): the client's id and secret, the code (usable once),

@@ -149,7 +149,7 @@ public sealed class PaymobStandIn
     private IResult CheckoutPage(string? publicKey, string? clientSecret)
     {
         if (_options.PaymobPublicKey.Length > 0 && publicKey != _options.PaymobPublicKey)
-            return Results.Content("<!doctype html><html><body><h1>Invalid public key</h1></body></html>", "text/html", statusCode: 401);
+            return Results.Content("<!doctype html><html><body><h1>Invalid public key</h1></body></html>", "text/html; charset=utf-8", statusCode: 401);
         JsonObject? intention;
         lock (_gate) intention = _intentions.Values.FirstOrDefault(i => (string?)i["client_secret"] == clientSecret);
         if (intention is null)
@@ -162,7 +162,7 @@ public sealed class PaymobStandIn
         var page = $"<h1>Paymob checkout (local stand-in)</h1><ul>{lines}</ul>" +
                    $"<p>Total: {(Number(detail["amount"]) ?? 0) / 100m:0.00} {Html((string)detail["currency"]!)}</p><p>Status: {Html((string)intention["status"]!)}</p>" +
                    $"<p>Intention: {id}</p>";
-        return Results.Content($"<!doctype html><html><body>{page}</body></html>", "text/html");
+        return Results.Content($"<!doctype html><html><body>{page}</body></html>", "text/html; charset=utf-8");
     }
 
     /// <summary>The payer pays (or the bank declines, with ?success=false) the intention's order.</summary>

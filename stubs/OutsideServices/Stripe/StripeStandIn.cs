@@ -782,7 +782,7 @@ public sealed class StripeStandIn
             }));
             var body = $"<h1>Stripe checkout (local stand-in)</h1><ul>{lines}</ul><p>Status: {Html((string)session["status"]!)}, {Html((string)session["payment_status"]!)}</p>" +
                        ((string?)session["cancel_url"] is { Length: > 0 } cancel ? $"<p><a href=\"{Html(cancel)}\">Cancel</a></p>" : string.Empty);
-            return Results.Content($"<!doctype html><html><body>{body}</body></html>", "text/html");
+            return Results.Content($"<!doctype html><html><body>{body}</body></html>", "text/html; charset=utf-8");
         }
     }
 
@@ -796,7 +796,7 @@ public sealed class StripeStandIn
                 .Where(s => (string?)s["customer"] == (string?)session["customer"])
                 .Select(s => $"<li>{Html((string)s["id"]!)}: {Html((string)s["status"]!)}{((bool)s["cancel_at_period_end"]! ? " (cancels at period end)" : string.Empty)}</li>"));
             var back = (string?)session["return_url"] is { Length: > 0 } url ? $"<p><a href=\"{Html(url)}\">Return</a></p>" : string.Empty;
-            return Results.Content($"<!doctype html><html><body><h1>Stripe billing portal (local stand-in)</h1><ul>{subscriptions}</ul>{back}</body></html>", "text/html");
+            return Results.Content($"<!doctype html><html><body><h1>Stripe billing portal (local stand-in)</h1><ul>{subscriptions}</ul>{back}</body></html>", "text/html; charset=utf-8");
         }
     }
 

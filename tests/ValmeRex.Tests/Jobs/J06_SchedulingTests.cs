@@ -1,9 +1,13 @@
 using Bunit;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Pages;
+using ValmeRex.Shared.UI.Pages.Scheduling;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Localization;
+using MudBlazor;
 using Xunit;
 
 namespace ValmeRex.Tests.Jobs;
@@ -130,6 +134,37 @@ public sealed class J06_SchedulingTests(ServerFixture server)
         // The waiting list page, opened later, names each entry's patient.
         await server.InTenantAsync(clinic.TenantId, async sp =>
             Assert.Equal("Waiting First", Assert.Single((await sp.GetRequiredService<IWaitingListService>().GetByPatientAsync(patient)).Response!).PatientName));
+    }
+
+    [Fact]
+    public async Task A_series_saved_every_two_weeks_on_the_recurring_page_is_listed_with_its_patient()
+    {
+        var clinic = await server.CreateClinicAsync("Recurring Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patient = JobSteps.Ok(await sp.GetRequiredService<IPatientService>().GetPatientByIdAsync(await AddPatientAsync(sp, "Rami Recurring")));
+            var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
+            await using var ui = JobSteps.Ui(sp);
+            var popovers = ui.Render<MudPopoverProvider>();
+            var page = ui.Render<RecurringAppointments>();
+            Task Click(string key) => page.InvokeAsync(() => page.FindAll("button").First(b => b.TextContent.Trim() == l[key].Value).ClickAsync(new()));
+
+            // Once the list has loaded: Add, the patient, the pattern's "Every two weeks" option, Save.
+            page.WaitForAssertion(() => Assert.Contains(l["NothingHereYet"].Value, page.Markup), TimeSpan.FromSeconds(15));
+            await Click("Add");
+            await page.InvokeAsync(() => page.FindComponent<MudAutocomplete<PatientDto>>().Instance.ValueChanged.InvokeAsync(patient));
+            var pattern = page.FindComponent<MudSelect<string>>();
+            await page.InvokeAsync(() => pattern.Instance.OpenMenu());
+            var biweekly = popovers.FindComponents<MudSelectItem<string>>().Single(i => i.Markup.Contains(l["BiWeekly"].Value));
+            await page.InvokeAsync(() => pattern.Instance.ValueChanged.InvokeAsync(biweekly.Instance.Value));
+            await Click("Save");
+        });
+        // The page, opened later, lists the series.
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var series = Assert.Single(JobSteps.Ok(await sp.GetRequiredService<IRecurringAppointmentService>().GetActiveAsync()));
+            Assert.Equal(("Rami Recurring", "BiWeekly"), (series.PatientName, series.Pattern));
+        });
     }
 
     [Fact]

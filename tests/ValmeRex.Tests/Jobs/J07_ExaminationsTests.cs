@@ -2,7 +2,6 @@ using ValmeRex.Data.DbContext;
 using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
-using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -102,6 +101,10 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
             Assert.Equal("Amoxicillin 500", prescription.MedicationName);
             Assert.Equal(7, prescription.Duration);
             Assert.True(Assert.Single((await bookings.GetBookingsByPatientAsync(booking.PatientId.Value)).Response!).IsExamined);
+            // /clinical-alerts names the alert's patient and dates it.
+            var alert = Assert.Single(Ok(await sp.GetRequiredService<ValmeRexalDecisionSupportService>().GetActiveAlertsAsync()));
+            Assert.Equal("Karim History", alert.PatientName);
+            Assert.InRange(alert.CreatedAt, DateTime.UtcNow.AddMinutes(-10), DateTime.UtcNow);
         });
     }
 
@@ -182,10 +185,7 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
         await server.InTenantAsync(clinic.TenantId, async sp =>
         {
             var patientId = await JobSteps.CreatePatientAsync(sp, "Adel Ordered");
-            var employee = JobSteps.Ok(await sp.GetRequiredService<IEmployeeService>().CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = "Dr Orders", IsActive = true }));
-            var db = sp.GetRequiredService<ServerDbContext>(); // /employees links the staff record to the account
-            (await db.Employees.SingleAsync(e => e.Id == employee.Id)).UserId = clinic.UserId;
-            await db.SaveChangesAsync();
+            await JobSteps.CreateStaffRecordAsync(sp, clinic, "Dr Orders");
 
             // The pages list with Guid.Empty; the order is requested by the signed-in user's staff record.
             var events = sp.GetRequiredService<IAdverseEventService>();

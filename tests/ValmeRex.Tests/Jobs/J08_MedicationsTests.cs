@@ -183,6 +183,28 @@ public sealed class J08_MedicationsTests(ServerFixture server)
         });
     }
 
+    [Fact]
+    public async Task The_prescription_tab_sends_to_the_pharmacy_as_the_signed_in_users_staff_record()
+    {
+        var clinic = await server.CreateClinicAsync("J08 Rx Pharmacy");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var amoxicillin = Ok(await sp.GetRequiredService<IMedicationService>().CreateMedicationAsync(new MedicationCreateUpdateDto { Name = "Amoxicillin 500mg", IsActive = true }));
+            var prescribing = sp.GetRequiredService<IEPrescribingService>();
+            Ok(await prescribing.CreatePharmacyAsync(new PharmacyDto { Name = "Corner Pharmacy" }));
+            await JobSteps.CreateStaffRecordAsync(sp, clinic, "Dr Sender");
+            var patientId = await CreatePatientAsync(sp, "J08 Rx Pharmacy Patient");
+
+            var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
+            await using var ui = await JobSteps.SignedInUiAsync(sp, clinic);
+            var visit = new ExaminationCreateUpdateDto { Prescriptions = [new PrescriptionCreateDto { MedicationId = amoxicillin.Id, Duration = 5 }] };
+            var tab = ui.Render<RxTab>(p => p.Add(t => t.Dto, visit).Add(t => t.PatientId, patientId));
+            tab.WaitForAssertion(() => Assert.Contains(amoxicillin.Name, tab.Find(".enc-rx-name").TextContent), TimeSpan.FromSeconds(15));
+            await tab.InvokeAsync(() => tab.FindAll("button").Single(b => b.TextContent.Trim() == l["EncSendToPharmacy"].Value).ClickAsync(new()));
+            Assert.Equal("Dr Sender", Assert.Single(Ok(await prescribing.GetPatientPrescriptionsAsync(patientId))).PrescribedByName);
+        });
+    }
+
     private static async Task<MedicationDto> FindMedicationAsync(IServiceProvider sp, string name)
     {
         var found = Ok(await sp.GetRequiredService<IMedicationService>().SearchMedicationsAsync(name));

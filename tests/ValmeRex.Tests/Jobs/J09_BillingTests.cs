@@ -1,8 +1,13 @@
+using Bunit;
+using MudBlazor;
 using ValmeRex.Data.Models;
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using ValmeRex.Shared.UI;
+using ValmeRex.Shared.UI.Pages;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Localization;
 using Xunit;
 
 using static ValmeRex.Tests.Jobs.JobSteps;
@@ -101,6 +106,7 @@ public sealed class J09_BillingTests(ServerFixture server)
             await insurance.CreatePolicyAsync(new InsurancePolicyDto { PolicyNumber = "POL-1", PatientId = invoice.PatientId, InsuranceProviderId = provider.Id, StartDate = DateTime.Today });
             var online = Ok(await sp.GetRequiredService<IOnlinePaymentService>().InitiatePaymentAsync(new OnlinePaymentDto { PatientId = invoice.PatientId, Amount = 5m, Gateway = "Stripe" }));
             var plan = Ok(await sp.GetRequiredService<IPaymentPlanService>().CreatePlanAsync(new PaymentPlanDto { PatientId = invoice.PatientId, InvoiceId = invoice.Id, TotalAmount = 570m, NumberOfInstallments = 2 }));
+            Assert.Equal(invoice.InvoiceNumber, Assert.Single(Ok(await sp.GetRequiredService<IPaymentPlanService>().GetPatientPlansAsync(invoice.PatientId))).InvoiceNumber);
             // Another clinic's day stays open and lists none of this clinic's payments or policies;
             // it cannot refund this clinic's online payment or cancel its payment plan either.
             await server.InTenantAsync(neighbour.TenantId, async other =>
@@ -121,6 +127,26 @@ public sealed class J09_BillingTests(ServerFixture server)
             Assert.Equal((InvoiceStatus.Issued, 570m), await StatusAndBalanceAsync(billing, invoice.Id));
             Assert.True(await billing.CancelInvoiceAsync(invoice.Id));
             Assert.Empty(Ok(await closing.GetDayAsync(DateTime.Today)).Payments);
+        });
+    }
+
+    [Fact]
+    public async Task A_statement_generated_on_its_page_is_numbered()
+    {
+        var clinic = await server.CreateClinicAsync("J09 Statements");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patient = Ok(await sp.GetRequiredService<IPatientService>().GetPatientByIdAsync(await CreatePatientAsync(sp, "J09 Statement Patient")));
+            var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
+            await using var ui = JobSteps.Ui(sp);
+            ui.Render<MudPopoverProvider>();
+            var dialogs = ui.Render<MudDialogProvider>();
+            var page = ui.Render<PatientStatements>();
+            await page.InvokeAsync(() => page.FindComponent<MudAutocomplete<PatientDto>>().Instance.ValueChanged.InvokeAsync(patient));
+            await page.InvokeAsync(() => page.FindAll("button").First(b => b.TextContent.Trim() == l["Generate"].Value).ClickAsync(new()));
+            var generate = dialogs.WaitForElement("button.mud-button-filled", TimeSpan.FromSeconds(15));
+            await dialogs.InvokeAsync(() => generate.ClickAsync(new()));
+            Assert.NotEmpty(Assert.Single(Ok(await sp.GetRequiredService<IPatientStatementService>().GetByPatientAsync(patient.Id))).StatementNumber);
         });
     }
 

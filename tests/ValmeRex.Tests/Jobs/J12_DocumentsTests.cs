@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using ValmeRex.Data.Models;
 using ValmeRex.Reporting;
@@ -24,7 +25,7 @@ public sealed class J12_DocumentsTests(ServerFixture server)
             // As the /certificates page saves its dialog and then issues the row.
             var saved = await certificates.CreateOrUpdateAsync(new MedicalCertificateCreateUpdateDto
             {
-                PatientId = patient.Id, CertificateType = MedicalCertificateType.SickLeave,
+                PatientId = patient.Id, CertificateType = MedicalCertificateType.FitToWork,
                 Diagnosis = "Acute tonsillitis", SickLeaveDays = 3,
                 ValidFrom = DateTime.Today, ValidTo = DateTime.Today.AddDays(3)
             });
@@ -34,7 +35,9 @@ public sealed class J12_DocumentsTests(ServerFixture server)
             var listed = Assert.Single((await certificates.GetByPatientAsync(patient.Id)).Response);
             Assert.Equal(MedicalCertificateStatus.Issued, listed.Status);
 
-            // The row's Print button opens /print/MedicalCertificate/{id}, which renders and downloads the PDF.
+            // The row's Print button opens /print/MedicalCertificate/{id}, which renders and downloads the PDF,
+            // here in English (a language another test picks stays the process default).
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo("en");
             var render = sp.GetRequiredService<IReportRenderService>();
             var pdf = await render.RenderAsync(ReportTypes.MedicalCertificate, listed.Id);
             Assert.True(pdf.Valid, pdf.GetErrorMessage());
@@ -47,8 +50,10 @@ public sealed class J12_DocumentsTests(ServerFixture server)
             Assert.Contains("Mona Certified", text);
             Assert.Contains("Acute tonsillitis", text);
             Assert.Contains(listed.CertificateNumber, text);
-            // The type is printed by name (the list shows it through L[name]).
-            Assert.Contains(">SickLeave<", text);
+            // The type and status are printed by name (the list shows them through L[name]), with the issue date.
+            Assert.Contains(">FitToWork<", text);
+            Assert.Contains(">Issued<", text);
+            Assert.Contains(listed.IssueDate.ToString("d"), text);
 
             // Another clinic's document search does not find this clinic's documents.
             await sp.GetRequiredService<IDocumentService>().UploadDocumentAsync(new DocumentUploadDto { PatientId = patient.Id, FileName = "sick-note.pdf", FileData = [1] });
@@ -99,6 +104,24 @@ public sealed class J12_DocumentsTests(ServerFixture server)
             Assert.True(html.Valid, html.GetErrorMessage());
             Assert.Contains("Omar Consenting", Encoding.UTF8.GetString(html.Response.Data));
         });
+    }
+
+    [Fact]
+    public async Task The_custom_forms_list_shows_the_version_and_the_document_search_the_patient()
+    {
+        var clinic = await server.CreateClinicAsync("J12 Forms");
+        var patient = await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var forms = sp.GetRequiredService<ICustomFormService>();
+            var form = JobSteps.Ok(await forms.CreateFormAsync(new CustomFormCreateDto { Name = "Intake", FormType = nameof(CustomFormType.PatientIntake) }));
+            Assert.Equal(2, JobSteps.Ok(await forms.UpdateFormAsync(form.Id, new CustomFormCreateDto { Name = "Intake v2" })).Version);
+            var patient = await AddPatientAsync(sp, "Dina Documented");
+            await sp.GetRequiredService<IDocumentService>().UploadDocumentAsync(new DocumentUploadDto { PatientId = patient.Id, FileName = "x-ray.pdf", FileData = [1] });
+            return patient;
+        });
+        // /documents, opened later, searches every patient's documents.
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+            Assert.Equal(patient.Name, Assert.Single(await sp.GetRequiredService<IDocumentService>().SearchDocumentsAsync("x-ray")).PatientName));
     }
 
     internal static async Task<PatientDto> AddPatientAsync(IServiceProvider sp, string name)

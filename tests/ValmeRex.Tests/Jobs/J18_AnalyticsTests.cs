@@ -72,6 +72,27 @@ public sealed class J18_AnalyticsTests(ServerFixture server)
         });
     }
 
+    [Fact]
+    public async Task Staff_performance_counts_completed_visits_and_their_rating()
+    {
+        var clinic = await server.CreateClinicAsync("J18 Staff");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var doctor = JobSteps.Ok(await sp.GetRequiredService<IEmployeeService>().CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = "Dr Rated", IsActive = true, IsClinician = true }));
+            var patient = await AddPatientAsync(sp, "Rated Patient");
+            var examinations = sp.GetRequiredService<IExaminationService>();
+            var seen = await BookAsync(sp, patient, 10);
+            var visit = JobSteps.Ok(await examinations.CreateExaminationAsync(new ExaminationCreateUpdateDto { BookingId = seen, Date = DateTime.Now, EmployeeId = doctor.Id }));
+            JobSteps.Ok(await examinations.CreateExaminationAsync(new ExaminationCreateUpdateDto { BookingId = await BookAsync(sp, patient, 11), Date = DateTime.Now, EmployeeId = doctor.Id }));
+            Assert.True((await sp.GetRequiredService<IBookingService>().MarkAsExaminedAsync(seen)).Valid);
+            JobSteps.Ok(await sp.GetRequiredService<ISatisfactionSurveyService>().CreateSurveyAsync(new SatisfactionSurveyCreateDto { PatientId = patient, ExaminationId = visit.Id, OverallRating = 4 }));
+
+            // /analytics, Staff performance tab.
+            var staff = Assert.Single(JobSteps.Ok(await sp.GetRequiredService<IStaffAnalyticsService>().GetStaffPerformanceAsync(From, To)));
+            Assert.Equal((2, 1, 0.5, 4.0), (staff.TotalAppointments, staff.CompletedAppointments, staff.CompletionRate, staff.AverageRating));
+        });
+    }
+
     private static async Task<Guid> AddPatientAsync(IServiceProvider sp, string name)
     {
         var created = await sp.GetRequiredService<IPatientService>().CreatePatientAsync(new PatientCreateUpdateDto

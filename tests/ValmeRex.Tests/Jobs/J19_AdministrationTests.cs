@@ -62,7 +62,7 @@ public sealed class J19_AdministrationTests(ServerFixture server)
     }
 
     [Fact]
-    public async Task A_webhook_saves_from_the_integrations_form_and_the_portal_names_the_gender()
+    public async Task A_webhook_saves_from_the_integrations_form_and_the_portal_names_the_gender_blood_type_and_booking_time()
     {
         var clinic = await server.CreateClinicAsync("J19 Integrations");
         await server.InTenantAsync(clinic.TenantId, async sp =>
@@ -72,13 +72,20 @@ public sealed class J19_AdministrationTests(ServerFixture server)
             JobSteps.Ok(await webhooks.CreateSubscriptionAsync(new WebhookSubscriptionCreateDto { Name = "Lab hook", Url = "http://localhost/hook" }));
             Assert.Equal("Lab hook", Assert.Single(JobSteps.Ok(await webhooks.GetSubscriptionsAsync())).Name);
 
-            var female = (await sp.GetRequiredService<ILookupService>().GetGendersAsync()).First(g => g.Name == "Female");
+            var lookups = sp.GetRequiredService<ILookupService>();
+            var female = (await lookups.GetGendersAsync()).First(g => g.Name == "Female");
+            var aPositive = (await lookups.GetBloodTypesAsync()).First(b => b.Name == "A+");
             var patients = sp.GetRequiredService<IPatientService>();
             var patient = JobSteps.Ok(await patients.CreatePatientAsync(new PatientCreateUpdateDto
             {
-                Code = await patients.GetNextPatientCodeAsync(), Name = "Rania Portal", BirthDate = new DateTime(1990, 1, 1), GenderId = female.Id
+                Code = await patients.GetNextPatientCodeAsync(), Name = "Rania Portal", BirthDate = new DateTime(1990, 1, 1), GenderId = female.Id, BloodTypeId = aPositive.Id
             }));
-            Assert.Equal("Female", JobSteps.Ok(await sp.GetRequiredService<IPatientPortalService>().GetProfileAsync(patient.Id)).Gender);
+            var portal = sp.GetRequiredService<IPatientPortalService>();
+            var profile = JobSteps.Ok(await portal.GetProfileAsync(patient.Id));
+            Assert.Equal(("Female", "A+"), (profile.Gender, profile.BloodType));
+            var tomorrow = DateTime.Today.AddDays(1);
+            JobSteps.Ok(await sp.GetRequiredService<IBookingService>().CreateBookingAsync(new BookingCreateUpdateDto { PatientId = patient.Id, Date = tomorrow, StartDate = tomorrow.AddHours(10.5) }));
+            Assert.Equal(TimeSpan.FromHours(10.5), Assert.Single(JobSteps.Ok(await portal.GetUpcomingBookingsAsync(patient.Id))).Time);
         });
     }
 

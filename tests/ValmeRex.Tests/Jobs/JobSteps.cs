@@ -1,11 +1,13 @@
 using Bunit;
 using MudBlazor.Services;
+using ValmeRex.Data.DbContext;
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Layout;
 using ValmeRex.Shared.UI.Services;
 using Microsoft.AspNetCore.Components;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor.Services;
 using Xunit;
@@ -33,6 +35,16 @@ internal static class JobSteps
         });
         Assert.True(created.Valid, created.GetErrorMessage());
         return created.Response!.Id;
+    }
+
+    /// <summary>A staff record linked to the clinic's user, as /employees gives the account access.</summary>
+    public static async Task<EmployeeDto> CreateStaffRecordAsync(IServiceProvider sp, ClinicSession clinic, string name)
+    {
+        var employee = Ok(await sp.GetRequiredService<IEmployeeService>().CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = name, IsActive = true }));
+        var db = sp.GetRequiredService<ServerDbContext>();
+        (await db.Employees.SingleAsync(e => e.Id == employee.Id)).UserId = clinic.UserId;
+        await db.SaveChangesAsync();
+        return employee;
     }
 
     /// <summary>A renderer for a page or component over the clinic's scope, as the web UI renders it.</summary>

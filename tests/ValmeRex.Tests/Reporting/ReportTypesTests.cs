@@ -56,7 +56,8 @@ public sealed class ReportTypesTests(ServerFixture server)
             }));
             var ePrescription = Ok(await sp.GetRequiredService<IEPrescriptionService>().CreateOrUpdateAsync(new EPrescriptionCreateUpdateDto
             {
-                PatientId = patient.Id, MedicationName = "Salbutamix Inhaler", Dosage = "2 puffs", Frequency = "as needed", Quantity = 1
+                PatientId = patient.Id, MedicationName = "Salbutamix Inhaler", Dosage = "2 puffs", Frequency = "as needed", Quantity = 1,
+                PharmacyPhone = "0233334444"
             }));
             var insurance = sp.GetRequiredService<IInsuranceService>();
             var provider = await insurance.CreateProviderAsync(new InsuranceProviderDto { Name = "Nile Mutual Health", IsActive = true });
@@ -109,6 +110,7 @@ public sealed class ReportTypesTests(ServerFixture server)
                 (ReportTypes.PatientVisitSummary, patient.Id, "Rania Reported"),
                 (ReportTypes.ImmunizationRecord, patient.Id, "Tetravax Booster"),
                 (ReportTypes.EPrescription, ePrescription.Id, "Salbutamix Inhaler"),
+                (ReportTypes.EPrescription, ePrescription.Id, "0233334444"),
                 (ReportTypes.InsuranceClaim, claim.Id, "Nile Mutual Health"),
                 (ReportTypes.PriorAuthorization, priorAuth.Id, "Bronchoscopy approval"),
                 (ReportTypes.CarePlan, carePlan.Id, "Asthma control plan"),

@@ -186,7 +186,7 @@ namespace ValmeRex.Shared.UI.Components.Encounters
             {
                 PatientId = PatientId,
                 ExaminationId = ExaminationId,
-                PrescribedByEmployeeId = Session.CurrentUser?.Id,
+                PrescribedByEmployeeId = Session.CurrentUser?.EmployeeId,
                 Items = Dto.Prescriptions
                     .Where(p => p.MedicationId.HasValue)
                     .Select(p => new EPrescriptionItemDto

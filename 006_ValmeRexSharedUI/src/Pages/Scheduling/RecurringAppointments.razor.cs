@@ -157,7 +157,7 @@ public class RecurringAppointments : ComponentBase
         {
             RenderPatternOption(b, 0, "Daily");
             RenderPatternOption(b, 1, "Weekly");
-            RenderPatternOption(b, 2, "Biweekly");
+            RenderPatternOption(b, 2, "BiWeekly");
             RenderPatternOption(b, 3, "Monthly");
         }));
         builder.CloseComponent();
