@@ -123,6 +123,7 @@ public sealed class J17_StaffTests(ServerFixture server)
             .Concat(Enum.GetNames<WhatsAppOnboardingMethod>().Select(method => "WhatsAppOnboarding" + method))
             .Concat(["Scheduled", "WalkIn", "Recurring", "FollowUp"]).ToList();
         var (ui, format) = (CultureInfo.CurrentUICulture, CultureInfo.CurrentCulture);
+        var (defaultUi, defaultFormat) = (CultureInfo.DefaultThreadCurrentUICulture, CultureInfo.DefaultThreadCurrentCulture);
         try
         {
             foreach (var culture in new[] { "en", "ar" })
@@ -136,6 +137,7 @@ public sealed class J17_StaffTests(ServerFixture server)
         finally
         {
             (CultureInfo.CurrentUICulture, CultureInfo.CurrentCulture) = (ui, format);
+            (CultureInfo.DefaultThreadCurrentUICulture, CultureInfo.DefaultThreadCurrentCulture) = (defaultUi, defaultFormat);
         }
     }
 
