@@ -32,28 +32,30 @@ public class RecurringAppointmentDto
     {
         get
         {
-            var step = Math.Max(IntervalValue, 1);
             var next = StartDate.Date;
-            for (var n = 1; next < DateTime.Today; n++)
-            {
-                next = Pattern switch
-                {
-                    "Daily" or "Custom" => StartDate.Date.AddDays(step * n),
-                    "BiWeekly" => StartDate.Date.AddDays(14 * step * n),
-                    "Monthly" => StartDate.Date.AddMonths(step * n),
-                    "Quarterly" => StartDate.Date.AddMonths(3 * step * n),
-                    _ => StartDate.Date.AddDays(7 * step * n)
-                };
-            }
+            for (var n = 1; next < DateTime.Today; n++) next = OccurrenceDate(n);
             return EndDate is { } end && next > end.Date ? null : next;
         }
+    }
+
+    private DateTime OccurrenceDate(int n)
+    {
+        var step = Math.Max(IntervalValue, 1);
+        return Pattern switch
+        {
+            "Daily" or "Custom" => StartDate.Date.AddDays(step * n),
+            "BiWeekly" => StartDate.Date.AddDays(14 * step * n),
+            "Monthly" => StartDate.Date.AddMonths(step * n),
+            "Quarterly" => StartDate.Date.AddMonths(3 * step * n),
+            _ => StartDate.Date.AddDays(7 * step * n)
+        };
     }
 
     /// <summary>The UI's name for Pattern.</summary>
     public string RecurrencePattern { get => Pattern; set => Pattern = value; }
 
-    /// <summary>The UI's name for IntervalValue.</summary>
-    public int IntervalDays { get => IntervalValue; set => IntervalValue = value; }
+    /// <summary>The interval the list shows in days: from StartDate to the series' second date.</summary>
+    public int IntervalDays => (OccurrenceDate(1) - StartDate.Date).Days;
 }
 
 public class RecurringAppointmentCreateDto

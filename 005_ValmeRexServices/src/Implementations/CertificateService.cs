@@ -282,10 +282,11 @@ public class CertificateService : ICertificateService
         CertificateType = c.CertificateType,
         Status = c.Status,
         IssuedDate = c.IssuedDate,
-        StartDate = c.StartDate,
-        EndDate = c.EndDate,
-        NumberOfDays = c.NumberOfDays,
+        StartDate = c.StartDate ?? c.ValidFrom,
+        EndDate = c.EndDate ?? c.ValidTo,
+        NumberOfDays = c.NumberOfDays ?? c.SickLeaveDays,
         Diagnosis = c.Diagnosis,
+        Recommendations = c.Recommendations,
         Content = c.Content,
         Notes = c.Notes
     };

@@ -265,7 +265,7 @@ public class EPrescribingService : IEPrescribingService
     /// The mapping tolerates unloaded navigations by giving null names and turns a null Items
     /// collection into an empty list. Status is returned as its enum name.
     /// </summary>
-    private static EPrescriptionDto MapPrescriptionToDto(EPrescription p) => new()
+    internal static EPrescriptionDto MapPrescriptionToDto(EPrescription p) => new()
     {
         Id = p.Id,
         PatientId = p.PatientId,

@@ -43,6 +43,8 @@ public class EPrescriptionService : IEPrescriptionService
             // A soft-deleted prescription is reported as not found.
             var entity = await _context.Set<EPrescription>()
                 .Include(x => x.Patient)
+                .Include(x => x.PrescribedByEmployee)
+                .Include(x => x.Items).ThenInclude(i => i.Medication)
                 .FirstOrDefaultAsync(x => x.Id == id && !x.IsDeleted, ct);
             if (entity == null) { var result = new OperationResult<EPrescriptionDto>(); result.AddNotFoundError("EPrescription"); return result; }
             return OperationResult<EPrescriptionDto>.Success(MapEPrescription(entity));
@@ -157,28 +159,15 @@ public class EPrescriptionService : IEPrescriptionService
     }
 
     /// <summary>
-    /// A missing Patient gives an empty name rather than null. Status is sent as the enum member
-    /// name.
+    /// The e-prescribing mapping, so the number, prescriber, dates and items an e-prescription made
+    /// there holds are read here too. A missing Patient gives an empty name rather than null.
     /// </summary>
-    private static EPrescriptionDto MapEPrescription(EPrescription p) => new EPrescriptionDto
+    private static EPrescriptionDto MapEPrescription(EPrescription p)
     {
-        Id = p.Id,
-        PatientId = p.PatientId,
-        PatientName = p.Patient?.Name ?? "",
-        PrescriptionDate = p.PrescriptionDate,
-        MedicationName = p.MedicationName,
-        GenericName = p.GenericName,
-        Strength = p.Strength,
-        DosageForm = p.DosageForm,
-        Dosage = p.Dosage,
-        Frequency = p.Frequency,
-        Duration = p.Duration,
-        DurationUnit = Enum.TryParse(p.DurationUnit, out DurationUnit unit) ? unit : null,
-        Quantity = p.Quantity,
-        Refills = p.Refills ?? 0,
-        Instructions = p.Instructions,
-        PharmacyName = p.PharmacyName,
-        PharmacyPhone = p.PharmacyPhone,
-        Status = p.Status.ToString()
-    };
+        var dto = EPrescribingService.MapPrescriptionToDto(p);
+        dto.PatientName ??= "";
+        dto.PrescriptionDate = p.PrescriptionDate;
+        dto.PharmacyPhone = p.PharmacyPhone;
+        return dto;
+    }
 }

@@ -95,6 +95,7 @@ public class PatientPortalService : IPatientPortalService
         {
             var bookings = await _bookingRepository.Query()
                 .Include(b => b.Resource)
+                .Include(b => b.Doctor)
                 .Where(b => b.PatientId == patientId && b.Date >= DateTime.Today)
                 .OrderBy(b => b.Date)
                 .ToListAsync(cancellationToken);
@@ -107,7 +108,7 @@ public class PatientPortalService : IPatientPortalService
                 Id = b.Id,
                 Date = b.Date,
                 Time = b.StartDate?.TimeOfDay,
-                DoctorName = b.Resource?.Name,
+                DoctorName = b.Doctor?.Name ?? b.Resource?.Name,
                 Status = "Scheduled"
             });
 

@@ -158,6 +158,8 @@ public sealed class J06_SchedulingTests(ServerFixture server)
             var biweekly = popovers.FindComponents<MudSelectItem<string>>().Single(i => i.Markup.Contains(l["BiWeekly"].Value));
             await page.InvokeAsync(() => pattern.Instance.ValueChanged.InvokeAsync(biweekly.Instance.Value));
             await Click("Save");
+            // Its interval is shown in days.
+            page.WaitForAssertion(() => Assert.Contains($"14 {l["DaysUnit"].Value}", page.Markup), TimeSpan.FromSeconds(15));
         });
         // The page, opened later, lists the series.
         await server.InTenantAsync(clinic.TenantId, async sp =>

@@ -26,7 +26,7 @@ public sealed class J12_DocumentsTests(ServerFixture server)
             var saved = await certificates.CreateOrUpdateAsync(new MedicalCertificateCreateUpdateDto
             {
                 PatientId = patient.Id, CertificateType = MedicalCertificateType.FitToWork,
-                Diagnosis = "Acute tonsillitis", SickLeaveDays = 3,
+                Diagnosis = "Acute tonsillitis", SickLeaveDays = 3, Recommendations = "Rest at home",
                 ValidFrom = DateTime.Today, ValidTo = DateTime.Today.AddDays(3)
             });
             Assert.True(saved.Valid, saved.GetErrorMessage());
@@ -54,6 +54,10 @@ public sealed class J12_DocumentsTests(ServerFixture server)
             Assert.Contains(">FitToWork<", text);
             Assert.Contains(">Issued<", text);
             Assert.Contains(listed.IssueDate.ToString("d"), text);
+            // From, To, the number of days and the recommendations the dialog saved.
+            Assert.Contains(DateTime.Today.AddDays(3).ToString("d"), text);
+            Assert.Contains(">3<", text);
+            Assert.Contains("Rest at home", text);
 
             // Another clinic's document search does not find this clinic's documents.
             await sp.GetRequiredService<IDocumentService>().UploadDocumentAsync(new DocumentUploadDto { PatientId = patient.Id, FileName = "sick-note.pdf", FileData = [1] });

@@ -53,6 +53,30 @@ public sealed class J13_ReportsTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task An_e_prescription_made_on_e_prescribing_prints_its_number_prescriber_date_and_items()
+    {
+        var clinic = await server.CreateClinicAsync("J13 E-prescription");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patient = await J12_DocumentsTests.AddPatientAsync(sp, "Erx Printed");
+            var doctor = JobSteps.Ok(await sp.GetRequiredService<IEmployeeService>().CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = "Dr Writer", IsActive = true, IsClinician = true }));
+            var created = JobSteps.Ok(await sp.GetRequiredService<IEPrescribingService>().CreatePrescriptionAsync(new EPrescriptionDto
+            {
+                PatientId = patient.Id, PrescribedByEmployeeId = doctor.Id,
+                Items = [new EPrescriptionItemDto { MedicationId = await MedicationAsync(sp, "Cefalexor 500"), Dosage = "1 capsule", Frequency = "every 8 hours", DurationDays = 5 }]
+            }));
+
+            // The row's Print button opens /print/EPrescription/{id}.
+            var html = Encoding.UTF8.GetString(JobSteps.Ok(await sp.GetRequiredService<IReportRenderService>().RenderAsync(ReportTypes.EPrescription, created.Id, "html")).Data);
+            Assert.Contains(created.PrescriptionNumber, html);
+            Assert.Contains("Dr Writer", html);
+            Assert.Contains("Cefalexor 500", html);
+            Assert.Contains("every 8 hours", html);
+            Assert.DoesNotContain(default(DateTime).ToString("d"), html);
+        });
+    }
+
+    [Fact]
     public async Task The_daily_bookings_report_counts_only_that_days_bookings_by_status()
     {
         var clinic = await server.CreateClinicAsync("J13 Daily");

@@ -83,13 +83,17 @@ public sealed class J18_AnalyticsTests(ServerFixture server)
             var examinations = sp.GetRequiredService<IExaminationService>();
             var seen = await BookAsync(sp, patient, 10);
             var visit = JobSteps.Ok(await examinations.CreateExaminationAsync(new ExaminationCreateUpdateDto { BookingId = seen, Date = DateTime.Now, EmployeeId = doctor.Id }));
-            JobSteps.Ok(await examinations.CreateExaminationAsync(new ExaminationCreateUpdateDto { BookingId = await BookAsync(sp, patient, 11), Date = DateTime.Now, EmployeeId = doctor.Id }));
+            // The encounter's Save visit names no employee: the visit is the booking's doctor's.
+            JobSteps.Ok(await examinations.CreateExaminationAsync(new ExaminationCreateUpdateDto { BookingId = await BookAsync(sp, patient, 11, doctor.Id), Date = DateTime.Now }));
+            JobSteps.Ok(await sp.GetRequiredService<IEmployeeService>().CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = "Dr Idle", IsActive = true, IsClinician = true }));
             Assert.True((await sp.GetRequiredService<IBookingService>().MarkAsExaminedAsync(seen)).Valid);
             JobSteps.Ok(await sp.GetRequiredService<ISatisfactionSurveyService>().CreateSurveyAsync(new SatisfactionSurveyCreateDto { PatientId = patient, ExaminationId = visit.Id, OverallRating = 4 }));
 
             // /analytics, Staff performance tab.
-            var staff = Assert.Single(JobSteps.Ok(await sp.GetRequiredService<IStaffAnalyticsService>().GetStaffPerformanceAsync(From, To)));
-            Assert.Equal((2, 1, 0.5, 4.0), (staff.TotalAppointments, staff.CompletedAppointments, staff.CompletionRate, staff.AverageRating));
+            var staff = JobSteps.Ok(await sp.GetRequiredService<IStaffAnalyticsService>().GetStaffPerformanceAsync(From, To)).ToList();
+            var rated = staff.Single(s => s.EmployeeName == "Dr Rated");
+            Assert.Equal((2, 1, 0.5, 4.0), (rated.TotalAppointments, rated.CompletedAppointments, rated.CompletionRate, rated.AverageRating));
+            Assert.Equal(0, staff.Single(s => s.EmployeeName == "Dr Idle").TotalAppointments);
         });
     }
 
@@ -127,12 +131,12 @@ public sealed class J18_AnalyticsTests(ServerFixture server)
         Assert.True(expense.Valid, expense.GetErrorMessage());
     }
 
-    private static async Task<Guid> BookAsync(IServiceProvider sp, Guid patientId, int hour)
+    private static async Task<Guid> BookAsync(IServiceProvider sp, Guid patientId, int hour, Guid? doctorId = null)
     {
         var start = DateTime.Today.AddHours(hour);
         var booking = await sp.GetRequiredService<IBookingService>().CreateBookingAsync(new BookingCreateUpdateDto
         {
-            PatientId = patientId, Date = start, StartDate = start, EndDate = start.AddMinutes(30), DurationMinutes = 30
+            PatientId = patientId, Date = start, StartDate = start, EndDate = start.AddMinutes(30), DurationMinutes = 30, DoctorEmployeeId = doctorId
         });
         Assert.True(booking.Valid, booking.GetErrorMessage());
         return booking.Response!.Id;

@@ -62,7 +62,7 @@ public sealed class J19_AdministrationTests(ServerFixture server)
     }
 
     [Fact]
-    public async Task A_webhook_saves_from_the_integrations_form_and_the_portal_names_the_gender_blood_type_and_booking_time()
+    public async Task A_webhook_saves_from_the_integrations_form_and_the_portal_names_the_gender_blood_type_and_booking_time_and_doctor()
     {
         var clinic = await server.CreateClinicAsync("J19 Integrations");
         await server.InTenantAsync(clinic.TenantId, async sp =>
@@ -84,8 +84,10 @@ public sealed class J19_AdministrationTests(ServerFixture server)
             var profile = JobSteps.Ok(await portal.GetProfileAsync(patient.Id));
             Assert.Equal(("Female", "A+"), (profile.Gender, profile.BloodType));
             var tomorrow = DateTime.Today.AddDays(1);
-            JobSteps.Ok(await sp.GetRequiredService<IBookingService>().CreateBookingAsync(new BookingCreateUpdateDto { PatientId = patient.Id, Date = tomorrow, StartDate = tomorrow.AddHours(10.5) }));
-            Assert.Equal(TimeSpan.FromHours(10.5), Assert.Single(JobSteps.Ok(await portal.GetUpcomingBookingsAsync(patient.Id))).Time);
+            var doctor = JobSteps.Ok(await sp.GetRequiredService<IEmployeeService>().CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = "Dr Portal", IsActive = true, IsClinician = true }));
+            JobSteps.Ok(await sp.GetRequiredService<IBookingService>().CreateBookingAsync(new BookingCreateUpdateDto { PatientId = patient.Id, Date = tomorrow, StartDate = tomorrow.AddHours(10.5), DoctorEmployeeId = doctor.Id }));
+            var booking = Assert.Single(JobSteps.Ok(await portal.GetUpcomingBookingsAsync(patient.Id)));
+            Assert.Equal((TimeSpan.FromHours(10.5), "Dr Portal"), (booking.Time, booking.DoctorName));
         });
     }
 

@@ -247,7 +247,7 @@ public class RecurringAppointments : ComponentBase
         RenderCell(builder, 2, "Interval", b =>
         {
             b.AddContent(0, item.IntervalDays);
-            b.AddContent(1, " days");
+            b.AddContent(1, " " + L["DaysUnit"].Value);
         });
         RenderCell(builder, 3, "Status", b =>
         {
