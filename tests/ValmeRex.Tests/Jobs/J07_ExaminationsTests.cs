@@ -1,7 +1,9 @@
+using Bunit;
 using ValmeRex.Data.DbContext;
 using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using ValmeRex.Shared.UI.Components.Encounters;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -162,7 +164,7 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
     }
 
     [Fact]
-    public async Task A_file_attached_on_the_encounter_keeps_the_category_the_attachments_tab_finds_it_by()
+    public async Task A_file_attached_on_the_encounter_before_the_first_save_is_listed_when_the_saved_visit_is_reopened()
     {
         var clinic = await server.CreateClinicAsync("J07 Attachments");
         await server.InTenantAsync(clinic.TenantId, async sp =>
@@ -174,7 +176,10 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
             {
                 PatientId = patientId, FileName = "referral.pdf", ContentType = "application/pdf", FileData = [1, 2, 3], Category = "Encounter"
             });
-            Assert.Equal("Encounter", Assert.Single(await documents.GetPatientDocumentsAsync(patientId)).Category);
+            // The tab of the visit reopened after its save, which now has an examination id.
+            await using var ui = Ui(sp);
+            var tab = ui.Render<AttachmentsTab>(p => p.Add(t => t.PatientId, patientId).Add(t => t.ExaminationId, Guid.NewGuid()));
+            tab.WaitForAssertion(() => Assert.Single(tab.FindAll(".enc-attach-tile[title$='_referral.pdf']")), TimeSpan.FromSeconds(15));
         });
     }
 

@@ -35,11 +35,11 @@ public partial class AttachmentsTab
             _uploaded.Clear();
             List<PatientDocumentDto> existing =
                 await DocumentService.GetPatientDocumentsAsync(PatientId);
-            // With no examination, documents that also have no examination match, and so do
-            // documents in this Category.
+            // The visit's own documents, and those of this Category uploaded before a visit's
+            // first save (they carry no examination), so they stay listed once the visit is saved.
             _uploaded.AddRange(existing.Where(d =>
                 d.ExaminationId == ExaminationId
-                || (ExaminationId is null && d.Category == Category)));
+                || (d.ExaminationId is null && d.Category == Category)));
         }
     }
 
