@@ -16,5 +16,5 @@ public class ClinicalRuleDto
     public int Priority { get; set; }
     public string SuggestedDiagnosis { get; set; } = string.Empty;
     public string SuggestedIcdCode { get; set; } = string.Empty;
-    public string? Category { get; set; }
+    public string? Category { get => RuleType; set => RuleType = value ?? string.Empty; }
 }

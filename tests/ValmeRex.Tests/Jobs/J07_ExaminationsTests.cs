@@ -3,6 +3,8 @@ using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Localization;
+using ValmeRex.Shared.UI;
 using Xunit;
 
 using static ValmeRex.Tests.Jobs.JobSteps;
@@ -175,6 +177,8 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
                 PatientId = patientId, FileName = "referral.pdf", ContentType = "application/pdf", FileData = [1, 2, 3], Category = "Encounter"
             });
             Assert.Equal("Encounter", Assert.Single(await documents.GetPatientDocumentsAsync(patientId)).Category);
+            // /documents and the patient's Documents tab name the category through L.
+            Assert.False(sp.GetRequiredService<IStringLocalizer<AppStrings>>()["Encounter"].ResourceNotFound);
         });
     }
 
@@ -195,6 +199,19 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
             var orders = sp.GetRequiredService<IServiceOrderService>();
             JobSteps.Ok(await orders.CreateOrderAsync(new ServiceOrderDto { PatientId = patientId, RequestedByEmployeeId = user!.EmployeeId ?? Guid.Empty, OrderNumber = "SO-1", OrderDescription = "Chest X-ray" }));
             Assert.Equal("Dr Orders", Assert.Single(JobSteps.Ok(await orders.GetPatientOrdersAsync(Guid.Empty))).RequestedByName);
+        });
+    }
+
+    [Fact]
+    public async Task A_clinical_rule_saved_with_a_category_lists_that_category()
+    {
+        var clinic = await server.CreateClinicAsync("J07 Rule Category");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            // The rule form of /clinical-alerts sets the Category (a ClinicalRuleType name) and lists it.
+            var cds = sp.GetRequiredService<ValmeRexalDecisionSupportService>();
+            Ok(await cds.CreateRuleAsync(new ClinicalRuleDto { Name = "Fever with rash", Category = "DiagnosisSuggestion", Condition = "rash", Message = "Consider measles" }));
+            Assert.Equal("DiagnosisSuggestion", Assert.Single(Ok(await cds.GetRulesAsync()), r => r.Name == "Fever with rash").Category);
         });
     }
 
