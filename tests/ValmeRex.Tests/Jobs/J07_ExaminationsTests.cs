@@ -5,6 +5,8 @@ using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Encounters;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Localization;
+using ValmeRex.Shared.UI;
 using Xunit;
 
 using static ValmeRex.Tests.Jobs.JobSteps;
@@ -180,6 +182,8 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
             await using var ui = Ui(sp);
             var tab = ui.Render<AttachmentsTab>(p => p.Add(t => t.PatientId, patientId).Add(t => t.ExaminationId, Guid.NewGuid()));
             tab.WaitForAssertion(() => Assert.Single(tab.FindAll(".enc-attach-tile[title$='_referral.pdf']")), TimeSpan.FromSeconds(15));
+            // /documents and the patient's Documents tab name the category through L.
+            Assert.False(sp.GetRequiredService<IStringLocalizer<AppStrings>>()["Encounter"].ResourceNotFound);
         });
     }
 
@@ -200,6 +204,19 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
             var orders = sp.GetRequiredService<IServiceOrderService>();
             JobSteps.Ok(await orders.CreateOrderAsync(new ServiceOrderDto { PatientId = patientId, RequestedByEmployeeId = user!.EmployeeId ?? Guid.Empty, OrderNumber = "SO-1", OrderDescription = "Chest X-ray" }));
             Assert.Equal("Dr Orders", Assert.Single(JobSteps.Ok(await orders.GetPatientOrdersAsync(Guid.Empty))).RequestedByName);
+        });
+    }
+
+    [Fact]
+    public async Task A_clinical_rule_saved_with_a_category_lists_that_category()
+    {
+        var clinic = await server.CreateClinicAsync("J07 Rule Category");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            // The rule form of /clinical-alerts sets the Category (a ClinicalRuleType name) and lists it.
+            var cds = sp.GetRequiredService<ValmeRexalDecisionSupportService>();
+            Ok(await cds.CreateRuleAsync(new ClinicalRuleDto { Name = "Fever with rash", Category = "DiagnosisSuggestion", Condition = "rash", Message = "Consider measles" }));
+            Assert.Equal("DiagnosisSuggestion", Assert.Single(Ok(await cds.GetRulesAsync()), r => r.Name == "Fever with rash").Category);
         });
     }
 
