@@ -11,6 +11,7 @@ public partial class SnippetExpander : ComponentBase
     [Inject] private ValmeRex.Shared.UI.Services.AppSessionState Session { get; set; } = null!;
     [Inject] private IJSRuntime JS { get; set; } = null!;
     [Inject] private IServiceProvider Services { get; set; } = null!;
+    [Inject] private ValmeRex.Shared.UI.Services.CircuitDataGate Gate { get; set; } = null!;
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
@@ -24,7 +25,7 @@ public partial class SnippetExpander : ComponentBase
             var svc = Services.GetService<ValmeRexalSnippetService>();
             if (svc is null) return;
 
-            var result = await svc.GetSnippetsAsync(Session.CurrentUser?.Id);
+            var result = await Gate.RunAsync(() => svc.GetSnippetsAsync(Session.CurrentUser?.Id));
             // A null response registers an empty set.
             var snippets = result.Response ?? new List<ClinicalSnippetDto>();
 

@@ -31,6 +31,7 @@ public class SpecialtyExaminationFields : ComponentBase
     [Inject] private IStringLocalizer<AppStrings> L { get; set; } = default!;
     [Inject] HostMode HostMode { get; set; } = default!;
     [Inject] IServiceProvider Services { get; set; } = default!;
+    [Inject] CircuitDataGate Gate { get; set; } = default!;
 
     private ExaminationTemplateContent _content = new();
     private ExaminationCreateUpdateDto? _loadedDto;
@@ -149,8 +150,8 @@ public class SpecialtyExaminationFields : ComponentBase
                 var clinicProfileService = Services.GetRequiredService<ValmeRexProfileService>();
 
                 ExaminationTemplateDto? template = target.ExaminationTemplateId is Guid id
-                    ? await clinicProfileService.GetExaminationTemplateByIdAsync(id)
-                    : await clinicProfileService.GetActiveExaminationTemplateAsync();
+                    ? await Gate.RunAsync(() => clinicProfileService.GetExaminationTemplateByIdAsync(id))
+                    : await Gate.RunAsync(() => clinicProfileService.GetActiveExaminationTemplateAsync());
                 // A newer Dto arrived during the fetch, and its own load now owns the component
                 // state, so this stale result is discarded.
                 if (!ReferenceEquals(target, Dto))

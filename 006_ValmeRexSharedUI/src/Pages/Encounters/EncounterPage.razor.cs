@@ -46,6 +46,7 @@ public class EncounterPage : ComponentBase, IDisposable
     [Inject] private ISnackbar Snackbar { get; set; } = default!;
     [Inject] private AppSessionState Session { get; set; } = default!;
     [Inject] private IQueueChangeNotifier QueueNotifier { get; set; } = default!;
+    [Inject] private CircuitDataGate Gate { get; set; } = default!;
     [Inject] private IUserSettingsService UserSettingsService { get; set; } = default!;
     [Inject] private IPatientConditionService ConditionService { get; set; } = default!;
     [Inject] private IAllergyService AllergyService { get; set; } = default!;
@@ -546,14 +547,14 @@ public class EncounterPage : ComponentBase, IDisposable
     {
         // userId may be null; the settings service is called with it as is.
         var userId = Session.CurrentUser?.Id;
-        var layout = await UserSettingsService.GetSettingAsync("enc.layout", userId);
-        var density = await UserSettingsService.GetSettingAsync("enc.density", userId);
+        var layout = await Gate.RunAsync(() => UserSettingsService.GetSettingAsync("enc.layout", userId));
+        var density = await Gate.RunAsync(() => UserSettingsService.GetSettingAsync("enc.density", userId));
         // Layout and density are taken as stored whenever they are non-empty. Only hue and font
         // are validated below.
         if (!string.IsNullOrEmpty(layout)) Layout = layout;
         if (!string.IsNullOrEmpty(density)) Density = density;
-        var brandHue = await UserSettingsService.GetSettingAsync("enc.brandHue", userId);
-        var font = await UserSettingsService.GetSettingAsync("enc.font", userId);
+        var brandHue = await Gate.RunAsync(() => UserSettingsService.GetSettingAsync("enc.brandHue", userId));
+        var font = await Gate.RunAsync(() => UserSettingsService.GetSettingAsync("enc.font", userId));
 
         // A value the picker could not have produced — a stale or hand-edited setting row — is
         // dropped rather than carried as a CSS expression. --enc-hue is interpolated straight
@@ -619,7 +620,7 @@ public class EncounterPage : ComponentBase, IDisposable
     /// </summary>
     private async Task LoadQueueAsync()
     {
-        var result = await BookingService.GetBookingsByDateAsync(DateTime.Today);
+        var result = await Gate.RunAsync(() => BookingService.GetBookingsByDateAsync(DateTime.Today));
         if (result.Valid)
         {
             _queueBookings = result.Response?.ToList() ?? new List<BookingDto>();
@@ -643,7 +644,7 @@ public class EncounterPage : ComponentBase, IDisposable
 
         var patientId = _queueBookings.FirstOrDefault(b => b.Id == bookingId)?.PatientId;
         // A booking not in today's queue has no known patient, so the lookup runs with Guid.Empty.
-        var examResult = await ExaminationService.GetExaminationsByPatientAsync(patientId ?? Guid.Empty);
+        var examResult = await Gate.RunAsync(() => ExaminationService.GetExaminationsByPatientAsync(patientId ?? Guid.Empty));
         // When a booking has several saved examinations, the one with the latest Date is used.
         var existing = examResult.Valid
             ? examResult.Response?
@@ -700,13 +701,13 @@ public class EncounterPage : ComponentBase, IDisposable
         // History excludes this booking's exams and keeps the 5 newest.
         if (_currentPatient.PatientId is { } pid)
         {
-            var alResult = await AllergyService.GetPatientAllergiesAsync(pid);
+            var alResult = await Gate.RunAsync(() => AllergyService.GetPatientAllergiesAsync(pid));
             _patientAllergies = alResult.Valid ? alResult.Response?.ToList() ?? new List<PatientAllergyDto>() : new List<PatientAllergyDto>();
 
-            var probResult = await ConditionService.GetPatientConditionsAsync(pid);
+            var probResult = await Gate.RunAsync(() => ConditionService.GetPatientConditionsAsync(pid));
             _patientProblems = probResult.Valid ? probResult.Response?.ToList() ?? new List<PatientConditionDto>() : new List<PatientConditionDto>();
 
-            var patientResult = await PatientService.GetPatientByIdAsync(pid);
+            var patientResult = await Gate.RunAsync(() => PatientService.GetPatientByIdAsync(pid));
             _patientDetails = patientResult.Valid ? patientResult.Response : null;
 
             _examHistory = examResult.Valid
