@@ -50,6 +50,9 @@ internal static class JobSteps
     /// <summary>A renderer for a page or component over the clinic's scope, as the web UI renders it.</summary>
     public static BunitContext Ui(IServiceProvider sp)
     {
+        // The pages load over the real server's database, slower than bUnit's one-second default wait
+        // when the whole suite runs at once.
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(15);
         var ui = new BunitContext();
         ui.JSInterop.Mode = JSRuntimeMode.Loose;
         ui.Services.AddMudServices();
