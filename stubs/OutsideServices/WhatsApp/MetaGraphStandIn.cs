@@ -263,7 +263,7 @@ public sealed class MetaGraphStandIn
                 category = ((string?)template["category"] ?? "utility").ToLowerInvariant();
             }
 
-            var wamid = "wamid." + Convert.ToBase64String(RandomNumberGenerator.GetBytes(30)).TrimEnd('=');
+            var wamid = "wamid." + System.Buffers.Text.Base64Url.EncodeToString(RandomNumberGenerator.GetBytes(30));
             _sent.Add(new JsonObject
             {
                 ["id"] = wamid,
@@ -463,7 +463,7 @@ public sealed class MetaGraphStandIn
                 return Results.BadRequest(new { error = "from is required." });
 
             account = number.BusinessAccountId;
-            messageId = "wamid." + Convert.ToBase64String(RandomNumberGenerator.GetBytes(30)).TrimEnd('=');
+            messageId = "wamid." + System.Buffers.Text.Base64Url.EncodeToString(RandomNumberGenerator.GetBytes(30));
             var type = (string?)body["type"] ?? "text";
             var message = new JsonObject
             {
