@@ -9,7 +9,8 @@ public class CustomFormCreateDto
     public string? Specialty { get; set; }
     public bool IsPublished { get; set; }
     public string FormType { get; set; } = string.Empty;
-    public string? Category { get; set; }
+    /// <summary>The page's Category is the form's free-text grouping, kept as its Specialty.</summary>
+    public string? Category { get => Specialty; set => Specialty = value; }
 }
 
 public class CustomFormDto
@@ -22,6 +23,6 @@ public class CustomFormDto
     public bool IsPublished { get; set; }
     public bool IsActive { get; set; }
     public List<FormFieldDto> Fields { get; set; } = new();
-    public string? Category { get; set; }
+    public string? Category => Specialty;
     public int Version { get; set; }
 }

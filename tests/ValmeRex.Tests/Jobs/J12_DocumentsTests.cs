@@ -117,7 +117,8 @@ public sealed class J12_DocumentsTests(ServerFixture server)
         var patient = await server.InTenantAsync(clinic.TenantId, async sp =>
         {
             var forms = sp.GetRequiredService<ICustomFormService>();
-            var form = JobSteps.Ok(await forms.CreateFormAsync(new CustomFormCreateDto { Name = "Intake", FormType = nameof(CustomFormType.PatientIntake) }));
+            var form = JobSteps.Ok(await forms.CreateFormAsync(new CustomFormCreateDto { Name = "Intake", FormType = nameof(CustomFormType.PatientIntake), Category = "Orthopaedics" }));
+            Assert.Equal("Orthopaedics", form.Category);
             Assert.Equal(2, JobSteps.Ok(await forms.UpdateFormAsync(form.Id, new CustomFormCreateDto { Name = "Intake v2" })).Version);
             var patient = await AddPatientAsync(sp, "Dina Documented");
             await sp.GetRequiredService<IDocumentService>().UploadDocumentAsync(new DocumentUploadDto { PatientId = patient.Id, FileName = "x-ray.pdf", FileData = [1] });

@@ -110,7 +110,11 @@ public sealed class J14_CommunicationTests(ServerFixture server)
             page.WaitForAssertion(() => Assert.Contains("Recall visit", page.Markup), TimeSpan.FromSeconds(15));
         });
         await server.InTenantAsync(clinic.TenantId, async sp =>
-            Assert.Equal("Dear {PatientName}, it is time for your check-up.",
-                Assert.Single(await sp.GetRequiredService<ICommunicationService>().GetTemplatesAsync(), t => t.Name == "Recall visit").Body));
+        {
+            var saved = Assert.Single(await sp.GetRequiredService<ICommunicationService>().GetTemplatesAsync(), t => t.Name == "Recall visit");
+            Assert.Equal("Dear {PatientName}, it is time for your check-up.", saved.Body);
+            // A new template starts in the English UI's language.
+            Assert.Equal("en", saved.Language);
+        });
     }
 }

@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
+using ValmeRex.Shared.UI.Services;
 using MudBlazor;
 
 namespace ValmeRex.Shared.UI.Components.Communication;
@@ -13,6 +14,7 @@ namespace ValmeRex.Shared.UI.Components.Communication;
 public partial class CommunicationTemplateDialog
 {
     [Inject] private IStringLocalizer<AppStrings> L { get; set; } = null!;
+    [Inject] private CultureState CultureState { get; set; } = null!;
     [CascadingParameter] private IMudDialogInstance MudDialog { get; set; } = null!;
 
     [Parameter] public CommunicationTemplateDto? Template { get; set; }
@@ -27,7 +29,9 @@ public partial class CommunicationTemplateDialog
         {
             Type = nameof(CommunicationType.SMS),
             Category = nameof(TemplateCategory.General),
-            Language = "ar",
+            // A new template starts in the language the user works in (English unless the UI is
+            // Arabic), as the consent panel lists templates in the current language first.
+            Language = CultureState.GetCurrentCulture().TwoLetterISOLanguageName == "ar" ? "ar" : "en",
             IsActive = true,
         };
     }
