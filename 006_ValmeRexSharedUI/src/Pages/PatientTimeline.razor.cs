@@ -159,7 +159,7 @@ public partial class PatientTimeline : ComponentBase
                                                 // the current culture.
                                                 text.AddContent(74, ev.EventDate.ToString("g"));
                                                 text.AddMarkupContent(75, " — ");
-                                                text.AddContent(76, ev.EventType);
+                                                text.AddContent(76, (string)L[ev.EventType]);
                                             }));
                                             content.CloseComponent();
                                             content.AddMarkupContent(77, "\r\n                                    ");

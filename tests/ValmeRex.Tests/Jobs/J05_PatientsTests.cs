@@ -144,7 +144,7 @@ public sealed class J05_PatientsTests(ServerFixture server)
             var goal = (await sp.GetRequiredService<IHealthGoalService>().CreateGoalAsync(new PatientHealthGoalDto { PatientId = nour.Id, GoalType = "Weight" })).Response!;
             var link = (await sp.GetRequiredService<IPatientRelationshipService>().CreateRelationshipAsync(new PatientRelationshipCreateUpdateDto { PatientId = nour.Id, RelatedPatientId = other.Id, RelationshipType = (int)RelationshipType.Parent })).Response!;
             var sdoh = (await sp.GetRequiredService<ISdohScreeningService>().CreateOrUpdateAsync(new SdohScreeningCreateUpdateDto { PatientId = nour.Id, ScreeningDate = DateTime.Today })).Response!;
-            var db = sp.GetRequiredService<ServerDbContext>(); // timeline events arrive by sync; no page adds them
+            var db = sp.GetRequiredService<ServerDbContext>(); // one event stored directly, as Rebuild stores them
             db.Add(new PatientTimelineEvent { PatientId = nour.Id, EventType = "Visit", Title = "Seen", EventDate = DateTime.Today });
             await db.SaveChangesAsync();
             var neighbour = await server.CreateClinicAsync("J05 Neighbour");
@@ -157,6 +157,36 @@ public sealed class J05_PatientsTests(ServerFixture server)
                 Assert.False((await other.GetRequiredService<ISdohScreeningService>().DeleteAsync(sdoh.Id)).Valid);
                 Assert.Empty((await other.GetRequiredService<IPatientTimelineService>().GetTimelineAsync(nour.Id)).Response!);
             });
+        });
+    }
+
+    [Fact]
+    public async Task Rebuild_lists_the_patients_booking_visit_prescription_and_invoice_on_the_timeline_newest_first()
+    {
+        var clinic = await server.CreateClinicAsync("J05 Timeline");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patientId = await JobSteps.CreatePatientAsync(sp, "Huda Timeline");
+            var booking = JobSteps.Ok(await sp.GetRequiredService<IBookingService>().CreateBookingAsync(new BookingCreateUpdateDto { PatientId = patientId, Date = DateTime.Today.AddDays(-2) }));
+            var medication = JobSteps.Ok(await sp.GetRequiredService<IMedicationService>().CreateMedicationAsync(new MedicationCreateUpdateDto { Name = "Paracetamol 500", IsActive = true }));
+            JobSteps.Ok(await sp.GetRequiredService<IExaminationService>().CreateExaminationAsync(new ExaminationCreateUpdateDto
+            {
+                BookingId = booking.Id, PatientId = patientId, Date = DateTime.Today.AddDays(-1), PositiveData = "Tonsillitis",
+                Prescriptions = [new PrescriptionCreateDto { MedicationId = medication.Id, Duration = 5 }]
+            }));
+            var invoice = await sp.GetRequiredService<IBillingService>().CreateInvoiceAsync(new InvoiceCreateDto
+            {
+                PatientId = patientId, Items = [new() { Description = "Consultation", Quantity = 1, UnitPrice = 200m }]
+            });
+
+            // /patient-timeline: Rebuild, twice; the second replaces the first's events.
+            var timeline = sp.GetRequiredService<IPatientTimelineService>();
+            Assert.True((await timeline.RebuildTimelineAsync(patientId)).Valid);
+            Assert.True((await timeline.RebuildTimelineAsync(patientId)).Valid);
+            var events = JobSteps.Ok(await timeline.GetTimelineAsync(patientId)).ToList();
+            Assert.Equal(events.OrderByDescending(e => e.Date), events);
+            Assert.Equal([$"Booking #{booking.Number}", $"Invoice {invoice.InvoiceNumber}", "Prescription Paracetamol 500", "Visit Tonsillitis"],
+                events.Select(e => $"{e.EventType} {e.Title}").Order());
         });
     }
 
