@@ -14,6 +14,7 @@ public partial class CustomReports
     [Inject] private IDialogService DialogService { get; set; } = default!;
     [Inject] private ICustomReportService Service { get; set; } = default!;
     [Inject] private IStringLocalizer<AppStrings> L { get; set; } = default!;
+    [Inject] private ISnackbar Snackbar { get; set; } = default!;
 
     private List<CustomReportDto> _reports = new();
     private CustomReportCreateUpdateDto _dto = new();
@@ -86,6 +87,10 @@ public partial class CustomReports
         {
             // If the run fails, any earlier result stays on screen.
             _reportResult = result.Response;
+        }
+        else
+        {
+            Snackbar.Add(result.GetErrorMessage(), Severity.Error);
         }
     }
 }

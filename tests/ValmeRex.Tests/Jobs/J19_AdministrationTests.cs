@@ -1,5 +1,6 @@
 using ValmeRex.Data.DbContext;
 using ValmeRex.Data.Models;
+using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using Microsoft.EntityFrameworkCore;
@@ -155,6 +156,39 @@ public sealed class J19_AdministrationTests(ServerFixture server)
             var tasks = sp.GetRequiredService<ITaskService>();
             var task = Ok(await tasks.CreateTaskAsync(new ClinicTaskCreateDto { Title = "Order gloves", Category = "Administrative", DueDate = DateTime.Today }));
             Assert.Null(Assert.Single(Ok(await tasks.GetTasksAsync()), t => t.Id == task.Id).PatientId);
+        });
+    }
+
+    [Fact]
+    public async Task A_custom_report_over_patients_returns_two_fields_of_the_matching_rows_and_names_an_unknown_field()
+    {
+        var clinic = await server.CreateClinicAsync("J19 Custom reports");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            foreach (var name in new[] { "Omar Report", "Rania Report", "Rana Other" })
+                await CreatePatientAsync(sp, name);
+            var reports = sp.GetRequiredService<ICustomReportService>();
+            async Task<OperationResult<CustomReportResultDto>> RunAsync(string source, string columns, string? filters = null, string? sort = null, string? group = null) =>
+                await reports.RunReportAsync(Ok(await reports.CreateOrUpdateAsync(new CustomReportCreateUpdateDto
+                {
+                    Name = source, EntityType = source, ColumnsJson = columns, FiltersJson = filters, SortJson = sort, GroupByField = group
+                })).Id);
+
+            // /custom-reports: Patients, two fields and a filter, as the hints show them; sorted by name, newest letter first.
+            var result = Ok(await RunAsync("Patients", """["Name", "Phone"]""", """[{"field": "Name", "op": "contains", "value": "report"}]""", """[{"field": "Name", "descending": true}]"""));
+            Assert.Equal(["Name", "Phone"], result.Columns);
+            Assert.Equal(["Rania Report", "Omar Report"], result.Rows.Select(r => r["Name"]));
+            Assert.Equal(2, result.TotalRows);
+            Assert.Equal("01000000000", result.Rows[0]["Phone"]);
+            Assert.Equal(3, Ok(await RunAsync("Patient", "", group: "Phone")).Rows.Single()["Count"]);
+            Assert.Equal("Unknown field: Shoe size", (await RunAsync("Patients", """["Name", "Shoe size"]""")).GetErrorMessage());
+            Assert.Equal("Unknown data source: Spaceships", (await RunAsync("Spaceships", "")).GetErrorMessage());
+            var neighbour = await server.CreateClinicAsync("J19 Report neighbour");
+            await server.InTenantAsync(neighbour.TenantId, async other =>
+            {
+                var theirs = other.GetRequiredService<ICustomReportService>();
+                Assert.Equal(0, Ok(await theirs.RunReportAsync(Ok(await theirs.CreateOrUpdateAsync(new CustomReportCreateUpdateDto { Name = "All", EntityType = "Patients" })).Id)).TotalRows);
+            });
         });
     }
 
