@@ -58,7 +58,7 @@ public partial class Discounts
     private void AddDiscount()
     {
         // "Percentage" must match the select item values and the table's string checks, which only
-        // recognise "Percentage" and "Fixed".
+        // recognise "Percentage" and "FixedAmount" (the DiscountType names).
         _editingDiscount = new DiscountDto
         {
             IsActive = true,
