@@ -47,7 +47,8 @@ public class PatientStatementService : IPatientStatementService
     }
 
     /// <summary>
-    /// Both period bounds are compared inclusively, exactly as given, including time of day.
+    /// The period runs from PeriodStart through the whole of PeriodEnd's day; cancelled invoices are
+    /// left out.
     /// </summary>
     public async Task<OperationResult<PatientStatementDto>> GenerateStatementAsync(PatientStatementCreateDto dto, CancellationToken ct = default)
     {
@@ -55,7 +56,7 @@ public class PatientStatementService : IPatientStatementService
         {
             // Calculate charges from invoices in period
             var invoices = await _ctx.Set<Data.Models.Invoice>()
-                .Where(i => i.PatientId == dto.PatientId && !i.IsDeleted && i.InvoiceDate >= dto.PeriodStart && i.InvoiceDate <= dto.PeriodEnd)
+                .Where(i => i.PatientId == dto.PatientId && !i.IsDeleted && i.Status != Data.Models.InvoiceStatus.Cancelled && i.InvoiceDate >= dto.PeriodStart && i.InvoiceDate < dto.PeriodEnd.Date.AddDays(1))
                 .ToListAsync(ct);
 
             var totalCharges = invoices.Sum(i => i.TotalAmount);
