@@ -153,7 +153,7 @@ public class PriorAuthorization : ComponentBase
         {
             cell.OpenComponent<StatusPill>(0);
             cell.AddComponentParameter(1, "Tone", GetAuthTone(item.Status));
-            cell.AddComponentParameter(2, "Label", item.StatusName);
+            cell.AddComponentParameter(2, "Label", L[item.StatusName].Value);
             cell.CloseComponent();
         });
         RenderCell(builder, 4, "AuthorizationNumber", cell => cell.AddContent(0, item.AuthorizationNumber));
