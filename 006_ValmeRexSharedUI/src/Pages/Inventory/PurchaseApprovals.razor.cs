@@ -16,6 +16,7 @@ public partial class PurchaseApprovals : ComponentBase
     [Inject] private IDialogService DialogService { get; set; } = null!;
     [Inject] private ISnackbar Snackbar { get; set; } = null!;
     [Inject] private IPurchaseApprovalService Service { get; set; } = null!;
+    [Inject] private AppSessionState Session { get; set; } = null!;
 
     private List<PurchaseRequisitionDto> _items = new();
     private PurchaseRequisitionDto? _editing;
@@ -42,7 +43,8 @@ public partial class PurchaseApprovals : ComponentBase
 
     private void Add()
     {
-        _editing = new PurchaseRequisitionDto();
+        // The signed-in user's employee requests the requisition.
+        _editing = new PurchaseRequisitionDto { RequestedByEmployeeId = Session.CurrentUser?.EmployeeId ?? Guid.Empty };
         _showForm = true;
     }
 
