@@ -28,7 +28,7 @@ public class Report : IDisposable
     /// <summary>Lays the pages out right to left (labels and table columns mirrored).</summary>
     public bool RightToLeft { get; set; }
 
-    /// <summary>Number format used by fields whose Format is "Currency". Null uses <see cref="Culture"/>.</summary>
+    /// <summary>Number format used by fields whose Format is "Currency". Null prints the plain amount ("N2") in <see cref="Culture"/>.</summary>
     public NumberFormatInfo? CurrencyFormat { get; set; }
 
     /// <summary>Bands read from the template, in order.</summary>

@@ -16,7 +16,7 @@ internal static class ReportLocalizer
 {
     /// <summary>
     /// Values come from CultureInfo.CurrentCulture, captions and direction from uiCulture. A null
-    /// currencyFormat leaves amounts in the culture's own currency format. HTML output gets the
+    /// currencyFormat prints amounts plain, with no currency sign. HTML output gets the
     /// direction as a dir attribute and lets the browser order the text; the paged outputs (PDF,
     /// page images) mirror the layout themselves.
     /// </summary>

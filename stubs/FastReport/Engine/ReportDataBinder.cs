@@ -81,14 +81,16 @@ internal static class ReportDataBinder
 
         if (string.Equals(format, "Currency", StringComparison.OrdinalIgnoreCase))
         {
+            // Without a currency format the amount prints plain, as "300.00", with no currency sign.
             IFormatProvider provider = report.CurrencyFormat ?? culture.NumberFormat;
+            var pattern = report.CurrencyFormat is null ? "N2" : "C";
             return value switch
             {
-                decimal d => new PreparedCell(d.ToString("C", provider)),
-                double d => new PreparedCell(d.ToString("C", provider)),
-                float f => new PreparedCell(f.ToString("C", provider)),
-                int i => new PreparedCell(i.ToString("C", provider)),
-                long l => new PreparedCell(l.ToString("C", provider)),
+                decimal d => new PreparedCell(d.ToString(pattern, provider)),
+                double d => new PreparedCell(d.ToString(pattern, provider)),
+                float f => new PreparedCell(f.ToString(pattern, provider)),
+                int i => new PreparedCell(i.ToString(pattern, provider)),
+                long l => new PreparedCell(l.ToString(pattern, provider)),
                 _ => new PreparedCell(Convert.ToString(value, culture) ?? string.Empty)
             };
         }
