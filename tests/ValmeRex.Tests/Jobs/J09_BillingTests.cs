@@ -1,11 +1,16 @@
+using System.Globalization;
+using System.Text;
 using Bunit;
 using MudBlazor;
 using ValmeRex.Data.Models;
+using ValmeRex.Reporting;
+using ValmeRex.Reporting.Interfaces;
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Pages.Billing;
+using ValmeRex.Shared.UI.Services;
 using MudBlazor.Services;
 using Microsoft.AspNetCore.Components;
 using ValmeRex.Shared.UI.Pages;
@@ -266,6 +271,104 @@ public sealed class J09_BillingTests(ServerFixture server)
             var category = Ok(await expenses.CreateCategoryAsync(new ExpenseCategoryDto { Name = "Supplies", IsActive = true }));
             var expense = Ok(await expenses.CreateExpenseAsync(new ExpenseCreateDto { CategoryId = category.Id, Title = "Gloves", Amount = 120m }));
             Assert.Equal(DateTime.Today, expense.ExpenseDate);
+        });
+    }
+
+    [Fact]
+    public async Task A_fixed_amount_discount_saved_on_its_page_takes_its_amount_off()
+    {
+        var clinic = await server.CreateClinicAsync("J09 Fixed Discount");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
+            await using var ui = Ui(sp);
+            var popovers = ui.Render<MudPopoverProvider>();
+            var page = ui.Render<Discounts>();
+            Task Click(string key) => page.InvokeAsync(() => page.FindAll("button").First(b => b.TextContent.Trim() == l[key].Value).ClickAsync(new()));
+
+            // Add, a code and a name, the type's "Fixed amount" option, a value of 50, Save.
+            page.WaitForAssertion(() => Assert.Contains(l["NoDiscountsYet"].Value, page.Markup));
+            await Click("Add");
+            var texts = page.FindComponents<MudTextField<string>>();
+            await page.InvokeAsync(() => texts[0].Instance.ValueChanged.InvokeAsync("FIX50"));
+            await page.InvokeAsync(() => texts[1].Instance.ValueChanged.InvokeAsync("Fifty off"));
+            var type = page.FindComponent<MudSelect<string>>();
+            await page.InvokeAsync(() => type.Instance.OpenMenu());
+            var fixedAmount = popovers.FindComponents<MudSelectItem<string>>().Single(i => i.Markup.Contains(l["FixedAmount"].Value));
+            await page.InvokeAsync(() => type.Instance.ValueChanged.InvokeAsync(fixedAmount.Instance.Value));
+            await page.InvokeAsync(() => page.FindComponent<MudNumericField<decimal>>().Instance.ValueChanged.InvokeAsync(50m));
+            await Click("Save");
+            Assert.Equal(50m, Ok(await sp.GetRequiredService<IDiscountService>().ValidateDiscountCodeAsync("FIX50", 300m)).DiscountAmount);
+        });
+    }
+
+    [Fact]
+    public async Task A_statement_to_today_counts_todays_paid_invoice_and_leaves_a_cancelled_one_out()
+    {
+        var clinic = await server.CreateClinicAsync("J09 Statement Period");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var billing = sp.GetRequiredService<IBillingService>();
+            var patientId = await CreatePatientAsync(sp, "J09 Period Patient");
+            var paid = await billing.CreateInvoiceAsync(new InvoiceCreateDto { PatientId = patientId, Items = [new() { Description = "Visit", Quantity = 1, UnitPrice = 300m }] });
+            var cancelled = await billing.CreateInvoiceAsync(new InvoiceCreateDto { PatientId = patientId, Items = [new() { Description = "Visit", Quantity = 1, UnitPrice = 300m }] });
+            Assert.True(await billing.IssueInvoiceAsync(paid.Id));
+            await billing.RecordPaymentAsync(new PaymentCreateDto { InvoiceId = paid.Id, Amount = 300m, Method = PaymentMethod.Cash });
+            Assert.True(await billing.CancelInvoiceAsync(cancelled.Id));
+
+            // The page's default period: a month back to today.
+            var statement = Ok(await sp.GetRequiredService<IPatientStatementService>().GenerateStatementAsync(new PatientStatementCreateDto
+            {
+                PatientId = patientId, StatementNumber = "ST-J09", PeriodStart = DateTime.Today.AddMonths(-1), PeriodEnd = DateTime.Today
+            }));
+            Assert.Equal((300m, 300m, 0m), (statement.TotalCharges, statement.TotalPayments, statement.BalanceDue));
+        });
+    }
+
+    [Fact]
+    public async Task A_statements_status_reads_in_arabic_under_the_arabic_ui()
+    {
+        var clinic = await server.CreateClinicAsync("J09 Arabic Statement");
+        var (ui, format) = (CultureInfo.CurrentUICulture, CultureInfo.CurrentCulture);
+        var (defaultUi, defaultFormat) = (CultureInfo.DefaultThreadCurrentUICulture, CultureInfo.DefaultThreadCurrentCulture);
+        try
+        {
+            await server.InTenantAsync(clinic.TenantId, async sp =>
+            {
+                var patient = Ok(await sp.GetRequiredService<IPatientService>().GetPatientByIdAsync(await CreatePatientAsync(sp, "J09 Arabic Patient")));
+                Ok(await sp.GetRequiredService<IPatientStatementService>().GenerateStatementAsync(new PatientStatementCreateDto
+                {
+                    PatientId = patient.Id, StatementNumber = "ST-AR", PeriodStart = DateTime.Today.AddMonths(-1), PeriodEnd = DateTime.Today
+                }));
+                sp.GetRequiredService<CultureState>().SetCulture("ar");
+                await using var context = Ui(sp);
+                context.Render<MudPopoverProvider>();
+                var page = context.Render<PatientStatements>();
+                await page.InvokeAsync(() => page.FindComponent<MudAutocomplete<PatientDto>>().Instance.ValueChanged.InvokeAsync(patient));
+                page.WaitForAssertion(() => Assert.Equal("مسودة", page.Find(".status-pill").TextContent.Trim()));
+            });
+        }
+        finally
+        {
+            (CultureInfo.CurrentUICulture, CultureInfo.CurrentCulture) = (ui, format);
+            (CultureInfo.DefaultThreadCurrentUICulture, CultureInfo.DefaultThreadCurrentCulture) = (defaultUi, defaultFormat);
+        }
+    }
+
+    [Fact]
+    public async Task A_clinic_without_a_currency_prints_its_invoice_amounts_plain()
+    {
+        var clinic = await server.CreateClinicAsync("J09 No Currency");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            Ok(await sp.GetRequiredService<ValmeRexProfileService>().SaveProfileAsync(new ClinicProfileCreateUpdateDto { ClinicType = ClinicType.GeneralPractice }));
+            var invoice = await sp.GetRequiredService<IBillingService>().CreateInvoiceAsync(new InvoiceCreateDto
+            {
+                PatientId = await CreatePatientAsync(sp, "J09 Plain Patient"),
+                Items = [new() { Description = "Visit", Quantity = 1, UnitPrice = 300m }]
+            });
+            var html = Encoding.UTF8.GetString(Ok(await sp.GetRequiredService<IReportRenderService>().RenderAsync(ReportTypes.Invoice, invoice.Id, "html")).Data);
+            Assert.Contains("<td>300.00</td>", html);
         });
     }
 
