@@ -1,12 +1,16 @@
 using Bunit;
+using ValmeRex.Data.Models;
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Localization;
 using MudBlazor;
+using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Pages;
+using ValmeRex.Shared.UI.Pages.Inventory;
 using Xunit;
 
 using static ValmeRex.Tests.Jobs.JobSteps;
@@ -108,6 +112,32 @@ public sealed class J10_InventoryTests(ServerFixture server)
             await page.InvokeAsync(() => page.Find("input").InputAsync(new ChangeEventArgs { Value = "6221234567890" }));
             await page.InvokeAsync(() => page.Find(".mud-input-adornment button").ClickAsync(new MouseEventArgs()));
             page.WaitForAssertion(() => Assert.Contains("Hany Scanned", page.Markup), TimeSpan.FromSeconds(15));
+        });
+    }
+
+    [Fact]
+    public async Task A_requisition_added_on_its_page_is_requested_by_the_signed_in_staff_and_can_be_approved()
+    {
+        var clinic = await server.CreateClinicAsync("J10 Requisitions");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var staff = await CreateStaffRecordAsync(sp, clinic, "Mona Storekeeper");
+            var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
+            await using var ui = await SignedInUiAsync(sp, clinic);
+            var page = ui.Render<PurchaseApprovals>();
+            Task Click(string key) => page.InvokeAsync(() => page.FindAll("button").First(b => b.TextContent.Trim() == l[key].Value).ClickAsync(new()));
+
+            // Add, a requisition number, Save.
+            page.WaitForAssertion(() => Assert.Contains(l["NoPurchaseRequisitionsFound"].Value, page.Markup));
+            await Click("Add");
+            await page.InvokeAsync(() => page.FindComponent<MudTextField<string>>().Instance.ValueChanged.InvokeAsync("REQ-1"));
+            await Click("Save");
+            var approvals = sp.GetRequiredService<IPurchaseApprovalService>();
+            var requisition = Assert.Single(Ok(await approvals.GetRequisitionsAsync()));
+            Assert.Equal(("REQ-1", "Mona Storekeeper"), (requisition.RequisitionNumber, requisition.RequestedByName));
+
+            Ok(await approvals.ApproveOrRejectAsync(new PurchaseApprovalDto { PurchaseRequisitionId = requisition.Id, ApproverEmployeeId = staff.Id, Decision = PurchaseApprovalDecision.Approved }));
+            Assert.Equal(PurchaseRequisitionStatus.Approved, Ok(await approvals.GetRequisitionByIdAsync(requisition.Id)).Status);
         });
     }
 }
