@@ -14,10 +14,12 @@ namespace ValmeRex.Services.Implementations;
 public class ShiftHandoverService : IShiftHandoverService
 {
     private readonly IRepository<ShiftHandover> _repository;
+    private readonly IRepository<Employee> _employees;
 
-    public ShiftHandoverService(IRepository<ShiftHandover> repository)
+    public ShiftHandoverService(IRepository<ShiftHandover> repository, IRepository<Employee> employees)
     {
         _repository = repository;
+        _employees = employees;
     }
 
     public async Task<OperationResult<IEnumerable<ShiftHandoverDto>>> GetHandoversAsync(DateTime? fromDate = null, CancellationToken ct = default)
@@ -163,8 +165,10 @@ public class ShiftHandoverService : IShiftHandoverService
                     .Include(e => e.Items)
                     .ThenInclude(i => i.Patient)
                     .FirstOrDefaultAsync(x => x.Id == dto.Id.Value, ct) ?? throw new InvalidOperationException("ShiftHandover not found");
-                // An update changes only Summary (from GeneralNotes) and ModifiedAt; ShiftDate and
-                // every other field of the DTO are ignored on this path.
+                // An update changes the two staff (typed by name), Summary (from GeneralNotes) and
+                // ModifiedAt; ShiftDate is ignored on this path.
+                entity.FromEmployeeId = await EmployeeIdAsync(dto.OutgoingStaffName, ct);
+                entity.ToEmployeeId = await EmployeeIdAsync(dto.IncomingStaffName, ct);
                 entity.Summary = dto.GeneralNotes;
                 entity.ModifiedAt = DateTime.UtcNow;
                 await _repository.UpdateAsync(entity, ct);
@@ -173,6 +177,8 @@ public class ShiftHandoverService : IShiftHandoverService
             {
                 entity = new ShiftHandover
                 {
+                    FromEmployeeId = await EmployeeIdAsync(dto.OutgoingStaffName, ct),
+                    ToEmployeeId = await EmployeeIdAsync(dto.IncomingStaffName, ct),
                     Status = ShiftHandoverStatus.Pending,
                     ShiftStartTime = dto.ShiftDate.ToDateTime(TimeOnly.MinValue),
                     Summary = dto.GeneralNotes
@@ -297,6 +303,12 @@ public class ShiftHandoverService : IShiftHandoverService
             return OperationResult<HandoverItemDto>.Failure(ex.Message);
         }
     }
+
+    /// <summary>
+    /// The clinic's employee with this full name; Guid.Empty (which no employee has) when none matches.
+    /// </summary>
+    private Task<Guid> EmployeeIdAsync(string? name, CancellationToken ct) =>
+        _employees.Query().Where(e => e.Name == name).Select(e => e.Id).FirstOrDefaultAsync(ct);
 
     /// <summary>
     /// Employee and patient names come out null when those navigations were not loaded, as with
