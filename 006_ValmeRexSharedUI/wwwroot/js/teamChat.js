@@ -5,7 +5,9 @@ function grow(textarea) {
 }
 
 export function attachComposer(textarea, dotnetRef) {
-    if (!textarea) return;
+    // Once per element: a render may call this again before the first call has returned.
+    if (!textarea || textarea.composerAttached) return;
+    textarea.composerAttached = true;
     textarea.addEventListener("input", () => grow(textarea));
     textarea.addEventListener("keydown", e => {
         if (e.key !== "Enter" || e.shiftKey || e.isComposing) return;
