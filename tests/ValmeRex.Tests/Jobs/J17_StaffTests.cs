@@ -113,6 +113,26 @@ public sealed class J17_StaffTests(ServerFixture server)
     };
 
     [Fact]
+    public async Task A_shift_handover_between_two_employees_typed_by_name_saves_lists_them_and_is_submitted()
+    {
+        var clinic = await server.CreateClinicAsync("J17 Handover");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            foreach (var name in new[] { "Mona Hassan", "Omar Fathy" })
+                JobSteps.Ok(await sp.GetRequiredService<IEmployeeService>().CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = name, IsActive = true }));
+            // The /shift-handover dialog sends the two staff names as typed.
+            var handovers = sp.GetRequiredService<IShiftHandoverService>();
+            var saved = JobSteps.Ok(await handovers.CreateOrUpdateHandoverAsync(new ShiftHandoverCreateUpdateDto
+            {
+                ShiftDate = DateOnly.FromDateTime(DateTime.Today), OutgoingStaffName = "Mona Hassan", IncomingStaffName = "Omar Fathy"
+            }));
+            var listed = Assert.Single(JobSteps.Ok(await handovers.GetHandoversAsync()));
+            Assert.Equal(("Mona Hassan", "Omar Fathy"), (listed.OutgoingStaffName, listed.IncomingStaffName));
+            Assert.Equal(ShiftHandoverStatus.Submitted, JobSteps.Ok(await handovers.SubmitHandoverAsync(saved.Id)).Status);
+        });
+    }
+
+    [Fact]
     public void Values_the_pages_name_by_code_have_words_in_both_languages()
     {
         // The role dialog (Permission.{code}), /subscription, /whatsapp and the booking form build
