@@ -1,3 +1,3 @@
 namespace ValmeRex.Data.Models;
 
-public enum WhatsAppMessageDirection { Inbound, Outbound, Received, Sent }
+public enum WhatsAppMessageDirection { Inbound, Outbound, Received = Inbound, Sent = Outbound }

@@ -48,6 +48,10 @@ public sealed class J16_WhatsAppTests(ServerFixture server)
             Assert.True(reply.Valid, reply.GetErrorMessage());
             var thread = (await inbox.GetConversationAsync(conversation.ContactId)).Response!.Messages;
             Assert.Equal("Yes, see you at 5.", Assert.Single(thread, m => !m.IsInbound).Body);
+
+            // /whatsapp's Usage counts the received message and the reply.
+            var usage = (await sp.GetRequiredService<IWhatsAppAccountService>().GetUsageAsync(DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(1))).Response;
+            Assert.Equal((1, 1), (usage.Received, usage.Rows.Sum(r => r.Sent)));
         });
     }
 
