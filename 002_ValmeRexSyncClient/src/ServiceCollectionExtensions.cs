@@ -157,4 +157,13 @@ public static class ServiceCollectionExtensions
         }
         return services;
     }
+    /// <summary>
+    /// Starts the registered hosted services (the sync runtime among them) as a host does; a plain
+    /// ServiceProvider, as the desktop window builds, starts none by itself.
+    /// </summary>
+    public static async Task StartHostedServicesAsync(this IServiceProvider provider, CancellationToken cancellationToken = default)
+    {
+        foreach (var hostedService in provider.GetServices<IHostedService>())
+            await hostedService.StartAsync(cancellationToken);
+    }
 }

@@ -141,6 +141,9 @@ public partial class MainWindow : Window
             // The encrypted database must be open before the web view starts and a page resolves a
             // DbContext; run off the UI thread so its awaits cannot deadlock on it.
             Task.Run(() => _serviceProvider.GetRequiredService<WpfDatabaseInitializer>().InitializeAsync()).GetAwaiter().GetResult();
+            // The sync runtime runs from the start, so a restored session's saves and the activation
+            // sync reach the server; sign-in would otherwise be the only thing starting it.
+            Task.Run(() => _serviceProvider.StartHostedServicesAsync()).GetAwaiter().GetResult();
             blazorWebView.Services = _serviceProvider;
             // Resolved eagerly so the importer is constructed at startup rather than on first use.
             _ = _serviceProvider.GetRequiredService<ISensorFolderImporter>();

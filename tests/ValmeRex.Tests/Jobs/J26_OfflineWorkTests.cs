@@ -1,6 +1,7 @@
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Services;
+using ValmeRex.Sync.Client;
 using ValmeRex.Sync.Client.Abstractions;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -69,6 +70,33 @@ public sealed class J26_OfflineWorkTests(ServerFixture server)
         // The outbox entry is acknowledged once the pass has read the server's reply.
         await WaitForAsync(async () => (await sync.GetStatusAsync()).PendingChanges == 0);
         await desktop.Services.GetRequiredService<IClientSyncRuntime>().StopAsync();
+    }
+
+    [Fact]
+    public async Task After_a_restart_with_a_cached_session_a_local_save_reaches_the_server_without_sync_now()
+    {
+        var clinic = await server.CreateClinicAsync("J26 Restart");
+        var (directory, store) = (DesktopClient.NewDataDirectory(), new MemorySecureClientStore());
+        await using (var first = await DesktopClient.StartAsync(server, directory, store))
+            await first.SignInAsync(clinic);
+
+        // MainWindow's start: the container, the database, then the registered hosted services; the
+        // page restores the cached session and the window's activation asks for a pass.
+        await using var desktop = await DesktopClient.StartAsync(server, directory, store);
+        await desktop.Services.StartHostedServicesAsync();
+        Assert.NotNull(await desktop.Services.GetRequiredService<IHostSessionBridge>().GetSessionSnapshotAsync());
+        await desktop.Services.GetRequiredService<IClientSyncRuntime>().RequestSyncAsync();
+
+        var patient = await desktop.InScopeAsync(async sp =>
+        {
+            var patients = sp.GetRequiredService<IPatientService>();
+            return JobSteps.Ok(await patients.CreatePatientAsync(new PatientCreateUpdateDto
+            {
+                Code = await patients.GetNextPatientCodeAsync(), Name = "Saved After Restart", BirthDate = new DateTime(1990, 2, 3)
+            }));
+        });
+        await WaitForAsync(async () => await server.InTenantAsync(clinic.TenantId, async sp =>
+            (await sp.GetRequiredService<IPatientService>().GetPatientByIdAsync(patient.Id)).Response is not null));
     }
 
     private static async Task WaitForAsync(Func<Task<bool>> condition)
