@@ -42,7 +42,7 @@ internal sealed class MedicalCertificateReportDefinition : IReportDefinition, IR
             IssuedByName = certificate.IssuedByName,
             TypeName = certificate.CertificateTypeName,
             StatusName = certificate.StatusName,
-            IssuedDate = certificate.IssuedDate,
+            IssuedDate = certificate.IssueDate,
             StartDate = certificate.StartDate,
             EndDate = certificate.EndDate,
             NumberOfDays = certificate.NumberOfDays,

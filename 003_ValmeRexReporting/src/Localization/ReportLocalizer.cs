@@ -45,7 +45,7 @@ internal static class ReportLocalizer
     /// </summary>
     public static void TranslateValues(IEnumerable<ReportDataSource> dataSources, CultureInfo uiCulture)
     {
-        var translations = ValueTranslations.TryGetValue(uiCulture.TwoLetterISOLanguageName, out var table) ? table : null;
+        var translations = ValueTranslations.TryGetValue(uiCulture.TwoLetterISOLanguageName, out var table) ? table : ValueTranslations["en"];
         if (translations is null)
             return;
 
@@ -354,6 +354,19 @@ internal static class ReportLocalizer
                 ["Abnormal"] = "غير طبيعي",
                 ["Outgoing"] = "صادرة",
                 ["Incoming"] = "واردة",
+                ["Revoked"] = "ملغاة",
+                ["SickLeave"] = "إجازة مرضية",
+                ["FitToWork"] = "لائق للعمل",
+                ["MedicalReport"] = "تقرير طبي",
+                ["Referral"] = "إحالة",
+                ["Custom"] = "مخصص",
+            },
+            // Every other language: the enum member names written as English words.
+            ["en"] = new Dictionary<string, string>(StringComparer.Ordinal)
+            {
+                ["SickLeave"] = "Sick leave",
+                ["FitToWork"] = "Fit to work",
+                ["MedicalReport"] = "Medical report",
             }
         };
 }

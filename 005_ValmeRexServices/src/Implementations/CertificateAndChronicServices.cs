@@ -52,7 +52,6 @@ public class MedicalCertificateService : IMedicalCertificateService
                 entity = new MedicalCertificate {
                     PatientId = dto.PatientId,
                     IssueDate = DateTime.UtcNow,
-                    IssuedDate = DateTime.UtcNow,
                     CertificateNumber = $"MC-{DateTime.UtcNow:yyyyMMdd}-{Guid.NewGuid().ToString("N")[..6].ToUpper()}",
                     Status = MedicalCertificateStatus.Draft
                 };

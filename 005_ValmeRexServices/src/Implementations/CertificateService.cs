@@ -28,7 +28,7 @@ public class CertificateService : ICertificateService
     }
 
     /// <summary>
-    /// Returns the patient's certificates, newest IssuedDate first. A patient with none still gets
+    /// Returns the patient's certificates, newest IssueDate first. A patient with none still gets
     /// Success with an empty sequence.
     /// </summary>
     public async Task<OperationResult<IEnumerable<MedicalCertificateDto>>> GetCertificatesByPatientAsync(
@@ -40,7 +40,7 @@ public class CertificateService : ICertificateService
                 .Include(c => c.Patient)
                 .Include(c => c.IssuedByEmployee)
                 .Where(c => c.PatientId == patientId)
-                .OrderByDescending(c => c.IssuedDate)
+                .OrderByDescending(c => c.IssueDate)
                 .ToListAsync(cancellationToken);
 
             return OperationResult<IEnumerable<MedicalCertificateDto>>.Success(
@@ -102,11 +102,11 @@ public class CertificateService : ICertificateService
                 PatientId = dto.PatientId,
                 ExaminationId = dto.ExaminationId,
                 IssuedByEmployeeId = dto.IssuedByEmployeeId,
-                Type = Enum.TryParse<CertificateType>(dto.Type, out var et) ? et : CertificateType.MedicalReport,
-                IssuedDate = DateTime.Now,
-                StartDate = dto.StartDate,
-                EndDate = dto.EndDate,
-                NumberOfDays = dto.NumberOfDays,
+                CertificateType = Enum.TryParse<MedicalCertificateType>(dto.Type, out var et) ? et : MedicalCertificateType.MedicalReport,
+                IssueDate = DateTime.UtcNow,
+                ValidFrom = dto.StartDate,
+                ValidTo = dto.EndDate,
+                SickLeaveDays = dto.NumberOfDays,
                 Diagnosis = dto.Diagnosis?.Trim(),
                 Content = content,
                 Notes = dto.Notes?.Trim()
@@ -281,10 +281,10 @@ public class CertificateService : ICertificateService
         Type = c.Type.ToString(),
         CertificateType = c.CertificateType,
         Status = c.Status,
-        IssuedDate = c.IssuedDate,
-        StartDate = c.StartDate ?? c.ValidFrom,
-        EndDate = c.EndDate ?? c.ValidTo,
-        NumberOfDays = c.NumberOfDays ?? c.SickLeaveDays,
+        IssueDate = c.IssueDate,
+        StartDate = c.ValidFrom,
+        EndDate = c.ValidTo,
+        NumberOfDays = c.SickLeaveDays,
         Diagnosis = c.Diagnosis,
         Recommendations = c.Recommendations,
         Content = c.Content,

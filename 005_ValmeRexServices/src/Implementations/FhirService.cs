@@ -57,7 +57,7 @@ public class FhirService : IFhirService
             var log = new FhirExportLog
             {
                 ResourceType    = "Bundle",
-                SourceEntityId  = patientId,
+                ResourceId      = patientId,
                 FhirResourceId  = $"Patient/{patient.Id}",
                 Status          = FhirExportStatus.Completed.ToString(),
                 FhirJson        = FhirBundleBuilder.Build(patient, visits, allergies, DateTime.UtcNow),
@@ -72,7 +72,7 @@ public class FhirService : IFhirService
             {
                 Id = log.Id,
                 ResourceType = log.ResourceType,
-                SourceEntityId = log.SourceEntityId,
+                ResourceId = log.ResourceId,
                 FhirResourceId = log.FhirResourceId,
                 Status = log.Status,
                 ExportedAt = log.ExportedAt
@@ -96,7 +96,7 @@ public class FhirService : IFhirService
                 {
                     Id = l.Id,
                     ResourceType = l.ResourceType.ToString(),
-                    SourceEntityId = l.SourceEntityId,
+                    ResourceId = l.ResourceId,
                     FhirResourceId = l.FhirResourceId,
                     Status = l.Status.ToString(),
                     ExportedAt = l.ExportedAt,

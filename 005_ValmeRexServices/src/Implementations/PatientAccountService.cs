@@ -31,7 +31,7 @@ public class PatientAccountService : IPatientAccountService
             var account = await _accountRepo.Query()
                 .Include(x => x.Patient)
                 .Include(x => x.Transactions.OrderByDescending(t => t.TransactionDate).Take(20))
-                .FirstOrDefaultAsync(x => patientId == Guid.Empty || x.PatientId == patientId, ct);
+                .FirstOrDefaultAsync(x => x.PatientId == patientId, ct);
             if (account == null)
             {
                 var notFound = new OperationResult<PatientAccountDto>();
@@ -41,6 +41,16 @@ public class PatientAccountService : IPatientAccountService
             return OperationResult<PatientAccountDto>.Success(MapAccountToDto(account));
         }
         catch (Exception ex) { return OperationResult<PatientAccountDto>.Failure(ex.Message); }
+    }
+
+    public async Task<OperationResult<IEnumerable<PatientAccountDto>>> GetAccountsAsync(CancellationToken ct = default)
+    {
+        try
+        {
+            var accounts = await _accountRepo.Query().Include(x => x.Patient).OrderBy(x => x.AccountNumber).ToListAsync(ct);
+            return OperationResult<IEnumerable<PatientAccountDto>>.Success(accounts.Select(MapAccountToDto));
+        }
+        catch (Exception ex) { return OperationResult<IEnumerable<PatientAccountDto>>.Failure(ex.Message); }
     }
 
     public async Task<OperationResult<PatientAccountDto>> CreateAccountAsync(PatientAccountDto dto, CancellationToken ct = default)

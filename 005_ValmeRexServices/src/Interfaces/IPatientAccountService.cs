@@ -7,6 +7,7 @@ using ValmeRex.Services.Remoting;
 public interface IPatientAccountService
 {
     Task<OperationResult<PatientAccountDto>> GetPatientAccountAsync(Guid patientId, CancellationToken ct = default);
+    Task<OperationResult<IEnumerable<PatientAccountDto>>> GetAccountsAsync(CancellationToken ct = default);
     Task<OperationResult<PatientAccountDto>> CreateAccountAsync(PatientAccountDto dto, CancellationToken ct = default);
     /// <summary>
     /// Input and output are the same dto type.

@@ -287,7 +287,7 @@ public class BookingResources : ComponentBase
                     cell.OpenComponent<MudChip<string>>(21);
                     cell.AddComponentParameter(22, "Size", (Size?)Size.Small);
                     cell.AddComponentParameter(23, "Color", (Color?)Color.Primary);
-                    cell.AddAttribute(24, "ChildContent", (RenderFragment)(chip => chip.AddContent(25, resource.TypeName)));
+                    cell.AddAttribute(24, "ChildContent", (RenderFragment)(chip => chip.AddContent(25, L[resource.TypeName].Value)));
                     cell.CloseComponent();
                 }));
                 row.CloseComponent();

@@ -182,7 +182,7 @@ public class DrugInteractions : ComponentBase
                         {
                             cell.OpenComponent<StatusPill>(90);
                             cell.AddComponentParameter(91, "Tone", GetSeverityTone(item.Severity));
-                            cell.AddComponentParameter(92, "Label", item.SeverityName);
+                            cell.AddComponentParameter(92, "Label", L[item.SeverityName].Value);
                             cell.CloseComponent();
                         }));
                         row.CloseComponent();

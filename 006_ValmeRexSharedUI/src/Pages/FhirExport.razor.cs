@@ -144,7 +144,7 @@ public class FhirExport : ComponentBase
             panel.AddComponentParameter(36, "Class", "mt-2");
             panel.AddAttribute(37, "ChildContent", (RenderFragment)(alert =>
             {
-                alert.AddContent(38, export.StatusName);
+                alert.AddContent(38, L[export.StatusName].Value);
                 alert.AddMarkupContent(39, " — ");
                 alert.AddContent(40, export.FhirResourceId);
                 alert.AddContent(41, " ");
@@ -208,7 +208,7 @@ public class FhirExport : ComponentBase
             {
                 td.OpenComponent<StatusPill>(91);
                 td.AddComponentParameter(92, "Tone", GetExportStatusTone(context.Status));
-                td.AddComponentParameter(93, "Label", context.StatusName);
+                td.AddComponentParameter(93, "Label", L[context.StatusName].Value);
                 td.CloseComponent();
             }));
             row.CloseComponent();
@@ -320,7 +320,7 @@ public class FhirExport : ComponentBase
         // entity's exports in the same minute get the same name.
         await JS.InvokeVoidAsync(
             "downloadFile",
-            $"fhir-{export.SourceEntityId:N}-{export.ExportedAt:yyyyMMdd-HHmm}.json",
+            $"fhir-{export.ResourceId:N}-{export.ExportedAt:yyyyMMdd-HHmm}.json",
             "application/fhir+json",
             base64);
     }

@@ -125,7 +125,7 @@ public class RecallCampaigns : ComponentBase
 
             b.OpenComponent<MudTd>(46);
             b.AddComponentParameter(47, "DataLabel", L["Type"].Value);
-            b.AddAttribute(48, "ChildContent", (RenderFragment)(c => c.AddContent(49, context.TypeName)));
+            b.AddAttribute(48, "ChildContent", (RenderFragment)(c => c.AddContent(49, L[context.TypeName].Value)));
             b.CloseComponent();
 
             b.OpenComponent<MudTd>(50);

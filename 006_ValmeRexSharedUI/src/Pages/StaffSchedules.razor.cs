@@ -143,14 +143,14 @@ public class StaffSchedules : ComponentBase
         {
             cell.OpenComponent<MudChip<string>>(0);
             cell.AddComponentParameter(1, "Size", (Size?)Size.Small);
-            cell.AddComponentParameter(2, "ChildContent", Text(context.ShiftTypeName));
+            cell.AddComponentParameter(2, "ChildContent", Text(L[context.ShiftTypeName].Value));
             cell.CloseComponent();
         });
         AddCell(builder, "Status", cell =>
         {
             cell.OpenComponent<StatusPill>(0);
             cell.AddComponentParameter(1, "Tone", GetScheduleTone(context.Status));
-            cell.AddComponentParameter(2, "Label", context.StatusName);
+            cell.AddComponentParameter(2, "Label", L[context.StatusName].Value);
             cell.CloseComponent();
         });
         AddCell(builder, "ResourceName", cell => cell.AddContent(0, context.ResourceName));

@@ -331,7 +331,7 @@ public class TreatmentSeries : ComponentBase
 		{
 			cell.OpenComponent<StatusPill>(0);
 			cell.AddComponentParameter(1, "Tone", GetStatusTone(series.Status));
-			cell.AddComponentParameter(2, "Label", series.StatusName);
+			cell.AddComponentParameter(2, "Label", L[series.StatusName].Value);
 			cell.CloseComponent();
 		});
 		RenderCell(builder, "Actions", cell =>

@@ -45,6 +45,7 @@ public class BookingForm : ComponentBase
     [Inject] private IBookingResourceService ResourceService { get; set; } = null!;
     [Inject] private IPatientService PatientService { get; set; } = null!;
     [Inject] private IBookingService BookingService { get; set; } = null!;
+    [Inject] private CircuitDataGate Gate { get; set; } = null!;
     [Parameter] public Guid? BookingId { get; set; }
     [Parameter] public bool ShowHeader { get; set; } = true;
     [Parameter] public Guid? PreselectedPatientId { get; set; }
@@ -609,7 +610,7 @@ public class BookingForm : ComponentBase
     /// </summary>
     private async Task LoadDoctorsAsync()
     {
-        var result = await EmployeeService.GetActiveEmployeesAsync();
+        var result = await Gate.RunAsync(() => EmployeeService.GetActiveEmployeesAsync());
         // A response that is not a sequence of EmployeeDto yields an empty list, and the doctor
         // picker is then hidden.
         var all = (result.Response as IEnumerable<EmployeeDto>)?.ToList() ?? [];
@@ -730,7 +731,7 @@ public class BookingForm : ComponentBase
 
             if (PreselectedPatientId.HasValue)
             {
-                var patientResult = await PatientService.GetPatientByIdAsync(PreselectedPatientId.Value);
+                var patientResult = await Gate.RunAsync(() => PatientService.GetPatientByIdAsync(PreselectedPatientId.Value));
                 if (patientResult.Valid && patientResult.Response is not null)
                 {
                     _selectedPatient = patientResult.Response;
@@ -770,7 +771,7 @@ public class BookingForm : ComponentBase
 
     private async Task LoadResources()
     {
-        var result = await ResourceService.GetActiveResourcesAsync();
+        var result = await Gate.RunAsync(() => ResourceService.GetActiveResourcesAsync());
         if (result.Valid && result.Response != null)
         {
             if (Branch is { } branchSelection) await branchSelection.EnsureLoadedAsync();
@@ -784,7 +785,7 @@ public class BookingForm : ComponentBase
     private async Task LoadPatientTreatmentSeries()
     {
         if (_selectedPatient is null) return;
-        var result = await TreatmentSeriesService.GetSeriesByPatientAsync(_selectedPatient.Id);
+        var result = await Gate.RunAsync(() => TreatmentSeriesService.GetSeriesByPatientAsync(_selectedPatient.Id));
         if (result.Valid && result.Response != null)
             _treatmentSeriesList = result.Response.Where(s => s.Status == 0).ToList();
     }
@@ -794,7 +795,7 @@ public class BookingForm : ComponentBase
         // Without an id nothing is loaded and the form keeps its defaults.
         if (!BookingId.HasValue) return;
 
-        var result = await BookingService.GetBookingByIdAsync(BookingId.Value);
+        var result = await Gate.RunAsync(() => BookingService.GetBookingByIdAsync(BookingId.Value));
         if (result.Valid && result.Response != null)
         {
             var b = result.Response;
@@ -824,7 +825,7 @@ public class BookingForm : ComponentBase
 
             if (b.PatientId.HasValue)
             {
-                var patientResult = await PatientService.GetPatientByIdAsync(b.PatientId.Value);
+                var patientResult = await Gate.RunAsync(() => PatientService.GetPatientByIdAsync(b.PatientId.Value));
                 // A valid result with a null response leaves no patient selected and no treatment
                 // series loaded.
                 if (patientResult.Valid)

@@ -309,7 +309,7 @@ public class PatientTherapySessionsPanel : ComponentBase
                 // Session status maps to a MudBlazor Color first and is then converted to a tone.
                 // Goal status maps straight to a StatusTone in GetGoalStatusTone.
                 t.AddComponentParameter(117, "Tone", GetSessionStatusColor(context.Status).ToStatusTone());
-                t.AddComponentParameter(118, "Label", context.StatusName);
+                t.AddComponentParameter(118, "Label", L[context.StatusName].Value);
                 t.CloseComponent();
             }));
             row.CloseComponent();

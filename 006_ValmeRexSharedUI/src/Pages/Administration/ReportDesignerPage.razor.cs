@@ -3,6 +3,7 @@ using ValmeRex.Reporting.Interfaces;
 using ValmeRex.Shared.UI.Components.Layout;
 using ValmeRex.Shared.UI.Components.Primitives;
 using ValmeRex.Shared.UI.Services;
+using ValmeRex.Shared.UI.Extensions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -129,7 +130,7 @@ public class ReportDesignerPage : ComponentBase
                 items.AddComponentParameter(30, "Value", rt.ReportType);
                 items.AddAttribute(31, "ChildContent", (RenderFragment)(item =>
                 {
-                    item.AddContent(32, rt.DisplayName);
+                    item.AddContent(32, L.ReportTitle(rt.ReportType));
                     item.AddMarkupContent(33, " — ");
                     item.AddContent(34, rt.IsCustomized ? L["Customized"].Value : L["SystemDefault"].Value);
                 }));

@@ -46,7 +46,7 @@ public class Certificates : ComponentBase
     /// Each entry is both the value stored in the template DTO's Type and the localization key for
     /// its label.
     /// </summary>
-    private static readonly string[] TemplateTypes = ["SickLeave", "MedicalFitness", "MedicalReport", "Referral"];
+    private static readonly string[] TemplateTypes = ["SickLeave", "FitToWork", "MedicalReport", "Referral"];
 
     // ── injections ────────────────────────────────────────────────────────────
 

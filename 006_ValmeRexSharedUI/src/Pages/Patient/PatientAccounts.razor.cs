@@ -305,12 +305,12 @@ public class PatientAccounts : ComponentBase
         // OnInitializedAsync renders once while this await is pending, so the table shows its
         // loading state during the fetch.
         _isLoading = true;
-        // The list is replaced only on a valid, non-null response and then holds exactly one
-        // account. On failure the previous list stays in place.
-        var result = await Service.GetPatientAccountAsync(Guid.Empty);
+        // The list is replaced only on a valid, non-null response and then holds every account
+        // of the clinic. On failure the previous list stays in place.
+        var result = await Service.GetAccountsAsync();
         if (result.Valid && result.Response != null)
         {
-            _accounts = new List<PatientAccountDto> { result.Response };
+            _accounts = result.Response.ToList();
         }
         _isLoading = false;
     }
