@@ -219,6 +219,22 @@ public sealed class J05_PatientsTests(ServerFixture server)
         });
     }
 
+    [Fact]
+    public async Task Patient_accounts_lists_every_account_saved()
+    {
+        var clinic = await server.CreateClinicAsync("J05 Accounts");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var accounts = sp.GetRequiredService<IPatientAccountService>();
+            foreach (var (name, number) in new[] { ("Amal Account", "ACC-1"), ("Omar Account", "ACC-2") })
+                JobSteps.Ok(await accounts.CreateAccountAsync(new PatientAccountDto { PatientId = await JobSteps.CreatePatientAsync(sp, name), AccountNumber = number }));
+
+            await using var ui = JobSteps.Ui(sp);
+            var page = ui.Render<ValmeRex.Shared.UI.Pages.Patient.PatientAccounts>();
+            page.WaitForAssertion(() => Assert.True(page.Markup.Contains("ACC-1") && page.Markup.Contains("ACC-2")), TimeSpan.FromSeconds(15));
+        });
+    }
+
     /// <summary>A page that notes how many branches the shell had loaded when its own first load began.</summary>
     private sealed class FirstLoadProbe : ComponentBase
     {

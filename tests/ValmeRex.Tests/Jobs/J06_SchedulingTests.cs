@@ -4,6 +4,9 @@ using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI;
 using ValmeRex.Shared.UI.Pages;
 using ValmeRex.Shared.UI.Pages.Scheduling;
+using ValmeRex.Shared.UI.Components.Booking;
+using ValmeRex.Shared.UI.Services;
+using ValmeRex.Data.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
@@ -166,6 +169,41 @@ public sealed class J06_SchedulingTests(ServerFixture server)
         {
             var series = Assert.Single(JobSteps.Ok(await sp.GetRequiredService<IRecurringAppointmentService>().GetActiveAsync()));
             Assert.Equal(("Rami Recurring", "BiWeekly"), (series.PatientName, series.Pattern));
+        });
+    }
+
+    [Fact]
+    public async Task The_booking_form_opened_from_recall_due_loads_through_the_circuits_data_gate()
+    {
+        var clinic = await server.CreateClinicAsync("Gate Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patientId = await AddPatientAsync(sp, "Gated Patient");
+            await using var ui = JobSteps.Ui(sp);
+            ui.Services.AddScoped<BackNavigation>();
+            // Another load of the page holds the circuit's one DbContext; the form waits for it.
+            var held = new TaskCompletionSource<bool>();
+            var other = ui.Services.GetRequiredService<CircuitDataGate>().RunAsync(() => held.Task);
+            var form = ui.Render<BookingForm>(p => p.Add(f => f.PreselectedPatientId, patientId));
+            await Task.Delay(1000);
+            Assert.DoesNotContain("Gated Patient", form.Markup);
+            held.SetResult(true);
+            await other;
+            form.WaitForAssertion(() => Assert.Contains("Gated Patient", form.Markup), TimeSpan.FromSeconds(15));
+        });
+    }
+
+    [Fact]
+    public async Task A_recall_campaigns_type_reads_as_words()
+    {
+        var clinic = await server.CreateClinicAsync("Recall Words Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            JobSteps.Ok(await sp.GetRequiredService<IRecallCampaignService>().CreateOrUpdateAsync(new RecallCampaignCreateUpdateDto { Name = "Yearly", Type = RecallType.AnnualCheckup }));
+            var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
+            await using var ui = JobSteps.Ui(sp);
+            var page = ui.Render<RecallCampaigns>();
+            page.WaitForAssertion(() => Assert.Contains(">" + l["AnnualCheckup"].Value + "<", page.Markup), TimeSpan.FromSeconds(15));
         });
     }
 

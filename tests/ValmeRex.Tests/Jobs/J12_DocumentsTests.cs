@@ -50,8 +50,8 @@ public sealed class J12_DocumentsTests(ServerFixture server)
             Assert.Contains("Mona Certified", text);
             Assert.Contains("Acute tonsillitis", text);
             Assert.Contains(listed.CertificateNumber, text);
-            // The type and status are printed by name (the list shows them through L[name]), with the issue date.
-            Assert.Contains(">FitToWork<", text);
+            // The type prints as words, the status by name, with the issue date.
+            Assert.Contains(">Fit to work<", text);
             Assert.Contains(">Issued<", text);
             Assert.Contains(listed.IssueDate.ToString("d"), text);
             // From, To, the number of days and the recommendations the dialog saved.
@@ -64,6 +64,40 @@ public sealed class J12_DocumentsTests(ServerFixture server)
             var neighbour = await server.CreateClinicAsync("J12 Neighbour");
             await server.InTenantAsync(neighbour.TenantId, async other =>
                 Assert.Empty(await other.GetRequiredService<IDocumentService>().SearchDocumentsAsync("sick-note")));
+        });
+    }
+
+    [Fact]
+    public async Task A_certificate_from_a_template_lists_and_prints_its_own_type_dates_and_days()
+    {
+        var clinic = await server.CreateClinicAsync("J12 Template Certificate");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patient = await AddPatientAsync(sp, "Hala Templated");
+            // As /certificates' "New from template" saves Medical fitness for five days.
+            var made = JobSteps.Ok(await sp.GetRequiredService<ICertificateService>().CreateCertificateAsync(new MedicalCertificateCreateDto
+            {
+                PatientId = patient.Id, Type = "FitToWork", StartDate = DateTime.Today, EndDate = DateTime.Today.AddDays(4), NumberOfDays = 5
+            }));
+            var listed = Assert.Single(JobSteps.Ok(await sp.GetRequiredService<IMedicalCertificateService>().GetByPatientAsync(patient.Id)));
+            Assert.Equal((MedicalCertificateType.FitToWork, DateTime.Today, DateTime.Today.AddDays(4), 5), (listed.CertificateType, listed.ValidFrom, listed.ValidTo, listed.SickLeaveDays));
+            Assert.NotEqual(default, listed.IssueDate);
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo("en");
+            var html = JobSteps.Ok(await sp.GetRequiredService<IReportRenderService>().RenderAsync(ReportTypes.MedicalCertificate, made.Id, "html"));
+            Assert.Contains(">Fit to work<", Encoding.UTF8.GetString(html.Data));
+        });
+    }
+
+    [Fact]
+    public async Task A_patient_exported_on_the_fhir_page_is_listed_with_its_resource_id_on_the_integrations_tab()
+    {
+        var clinic = await server.CreateClinicAsync("J12 FHIR");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patient = await AddPatientAsync(sp, "Fadi Exported");
+            JobSteps.Ok(await sp.GetRequiredService<IFhirService>().ExportPatientAsync(patient.Id));
+            var log = Assert.Single(JobSteps.Ok(await sp.GetRequiredService<IFhirIntegrationService>().GetExportLogsAsync()));
+            Assert.Equal(patient.Id, log.ResourceId);
         });
     }
 

@@ -141,6 +141,29 @@ public sealed class J17_StaffTests(ServerFixture server)
         }
     }
 
+    [Fact]
+    public void A_wrong_password_a_blocked_clinic_and_a_refused_save_answer_in_arabic()
+    {
+        var (ui, format) = (CultureInfo.CurrentUICulture, CultureInfo.CurrentCulture);
+        var (defaultUi, defaultFormat) = (CultureInfo.DefaultThreadCurrentUICulture, CultureInfo.DefaultThreadCurrentCulture);
+        try
+        {
+            var state = new CultureState();
+            state.SetCulture("ar");
+            var l = new AppStringsLocalizer(state);
+            // As the login page, the clinic picker and the snackbar show what the services answer.
+            Assert.Equal("البريد الإلكتروني أو كلمة المرور غير صحيحة", ServerMessages.Translate(l, "Invalid email or password"));
+            Assert.Equal("انتهت الفترة التجريبية المجانية. اختر خطة للمتابعة.", ServerMessages.Translate(l, "The free trial has ended. Choose a plan to continue."));
+            Assert.Equal("تعذّر حفظ التغييرات. يرجى المحاولة مرة أخرى.", ServerMessages.Translate(l, DatabaseErrorMessages.SaveFailed));
+            Assert.Equal("حساب المريض غير موجود.", ServerMessages.Translate(l, "PatientAccount not found."));
+        }
+        finally
+        {
+            (CultureInfo.CurrentUICulture, CultureInfo.CurrentCulture) = (ui, format);
+            (CultureInfo.DefaultThreadCurrentUICulture, CultureInfo.DefaultThreadCurrentCulture) = (defaultUi, defaultFormat);
+        }
+    }
+
     /// <summary>The principal the server signs the user in with (cookie and bearer share these claims).</summary>
     private static ClaimsPrincipal SignedIn(UserDto user) =>
         new(new ClaimsIdentity(JwtClientAccessTokenIssuer.UserClaims(user), "Cookies"));
