@@ -27,11 +27,10 @@ public class StaffAnalyticsService : IStaffAnalyticsService
                 .FirstOrDefaultAsync(e => e.Id == employeeId, cancellationToken)
                 ?? throw new KeyNotFoundException($"Employee with ID '{employeeId}' not found");
 
-            // A visit counts for the employee it names, or else for its booking's doctor (the
-            // doctor billing gives the visit).
+            // A visit counts for the employee it names (a new visit takes its booking's doctor).
             var exams = await _context.Examinations
                 .Include(e => e.Booking)
-                .Where(e => (e.EmployeeId ?? e.Booking!.DoctorEmployeeId) == employeeId && e.CreatedAt >= from && e.CreatedAt <= to)
+                .Where(e => e.EmployeeId == employeeId && e.CreatedAt >= from && e.CreatedAt <= to)
                 .ToListAsync(cancellationToken);
 
             // The IDs are loaded into a list so that Contains can run inside the revenue query

@@ -4,6 +4,7 @@ using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Encounters;
+using ValmeRex.Shared.UI.Pages.Encounters;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using ValmeRex.Shared.UI;
@@ -109,6 +110,28 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
             var alert = Assert.Single(Ok(await sp.GetRequiredService<ValmeRexalDecisionSupportService>().GetActiveAlertsAsync()));
             Assert.Equal("Karim History", alert.PatientName);
             Assert.InRange(alert.CreatedAt, DateTime.UtcNow.AddMinutes(-10), DateTime.UtcNow);
+        });
+    }
+
+    [Fact]
+    public async Task A_visit_saved_on_the_encounter_is_its_bookings_doctors()
+    {
+        var clinic = await server.CreateClinicAsync("J07 Encounter Doctor");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var doctor = Ok(await sp.GetRequiredService<IEmployeeService>().CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = "Dr Booked", IsActive = true, IsClinician = true }));
+            var patientId = await CreatePatientAsync(sp, "Encounter Patient");
+            var booking = Ok(await sp.GetRequiredService<IBookingService>().CreateBookingAsync(new BookingCreateUpdateDto { PatientId = patientId, Date = DateTime.Today, DoctorEmployeeId = doctor.Id }));
+
+            // /encounter/{booking}: the visit form loads, then Save visit.
+            await using var ui = await SignedInUiAsync(sp, clinic);
+            // The visit's fields look the template up through the injected IServiceProvider.
+            ui.Services.AddScoped(_ => sp.GetRequiredService<ValmeRexProfileService>());
+            var page = ui.Render<EncounterPage>(p => p.Add(e => e.BookingId, booking.Id));
+            page.WaitForAssertion(() => Assert.Contains("General Appearance", page.Markup), TimeSpan.FromSeconds(15));
+            await page.InvokeAsync(() => page.FindComponent<PatientBar>().Instance.OnSave.InvokeAsync());
+            var visit = Assert.Single(Ok(await sp.GetRequiredService<IExaminationService>().GetExaminationsByPatientAsync(patientId)));
+            Assert.Equal(doctor.Id, visit.EmployeeId);
         });
     }
 

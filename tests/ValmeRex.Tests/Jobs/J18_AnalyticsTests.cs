@@ -83,8 +83,7 @@ public sealed class J18_AnalyticsTests(ServerFixture server)
             var examinations = sp.GetRequiredService<IExaminationService>();
             var seen = await BookAsync(sp, patient, 10);
             var visit = JobSteps.Ok(await examinations.CreateExaminationAsync(new ExaminationCreateUpdateDto { BookingId = seen, Date = DateTime.Now, EmployeeId = doctor.Id }));
-            // The encounter's Save visit names no employee: the visit is the booking's doctor's.
-            JobSteps.Ok(await examinations.CreateExaminationAsync(new ExaminationCreateUpdateDto { BookingId = await BookAsync(sp, patient, 11, doctor.Id), Date = DateTime.Now }));
+            JobSteps.Ok(await examinations.CreateExaminationAsync(new ExaminationCreateUpdateDto { BookingId = await BookAsync(sp, patient, 11), Date = DateTime.Now, EmployeeId = doctor.Id }));
             JobSteps.Ok(await sp.GetRequiredService<IEmployeeService>().CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = "Dr Idle", IsActive = true, IsClinician = true }));
             Assert.True((await sp.GetRequiredService<IBookingService>().MarkAsExaminedAsync(seen)).Valid);
             JobSteps.Ok(await sp.GetRequiredService<ISatisfactionSurveyService>().CreateSurveyAsync(new SatisfactionSurveyCreateDto { PatientId = patient, ExaminationId = visit.Id, OverallRating = 4 }));

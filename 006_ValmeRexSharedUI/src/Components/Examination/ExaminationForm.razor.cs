@@ -189,6 +189,7 @@ namespace ValmeRex.Shared.UI.Components.Examination
                 _booking = bookingResult.Response;
                 Model.BookingId = _booking.Id;
                 Model.PatientId = _booking.PatientId;
+                Model.EmployeeId = _booking.DoctorEmployeeId;
 
                 // A booking without a patient loads no patient. The age, dental tab and history
                 // navigation then stay absent.

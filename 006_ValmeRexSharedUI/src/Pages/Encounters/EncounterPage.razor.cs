@@ -669,6 +669,7 @@ public class EncounterPage : ComponentBase, IDisposable
                 BookingId = bookingId,
                 PatientId = booking?.PatientId,
                 PatientName = booking?.PatientName,
+                EmployeeId = booking?.DoctorEmployeeId,
                 Date = DateTime.Now,
                 FollowUpPeriod = 0
             };
@@ -676,6 +677,7 @@ public class EncounterPage : ComponentBase, IDisposable
             {
                 BookingId = bookingId,
                 PatientId = booking?.PatientId,
+                EmployeeId = booking?.DoctorEmployeeId,
                 Date = DateTime.Now,
                 FollowUpPeriod = 0
             };
