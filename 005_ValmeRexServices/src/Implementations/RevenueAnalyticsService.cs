@@ -36,7 +36,7 @@ public class RevenueAnalyticsService : IRevenueAnalyticsService
             var exams = await _ctx.Set<Data.Models.Examination>()
                 .Include(e => e.Booking)
                     .ThenInclude(b => b.Patient)
-                .Where(e => !e.IsDeleted && e.Date >= from && e.Date <= to)
+                .Where(e => !e.IsDeleted && e.Date >= from && e.Date <= DateRanges.EndOfDay(to))
                 .ToListAsync(ct);
 
             // Revenue means money actually paid, not the amount billed. An invoice of 300 with 100

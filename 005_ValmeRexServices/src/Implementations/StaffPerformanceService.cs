@@ -19,8 +19,7 @@ public class StaffPerformanceService : IStaffPerformanceService
 
     /// <summary>
     /// Only active, non-deleted employees are listed, and they are queried one after another on the
-    /// shared context. Revenue is always 0 from BuildPerformance, so the stable sort keeps the
-    /// order the employees were loaded in.
+    /// shared context. The stable sort keeps the load order of employees with equal revenue.
     /// </summary>
     public async Task<OperationResult<IEnumerable<StaffPerformanceDto>>> GetAllPerformanceAsync(DateTime from, DateTime to, CancellationToken ct = default)
     {
@@ -54,9 +53,9 @@ public class StaffPerformanceService : IStaffPerformanceService
 
     private async Task<StaffPerformanceDto> BuildPerformance(Employee emp, DateTime from, DateTime to, CancellationToken ct)
     {
-        // Both bounds are inclusive, so a `to` of midnight leaves out exams later that day.
+        // Both bounds are inclusive, and a `to` of midnight counts that whole day.
         var exams = await _ctx.Set<Examination>()
-            .Where(e => e.EmployeeId == emp.Id && !e.IsDeleted && e.Date >= from && e.Date <= to)
+            .Where(e => e.EmployeeId == emp.Id && !e.IsDeleted && e.Date >= from && e.Date <= DateRanges.EndOfDay(to))
             .ToListAsync(ct);
 
         // Today is the UTC date, and only exams inside from..to count, so it is 0 when today is
@@ -64,8 +63,14 @@ public class StaffPerformanceService : IStaffPerformanceService
         var today = DateTime.UtcNow.Date;
         // A booking counts once if any of its examinations belongs to the employee.
         var bookings = await _ctx.Set<Booking>()
-            .Where(b => b.Examinations.Any(e => e.EmployeeId == emp.Id) && !b.IsDeleted && b.Date >= from && b.Date <= to)
+            .Where(b => b.Examinations.Any(e => e.EmployeeId == emp.Id) && !b.IsDeleted && b.Date >= from && b.Date <= DateRanges.EndOfDay(to))
             .ToListAsync(ct);
+
+        // Revenue is the amount invoiced on the loaded exams' invoices that are not deleted.
+        var examIds = exams.Select(e => e.Id).ToList();
+        var revenue = await _ctx.Set<Invoice>()
+            .Where(i => !i.IsDeleted && i.ExaminationId != null && examIds.Contains(i.ExaminationId.Value))
+            .SumAsync(i => i.TotalAmount, ct);
 
         var noShows = bookings.Count(b => b.IsAbsent);
 
@@ -76,7 +81,7 @@ public class StaffPerformanceService : IStaffPerformanceService
             EmployeeName = emp.Name ?? "",
             PatientsSeenToday = exams.Count(e => e.Date.Date == today),
             PatientsSeenThisMonth = exams.Count,
-            RevenueThisMonth = 0m,
+            RevenueThisMonth = revenue,
             AverageVisitDurationMinutes = 0,
             NoShowRatePercent = bookings.Count > 0 ? (double)noShows / bookings.Count * 100 : 0,
             AverageSatisfactionRating = 0

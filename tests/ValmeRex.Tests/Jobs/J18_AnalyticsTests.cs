@@ -96,6 +96,33 @@ public sealed class J18_AnalyticsTests(ServerFixture server)
         });
     }
 
+    [Fact]
+    public async Task A_visit_of_today_counts_for_its_doctor_with_its_invoice_when_the_range_ends_today()
+    {
+        var clinic = await server.CreateClinicAsync("J18 Today");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var doctor = JobSteps.Ok(await sp.GetRequiredService<IEmployeeService>().CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = "Dr Today", IsActive = true, IsClinician = true }));
+            var patient = await AddPatientAsync(sp, "Today Patient");
+            var visit = JobSteps.Ok(await sp.GetRequiredService<IExaminationService>().CreateExaminationAsync(new ExaminationCreateUpdateDto { BookingId = await BookAsync(sp, patient, 10, doctor.Id), Date = DateTime.Now, EmployeeId = doctor.Id }));
+            var billing = sp.GetRequiredService<IBillingService>();
+            var invoice = await billing.CreateInvoiceAsync(new InvoiceCreateDto
+            {
+                PatientId = patient, ExaminationId = visit.Id, Items = [new InvoiceItemCreateDto { Description = "Consultation", Quantity = 1, UnitPrice = 300m }]
+            });
+            Assert.True(await billing.IssueInvoiceAsync(invoice.Id));
+            Assert.NotNull(await billing.RecordPaymentAsync(new PaymentCreateDto { InvoiceId = invoice.Id, Amount = 300m, Method = PaymentMethod.Cash }));
+
+            // /staff-performance and /revenue-analytics with their default To: today at midnight.
+            var staff = JobSteps.Ok(await sp.GetRequiredService<IStaffPerformanceService>().GetAllPerformanceAsync(DateTime.Today.AddMonths(-1), DateTime.Today)).Single(s => s.EmployeeName == "Dr Today");
+            Assert.Equal((1, 300m), (staff.PatientsSeenThisMonth, staff.RevenueThisMonth));
+            var revenue = JobSteps.Ok(await sp.GetRequiredService<IRevenueAnalyticsService>().GetAnalyticsAsync(DateTime.Today.AddMonths(-3), DateTime.Today));
+            Assert.Equal((1, 300m), (revenue.TotalVisits, revenue.AverageRevenuePerVisit));
+            var provider = Assert.Single(revenue.RevenueByProvider);
+            Assert.Equal(("Dr Today", 300m), (provider.ProviderName, provider.Revenue));
+        });
+    }
+
     private static async Task<Guid> AddPatientAsync(IServiceProvider sp, string name)
     {
         var created = await sp.GetRequiredService<IPatientService>().CreatePatientAsync(new PatientCreateUpdateDto
