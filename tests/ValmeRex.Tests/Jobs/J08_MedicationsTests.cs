@@ -117,7 +117,8 @@ public sealed class J08_MedicationsTests(ServerFixture server)
         {
             var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
             var patient = Ok(await sp.GetRequiredService<IPatientService>().GetPatientByIdAsync(await CreatePatientAsync(sp, "Erx Patient")));
-            await using var ui = JobSteps.Ui(sp);
+            await JobSteps.CreateStaffRecordAsync(sp, clinic, "Dr Writer");
+            await using var ui = await JobSteps.SignedInUiAsync(sp, clinic);
             ui.Render<MudPopoverProvider>();
             var dialogs = ui.Render<MudDialogProvider>();
             var page = ui.Render<EPrescribing>();
@@ -131,7 +132,7 @@ public sealed class J08_MedicationsTests(ServerFixture server)
             await dialogs.InvokeAsync(() => dialogs.FindComponent<MudSelect<DurationUnit?>>().Instance.ValueChanged.InvokeAsync(DurationUnit.Weeks));
             await dialogs.InvokeAsync(() => dialogs.FindAll("button").Single(b => b.TextContent.Trim() == l["Save"].Value).ClickAsync(new()));
             var created = Assert.Single(Ok(await sp.GetRequiredService<IEPrescribingService>().GetPatientPrescriptionsAsync(patient.Id)));
-            Assert.Equal(("Paracetolix 500", "Weeks"), (created.MedicationName, created.DurationUnit.ToString()));
+            Assert.Equal(("Paracetolix 500", "Weeks", "Dr Writer"), (created.MedicationName, created.DurationUnit.ToString(), created.PrescribedByName));
         });
     }
 

@@ -1692,8 +1692,9 @@ _showRxDialog
     {
         if (_selectedPatient is null) return;
         // A fresh object per click drops anything left from an earlier cancelled dialog. PatientId
-        // ties the new prescription to the selected patient.
-        _editingRx = new EPrescriptionDto { PatientId = _selectedPatient.Id };
+        // ties the new prescription to the selected patient; the signed-in user's staff record
+        // prescribes it, as on the encounter's Rx tab.
+        _editingRx = new EPrescriptionDto { PatientId = _selectedPatient.Id, PrescribedByEmployeeId = Session.CurrentUser?.EmployeeId };
         _showRxDialog = true;
     }
 
@@ -1708,7 +1709,7 @@ _showRxDialog
     {
         _editingRx = new EPrescriptionDto
         {
-            Id = rx.Id, PatientId = _selectedPatient!.Id, ExaminationId = rx.ExaminationId,
+            Id = rx.Id, PatientId = _selectedPatient!.Id, ExaminationId = rx.ExaminationId, PrescribedByEmployeeId = rx.PrescribedByEmployeeId,
             MedicationName = rx.MedicationName, GenericName = rx.GenericName, Strength = rx.Strength,
             DosageForm = rx.DosageForm, Dosage = rx.Dosage, Frequency = rx.Frequency,
             Duration = rx.Duration, DurationUnit = rx.DurationUnit, Quantity = rx.Quantity,
@@ -1925,6 +1926,8 @@ _showRxDialog
         private global::ValmeRex.Services.Interfaces.IPatientService PatientService { get; set; }
         [global::Microsoft.AspNetCore.Components.InjectAttribute]
         private global::ValmeRex.Services.Interfaces.IEPrescribingService PrescribingService { get; set; }
+        [global::Microsoft.AspNetCore.Components.InjectAttribute]
+        private global::ValmeRex.Shared.UI.Services.AppSessionState Session { get; set; }
     }
 }
 #pragma warning restore 1591
