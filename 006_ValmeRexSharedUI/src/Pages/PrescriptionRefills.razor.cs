@@ -27,11 +27,13 @@ public class PrescriptionRefills : ComponentBase
 
     [Inject] private IPatientService PatientService { get; set; }
     [Inject] private IPrescriptionRefillService Service { get; set; }
+    [Inject] private IEPrescribingService PrescribingService { get; set; } = default!;
     [Inject] private IStringLocalizer<AppStrings> L { get; set; } = default!;
 
     private List<RefillRuleDto> _rules = new();
     private PatientDto? _selectedPatient;
     private List<PrescriptionRefillDto>? _refills;
+    private List<EPrescriptionDto> _prescriptions = new();
     private PrescriptionRefillCreateDto _createDto = new();
     private RefillRuleCreateUpdateDto _ruleDto = new();
     private bool _showDialog;
@@ -210,6 +212,26 @@ public class PrescriptionRefills : ComponentBase
             // into _createDto, and Cancel only hides the dialog, so text typed before a cancel is
             // still there on the next open.
             dialog.AddComponentParameter(6, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _createDto.Notes = value));
+            dialog.CloseComponent();
+
+            // The refill is requested for one of the selected patient's e-prescriptions.
+            dialog.OpenComponent<MudSelect<Guid>>(7);
+            dialog.AddComponentParameter(8, "Variant", Variant.Outlined);
+            dialog.AddComponentParameter(9, "Label", L["Prescription"].Value);
+            dialog.AddComponentParameter(10, "Margin", Margin.Dense);
+            dialog.AddComponentParameter(11, "Value", _createDto.EPrescriptionId);
+            dialog.AddComponentParameter(12, "ValueChanged", EventCallback.Factory.Create<Guid>(this, value => _createDto.EPrescriptionId = value));
+            dialog.AddComponentParameter(13, "ToStringFunc", new Func<Guid, string>(PrescriptionText));
+            dialog.AddAttribute(14, "ChildContent", (RenderFragment)(items =>
+            {
+                foreach (var rx in _prescriptions)
+                {
+                    items.OpenComponent<MudSelectItem<Guid>>(0);
+                    items.AddComponentParameter(1, "Value", rx.Id);
+                    items.AddAttribute(2, "ChildContent", (RenderFragment)(text => text.AddContent(0, PrescriptionText(rx.Id))));
+                    items.CloseComponent();
+                }
+            }));
             dialog.CloseComponent();
         }));
         builder.AddAttribute(6, "DialogActions", (RenderFragment)(actions =>
@@ -402,6 +424,8 @@ public class PrescriptionRefills : ComponentBase
         // The create DTO takes the patient id before the fetch, so the Add dialog always submits
         // against the patient chosen last.
         _createDto.PatientId = patient.Id;
+        var prescriptions = await PrescribingService.GetPatientPrescriptionsAsync(patient.Id);
+        _prescriptions = prescriptions.Valid ? prescriptions.Response.ToList() : [];
         var result = await Service.GetByPatientAsync(patient.Id);
         // A failed lookup shows an empty list, not null, so the table still renders for the
         // selected patient.
@@ -422,6 +446,13 @@ public class PrescriptionRefills : ComponentBase
             await OnPatientSelected(_selectedPatient);
         }
     }
+
+    /// <summary>
+    /// An e-prescription shows as its number, medicines and date; an id not in the list shows blank.
+    /// </summary>
+    private string PrescriptionText(Guid id) => _prescriptions.FirstOrDefault(p => p.Id == id) is { } rx
+        ? $"{rx.PrescriptionNumber} {(rx.Items.Count > 0 ? string.Join(", ", rx.Items.Select(i => i.MedicationName)) : rx.MedicationName)} ({rx.PrescribedDate:d})"
+        : "";
 
     private async Task ApproveRefill(Guid id)
     {

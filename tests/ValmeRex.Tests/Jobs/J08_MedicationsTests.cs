@@ -5,6 +5,7 @@ using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI;
+using ValmeRex.Shared.UI.Pages;
 using ValmeRex.Shared.UI.Pages.Medications;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
@@ -133,6 +134,31 @@ public sealed class J08_MedicationsTests(ServerFixture server)
             await dialogs.InvokeAsync(() => dialogs.FindAll("button").Single(b => b.TextContent.Trim() == l["Save"].Value).ClickAsync(new()));
             var created = Assert.Single(Ok(await sp.GetRequiredService<IEPrescribingService>().GetPatientPrescriptionsAsync(patient.Id)));
             Assert.Equal(("Paracetolix 500", "Weeks", "Dr Writer"), (created.MedicationName, created.DurationUnit.ToString(), created.PrescribedByName));
+        });
+    }
+
+    [Fact]
+    public async Task A_refill_is_requested_for_an_e_prescription_chosen_on_the_refills_page()
+    {
+        var clinic = await server.CreateClinicAsync("J08 Refills");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
+            var patient = Ok(await sp.GetRequiredService<IPatientService>().GetPatientByIdAsync(await CreatePatientAsync(sp, "Refill Patient")));
+            var rx = Ok(await sp.GetRequiredService<IEPrescribingService>().CreatePrescriptionAsync(new EPrescriptionDto { PatientId = patient.Id, MedicationName = "Metformin 850" }));
+            await using var ui = JobSteps.Ui(sp);
+            ui.Render<MudPopoverProvider>();
+            var dialogs = ui.Render<MudDialogProvider>();
+            var page = ui.Render<PrescriptionRefills>();
+            await page.InvokeAsync(() => page.FindComponent<MudAutocomplete<PatientDto>>().Instance.ValueChanged.InvokeAsync(patient));
+            await page.InvokeAsync(() => page.FindAll("button").First(b => b.TextContent.Trim() == l["Add"].Value).ClickAsync(new()));
+
+            // The Request refill dialog: the patient's e-prescription, then Submit.
+            dialogs.WaitForAssertion(() => dialogs.FindComponent<MudSelect<Guid>>(), TimeSpan.FromSeconds(15));
+            await dialogs.InvokeAsync(() => dialogs.FindComponent<MudSelect<Guid>>().Instance.ValueChanged.InvokeAsync(rx.Id));
+            await dialogs.InvokeAsync(() => dialogs.FindAll("button").Single(b => b.TextContent.Trim() == l["Submit"].Value).ClickAsync(new()));
+            var refill = Assert.Single(Ok(await sp.GetRequiredService<IPrescriptionRefillService>().GetByPatientAsync(patient.Id)));
+            Assert.Equal(("Metformin 850", 1), (refill.MedicationName, refill.RefillNumber));
         });
     }
 
