@@ -4619,10 +4619,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 
                     b.HasKey("Id");
 
-                    b.HasIndex("MedicationId1");
-
-                    b.HasIndex("MedicationId2");
-
                     b.ToTable("DrugInteractions", (string)null);
                 });
 
@@ -18921,25 +18917,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasForeignKey("InsuranceProviderId");
 
                     b.Navigation("InsuranceProvider");
-                });
-
-            modelBuilder.Entity("ValmeRex.Data.Models.DrugInteraction", b =>
-                {
-                    b.HasOne("ValmeRex.Data.Models.Medication", "Medication1")
-                        .WithMany()
-                        .HasForeignKey("MedicationId1")
-                        .OnDelete(DeleteBehavior.Cascade)
-                        .IsRequired();
-
-                    b.HasOne("ValmeRex.Data.Models.Medication", "Medication2")
-                        .WithMany()
-                        .HasForeignKey("MedicationId2")
-                        .OnDelete(DeleteBehavior.NoAction)
-                        .IsRequired();
-
-                    b.Navigation("Medication1");
-
-                    b.Navigation("Medication2");
                 });
 
             modelBuilder.Entity("ValmeRex.Data.Models.DuplicatePatientCandidate", b =>

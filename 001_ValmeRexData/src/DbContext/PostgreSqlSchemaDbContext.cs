@@ -77,10 +77,12 @@ public sealed class PostgreSqlSchemaDbContext(DbContextOptions<PostgreSqlSchemaD
         // This runs after the merge so that the column types and converters cover every merged
         // entity.
         PostgreSqlModelConfiguration.Apply(modelBuilder);
-        // These are nullable shadow Guid properties, separate from the MedicationId1 and
-        // MedicationId2 foreign keys configured in Apply.
+        // These are nullable shadow Guid properties, separate from MedicationId1 and MedicationId2.
         modelBuilder.Entity<DrugInteraction>().Property<Guid?>("Medication1Id");
         modelBuilder.Entity<DrugInteraction>().Property<Guid?>("Medication2Id");
+        // MedicationId1 and MedicationId2 are plain columns, not enforced foreign keys:
+        // DrugInteractionService stores Guid.Empty for a drug name not on the medication list.
+        modelBuilder.Entity<DrugInteraction>().Ignore(item => item.Medication1).Ignore(item => item.Medication2);
     }
 }
 

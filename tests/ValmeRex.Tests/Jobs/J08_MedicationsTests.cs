@@ -111,6 +111,20 @@ public sealed class J08_MedicationsTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task An_interaction_between_two_names_not_on_the_medication_list_is_saved_and_warns()
+    {
+        var clinic = await server.CreateClinicAsync("J08 Unlisted");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            // The interaction database form of /drug-interactions names two drugs the clinic does not list.
+            var drugs = sp.GetRequiredService<IDrugInteractionService>();
+            var pair = Ok(await drugs.AddInteractionAsync(new DrugInteractionDto { Drug1Name = "Zentrofil", Drug2Name = "Morvaxane", Severity = InteractionSeverity.Major }));
+            var check = Ok(await drugs.CheckInteractionsAsync(await CreatePatientAsync(sp, "J08 Unlisted Patient"), ["Zentrofil", "Morvaxane"]));
+            Assert.Equal(pair.Id, Assert.Single(check.Interactions).Id);
+        });
+    }
+
+    [Fact]
     public async Task An_e_prescription_is_created_on_the_e_prescribing_page()
     {
         var clinic = await server.CreateClinicAsync("J08 E-prescribing");

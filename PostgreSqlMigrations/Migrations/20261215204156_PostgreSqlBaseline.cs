@@ -905,6 +905,33 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 });
 
             migrationBuilder.CreateTable(
+                name: "DrugInteractions",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    MedicationId1 = table.Column<Guid>(type: "uuid", nullable: false),
+                    MedicationId2 = table.Column<Guid>(type: "uuid", nullable: false),
+                    Drug1Name = table.Column<string>(type: "text", nullable: false),
+                    Drug2Name = table.Column<string>(type: "text", nullable: false),
+                    Severity = table.Column<string>(type: "text", nullable: false),
+                    Description = table.Column<string>(type: "text", nullable: true),
+                    ClinicalEffect = table.Column<string>(type: "text", nullable: true),
+                    ManagementAction = table.Column<string>(type: "text", nullable: true),
+                    Recommendation = table.Column<string>(type: "text", nullable: true),
+                    Medication1Id = table.Column<Guid>(type: "uuid", nullable: true),
+                    Medication2Id = table.Column<Guid>(type: "uuid", nullable: true),
+                    TenantId = table.Column<Guid>(type: "uuid", nullable: true),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    IsDeleted = table.Column<bool>(type: "boolean", nullable: false),
+                    Version = table.Column<int>(type: "integer", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_DrugInteractions", x => x.Id);
+                });
+
+            migrationBuilder.CreateTable(
                 name: "EducationalMaterials",
                 columns: table => new
                 {
@@ -7320,44 +7347,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 });
 
             migrationBuilder.CreateTable(
-                name: "DrugInteractions",
-                columns: table => new
-                {
-                    Id = table.Column<Guid>(type: "uuid", nullable: false),
-                    MedicationId1 = table.Column<Guid>(type: "uuid", nullable: false),
-                    MedicationId2 = table.Column<Guid>(type: "uuid", nullable: false),
-                    Drug1Name = table.Column<string>(type: "text", nullable: false),
-                    Drug2Name = table.Column<string>(type: "text", nullable: false),
-                    Severity = table.Column<string>(type: "text", nullable: false),
-                    Description = table.Column<string>(type: "text", nullable: true),
-                    ClinicalEffect = table.Column<string>(type: "text", nullable: true),
-                    ManagementAction = table.Column<string>(type: "text", nullable: true),
-                    Recommendation = table.Column<string>(type: "text", nullable: true),
-                    Medication1Id = table.Column<Guid>(type: "uuid", nullable: true),
-                    Medication2Id = table.Column<Guid>(type: "uuid", nullable: true),
-                    TenantId = table.Column<Guid>(type: "uuid", nullable: true),
-                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
-                    ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
-                    IsDeleted = table.Column<bool>(type: "boolean", nullable: false),
-                    Version = table.Column<int>(type: "integer", nullable: false)
-                },
-                constraints: table =>
-                {
-                    table.PrimaryKey("PK_DrugInteractions", x => x.Id);
-                    table.ForeignKey(
-                        name: "FK_DrugInteractions_Medications_MedicationId1",
-                        column: x => x.MedicationId1,
-                        principalTable: "Medications",
-                        principalColumn: "Id",
-                        onDelete: ReferentialAction.Cascade);
-                    table.ForeignKey(
-                        name: "FK_DrugInteractions_Medications_MedicationId2",
-                        column: x => x.MedicationId2,
-                        principalTable: "Medications",
-                        principalColumn: "Id");
-                });
-
-            migrationBuilder.CreateTable(
                 name: "FormularyItems",
                 columns: table => new
                 {
@@ -10004,16 +9993,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                 name: "IX_DrugFormularies_InsuranceProviderId",
                 table: "DrugFormularies",
                 column: "InsuranceProviderId");
-
-            migrationBuilder.CreateIndex(
-                name: "IX_DrugInteractions_MedicationId1",
-                table: "DrugInteractions",
-                column: "MedicationId1");
-
-            migrationBuilder.CreateIndex(
-                name: "IX_DrugInteractions_MedicationId2",
-                table: "DrugInteractions",
-                column: "MedicationId2");
 
             migrationBuilder.CreateIndex(
                 name: "IX_DuplicatePatientCandidates_MergedByEmployeeId",

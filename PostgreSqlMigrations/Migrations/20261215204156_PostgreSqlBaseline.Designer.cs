@@ -12,7 +12,7 @@ using ValmeRex.Data.DbContext;
 namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
 {
     [DbContext(typeof(PostgreSqlSchemaDbContext))]
-    [Migration("20261215080829_PostgreSqlBaseline")]
+    [Migration("20261215204156_PostgreSqlBaseline")]
     partial class PostgreSqlBaseline
     {
         /// <inheritdoc />
@@ -4621,10 +4621,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasColumnType("integer");
 
                     b.HasKey("Id");
-
-                    b.HasIndex("MedicationId1");
-
-                    b.HasIndex("MedicationId2");
 
                     b.ToTable("DrugInteractions", (string)null);
                 });
@@ -18924,25 +18920,6 @@ namespace ValmeRex.Data.PostgreSqlMigrations.Migrations
                         .HasForeignKey("InsuranceProviderId");
 
                     b.Navigation("InsuranceProvider");
-                });
-
-            modelBuilder.Entity("ValmeRex.Data.Models.DrugInteraction", b =>
-                {
-                    b.HasOne("ValmeRex.Data.Models.Medication", "Medication1")
-                        .WithMany()
-                        .HasForeignKey("MedicationId1")
-                        .OnDelete(DeleteBehavior.Cascade)
-                        .IsRequired();
-
-                    b.HasOne("ValmeRex.Data.Models.Medication", "Medication2")
-                        .WithMany()
-                        .HasForeignKey("MedicationId2")
-                        .OnDelete(DeleteBehavior.NoAction)
-                        .IsRequired();
-
-                    b.Navigation("Medication1");
-
-                    b.Navigation("Medication2");
                 });
 
             modelBuilder.Entity("ValmeRex.Data.Models.DuplicatePatientCandidate", b =>
