@@ -158,7 +158,7 @@ public class BackupService : IBackupService
 
     public async Task<BackupRecordDto> CreateBackupAsync(CreateBackupDto dto, Guid? userId = null)
     {
-        var fileName = $"ValmeRex_Backup_{DateTime.Now:yyyyMMdd_HHmmss}.json";
+        var fileName = $"ValmeRex_Backup_{DateTime.Now:yyyyMMdd_HHmmss}_{Guid.NewGuid():N}.json";
         var filePath = Path.Combine(_backupPath, fileName);
 
         var backupRecord = new BackupRecord
