@@ -48,11 +48,17 @@ internal static class OnlineTenantFilters
         (typeof(SecureMessage), false), (typeof(ServiceMaterial), false), (typeof(StaffSchedule), false),
         (typeof(TherapyGoal), false), (typeof(TherapySession), false), (typeof(ToothRecord), false),
         (typeof(VaccinationRecord), false), (typeof(VisitMedicalInvestigation), false), (typeof(WearableDevice), false),
+        (typeof(UserSetting), false), (typeof(BillingPackage), false), (typeof(PatientPackage), false), (typeof(AiDiagnosisSuggestion), false),
+        (typeof(AppointmentReminder), false), (typeof(FhirExportLog), false), (typeof(InvoiceItem), false), (typeof(LoyaltyAccount), false),
+        (typeof(LoyaltyTransaction), false), (typeof(MedicalCertificate), false), (typeof(PatientPortalAccount), false), (typeof(PortalMessage), false),
+        (typeof(ScheduledCommunication), false), (typeof(ShiftHandover), false), (typeof(TelehealthSession), false), (typeof(WearableReading), false),
         (typeof(AssessmentScaleDefinition), true), (typeof(CdsRule), true),
         (typeof(ClaimScrubRule), true), (typeof(ClinicalPathway), true), (typeof(ClinicalTemplate), true),
         (typeof(ClinicalTranslation), true), (typeof(CptCode), true), (typeof(EducationMaterial), true),
         (typeof(IcdCode), true), (typeof(IntakeFormTemplate), true), (typeof(PharmacyDirectory), true),
-        (typeof(RefillRule), true), (typeof(Vaccine), true), (typeof(VaccinationSchedule), true)
+        (typeof(RefillRule), true), (typeof(Vaccine), true), (typeof(VaccinationSchedule), true),
+        (typeof(CommunicationTemplate), true), (typeof(DrugInteraction), true), (typeof(InsuranceProvider), true), (typeof(LabTestTemplate), true),
+        (typeof(OrderSet), true), (typeof(QualityMeasure), true), (typeof(ReminderTemplate), true)
     ];
 
     /// <summary>

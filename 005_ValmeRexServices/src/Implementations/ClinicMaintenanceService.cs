@@ -53,7 +53,9 @@ public class ClinicMaintenanceService : BackgroundService
         var now = DateTime.UtcNow;
 
         // 1. Expire overdue packages
+        // No clinic is selected here, so the clinic filters on packages and sessions would hide every row.
         var expiredPackages = await context.PatientPackages
+            .IgnoreQueryFilters()
             .Where(p => p.Status == PackageStatus.Active && p.ExpiryDate < now && !p.IsDeleted)
             .ToListAsync(ct);
 
@@ -67,6 +69,7 @@ public class ClinicMaintenanceService : BackgroundService
 
         // 2. Cancel stale telehealth sessions (created > 2h ago and still scheduled)
         var staleSessions = await context.TelehealthSessions
+            .IgnoreQueryFilters()
             .Where(s => s.Status == TelehealthStatus.Scheduled && s.CreatedAt < now.AddHours(-2) && !s.IsDeleted)
             .ToListAsync(ct);
 
