@@ -269,6 +269,35 @@ public sealed class J09_BillingTests(ServerFixture server)
         });
     }
 
+    [Fact]
+    public async Task A_clinic_lists_and_sells_only_its_own_billing_packages()
+    {
+        var owner = await server.CreateClinicAsync("J09 Packages Owner");
+        var other = await server.CreateClinicAsync("J09 Packages Other");
+        var package = await server.InTenantAsync(owner.TenantId, async sp => Ok(await sp.GetRequiredService<IBillingPackageService>()
+            .CreatePackageAsync(new BillingPackageCreateUpdateDto { Name = "Owner's physio", SessionCount = 3, Price = 300, IsActive = true })));
+
+        await server.InTenantAsync(other.TenantId, async sp =>
+        {
+            Assert.Empty(Ok(await sp.GetRequiredService<IBillingPackageService>().GetAllPackagesAsync()));
+            var patientId = await CreatePatientAsync(sp, "Other clinic's patient");
+            Assert.False((await sp.GetRequiredService<IPackageService>().PurchasePackageAsync(
+                new PatientPackageCreateDto { PatientId = patientId, ServicePackageId = package.Id })).Valid);
+        });
+    }
+
+    [Fact]
+    public async Task A_clinic_lists_only_its_own_insurance_providers()
+    {
+        var owner = await server.CreateClinicAsync("J09 Providers Owner");
+        var other = await server.CreateClinicAsync("J09 Providers Other");
+        await server.InTenantAsync(owner.TenantId, sp =>
+            sp.GetRequiredService<IInsuranceService>().CreateProviderAsync(new InsuranceProviderDto { Name = "Owner's insurer", IsActive = true }));
+
+        await server.InTenantAsync(other.TenantId, async sp =>
+            Assert.Empty(await sp.GetRequiredService<IInsuranceService>().GetProvidersAsync()));
+    }
+
     private static async Task<(InvoiceStatus, decimal)> StatusAndBalanceAsync(IBillingService billing, Guid invoiceId)
     {
         var invoice = await billing.GetInvoiceByIdAsync(invoiceId);

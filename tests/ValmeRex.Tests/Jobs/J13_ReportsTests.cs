@@ -112,6 +112,23 @@ public sealed class J13_ReportsTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task Each_clinic_prints_the_address_it_saved_not_another_clinics()
+    {
+        var clinics = new[] { await server.CreateClinicAsync("J13 Address One"), await server.CreateClinicAsync("J13 Address Two") };
+        // /clinic-settings' Details tab saves the address and phone as clinic-wide settings.
+        foreach (var clinic in clinics)
+            await server.InTenantAsync(clinic.TenantId, sp => sp.GetRequiredService<IUserSettingsService>()
+                .SetSettingsAsync(new() { ["clinic.address"] = $"{clinic.TenantId} Street", ["clinic.phone"] = "0100" }));
+
+        foreach (var clinic in clinics)
+            await server.InTenantAsync(clinic.TenantId, async sp =>
+            {
+                var html = await sp.GetRequiredService<IReportRenderService>().RenderParametricAsync(ReportTypes.DailyBookings, new Dictionary<string, string>(), "html");
+                Assert.Contains($"{clinic.TenantId} Street", Encoding.UTF8.GetString(html.Response.Data));
+            });
+    }
+
+    [Fact]
     public async Task A_template_edited_in_the_report_designer_prints_with_the_edit()
     {
         var clinic = await server.CreateClinicAsync("J13 Designer");

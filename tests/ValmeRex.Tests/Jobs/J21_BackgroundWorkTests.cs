@@ -153,6 +153,29 @@ public sealed class J21_BackgroundWorkTests(ServerFixture server)
         });
     }
 
+    [Fact]
+    public async Task A_backup_cycle_writes_each_clinics_rows_to_its_own_file()
+    {
+        // A first cycle backs up the clinics already due, so the timed cycle below has only the two new ones.
+        var worker = Worker<BackupWorker>();
+        await worker.RunCycleAsync(CancellationToken.None);
+        var clinics = new[] { await server.CreateClinicAsync("J21 Backup One"), await server.CreateClinicAsync("J21 Backup Two") };
+        foreach (var clinic in clinics)
+            await server.InTenantAsync(clinic.TenantId, sp => JobSteps.CreatePatientAsync(sp, $"Patient of {clinic.TenantId}"));
+
+        // Starting at the top of a second backs both clinics up within that second.
+        await Task.Delay(1000 - DateTime.Now.Millisecond);
+        await worker.RunCycleAsync(CancellationToken.None);
+
+        foreach (var clinic in clinics)
+            await server.InTenantAsync(clinic.TenantId, async sp =>
+            {
+                var backups = sp.GetRequiredService<IBackupService>();
+                var backup = Assert.Single(await backups.GetBackupsAsync("Scheduled"));
+                Assert.Contains($"Patient of {clinic.TenantId}", Encoding.UTF8.GetString(await backups.DownloadBackupAsync(backup.Id)));
+            });
+    }
+
     private T Worker<T>() where T : IHostedService => server.Services.GetServices<IHostedService>().OfType<T>().Single();
 
     private static async Task<Guid> SellPackageAsync(IServiceProvider sp, Guid patientId, int validityDays)
