@@ -65,6 +65,8 @@ public sealed class J05_PatientsTests(ServerFixture server)
             await form.InvokeAsync(() => Name().InputAsync(new ChangeEventArgs { Value = "   " }));
             form.WaitForAssertion(() => Assert.Contains(l["NameIsRequired"].Value, form.Markup), TimeSpan.FromSeconds(15));
             Assert.True(Save().HasAttribute("disabled"));
+            // The history section shows once the form's last load is done; the scope's context goes after it.
+            form.WaitForAssertion(() => Assert.NotEmpty(form.FindComponents<MedicalHistoryFields>()), TimeSpan.FromSeconds(15));
         });
         // A fresh scope: the form may still be loading its lists through the first scope's context.
         await server.InTenantAsync(clinic.TenantId, async sp =>

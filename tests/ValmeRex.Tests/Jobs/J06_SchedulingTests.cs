@@ -190,6 +190,8 @@ public sealed class J06_SchedulingTests(ServerFixture server)
             held.SetResult(true);
             await other;
             form.WaitForAssertion(() => Assert.Contains("Gated Patient", form.Markup), TimeSpan.FromSeconds(15));
+            // The patient's alert banner loads at the gate after the form; the scope's context goes after it.
+            await ui.Services.GetRequiredService<CircuitDataGate>().RunAsync(() => Task.FromResult(true));
         });
     }
 

@@ -303,6 +303,23 @@ public sealed class J09_BillingTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task A_clinic_lists_and_sells_only_its_own_billing_packages()
+    {
+        var owner = await server.CreateClinicAsync("J09 Packages Owner");
+        var other = await server.CreateClinicAsync("J09 Packages Other");
+        var package = await server.InTenantAsync(owner.TenantId, async sp => Ok(await sp.GetRequiredService<IBillingPackageService>()
+            .CreatePackageAsync(new BillingPackageCreateUpdateDto { Name = "Owner's physio", SessionCount = 3, Price = 300, IsActive = true })));
+
+        await server.InTenantAsync(other.TenantId, async sp =>
+        {
+            Assert.Empty(Ok(await sp.GetRequiredService<IBillingPackageService>().GetAllPackagesAsync()));
+            var patientId = await CreatePatientAsync(sp, "Other clinic's patient");
+            Assert.False((await sp.GetRequiredService<IPackageService>().PurchasePackageAsync(
+                new PatientPackageCreateDto { PatientId = patientId, ServicePackageId = package.Id })).Valid);
+        });
+    }
+
+    [Fact]
     public async Task A_statement_to_today_counts_todays_paid_invoice_and_leaves_a_cancelled_one_out()
     {
         var clinic = await server.CreateClinicAsync("J09 Statement Period");
@@ -370,6 +387,18 @@ public sealed class J09_BillingTests(ServerFixture server)
             var html = Encoding.UTF8.GetString(Ok(await sp.GetRequiredService<IReportRenderService>().RenderAsync(ReportTypes.Invoice, invoice.Id, "html")).Data);
             Assert.Contains("<td>300.00</td>", html);
         });
+    }
+
+    [Fact]
+    public async Task A_clinic_lists_only_its_own_insurance_providers()
+    {
+        var owner = await server.CreateClinicAsync("J09 Providers Owner");
+        var other = await server.CreateClinicAsync("J09 Providers Other");
+        await server.InTenantAsync(owner.TenantId, sp =>
+            sp.GetRequiredService<IInsuranceService>().CreateProviderAsync(new InsuranceProviderDto { Name = "Owner's insurer", IsActive = true }));
+
+        await server.InTenantAsync(other.TenantId, async sp =>
+            Assert.Empty(await sp.GetRequiredService<IInsuranceService>().GetProvidersAsync()));
     }
 
     private static async Task<(InvoiceStatus, decimal)> StatusAndBalanceAsync(IBillingService billing, Guid invoiceId)
