@@ -46,8 +46,6 @@ internal static class ReportLocalizer
     public static void TranslateValues(IEnumerable<ReportDataSource> dataSources, CultureInfo uiCulture)
     {
         var translations = ValueTranslations.TryGetValue(uiCulture.TwoLetterISOLanguageName, out var table) ? table : ValueTranslations["en"];
-        if (translations is null)
-            return;
 
         foreach (var source in dataSources)
         {

@@ -278,7 +278,7 @@ public class CertificateService : ICertificateService
         ExaminationId = c.ExaminationId,
         IssuedByEmployeeId = c.IssuedByEmployeeId,
         IssuedByName = c.IssuedByEmployee?.Name,
-        Type = c.Type.ToString(),
+        Type = c.CertificateType.ToString(),
         CertificateType = c.CertificateType,
         Status = c.Status,
         IssueDate = c.IssueDate,
