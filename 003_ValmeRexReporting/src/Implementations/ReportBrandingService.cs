@@ -36,7 +36,7 @@ public class ReportBrandingService : IReportBrandingService
         var branding = new ReportBrandingDto
         {
             ClinicName            = NonBlank(settings.GetValueOrDefault("clinic.name"))
-                                    ?? profile?.TenantName
+                                    ?? NonBlank(profile?.TenantName)
                                     ?? "ValmeRex",
             ClinicAddress         = NonBlank(settings.GetValueOrDefault("clinic.address")),
             ClinicPhone           = NonBlank(settings.GetValueOrDefault("clinic.phone")),

@@ -95,7 +95,7 @@ public class ClinicProfileService : ValmeRex.Services.Interfaces.ValmeRexProfile
             .FirstOrDefaultAsync(p => p.ClinicTenantId == tenantId, cancellationToken);
         if (profile == null)
         {
-            profile = new ClinicProfile { ClinicTenantId = tenantId.Value };
+            profile = new ClinicProfile { ClinicTenantId = tenantId.Value, TenantId = tenantId };
             _context.ClinicProfiles.Add(profile);
         }
 

@@ -30,7 +30,7 @@ public class StaffAnalyticsService : IStaffAnalyticsService
             // A visit counts for the employee it names (a new visit takes its booking's doctor).
             var exams = await _context.Examinations
                 .Include(e => e.Booking)
-                .Where(e => e.EmployeeId == employeeId && e.CreatedAt >= from && e.CreatedAt <= to)
+                .Where(e => e.EmployeeId == employeeId && e.CreatedAt >= from && e.CreatedAt <= to.EndOfDay())
                 .ToListAsync(cancellationToken);
 
             // The IDs are loaded into a list so that Contains can run inside the revenue query

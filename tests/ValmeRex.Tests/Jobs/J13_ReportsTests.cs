@@ -112,9 +112,10 @@ public sealed class J13_ReportsTests(ServerFixture server)
     }
 
     [Fact]
-    public async Task Each_clinic_prints_the_address_it_saved_not_another_clinics()
+    public async Task Each_clinic_prints_its_own_name_and_the_address_it_saved_not_another_clinics()
     {
         var clinics = new[] { await server.CreateClinicAsync("J13 Address One"), await server.CreateClinicAsync("J13 Address Two") };
+        var names = new Dictionary<Guid, string> { [clinics[0].TenantId] = "J13 Address One", [clinics[1].TenantId] = "J13 Address Two" };
         // /clinic-settings' Details tab saves the address and phone as clinic-wide settings.
         foreach (var clinic in clinics)
             await server.InTenantAsync(clinic.TenantId, sp => sp.GetRequiredService<IUserSettingsService>()
@@ -124,7 +125,9 @@ public sealed class J13_ReportsTests(ServerFixture server)
             await server.InTenantAsync(clinic.TenantId, async sp =>
             {
                 var html = await sp.GetRequiredService<IReportRenderService>().RenderParametricAsync(ReportTypes.DailyBookings, new Dictionary<string, string>(), "html");
-                Assert.Contains($"{clinic.TenantId} Street", Encoding.UTF8.GetString(html.Response.Data));
+                var text = Encoding.UTF8.GetString(html.Response.Data);
+                Assert.Contains($"{clinic.TenantId} Street", text);
+                Assert.Contains(names[clinic.TenantId], text);
             });
     }
 

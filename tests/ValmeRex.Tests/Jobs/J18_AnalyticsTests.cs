@@ -120,6 +120,12 @@ public sealed class J18_AnalyticsTests(ServerFixture server)
             Assert.Equal((1, 300m), (revenue.TotalVisits, revenue.AverageRevenuePerVisit));
             var provider = Assert.Single(revenue.RevenueByProvider);
             Assert.Equal(("Dr Today", 300m), (provider.ProviderName, provider.Revenue));
+
+            // /analytics' Staff performance and Financial tabs with To = today.
+            var analytics = JobSteps.Ok(await sp.GetRequiredService<IStaffAnalyticsService>().GetStaffPerformanceAsync(DateTime.Today, DateTime.Today)).Single(s => s.EmployeeName == "Dr Today");
+            Assert.Equal((1, 300m), (analytics.TotalAppointments, analytics.Revenue));
+            var financial = JobSteps.Ok(await sp.GetRequiredService<IFinancialReportService>().GetFinancialSummaryAsync(DateTime.Today, DateTime.Today));
+            Assert.Equal((300m, 300m, 1, 1), (financial.TotalRevenue, financial.TotalPayments, financial.InvoiceCount, financial.PaymentCount));
         });
     }
 
