@@ -15,8 +15,9 @@ public class FinancialReportService : IFinancialReportService
     }
 
     /// <summary>
-    /// The period includes both ends; a midnight end counts its whole day. Payments and expenses are filtered by their own dates, so the
-    /// payment total need not match invoices raised in the period.
+    /// The period includes both ends, and a midnight end counts its whole day. Payments and
+    /// expenses are filtered by their own dates, so the payment total need not match invoices
+    /// raised in the period.
     /// </summary>
     public async Task<OperationResult<FinancialSummaryDto>> GetFinancialSummaryAsync(
         DateTime from, DateTime to, CancellationToken cancellationToken = default)
