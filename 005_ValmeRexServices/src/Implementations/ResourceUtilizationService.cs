@@ -44,8 +44,8 @@ public class ResourceUtilizationService : IResourceUtilizationService
                     var durationMin = Math.Max(1, t.SlotDurationMinutes);
                     return Math.Max(1, (int)Math.Ceiling((t.EndTime - t.StartTime).TotalMinutes / durationMin));
                 });
-                // The cap keeps the rate within 0-100: 20 slots report 100%. A room with no
-                // templates has 0.
+                // The cap keeps the rate a fraction within 0-1: 20 slots report 1 (100%). A room
+                // with no templates has 0.
                 totalSlots = Math.Min(16, totalSlots);
 
                 return new ResourceUtilizationDto
@@ -55,7 +55,7 @@ public class ResourceUtilizationService : IResourceUtilizationService
                     RoomType = room.Type.ToString(),
                     TotalSlots = 16,
                     UsedSlots = totalSlots,
-                    UtilizationRate = (decimal)totalSlots / 16 * 100,
+                    UtilizationRate = (decimal)totalSlots / 16,
                     BookingsToday = totalSlots
                 };
             }).ToList();
@@ -100,7 +100,7 @@ public class ResourceUtilizationService : IResourceUtilizationService
                     EmployeeName = employee.Name,
                     AvailableSlots = Math.Max(0, 16 - totalSlots),
                     BookedSlots = totalSlots,
-                    UtilizationRate = (decimal)totalSlots / 16 * 100,
+                    UtilizationRate = (decimal)totalSlots / 16,
                     AvgConsultationTime = TimeSpan.FromMinutes(30)
                 };
             }).ToList();

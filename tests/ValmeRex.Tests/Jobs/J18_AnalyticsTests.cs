@@ -129,6 +129,30 @@ public sealed class J18_AnalyticsTests(ServerFixture server)
         });
     }
 
+    /// <summary>/analytics' Resources tab reads the rate as a fraction of a 16-slot day.</summary>
+    [Fact]
+    public async Task Resource_utilization_is_each_schedules_share_of_a_16_slot_day()
+    {
+        var clinic = await server.CreateClinicAsync("J18 Resources");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var employees = sp.GetRequiredService<IEmployeeService>();
+            var scheduling = sp.GetRequiredService<ISchedulingService>();
+            var doctor = JobSteps.Ok(await employees.CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = "Dr Hany", IsActive = true, IsClinician = true }));
+            JobSteps.Ok(await employees.CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = "Dr Salma", IsActive = true, IsClinician = true }));
+            var room = JobSteps.Ok(await scheduling.CreateRoomAsync(new RoomDto { Name = "Room 2" }));
+            JobSteps.Ok(await scheduling.CreateSlotTemplateAsync(new ScheduleSlotTemplateDto { EmployeeId = doctor.Id, DayOfWeek = DayOfWeek.Wednesday, StartTime = TimeSpan.FromHours(9), EndTime = TimeSpan.FromHours(13) }));
+            JobSteps.Ok(await scheduling.CreateSlotTemplateAsync(new ScheduleSlotTemplateDto { EmployeeId = doctor.Id, RoomId = room.Id, DayOfWeek = DayOfWeek.Wednesday, StartTime = TimeSpan.FromHours(14), EndTime = TimeSpan.FromHours(16) }));
+
+            var wednesday = new DateTime(2026, 12, 16);
+            var utilization = sp.GetRequiredService<IResourceUtilizationService>();
+            var doctors = JobSteps.Ok(await utilization.GetDoctorUtilizationAsync(wednesday));
+            Assert.Equal((4, 12, 0.75m), doctors.Where(d => d.EmployeeName == "Dr Hany").Select(d => (d.AvailableSlots, d.BookedSlots, d.UtilizationRate)).Single());
+            Assert.Equal(0m, doctors.Single(d => d.EmployeeName == "Dr Salma").UtilizationRate);
+            Assert.Equal(0.25m, JobSteps.Ok(await utilization.GetRoomUtilizationAsync(wednesday)).Single(r => r.RoomName == "Room 2").UtilizationRate);
+        });
+    }
+
     private static async Task<Guid> AddPatientAsync(IServiceProvider sp, string name)
     {
         var created = await sp.GetRequiredService<IPatientService>().CreatePatientAsync(new PatientCreateUpdateDto

@@ -133,10 +133,13 @@ public sealed class J21_BackgroundWorkTests(ServerFixture server)
         var clinic = await server.CreateClinicAsync("J21 Backup");
         var patientName = "Backup Patient " + Guid.NewGuid().ToString("N")[..6];
         await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            await BackUpFromMidnightAsync(sp);
             Assert.True((await sp.GetRequiredService<IPatientService>().CreatePatientAsync(new PatientCreateUpdateDto
             {
                 Name = patientName, BirthDate = new DateTime(1970, 1, 1), Phone01 = "01007778888"
-            })).Valid));
+            })).Valid);
+        });
 
         var worker = Worker<BackupWorker>();
         await worker.RunCycleAsync(CancellationToken.None);
@@ -161,7 +164,11 @@ public sealed class J21_BackgroundWorkTests(ServerFixture server)
         await worker.RunCycleAsync(CancellationToken.None);
         var clinics = new[] { await server.CreateClinicAsync("J21 Backup One"), await server.CreateClinicAsync("J21 Backup Two") };
         foreach (var clinic in clinics)
-            await server.InTenantAsync(clinic.TenantId, sp => JobSteps.CreatePatientAsync(sp, $"Patient of {clinic.TenantId}"));
+            await server.InTenantAsync(clinic.TenantId, async sp =>
+            {
+                await BackUpFromMidnightAsync(sp);
+                await JobSteps.CreatePatientAsync(sp, $"Patient of {clinic.TenantId}");
+            });
 
         // Starting at the top of a second backs both clinics up within that second.
         await Task.Delay(1000 - DateTime.Now.Millisecond);
@@ -174,6 +181,15 @@ public sealed class J21_BackgroundWorkTests(ServerFixture server)
                 var backup = Assert.Single(await backups.GetBackupsAsync("Scheduled"));
                 Assert.Contains($"Patient of {clinic.TenantId}", Encoding.UTF8.GetString(await backups.DownloadBackupAsync(backup.Id)));
             });
+    }
+
+    /// <summary>The default 02:00 backup time would leave a clinic not yet due when the tests run after midnight.</summary>
+    private static async Task BackUpFromMidnightAsync(IServiceProvider sp)
+    {
+        var backups = sp.GetRequiredService<IBackupService>();
+        var settings = await backups.GetSettingsAsync();
+        settings.BackupTime = "00:00";
+        await backups.UpdateSettingsAsync(settings);
     }
 
     private T Worker<T>() where T : IHostedService => server.Services.GetServices<IHostedService>().OfType<T>().Single();
