@@ -188,7 +188,7 @@ namespace ValmeRex.Data.CompiledModels.Client
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("MedicationUsageId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                required: true);
+                required: false);
 
             declaringEntityType.AddNavigation("MedicationUsage",
                 runtimeForeignKey,
