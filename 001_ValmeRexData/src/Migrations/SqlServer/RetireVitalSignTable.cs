@@ -19,13 +19,13 @@ namespace ValmeRex.Data.Migrations.SqlServer
             // already stored on the Examination row is never overwritten.
             migrationBuilder.Sql(
                 @"UPDATE e SET
-    [BloodPressureHigh] = CASE WHEN e.[BloodPressureHigh] = 0 AND v.[SystolicBP] IS NOT NULL THEN v.[SystolicBP] ELSE e.[BloodPressureHigh] END,
-    [BloodPressureLow] = CASE WHEN e.[BloodPressureLow] = 0 AND v.[DiastolicBP] IS NOT NULL THEN v.[DiastolicBP] ELSE e.[BloodPressureLow] END,
-    [HeartRate] = CASE WHEN e.[HeartRate] = 0 AND v.[HeartRate] IS NOT NULL THEN v.[HeartRate] ELSE e.[HeartRate] END,
-    [Temperature] = CASE WHEN e.[Temperature] = 0 AND v.[TemperatureCelsius] IS NOT NULL THEN v.[TemperatureCelsius] ELSE e.[Temperature] END,
-    [SpO2] = CASE WHEN e.[SpO2] = 0 AND v.[SpO2] IS NOT NULL THEN v.[SpO2] ELSE e.[SpO2] END,
-    [RespiratoryRate] = CASE WHEN e.[RespiratoryRate] = 0 AND v.[RespiratoryRate] IS NOT NULL THEN v.[RespiratoryRate] ELSE e.[RespiratoryRate] END,
-    [Weight] = CASE WHEN e.[Weight] = 0 AND v.[WeightKg] IS NOT NULL THEN v.[WeightKg] ELSE e.[Weight] END
+    [BloodPressureHigh] = CASE WHEN ISNULL(e.[BloodPressureHigh], 0) = 0 AND v.[SystolicBP] IS NOT NULL THEN v.[SystolicBP] ELSE e.[BloodPressureHigh] END,
+    [BloodPressureLow] = CASE WHEN ISNULL(e.[BloodPressureLow], 0) = 0 AND v.[DiastolicBP] IS NOT NULL THEN v.[DiastolicBP] ELSE e.[BloodPressureLow] END,
+    [HeartRate] = CASE WHEN ISNULL(e.[HeartRate], 0) = 0 AND v.[HeartRate] IS NOT NULL THEN v.[HeartRate] ELSE e.[HeartRate] END,
+    [Temperature] = CASE WHEN ISNULL(e.[Temperature], 0) = 0 AND v.[TemperatureCelsius] IS NOT NULL THEN v.[TemperatureCelsius] ELSE e.[Temperature] END,
+    [SpO2] = CASE WHEN ISNULL(e.[SpO2], 0) = 0 AND v.[SpO2] IS NOT NULL THEN v.[SpO2] ELSE e.[SpO2] END,
+    [RespiratoryRate] = CASE WHEN ISNULL(e.[RespiratoryRate], 0) = 0 AND v.[RespiratoryRate] IS NOT NULL THEN v.[RespiratoryRate] ELSE e.[RespiratoryRate] END,
+    [Weight] = CASE WHEN ISNULL(e.[Weight], 0) = 0 AND v.[WeightKg] IS NOT NULL THEN v.[WeightKg] ELSE e.[Weight] END
 FROM [dbo].[Examinations] e
 CROSS APPLY (SELECT TOP 1 * FROM [dbo].[VitalSigns] s
     WHERE s.[ExaminationId] = e.[Id] AND s.[IsDeleted] = 0
