@@ -351,6 +351,7 @@ public sealed class ClientDatabaseProvisioningService : IClientDatabaseProvision
         }
         catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested) { throw; }
         catch (SqliteException) { return false; }
+        catch (InvalidDataException) { return false; }
     }
 
     private static async Task<IReadOnlyDictionary<string, long>> ReadPlaintextTableCountsAsync(string path, CancellationToken cancellationToken)
