@@ -149,14 +149,18 @@ public static class ServiceCollectionExtensions
         services.TryAddSingleton<IClientSyncRuntime>(provider => provider.GetRequiredService<ClientSyncRuntime>());
         services.TryAddSingleton<ISyncNotificationClient, SyncNotificationClient>();
         if (!services.Any(descriptor => descriptor.ServiceType == typeof(IHostedService) &&
-                                        descriptor.ImplementationType == typeof(ClientSyncRuntime)))
+                                        (descriptor.ImplementationType == typeof(ClientSyncRuntime) ||
+                                         descriptor.ImplementationFactory?.Method == ((Func<IServiceProvider, object>)ResolveHostedRuntime).Method)))
         {
             // The factory makes the host start the same ClientSyncRuntime singleton that
             // IClientSyncRuntime returns, not a second instance.
-            services.AddSingleton<IHostedService>(provider => provider.GetRequiredService<ClientSyncRuntime>());
+            services.AddSingleton(typeof(IHostedService), ResolveHostedRuntime);
         }
         return services;
     }
+
+    private static object ResolveHostedRuntime(IServiceProvider provider) =>
+        provider.GetRequiredService<ClientSyncRuntime>();
     /// <summary>
     /// Starts the registered hosted services (the sync runtime among them) as a host does; a plain
     /// ServiceProvider, as the desktop window builds, starts none by itself.
