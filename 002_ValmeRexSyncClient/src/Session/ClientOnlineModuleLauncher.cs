@@ -39,6 +39,7 @@ public sealed class ClientOnlineModuleLauncher : IOnlineModuleLauncher
         // A relative redemption URL is resolved against the trusted Web origin. An absolute one is
         // kept as given and must still pass the origin check below.
         var redemptionUri = Uri.TryCreate(grant.RedemptionUrl, UriKind.Absolute, out var absolute)
+                && !grant.RedemptionUrl.StartsWith("/", StringComparison.Ordinal)
             ? absolute
             : new Uri(trustedOrigin, grant.RedemptionUrl);
         // Only scheme, host and port are compared, so any path or query on the trusted origin is
