@@ -288,9 +288,11 @@ public sealed class ClientSessionManager : IClientSessionManager, IClientTokenPr
             await ClearProfileSessionAsync(profile.Id, cancellationToken).ConfigureAwait(false);
             return;
         }
-        var refreshToken = await _secureStore.GetAsync(RefreshKey(profile.Id), cancellationToken).ConfigureAwait(false);
         try
         {
+            // Any refresh happens before the stored refresh token is read, so logout sends the current one.
+            await GetAccessTokenAsync(false, cancellationToken).ConfigureAwait(false);
+            var refreshToken = await _secureStore.GetAsync(RefreshKey(profile.Id), cancellationToken).ConfigureAwait(false);
             await SendAuthenticatedNoContentAsync(
                     HttpMethod.Post,
                     "logout",
