@@ -59,8 +59,10 @@ public static class ClinicRoleDefaults
         {
             foreach (var code in Permissions[role.Name])
             {
-                // Matches the code exactly, across every tenant; the first match wins.
-                var permission = allPermissions.FirstOrDefault(p => p.Code == code);
+                // Matches the code exactly, across every tenant; a usable match wins over the first one.
+                var permission = allPermissions.FirstOrDefault(p => p.Code == code && !p.IsDeleted
+                        && (p.TenantId == null || p.TenantId == role.TenantId))
+                    ?? allPermissions.FirstOrDefault(p => p.Code == code);
                 if (permission is null)
                 {
                     // Module is the text before the first dot, e.g. "sync.conflicts.manage" gives
