@@ -188,14 +188,16 @@ namespace ValmeRex.Services.Implementations
                 result.HasInteractions = result.Interactions.Count > 0;
 
                 // Check allergy-drug conflicts (patient allergies vs medication names)
-                var patientAllergies = await _patientAllergyRepository.Query()
+                var patientAllergies = (await _patientAllergyRepository.Query()
                     .Include(pa => pa.Allergen)
-                    .Where(pa => pa.PatientId == patientId && pa.IsActive && pa.Allergen.Category == AllergenCategory.Drug)
-                    .ToListAsync(cancellationToken);
+                    .Where(pa => pa.PatientId == patientId && pa.IsActive && (pa.Allergen == null ? pa.Type == AllergyType.Drug : pa.Allergen.Category == AllergenCategory.Drug))
+                    .ToListAsync(cancellationToken))
+                    .Where(pa => !string.IsNullOrWhiteSpace(pa.Allergen?.Name ?? pa.AllergenName))
+                    .ToList();
 
                 if (patientAllergies.Count > 0)
                 {
-                    var allergenNames = patientAllergies.Select(pa => pa.Allergen.Name.ToLower()).ToList();
+                    var allergenNames = patientAllergies.Select(pa => (pa.Allergen?.Name ?? pa.AllergenName).ToLower()).ToList();
                     // Only medications that exist in the context are checked, so unknown ids in
                     // the list are ignored here.
                     var medications = await _context.Medications
@@ -213,7 +215,7 @@ namespace ValmeRex.Services.Implementations
                             // Each medication adds its own matches, so one allergy matching two
                             // proposed medications is listed once per medication.
                             result.AllergyConflicts.AddRange(
-                                patientAllergies.Where(pa => med.Name.ToLower().Contains(pa.Allergen.Name.ToLower()))
+                                patientAllergies.Where(pa => med.Name.ToLower().Contains((pa.Allergen?.Name ?? pa.AllergenName).ToLower()))
                                     .Select(MapPatientAllergyToDto));
                         }
                     }
