@@ -11,6 +11,7 @@ namespace ValmeRex.Services.Implementations;
 public class AuditChainService : IAuditChainService
 {
     private readonly IRepository<AuditChain> _repo;
+    private static readonly SemaphoreSlim _appendLock = new(1, 1);
 
     public AuditChainService(IRepository<AuditChain> repo)
     {
@@ -40,6 +41,9 @@ public class AuditChainService : IAuditChainService
     {
         try
         {
+            await _appendLock.WaitAsync(ct);
+            try
+            {
             var last = await _repo.Query()
                 .OrderByDescending(e => e.SequenceNumber)
                 .FirstOrDefaultAsync(ct);
@@ -67,6 +71,8 @@ public class AuditChainService : IAuditChainService
             };
             var saved = await _repo.AddAsync(entity, ct);
             return OperationResult<AuditChainDto>.Success(MapToDto(saved));
+            }
+            finally { _appendLock.Release(); }
         }
         catch (Exception ex) { return OperationResult<AuditChainDto>.Failure(ex.Message); }
     }
