@@ -468,7 +468,7 @@ namespace ValmeRex.Services.Implementations
                 Description = role.Description,
                 IsSystem = role.IsSystem,
                 UserCount = role.UserRoles.Count,
-                Permissions = role.RolePermissions.Select(rp => rp.Permission?.Code ?? "").Where(c => !string.IsNullOrEmpty(c)).ToList()
+                Permissions = role.RolePermissions.Where(rp => !rp.IsDeleted && rp.Permission?.IsDeleted == false).Select(rp => rp.Permission?.Code ?? "").Where(c => !string.IsNullOrEmpty(c)).ToList()
             };
         }
 
