@@ -169,7 +169,7 @@ public class BackupService : IBackupService
             Type = Enum.TryParse<BackupType>(dto.Type, out var parsedType) ? parsedType : BackupType.Manual,
             BackupDate = DateTime.Now,
             CreatedByUserId = userId,
-            IsEncrypted = dto.Encrypt,
+            IsEncrypted = false,
             Notes = dto.Notes,
             Status = BackupStatus.InProgress,
             DatabaseVersion = "2.0"
