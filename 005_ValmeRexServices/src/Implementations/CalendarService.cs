@@ -157,8 +157,8 @@ public class CalendarService : ICalendarService
     public async Task<List<DateTime>> GetAvailableSlotsAsync(DateTime date, int durationMinutes = 30)
     {
         var bookings = await _context.Set<Booking>()
-            .Where(b => b.Date.Date == date.Date && b.StartDate != null && b.EndDate != null)
-            .Select(b => new { b.StartDate, b.EndDate })
+            .Where(b => b.Date.Date == date.Date && b.StartDate != null)
+            .Select(b => new { b.StartDate, b.EndDate, b.DurationMinutes })
             .ToListAsync();
 
         var availableSlots = new List<DateTime>();
@@ -176,7 +176,7 @@ public class CalendarService : ICalendarService
             // The overlap test is half-open, so a booking that ends exactly at the slot start does
             // not block it.
             var isAvailable = !bookings.Any(b =>
-                (b.StartDate < slotEnd && b.EndDate > slot));
+                (b.StartDate < slotEnd && (b.EndDate ?? b.StartDate.Value.AddMinutes(b.DurationMinutes ?? 30)) > slot));
 
             if (isAvailable)
                 availableSlots.Add(slot);
