@@ -54,10 +54,13 @@ namespace ValmeRex.Services.Implementations
         {
             try
             {
-                // Only Activities is included. MapToDto reads Patient, Template and
-                // AssignedByEmployee through ?., so their name fields map to whatever those
-                // navigations hold without throwing.
+                // Patient, Template, AssignedByEmployee and Activities are included. MapToDto reads
+                // Patient, Template and AssignedByEmployee through ?., so their name fields map to
+                // whatever those navigations hold without throwing.
                 var plan = await _planRepo.Query()
+                    .Include(p => p.Patient)
+                    .Include(p => p.Template)
+                    .Include(p => p.AssignedByEmployee)
                     .Include(p => p.Activities)
                     .FirstOrDefaultAsync(p => p.Id == id, cancellationToken);
                 if (plan == null) return OperationResult<CarePlanDto>.Failure("Care plan not found");
