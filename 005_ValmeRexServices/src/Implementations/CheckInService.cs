@@ -84,6 +84,7 @@ public class CheckInService : ICheckInService
             entity.ConsentVerified = dto.ConsentVerified;
             entity.InsuranceVerified = dto.InsuranceVerified;
             entity.DemographicsConfirmed = dto.DemographicsConfirmed;
+            entity.QuestionnaireCompleted = dto.QuestionnaireCompleted;
             entity.Notes = dto.Notes;
             // Bumping ModifiedAt also makes this session the one Latest picks for its booking.
             entity.ModifiedAt = DateTime.UtcNow;
