@@ -410,7 +410,7 @@ public sealed class ClientSessionStore : IClientSessionStore
         {
             token.RevokedAt = now;
             // Stored reasons are capped at 200 characters.
-            token.RevocationReason = reason!.Length <= 200 ? reason : reason[..200];
+            token.RevocationReason = reason is null || reason.Length <= 200 ? reason : reason[..200];
         }
 
         await _context.SaveChangesAsync(cancellationToken);
