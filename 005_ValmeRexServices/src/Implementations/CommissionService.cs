@@ -259,8 +259,19 @@ public class CommissionService : ICommissionService
             // Matching by id or by the doctor and service pair turns a save for an existing pair
             // into an update instead of a second rule. Soft-deleted rules are never matched, so
             // saving a deleted pair adds a new row.
-            var rule = await _context.CommissionRules.FirstOrDefaultAsync(r => !r.IsDeleted
-                    && (r.Id == dto.Id || (r.EmployeeId == dto.EmployeeId && r.MedicalServiceId == dto.MedicalServiceId)), cancellationToken);
+            var rule = await _context.CommissionRules.FirstOrDefaultAsync(r => !r.IsDeleted && r.Id == dto.Id, cancellationToken);
+            var pairRule = await _context.CommissionRules.FirstOrDefaultAsync(r => !r.IsDeleted && r.Id != dto.Id
+                    && r.EmployeeId == dto.EmployeeId && r.MedicalServiceId == dto.MedicalServiceId, cancellationToken);
+            if (rule == null)
+            {
+                rule = pairRule;
+            }
+            else if (pairRule != null)
+            {
+                // The edited rule takes over the pair, so the other live rule for it is retired.
+                pairRule.IsDeleted = true;
+                pairRule.ModifiedAt = DateTime.UtcNow;
+            }
 
             if (rule == null)
             {
