@@ -367,8 +367,8 @@ public class CommunicationService : ICommunicationService
     }
 
     /// <summary>
-    /// A message that throws is skipped, so the result can be shorter than the input and carries no
-    /// marker for which ones failed.
+    /// A message that throws is not sent; its place in the result holds an entry with status Failed
+    /// and the error text.
     /// </summary>
     public async Task<List<CommunicationLogDto>> SendBulkAsync(List<SendMessageDto> messages, Guid? userId = null)
     {
@@ -380,8 +380,26 @@ public class CommunicationService : ICommunicationService
                 var result = await SendMessageAsync(msg, userId);
                 results.Add(result);
             }
-            catch
+            catch (Exception ex)
             {
+                // Drop the failed message's unsaved changes so later saves are not affected.
+                foreach (var entry in _context.ChangeTracker.Entries()
+                             .Where(e => e.State != EntityState.Unchanged && e.State != EntityState.Detached)
+                             .ToList())
+                    entry.State = EntityState.Detached;
+
+                results.Add(new CommunicationLogDto
+                {
+                    PatientId = msg.PatientId,
+                    RecipientName = msg.RecipientName,
+                    RecipientContact = msg.RecipientContact,
+                    Type = msg.Type,
+                    TemplateId = msg.TemplateId,
+                    Subject = msg.Subject,
+                    Body = msg.Body,
+                    Status = DeliveryStatus.Failed.ToString(),
+                    ErrorMessage = ex.Message
+                });
                 // Continue with other messages
             }
         }
