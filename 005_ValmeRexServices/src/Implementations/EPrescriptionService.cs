@@ -114,7 +114,7 @@ public class EPrescriptionService : IEPrescriptionService
         try
         {
             var entity = await _context.Set<EPrescription>().FindAsync(new object[] { id }, ct);
-            if (entity == null) { var result = new OperationResult(); result.AddNotFoundError("EPrescription"); return result; }
+            if (entity == null || entity.IsDeleted) { var result = new OperationResult(); result.AddNotFoundError("EPrescription"); return result; }
             entity.Status = EPrescriptionStatus.Sent;
             entity.ModifiedAt = DateTime.UtcNow;
             await _context.SaveChangesAsync(ct);
@@ -131,7 +131,7 @@ public class EPrescriptionService : IEPrescriptionService
         try
         {
             var entity = await _context.Set<EPrescription>().FindAsync(new object[] { id }, ct);
-            if (entity == null) { var result = new OperationResult(); result.AddNotFoundError("EPrescription"); return result; }
+            if (entity == null || entity.IsDeleted) { var result = new OperationResult(); result.AddNotFoundError("EPrescription"); return result; }
             entity.Status = EPrescriptionStatus.Cancelled;
             entity.ModifiedAt = DateTime.UtcNow;
             await _context.SaveChangesAsync(ct);
