@@ -111,10 +111,12 @@ public class ElectronicSignatureService : IElectronicSignatureService
         try
         {
             var query = _signatureRepo.Query().AsQueryable();
-            if (Enum.TryParse<SignatureEntityType>(entityType, out var et))
+            // Unrecognised names map to Other, matching how CreateSignatureAsync stores them.
+            if (!Enum.TryParse<SignatureEntityType>(entityType, out var et))
             {
-                query = query.Where(s => s.EntityType == et && s.EntityId == entityId);
+                et = SignatureEntityType.Other;
             }
+            query = query.Where(s => s.EntityType == et && s.EntityId == entityId);
 
             var signatures = await query.OrderByDescending(s => s.SignedAt).ToListAsync(cancellationToken);
             return OperationResult<IEnumerable<ElectronicSignatureDto>>.Success(signatures.Select(MapToDto));
