@@ -119,6 +119,7 @@ public class ExpenseService : IExpenseService
             entity.Amount = dto.Amount; entity.ExpenseDate = dto.ExpenseDate; entity.Vendor = dto.Vendor?.Trim();
             entity.ReferenceNumber = dto.ReferenceNumber?.Trim(); entity.ReceiptUrl = dto.ReceiptUrl; entity.PaymentMethod = dto.PaymentMethod;
             entity.IsRecurring = dto.IsRecurring; entity.Notes = dto.Notes?.Trim();
+            entity.RecurrencePattern = Enum.TryParse<RecurrencePattern>(dto.RecurrencePattern, out var rp) ? rp : null;
             await _expenseRepo.UpdateAsync(entity, cancellationToken);
             // The entity is re-read with includes so the returned names reflect the new
             // CategoryId.
