@@ -74,7 +74,9 @@ public class FeeScheduleService : IFeeScheduleService
             entity.Name = dto.Name; entity.Description = dto.Description; entity.Currency = dto.Currency; entity.EffectiveTo = dto.EffectiveTo; entity.IsActive = dto.IsActive;
             entity.ModifiedAt = DateTime.UtcNow;
             await _scheduleRepo.UpdateAsync(entity, ct);
-            return OperationResult<FeeScheduleDto>.Success(MapScheduleToDto(entity));
+            var result = MapScheduleToDto(entity);
+            result.ItemCount = await _itemRepo.Query().CountAsync(i => i.FeeScheduleId == id, ct);
+            return OperationResult<FeeScheduleDto>.Success(result);
         }
         catch (Exception ex) { return OperationResult<FeeScheduleDto>.Failure(ex.Message); }
     }
