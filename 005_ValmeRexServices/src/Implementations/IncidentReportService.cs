@@ -31,6 +31,7 @@ public class IncidentReportService : IIncidentReportService
         {
             var query = _repository.Query()
                 .Include(i => i.ReportedByEmployee)
+                .Include(i => i.Patient)
                 .AsQueryable();
 
             // Both bounds are optional. With neither set, every incident is returned.
@@ -58,6 +59,7 @@ public class IncidentReportService : IIncidentReportService
             var incident = await _repository.Query()
                 .Include(x => x.ReportedByEmployee)
                 .Include(x => x.InvestigatedByEmployee)
+                .Include(x => x.Patient)
                 .FirstOrDefaultAsync(x => x.Id == id, cancellationToken);
             
             if (incident == null)
