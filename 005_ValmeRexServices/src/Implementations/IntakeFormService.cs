@@ -155,7 +155,7 @@ public class IntakeFormService : IIntakeFormService
         try
         {
             var form = await _ctx.Set<PatientIntakeForm>().FindAsync([formId], ct);
-            if (form is null) { var r = new OperationResult(); r.AddNotFoundError("PatientIntakeForm"); return r; }
+            if (form is null || form.IsDeleted) { var r = new OperationResult(); r.AddNotFoundError("PatientIntakeForm"); return r; }
             // The answers are stored as given, with no check against the template's FieldsJson.
             form.ResponsesJson  = responsesJson;
             form.Status         = IntakeFormStatus.Completed;
