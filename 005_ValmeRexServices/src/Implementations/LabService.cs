@@ -338,9 +338,9 @@ public class LabService : ILabService
 
         if (order == null) return false;
 
-        // The order completes once every result is verified or cancelled.
+        // An order that is not cancelled completes once every result is verified or cancelled.
         if (order.LabResults.All(r => r.Status is LabResultStatus.Verified or LabResultStatus.Cancelled)
-            && order.Status != LabOrderStatus.Completed)
+            && order.Status is not (LabOrderStatus.Completed or LabOrderStatus.Cancelled))
         {
             order.Status = LabOrderStatus.Completed;
             order.ResultDate = DateTime.Now;
