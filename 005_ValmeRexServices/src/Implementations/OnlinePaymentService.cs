@@ -122,6 +122,9 @@ public class OnlinePaymentService : IOnlinePaymentService
                 return notFound;
             }
 
+            if (amount != entity.Amount)
+                return OperationResult<OnlinePaymentDto>.Failure("Refund amount must equal the payment amount.");
+
             entity.Status = OnlinePaymentStatus.Refunded;
             entity.ModifiedAt = DateTime.UtcNow;
 
