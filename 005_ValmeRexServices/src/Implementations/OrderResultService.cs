@@ -94,9 +94,11 @@ public class OrderResultService : IOrderResultService
                     Result = visitOrder.Result
                 };
 
-                // With several rows linked to one visit order, only the first returned is used;
-                // neither query is ordered.
-                var lab = labResults.FirstOrDefault(r => r.VisitMedicalInvestigationId == visitOrder.Id);
+                // With several rows linked to one visit order, a live lab result is preferred over a
+                // deleted one; otherwise the first returned is used, as neither query is ordered.
+                var lab = labResults.Where(r => r.VisitMedicalInvestigationId == visitOrder.Id)
+                    .OrderBy(r => r.IsDeleted)
+                    .FirstOrDefault();
                 var imaging = imagingOrders.FirstOrDefault(o => o.VisitMedicalInvestigationId == visitOrder.Id);
 
                 // A linked lab result takes precedence over an imaging order, and Kind then
