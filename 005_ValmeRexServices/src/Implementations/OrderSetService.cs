@@ -169,7 +169,9 @@ public class OrderSetService : IOrderSetService
                     OrderNumber = $"OS-{DateTime.UtcNow:yyyyMMdd}-{Guid.NewGuid().ToString("N")[..6]}",
                     Category = item.Category,
                     Status = ServiceOrderStatus.Draft,
-                    Priority = ServiceOrderPriority.Routine,
+                    Priority = Enum.TryParse<ServiceOrderPriority>(Convert.ToString(item.DefaultPriority), true, out var priority)
+                        ? priority
+                        : ServiceOrderPriority.Routine,
                     OrderCode = item.OrderCode,
                     OrderDescription = item.Description,
                     OrderDate = DateTime.UtcNow,
