@@ -135,7 +135,7 @@ public sealed class PatientSelfService
             .Where(i => i.PatientId == patientId && !i.IsDeleted
                 && (i.Status == InvoiceStatus.Issued || i.Status == InvoiceStatus.Paid
                     || i.Status == InvoiceStatus.PartiallyPaid))
-            .SumAsync(i => i.TotalAmount - i.PaidAmount, cancellationToken);
+            .SumAsync(i => i.TotalAmount - i.PaidAmount > 0 ? i.TotalAmount - i.PaidAmount : 0, cancellationToken);
 
         // The next instalments still to pay on the patient's active payment plan.
         var instalments = await _context.PaymentPlanInstallments.AsNoTracking()
@@ -166,8 +166,8 @@ public sealed class PatientSelfService
             })
             .ToListAsync(cancellationToken);
 
-        // Overpaid invoices make their share of the sum negative, so the balance is floored at
-        // zero and never shows as a credit. The phone shown is the first of the three fields that
+        // Each invoice's share of the sum is floored at zero, so an overpaid invoice never offsets
+        // another's debt and the balance never shows as a credit. The phone shown is the first of the three fields that
         // is filled in.
         return new PortalSummaryDto
         {
