@@ -153,6 +153,15 @@ public class PatientService : IPatientService
                 return duplicateCode;
             }
 
+            // Check for duplicate Name, only when the name changes
+            if (!string.Equals(patient.Name, dto.Name.Trim(), StringComparison.OrdinalIgnoreCase)
+                && await _patientRepository.PatientNameExistsAsync(dto.Name, dto.Id, cancellationToken))
+            {
+                var duplicateName = new OperationResult<PatientDto>();
+                duplicateName.AddAlreadyExistsError("Name");
+                return duplicateName;
+            }
+
             patient.Code = dto.Code;
             patient.Name = dto.Name.Trim();
             patient.BirthDate = dto.BirthDate;
