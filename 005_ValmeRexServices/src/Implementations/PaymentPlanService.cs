@@ -83,7 +83,7 @@ public class PaymentPlanService : IPaymentPlanService
                 .Select(i => new PaymentPlanInstallment
                 {
                     DueDate = entity.StartDate.AddDays(i * entity.DaysBetweenInstallments),
-                    Amount = entity.InstallmentAmount,
+                    Amount = i == entity.NumberOfInstallments - 1 ? entity.TotalAmount - entity.InstallmentAmount * i : entity.InstallmentAmount,
                     InstallmentNumber = i + 1,
                     Status = InstallmentStatus.Pending
                 }).ToList();
