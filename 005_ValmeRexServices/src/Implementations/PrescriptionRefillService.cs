@@ -71,11 +71,18 @@ public class PrescriptionRefillService : IPrescriptionRefillService
 
             // Evaluate refill rule for auto-approval
             var rule = await _ctx.Set<RefillRule>().FirstOrDefaultAsync(r => r.MedicationName == rx.MedicationName && r.IsActive && !r.IsDeleted, ct);
+            var lastRequested = await _ctx.Set<PrescriptionRefill>()
+                .Where(r => r.EPrescriptionId == dto.EPrescriptionId && !r.IsDeleted && r.Status != RefillStatus.Denied)
+                .OrderByDescending(r => r.RequestedDate)
+                .Select(r => (DateTime?)r.RequestedDate)
+                .FirstOrDefaultAsync(ct);
             // Auto-approval needs an active, non-deleted rule whose medication name equals the
-            // prescription's, with AllowAutoApproval set and fewer existing refills than
-            // MaxRefills. Otherwise the request stays Pending. MaxRefills of 0 never
+            // prescription's, with AllowAutoApproval set, RequiresReview clear, fewer existing
+            // refills than MaxRefills, and at least MinDaysBetweenRefills since the last
+            // non-denied request. Otherwise the request stays Pending. MaxRefills of 0 never
             // auto-approves, and if several rules match, only the first one found is used.
-            if (rule is not null && rule.AllowAutoApproval && count < rule.MaxRefills)
+            if (rule is not null && rule.AllowAutoApproval && !rule.RequiresReview && count < rule.MaxRefills
+                && (lastRequested is null || (DateTime.UtcNow - lastRequested.Value).TotalDays >= rule.MinDaysBetweenRefills))
             {
                 entity.Status = RefillStatus.Approved;
                 entity.ApprovedDate = DateTime.UtcNow;
