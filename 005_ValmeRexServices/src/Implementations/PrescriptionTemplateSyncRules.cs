@@ -58,6 +58,12 @@ internal sealed class PrescriptionTemplateSyncRules
 
         var item = (candidate as PrescriptionTemplateItem) ?? (current as PrescriptionTemplateItem);
         if (item is null) return NotAllowed;
+        // An item moved between templates must also pass the check of the template it leaves.
+        if (current is PrescriptionTemplateItem existing && existing.PrescriptionTemplateId != item.PrescriptionTemplateId)
+        {
+            var previous = await FindOwnerAsync(existing.PrescriptionTemplateId, cancellationToken);
+            if (previous is null || !await MayChangeAsync(previous.Value.UserId, cancellationToken)) return NotAllowed;
+        }
         var found = await FindOwnerAsync(item.PrescriptionTemplateId, cancellationToken);
         // An item whose template is not found in this tenant is refused.
         return found is not null && await MayChangeAsync(found.Value.UserId, cancellationToken)
