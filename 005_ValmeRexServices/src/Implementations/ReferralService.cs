@@ -254,15 +254,16 @@ public class ReferralService : IReferralService
             .ToList();
 
         var monthlyTrend = referrals
-            .GroupBy(r => r.ReferralDate.ToString("MMM yyyy"))
+            .GroupBy(r => new { r.ReferralDate.Year, r.ReferralDate.Month })
+            .OrderByDescending(g => g.Key.Year).ThenByDescending(g => g.Key.Month)
+            .Take(12)
+            .OrderBy(g => g.Key.Year).ThenBy(g => g.Key.Month)
             .Select(g => new MonthlyReferralSummary
             {
-                Month = g.Key,
+                Month = new DateTime(g.Key.Year, g.Key.Month, 1).ToString("MMM yyyy"),
                 Outgoing = g.Count(r => r.Direction == ReferralDirection.Outgoing),
                 Incoming = g.Count(r => r.Direction == ReferralDirection.Incoming)
             })
-            .OrderBy(m => m.Month)
-            .Take(12)
             .ToList();
 
         return new ReferralStatisticsDto
