@@ -356,13 +356,10 @@ public class SchedulingService : ISchedulingService
             // that order. Slots from overlapping templates are not merged or deduplicated.
             foreach (var template in templates)
             {
-                // Check if a blockout covers this template's employee and room
-                var isBlockedOut = blockouts.Any(b =>
+                // Collect the blockouts that cover this template's employee and room
+                var templateBlockouts = blockouts.Where(b =>
                     (!b.EmployeeId.HasValue || b.EmployeeId == template.EmployeeId) &&
-                    (!b.RoomId.HasValue || b.RoomId == template.RoomId));
-
-                if (isBlockedOut)
-                    continue;
+                    (!b.RoomId.HasValue || b.RoomId == template.RoomId)).ToList();
 
                 // Generate time slots within the template window
                 var currentTime = template.StartTime;
@@ -371,8 +368,11 @@ public class SchedulingService : ISchedulingService
                 // gives 09:00 and 09:25; 09:50 would end at 10:15 and is not produced.
                 while (currentTime.Add(TimeSpan.FromMinutes(template.SlotDurationMinutes)) <= template.EndTime)
                 {
+                    var slotStart = date.Date.AddTicks(currentTime.Ticks);
+                    var slotEnd = slotStart.AddMinutes(template.SlotDurationMinutes);
                     // Date is the caller's value unchanged, including any time component.
-                    availableSlots.Add(new AvailableSlotDto
+                    if (!templateBlockouts.Any(b => b.StartDateTime < slotEnd && b.EndDateTime > slotStart))
+                        availableSlots.Add(new AvailableSlotDto
                     {
                         Date = date,
                         StartTime = currentTime,
