@@ -36,7 +36,7 @@ public class SmartSchedulingService : ISmartSchedulingService
 
             // A start of today or earlier moves to tomorrow, so no slots are offered for the
             // current day.
-            var from = request.DateFrom > DateTime.Today ? request.DateFrom : DateTime.Today.AddDays(1);
+            var from = request.DateFrom.Date > DateTime.Today ? request.DateFrom : DateTime.Today.AddDays(1);
             // The day loop is inclusive, so a fallback end gives eight days: the start day through
             // start + 7.
             var to = request.DateTo > from ? request.DateTo : from.AddDays(7);
