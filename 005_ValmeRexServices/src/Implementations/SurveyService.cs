@@ -156,14 +156,27 @@ namespace ValmeRex.Services.Implementations
 
                 await _surveyRepository.UpdateAsync(survey, cancellationToken);
 
-                // Replace questions: delete existing, add new
-                foreach (var q in survey.Questions.ToList())
+                // Sync questions by id: delete those not sent, update matching ones, add new
+                var existingQuestions = survey.Questions.ToList();
+                foreach (var q in existingQuestions.Where(q => !dto.Questions.Any(d => d.Id == q.Id)))
                     await _questionRepository.DeleteAsync(q.Id, cancellationToken);
 
-                // Questions are rebuilt entirely from the DTO. An empty list leaves the survey
-                // with no questions, and the recreated questions get new ids.
+                // Questions follow the DTO. An empty list leaves the survey with no questions,
+                // questions with a known id keep it, and the others get new ids.
                 foreach (var qDto in dto.Questions)
                 {
+                    var existing = existingQuestions.FirstOrDefault(q => q.Id == qDto.Id);
+                    if (existing != null)
+                    {
+                        existing.QuestionText = qDto.QuestionText.Trim();
+                        existing.Type = Enum.TryParse<SurveyQuestionType>(qDto.Type, out var existingType) ? existingType : SurveyQuestionType.Text;
+                        existing.DisplayOrder = qDto.DisplayOrder;
+                        existing.IsRequired = qDto.IsRequired;
+                        existing.OptionsJson = qDto.OptionsJson;
+                        await _questionRepository.UpdateAsync(existing, cancellationToken);
+                        continue;
+                    }
+
                     var question = new SurveyQuestion
                     {
                         SurveyId = survey.Id,
@@ -176,7 +189,7 @@ namespace ValmeRex.Services.Implementations
                     await _questionRepository.AddAsync(question, cancellationToken);
                 }
 
-                // The survey is reloaded so the returned DTO carries the new question ids in
+                // The survey is reloaded so the returned DTO carries the stored question ids in
                 // DisplayOrder order. ResponseCount is not set, so it keeps its default.
                 var updated = await _surveyRepository.Query()
                     .Include(s => s.Questions.OrderBy(q => q.DisplayOrder))
