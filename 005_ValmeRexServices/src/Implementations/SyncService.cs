@@ -278,6 +278,8 @@ public class SyncService : ISyncService
                     Address = patientDto.Address,
                     BloodTypeId = patientDto.BloodTypeId,
                     CreatedAt = patientDto.CreatedAt,
+                    ModifiedAt = DateTime.UtcNow,
+                    IsDeleted = patientDto.IsDeleted,
                     Version = 1
                 };
                 _context.Patients.Add(patient);
@@ -341,6 +343,8 @@ public class SyncService : ISyncService
                     IsAbsent = bookingDto.Status == 1,
                     Confirmed = bookingDto.Status == 0,
                     CreatedAt = bookingDto.CreatedAt,
+                    ModifiedAt = DateTime.UtcNow,
+                    IsDeleted = bookingDto.IsDeleted,
                     Version = 1
                 };
                 _context.Bookings.Add(booking);
@@ -400,6 +404,8 @@ public class SyncService : ISyncService
                     PositiveData = examDto.PositiveData,
                     FollowUpData = examDto.FollowUpData,
                     CreatedAt = examDto.CreatedAt,
+                    ModifiedAt = DateTime.UtcNow,
+                    IsDeleted = examDto.IsDeleted,
                     Version = 1
                 };
                 _context.Examinations.Add(exam);
@@ -461,6 +467,8 @@ public class SyncService : ISyncService
                         Duration = prescriptionDto.Duration,
                         Notes = prescriptionDto.Notes,
                         CreatedAt = prescriptionDto.CreatedAt,
+                        ModifiedAt = DateTime.UtcNow,
+                        IsDeleted = prescriptionDto.IsDeleted,
                         Version = 1
                     });
                 }
@@ -568,7 +576,7 @@ public class SyncService : ISyncService
                     Duration = prescriptionDto.Duration,
                     Notes = prescriptionDto.Notes,
                     CreatedAt = prescriptionDto.CreatedAt,
-                    ModifiedAt = prescriptionDto.ModifiedAt,
+                    ModifiedAt = DateTime.UtcNow,
                     Version = prescriptionDto.Version
                 });
                 continue;
@@ -579,7 +587,7 @@ public class SyncService : ISyncService
             existingPrescription.MedicationUsageId = prescriptionDto.MedicationUsageId;
             existingPrescription.Duration = prescriptionDto.Duration;
             existingPrescription.Notes = prescriptionDto.Notes;
-            existingPrescription.ModifiedAt = prescriptionDto.ModifiedAt ?? DateTime.UtcNow;
+            existingPrescription.ModifiedAt = DateTime.UtcNow;
             existingPrescription.Version = prescriptionDto.Version;
         }
     }
