@@ -89,7 +89,8 @@ public class TreatmentProtocolService : ITreatmentProtocolService
                     Title = s.Title,
                     Description = s.Description,
                     DaysFromStart = s.DaysFromStart,
-                    StepType = s.StepType
+                    StepType = s.StepType,
+                    IsRequired = s.IsRequired
                 }).ToList() ?? new List<TreatmentProtocolStep>()
             };
 
