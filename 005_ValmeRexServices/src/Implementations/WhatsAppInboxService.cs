@@ -232,6 +232,8 @@ public class WhatsAppInboxService : IWhatsAppInboxService
             var contact = await _context.WhatsAppContacts.FirstOrDefaultAsync(c => c.Id == contactId, cancellationToken);
             if (contact is null)
                 return NotFound<WhatsAppMessageDto>();
+            if (contact.OptedOutAt is not null)
+                return OperationResult<WhatsAppMessageDto>.Failure("The contact asked not to receive WhatsApp messages.");
 
             var window = contact.LastInboundAt;
             // A reply is allowed only while the latest inbound message is under 24 hours old. At
