@@ -86,7 +86,7 @@ public sealed class WhatsAppWorker : BackgroundService
             {
                 await RunForClinicAsync(tenantId, sending.Contains(tenantId), cancellationToken);
             }
-            catch (Exception ex) when (ex is not OperationCanceledException)
+            catch (Exception ex) when (!cancellationToken.IsCancellationRequested)
             {
                 _logger.LogError(ex, "WhatsApp processing failed for clinic {TenantId}.", tenantId);
             }
