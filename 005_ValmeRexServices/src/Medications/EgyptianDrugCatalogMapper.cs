@@ -127,7 +127,7 @@ public static class EgyptianDrugCatalogMapper
             return ("SUSP", "Suspension");
         if (ContainsAny(n, "vial"))
             return ("VIAL", "Vial");
-        if (ContainsAny(n, "amp", "ampoule", "syringe", " pref", "prefilled", "pen "))
+        if (Regex.IsMatch(n, @"(?<![a-z])amps?(?![a-z])") || ContainsAny(n, "ampoule", "syringe", " pref", "prefilled", "pen "))
             return ("AMP", "Injection");
         if (ContainsAny(n, "cap ", "caps", "capsule", "softgel"))
             return ("CAP", "Capsule");
