@@ -115,10 +115,15 @@ public sealed class SmsOutbox(ClinicDbContext context, ISmsSender sender, ILogge
             }
             catch (Exception ex) when (ex is not OperationCanceledException)
             {
-                // Any other exception becomes a failed attempt. Cancellation propagates, and the
-                // batch's changes are not saved.
+                // Any other exception becomes a failed attempt. Cancellation propagates after the
+                // rows handled so far in this batch are saved.
                 logger.LogWarning(ex, "SMS {LogId} could not be sent.", log.Id);
                 result = new SmsSendResult(false, Error: ex.Message);
+            }
+            catch (OperationCanceledException)
+            {
+                await context.SaveChangesAsync(CancellationToken.None);
+                throw;
             }
 
             log.AttemptCount++;
@@ -149,7 +154,7 @@ public sealed class SmsOutbox(ClinicDbContext context, ISmsSender sender, ILogge
         }
 
         // One save covers the whole batch, cap failures included.
-        if (due.Count > 0) await context.SaveChangesAsync(cancellationToken);
+        if (due.Count > 0) await context.SaveChangesAsync(CancellationToken.None);
         return sent;
     }
 
