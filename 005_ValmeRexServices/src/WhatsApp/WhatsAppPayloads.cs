@@ -136,8 +136,8 @@ public static class WhatsAppPayloads
     {
         var obj = new JsonObject { ["messaging_product"] = "whatsapp", ["recipient_type"] = "individual" };
         // Blank or whitespace-only identifiers are left out rather than written as empty fields.
-        if (!string.IsNullOrWhiteSpace(phoneNumber)) obj["to"] = phoneNumber;
         if (!string.IsNullOrWhiteSpace(businessScopedUserId)) obj["recipient"] = businessScopedUserId;
+        else if (!string.IsNullOrWhiteSpace(phoneNumber)) obj["to"] = phoneNumber;
         return obj;
     }
 
