@@ -37,7 +37,7 @@ public sealed record WhatsAppStarterTemplate(
             EnglishQuickReplies: ["Confirm", "Reschedule", "Cancel"],
             ArabicQuickReplies: ["تأكيد", "تغيير الموعد", "إلغاء"]),
 
-        new("calnoto_appointment_cancellation", "Appointment cancellation", TemplateCategory.Authentication,
+        new("calnoto_appointment_cancellation", "Appointment cancellation", TemplateCategory.Utility,
             EnglishBody: "Hello {PatientName}, your appointment at {ClinicName} on {AppointmentDate} ({AppointmentTime}) has been cancelled. Reply to this message to book a new one.",
             ArabicBody: "مرحبًا {PatientName}، تم إلغاء موعدك في {ClinicName} يوم {AppointmentDate} ({AppointmentTime}). يمكنك الرد على هذه الرسالة لحجز موعد جديد.",
             EnglishQuickReplies: [],
