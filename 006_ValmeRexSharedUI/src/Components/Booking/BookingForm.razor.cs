@@ -280,7 +280,15 @@ public class BookingForm : ComponentBase
             item.AddComponentParameter(11, "Required", true);
             item.AddComponentParameter(12, "RequiredError", L["PatientIsRequired"].Value);
             item.AddComponentParameter(13, "Value", _selectedPatient);
-            item.AddComponentParameter(14, "ValueChanged", EventCallback.Factory.Create<PatientDto>(this, value => _selectedPatient = value));
+            item.AddComponentParameter(14, "ValueChanged", EventCallback.Factory.Create<PatientDto>(this, async value =>
+            {
+                // Picking the same patient again keeps the chosen treatment series.
+                if (value?.Id == _selectedPatient?.Id) return;
+                _selectedPatient = value;
+                _treatmentSeriesList = [];
+                Model.TreatmentSeriesId = null;
+                await LoadPatientTreatmentSeries();
+            }));
             item.AddComponentParameter(15, "ItemTemplate", (RenderFragment<PatientDto>)(patient => row =>
             {
                 row.OpenComponent<MudText>(16);
@@ -635,6 +643,10 @@ public class BookingForm : ComponentBase
             // services.
             return (result.Response ?? [])
                 .Take(30);
+        }
+        catch (OperationCanceledException)
+        {
+            return [];
         }
         catch (Exception)
         {
