@@ -602,20 +602,23 @@ public class ClinicPracticeForm : ComponentBase
 
     private async Task SaveProfile()
     {
-        // Only clinic administrators may edit the profile; check it client-side
-        // for a clear message.
-        if (!HostMode.IsHybrid
-            && !await Services.GetRequiredService<IAuthService>()
-                .IsClinicAdministratorAsync(Session.CurrentUser?.Id ?? Guid.Empty))
+        if (_saving)
         {
-            Snackbar.Add(L["ClinicAdministratorRequired"], Severity.Error);
             return;
         }
-
         // Set before the first await, so the button renders disabled while the save is in flight.
         _saving = true;
         try
         {
+            // Only clinic administrators may edit the profile; check it client-side
+            // for a clear message.
+            if (!HostMode.IsHybrid
+                && !await Services.GetRequiredService<IAuthService>()
+                    .IsClinicAdministratorAsync(Session.CurrentUser?.Id ?? Guid.Empty))
+            {
+                Snackbar.Add(L["ClinicAdministratorRequired"], Severity.Error);
+                return;
+            }
             // ConsultationServiceId below takes one of three values. It is null when the services
             // catalog never loaded, Guid.Empty when the catalog loaded but no service is chosen,
             // and otherwise the chosen Id. Null and Guid.Empty are distinct values in the request,
