@@ -685,7 +685,10 @@ public class TreatmentPlanPanel : ComponentBase
     /// <summary>Reload after the chart changes elsewhere.</summary>
     public async Task LoadAsync()
     {
-        var result = await Plans.GetPatientPlansAsync(PatientId);
+        var patientId = PatientId;
+        var result = await Plans.GetPatientPlansAsync(patientId);
+        // A response for a patient who is no longer shown is ignored.
+        if (patientId != PatientId) return;
         // A null response becomes an empty list, which shows the no-plans text.
         _plans = result.Response ?? new();
     }
