@@ -22,13 +22,15 @@ public partial class DxTab : ComponentBase
     private List<IcdCodeDto> _suggestions = new();
     private bool _icdOpen;
     private Guid _lastLoadedExamId = Guid.Empty;
+    private bool _seeded;
 
     protected override void OnParametersSet()
     {
-        // Seeds only while nothing is selected, so later parameter updates do not overwrite the
+        // Seeds only once, so later parameter updates do not overwrite the
         // user's picks; entries with an empty Id are dropped.
-        if (InitialIcdCodes.Count > 0 && _selected.Count == 0)
+        if (InitialIcdCodes.Count > 0 && !_seeded)
         {
+            _seeded = true;
             _selected = InitialIcdCodes.Where(c => c.Id != Guid.Empty).ToList();
             SyncIds();
         }
