@@ -78,6 +78,9 @@ namespace ValmeRex.Shared.UI.Components.Encounters
                 .ToList();
 
             var interactionResult = await DrugInteractionService.CheckInteractionsAsync(PatientId, allNames);
+            // A failed check still adds the drug, after a warning.
+            if (!interactionResult.Valid)
+                Snackbar.Add(L["AllergyCheckUnavailable"], MudBlazor.Severity.Warning);
 
             // Hard-stop: patient allergy match — requires override with reason
             var alert = interactionResult.Valid ? interactionResult.Response?.AllergyAlerts
