@@ -173,7 +173,8 @@ public class ServiceMaterialsEditor : ComponentBase
         if (_loadedFor == ServiceId) { return; }
         // This is set before the awaits, so a re-render with the same ServiceId while loading
         // returns early instead of starting a second load.
-        _loadedFor = ServiceId;
+        var requested = ServiceId;
+        _loadedFor = requested;
         // The item list is fetched once per component instance, not per service. If no active
         // items came back, it is fetched again on the next ServiceId change.
         if (_items.Count == 0)
@@ -181,7 +182,8 @@ public class ServiceMaterialsEditor : ComponentBase
             var all = await InventoryService.GetAllItemsAsync();
             _items = all.Where(i => i.IsActive).OrderBy(i => i.Name).ToList();
         }
-        var materials = await MaterialService.GetMaterialsAsync(ServiceId);
+        var materials = await MaterialService.GetMaterialsAsync(requested);
+        if (_loadedFor != requested) { return; }
         // A null response is shown as an empty list rather than failing the render.
         _rows = materials.Response ?? new();
     }
