@@ -82,8 +82,14 @@ public partial class PatientConsentsPanel
 
         try
         {
+            var requestedId = PatientId;
             var result = await Gate.RunAsync(() =>
-                PatientService.GetPatientByIdAsync(PatientId));
+                PatientService.GetPatientByIdAsync(requestedId));
+            // A newer patient was requested while this lookup was pending; drop this result.
+            if (_loadedFor != requestedId)
+            {
+                return;
+            }
             // An invalid result leaves _patient null, so the signer name stays empty and
             // {PatientName} fills as a blank line.
             _patient = result.Valid ? result.Response : null;
