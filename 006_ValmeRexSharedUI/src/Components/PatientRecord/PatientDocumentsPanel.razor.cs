@@ -102,21 +102,25 @@ namespace ValmeRex.Shared.UI.Components.PatientRecord
 
         private async Task LoadDocuments()
         {
+            var patientId = PatientId;
             _loading = true;
             try
             {
-                _documents = await Gate.RunAsync(() => DocumentService.GetPatientDocumentsAsync(PatientId));
+                var docs = await Gate.RunAsync(() => DocumentService.GetPatientDocumentsAsync(patientId));
+                if (patientId != _loadedFor) return;
+                _documents = docs;
                 _error = null;
             }
             catch (Exception ex)
             {
+                if (patientId != _loadedFor) return;
                 // The list is cleared so a failure never shows another patient's documents.
                 _error = L["ErrorLoadingDocuments", ex.Message];
                 _documents = new();
             }
             finally
             {
-                _loading = false;
+                if (patientId == _loadedFor) _loading = false;
             }
         }
 
