@@ -139,11 +139,14 @@ public partial class PatientDrugInteractionsPanel
             if (r.Valid)
             {
                 _allergies = [.. r.Response];
+                _error = null;
             }
-
-            // An invalid response still clears _error but leaves _allergies unchanged: empty after
-            // a patient switch, the prior list on a reload.
-            _error = null;
+            else
+            {
+                // An invalid response is shown as an error, like a thrown call.
+                _error = r.GetErrorMessage();
+                _allergies = [];
+            }
         }
         catch (Exception ex)
         {
