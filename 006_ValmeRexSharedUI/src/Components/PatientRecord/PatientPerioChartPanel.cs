@@ -432,7 +432,7 @@ public class PatientPerioChartPanel : ComponentBase
             // If the date field was cleared, the exam is saved as of today.
             _exam.ExamDate = _examDate ?? DateTime.Today;
             _exam.Teeth = [.. _teeth.Values.Where(t => t.HasData)];
-            var result = await PerioService.SaveExamAsync(_exam);
+            var result = await Gate.RunAsync(() => PerioService.SaveExamAsync(_exam));
             if (!result.Valid)
             {
                 Snackbar.Add(result.GetErrorMessage(), Severity.Error);
@@ -455,7 +455,7 @@ public class PatientPerioChartPanel : ComponentBase
         _saving = true;
         try
         {
-            var result = await PerioService.DeleteExamAsync(id);
+            var result = await Gate.RunAsync(() => PerioService.DeleteExamAsync(id));
             if (!result.Valid)
             {
                 Snackbar.Add(result.GetErrorMessage(), Severity.Error);
