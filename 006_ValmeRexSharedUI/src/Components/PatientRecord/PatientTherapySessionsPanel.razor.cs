@@ -94,16 +94,19 @@ public class PatientTherapySessionsPanel : ComponentBase
     {
         // Only the sessions tab reads _isLoading. The goals tab keeps rendering whatever _goals
         // holds while the load runs.
+        var patientId = PatientId;
         _isLoading = true;
         try
         {
             // The two calls run one after the other. If the sessions call throws, the goals call
             // never runs and _goals keeps its previous contents.
-            var sessionsResult = await Gate.RunAsync(() => TherapyService.GetSessionsByPatientAsync(PatientId));
+            var sessionsResult = await Gate.RunAsync(() => TherapyService.GetSessionsByPatientAsync(patientId));
+            if (patientId != PatientId) return;
             // A null Response counts as no sessions, not as an error.
             _sessions = sessionsResult.Response?.ToList() ?? new List<TherapySessionDto>();
 
-            var goalsResult = await Gate.RunAsync(() => TherapyService.GetGoalsByPatientAsync(PatientId));
+            var goalsResult = await Gate.RunAsync(() => TherapyService.GetGoalsByPatientAsync(patientId));
+            if (patientId != PatientId) return;
             _goals = goalsResult.Response?.ToList() ?? new List<TherapyGoalDto>();
 
             // The error clears only after both lists load, so one successful call alone does not
@@ -115,11 +118,11 @@ public class PatientTherapySessionsPanel : ComponentBase
             // A failure in either load replaces the tabs with the exception message. If only the
             // goals call throws, _sessions has already been replaced with fresh data, but it stays
             // hidden until a later load succeeds.
-            _error = ex.Message;
+            if (patientId == PatientId) _error = ex.Message;
         }
         finally
         {
-            _isLoading = false;
+            if (patientId == PatientId) _isLoading = false;
         }
     }
 
