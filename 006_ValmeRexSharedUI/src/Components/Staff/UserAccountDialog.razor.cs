@@ -43,6 +43,7 @@ public class UserAccountDialog : ComponentBase
     private UserDto? _member;
     private bool _saving;
     private string? _error;
+    private EmployeeDto? _prefilledFrom;
 
     /// <summary>
     /// Falls back to Guid.Empty when no one is signed in, so the service always receives some actor
@@ -353,8 +354,9 @@ public class UserAccountDialog : ComponentBase
     private void OnEmployeeChosen(EmployeeDto? employee)
     {
         if (IsEditing || employee is null) return;
-        if (string.IsNullOrWhiteSpace(_form.DisplayName)) _form.DisplayName = employee.Name;
-        if (string.IsNullOrWhiteSpace(_form.Email)) _form.Email = employee.Email;
+        if (string.IsNullOrWhiteSpace(_form.DisplayName) || _form.DisplayName == _prefilledFrom?.Name) _form.DisplayName = employee.Name;
+        if (string.IsNullOrWhiteSpace(_form.Email) || _form.Email == _prefilledFrom?.Email) _form.Email = employee.Email;
+        _prefilledFrom = employee;
     }
 
     private async Task Save()
