@@ -247,10 +247,9 @@ public class OrderSets : ComponentBase
     /// </summary>
     private void Add() { _editing = new OrderSetDto { IsActive = true }; _showForm = true; }
     /// <summary>
-    /// The form edits this same instance rather than a copy, so typed values show in its table row
-    /// before saving.
+    /// The form edits a copy, so the table row keeps its stored values until a save reloads the list.
     /// </summary>
-    private void Edit(OrderSetDto item) { _editing = item; _showForm = true; }
+    private void Edit(OrderSetDto item) { _editing = new OrderSetDto { Id = item.Id, Name = item.Name, Specialty = item.Specialty, ConditionCode = item.ConditionCode, ConditionName = item.ConditionName, Description = item.Description, IsActive = item.IsActive, ItemCount = item.ItemCount, Items = item.Items }; _showForm = true; }
     private void Cancel() { _showForm = false; _editing = null; }
 
     private async Task Save()
