@@ -36,6 +36,7 @@ public class PatientPortal : ComponentBase
     private List<PatientTimelineEntryDto> _history = [];
     private bool _isLoading;
     private PatientDto? _selectedPatient;
+    private int _loadVersion;
 
     /// <summary>
     /// The render tree is built by hand, so each sequence number must stay fixed to its call site
@@ -293,37 +294,43 @@ public class PatientPortal : ComponentBase
     {
         // All earlier data is cleared first, so a failed or partial load never shows the previous
         // patient's details under the new selection.
+        var version = ++_loadVersion;
         _selectedPatient = patient;
         _profile = null;
         _bookings = [];
         _history = [];
+        _isLoading = false;
 
         // A null value arrives when the search text is emptied (ResetValueOnEmptyText), which
         // leaves the page blank.
         if (patient is null) return;
 
         // The three loads run one after another. Any exception escapes to the caller, but the
-        // finally still clears the flag.
+        // finally still clears the flag while this is the latest selection.
         _isLoading = true;
         try
         {
             var profileResult = await PortalService.GetProfileAsync(patient.Id);
+            if (version != _loadVersion) return;
             if (profileResult.Valid)
                 _profile = profileResult.Response;
 
             var bookingsResult = await PortalService.GetUpcomingBookingsAsync(patient.Id);
+            if (version != _loadVersion) return;
             // A failed or empty bookings result keeps the empty list set above, so the table shows
             // its empty state.
             if (bookingsResult.Valid && bookingsResult.Response is not null)
                 _bookings = bookingsResult.Response.ToList();
 
             var historyResult = await PortalService.GetHistoryAsync(patient.Id);
+            if (version != _loadVersion) return;
             if (historyResult.Valid && historyResult.Response is not null)
                 _history = historyResult.Response.ToList();
         }
         finally
         {
-            _isLoading = false;
+            if (version == _loadVersion)
+                _isLoading = false;
         }
     }
 }
