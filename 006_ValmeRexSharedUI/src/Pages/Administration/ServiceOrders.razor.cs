@@ -11,6 +11,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
 using Microsoft.AspNetCore.Authorization;
+using System.Text.Json;
 
 namespace ValmeRex.Shared.UI.Pages.Administration;
 
@@ -270,9 +271,9 @@ public class ServiceOrders : ComponentBase
 
     private void Edit(ServiceOrderDto item)
     {
-        // The form binds to the listed instance itself, so edits appear in the row while typing.
-        // Cancel only hides the form, and the list is replaced only by a later Load.
-        _editing = item;
+        // The form binds to a copy of the listed order, so the row keeps its stored values while
+        // typing. Cancel only hides the form, and the list is replaced only by a later Load.
+        _editing = JsonSerializer.Deserialize<ServiceOrderDto>(JsonSerializer.Serialize(item)) ?? item;
         _showForm = true;
     }
 
