@@ -37,6 +37,7 @@ public class AssessmentScales : ComponentBase
     private string? _categoryFilter;
     private bool _showScaleDialog;
     private AssessmentScaleDefinitionDto? _editScale;
+    private AssessmentScaleDefinitionDto? _scaleSnapshot;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -268,7 +269,7 @@ public class AssessmentScales : ComponentBase
         content.AddComponentParameter(140, "Visible", _showScaleDialog);
         // This keeps _showScaleDialog in step when the dialog closes itself. Without it, the next
         // render would reopen the dialog.
-        content.AddComponentParameter(141, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => { _showScaleDialog = value; }));
+        content.AddComponentParameter(141, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => { if (!value) RestoreEditedScale(); _showScaleDialog = value; }));
         content.AddAttribute(142, "TitleContent", (RenderFragment)(title =>
         {
             title.OpenComponent<MudText>(143);
@@ -291,8 +292,8 @@ public class AssessmentScales : ComponentBase
             dialog.AddComponentParameter(153, "Variant", Variant.Outlined);
             dialog.AddComponentParameter(154, "Class", "mb-2");
             dialog.AddComponentParameter(155, "Value", _editScale.Name);
-            // Every field writes straight into _editScale as the user types. No separate copy is
-            // kept on this page.
+            // Every field writes straight into _editScale as the user types. A snapshot of an
+            // edited row's values is kept so they can be put back when the dialog is dismissed.
             dialog.AddComponentParameter(156, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { _editScale.Name = value; }));
             dialog.CloseComponent();
 
@@ -358,8 +359,8 @@ public class AssessmentScales : ComponentBase
         {
             actions.OpenComponent<MudButton>(206);
             actions.AddComponentParameter(207, "Variant", Variant.Text);
-            // Cancel only hides the dialog. Values already typed into _editScale are not undone.
-            actions.AddComponentParameter(208, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _showScaleDialog = false; }));
+            // Cancel hides the dialog and puts back the edited row's stored values.
+            actions.AddComponentParameter(208, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { RestoreEditedScale(); _showScaleDialog = false; }));
             actions.AddAttribute(209, "ChildContent", (RenderFragment)(text => text.AddContent(210, L["Cancel"].Value)));
             actions.CloseComponent();
 
@@ -441,6 +442,7 @@ public class AssessmentScales : ComponentBase
             MaxScore = 27,
             QuestionsJson = "[]"
         };
+        _scaleSnapshot = null;
         _showScaleDialog = true;
     }
 
@@ -449,7 +451,27 @@ public class AssessmentScales : ComponentBase
         // The dialog edits the same instance the table row shows. A reload after saving replaces
         // the list with fresh objects from the service.
         _editScale = scale;
+        _scaleSnapshot = new AssessmentScaleDefinitionDto();
+        CopyScaleFields(scale, _scaleSnapshot);
         _showScaleDialog = true;
+    }
+
+    private void RestoreEditedScale()
+    {
+        if (_scaleSnapshot != null && _editScale != null)
+            CopyScaleFields(_scaleSnapshot, _editScale);
+        _scaleSnapshot = null;
+    }
+
+    private static void CopyScaleFields(AssessmentScaleDefinitionDto from, AssessmentScaleDefinitionDto to)
+    {
+        to.Name = from.Name;
+        to.Description = from.Description;
+        to.Category = from.Category;
+        to.MaxScore = from.MaxScore;
+        to.QuestionsJson = from.QuestionsJson;
+        to.ScoringJson = from.ScoringJson;
+        to.IsActive = from.IsActive;
     }
 
     private async Task SaveScaleDefinition()
@@ -467,6 +489,7 @@ public class AssessmentScales : ComponentBase
             // On success the dialog closes, and then the list reloads. The patient panel reloads
             // last so its view reflects the saved definition. On failure the dialog stays open
             // with the user's input.
+            _scaleSnapshot = null;
             _showScaleDialog = false;
             await LoadScaleDefinitions();
             await ReloadPanel();
