@@ -288,6 +288,7 @@ namespace ValmeRex.Shared.UI.Pages.Billing
     /// objects in _items.
     /// </summary>
     private CptCodeDto? _editing;
+    private (CptCodeDto Item, string Code, string Category, decimal? StandardFee, string Description)? _snapshot;
     private bool _isLoading;
     private bool _showForm;
     /// <summary>
@@ -329,17 +330,25 @@ namespace ValmeRex.Shared.UI.Pages.Billing
     /// </summary>
     private void Add()
     {
+        RestoreSnapshot();
         _editing = new CptCodeDto();
         _showForm = true;
     }
 
     /// <summary>
     /// The form binds to this same object, not a copy. Changes typed into the form reach the
-    /// instance held in _items and shown in its row.
+    /// instance held in _items and shown in its row. Its original values are kept so Cancel can put
+    /// them back.
     /// </summary>
     private void Edit(CptCodeDto item)
     {
-        // Calling Edit while another record is open just switches the form to this record.
+        // Calling Edit while another record is open switches the form to this record and puts back
+        // the other record's unsaved values.
+        if (!ReferenceEquals(_snapshot?.Item, item))
+        {
+            RestoreSnapshot();
+            _snapshot = (item, item.Code, item.Category, item.StandardFee, item.Description);
+        }
         _editing = item;
         _showForm = true;
     }
@@ -350,8 +359,21 @@ namespace ValmeRex.Shared.UI.Pages.Billing
     /// </summary>
     private void Cancel()
     {
+        RestoreSnapshot();
         _editing = null;
         _showForm = false;
+    }
+
+    private void RestoreSnapshot()
+    {
+        if (_snapshot is { } s)
+        {
+            s.Item.Code = s.Code;
+            s.Item.Category = s.Category;
+            s.Item.StandardFee = s.StandardFee;
+            s.Item.Description = s.Description;
+        }
+        _snapshot = null;
     }
 
     /// <summary>
@@ -373,8 +395,9 @@ namespace ValmeRex.Shared.UI.Pages.Billing
         if (result.Valid)
         {
             Snackbar.Add(L["Saved"], Severity.Success);
-            // Only the form flag is cleared here. Rendering needs both flags, so hiding it is
-            // enough.
+            // Only the form flag and the kept original values are cleared here. Rendering needs
+            // both flags, so hiding it is enough.
+            _snapshot = null;
             _showForm = false;
             // After a save the list is reloaded with the current term, so both created and updated
             // rows come from the service.
