@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
+using System.Text.Json;
 
 namespace ValmeRex.Shared.UI.Pages.Billing;
 
@@ -19,6 +20,7 @@ public partial class FeeSchedules : ComponentBase
 
     private List<FeeScheduleDto> _items = new();
     private FeeScheduleDto? _editing;
+    private FeeScheduleDto? _original;
     private bool _isLoading;
     private bool _showForm;
     private DateTime? _effectiveFrom;
@@ -49,6 +51,7 @@ public partial class FeeSchedules : ComponentBase
         // The form binds to this listed row itself, so name, currency and active edits show in the
         // table as typed. Dates go through separate fields and are written back only on Save.
         _editing = item;
+        _original = JsonSerializer.Deserialize<FeeScheduleDto>(JsonSerializer.Serialize(item));
         _effectiveFrom = item.EffectiveFrom;
         _effectiveTo = item.EffectiveTo;
         _showForm = true;
@@ -57,6 +60,12 @@ public partial class FeeSchedules : ComponentBase
     private void Cancel()
     {
         _showForm = false;
+        if (_editing != null && _original != null)
+        {
+            var index = _items.IndexOf(_editing);
+            if (index >= 0) _items[index] = _original;
+        }
+        _original = null;
         _editing = null;
     }
 
