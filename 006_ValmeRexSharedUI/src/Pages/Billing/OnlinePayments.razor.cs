@@ -46,7 +46,7 @@ public class OnlinePayments : ComponentBase
                 card.AddAttribute(9, "ChildContent", (RenderFragment)(content =>
                 {
                     content.OpenComponent<DataTable<OnlinePaymentDto>>(10);
-                    content.AddComponentParameter(11, "Items", (IEnumerable<OnlinePaymentDto>)_items);
+                    content.AddComponentParameter(11, "Items", _items.Where(p => string.IsNullOrEmpty(_statusFilter) || p.Status == _statusFilter).ToList());
                     content.AddComponentParameter(12, "Loading", _isLoading);
                     content.AddComponentParameter(13, "SearchTerm", _patientSearch);
                     content.AddComponentParameter(14, "SearchTermChanged", EventCallback.Factory.Create<string>(this, OnPatientSearchChanged));
