@@ -30,6 +30,7 @@ public class AdverseEvents : ComponentBase
     private static readonly string[] ColumnKeys = new[] { "Patient", "Category", "Severity", "Description", "Date", "Actions" };
     private List<AdverseEventDto> _items = new();
     private AdverseEventDto? _editing;
+    private Action? _restore;
     private bool _isLoading;
     private bool _showForm;
 
@@ -317,12 +318,23 @@ public class AdverseEvents : ComponentBase
     {
         // The form edits the same object the table row shows, so typed changes appear in the row
         // straight away. The list is rebuilt from the service only by Load.
+        var (type, severity, category, description, outcome) = (item.EventType, item.Severity, item.Category, item.Description, item.Outcome);
+        _restore = () =>
+        {
+            item.EventType = type;
+            item.Severity = severity;
+            item.Category = category;
+            item.Description = description;
+            item.Outcome = outcome;
+        };
         _editing = item;
         _showForm = true;
     }
 
     private void Cancel()
     {
+        _restore?.Invoke();
+        _restore = null;
         _showForm = false;
         _editing = null;
     }
@@ -347,6 +359,7 @@ public class AdverseEvents : ComponentBase
         if (result.Valid)
         {
             Snackbar.Add(L["Saved"], Severity.Success);
+            _restore = null;
             _showForm = false;
             await Load();
         }
