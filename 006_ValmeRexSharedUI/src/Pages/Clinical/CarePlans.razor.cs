@@ -340,9 +340,11 @@ public class CarePlans : ComponentBase
     private async Task OnPatientSelected(PatientDto patient)
     {
         _selectedPatient = patient;
+        _showForm = false;
         // A cleared selection leaves _plans as it was and loads nothing.
         if (patient != null)
         {
+            _plans = new();
             await LoadData(patient.Id);
         }
     }
@@ -357,6 +359,7 @@ public class CarePlans : ComponentBase
         try
         {
             var result = await CarePlanService.GetByPatientAsync(patientId);
+            if (_selectedPatient?.Id != patientId) return;
             // On a failed or null result the current list is kept and no message is shown.
             if (result.Valid && result.Response != null)
             {
@@ -408,7 +411,7 @@ public class CarePlans : ComponentBase
             // The form is hidden before reloading so the next render shows the refreshed list
             // without it.
             _showForm = false;
-            await LoadData(_selectedPatient!.Id);
+            if (_selectedPatient != null) await LoadData(_selectedPatient.Id);
         }
         else
         {
@@ -428,7 +431,8 @@ public class CarePlans : ComponentBase
             Snackbar.Add(L["DeletedSuccessfully"], Severity.Success);
             // Reloads the whole list from the service rather than removing the row locally, so the
             // table matches the stored data.
-            await LoadData(_selectedPatient!.Id);
+            if (_selectedPatient != null) await LoadData(_selectedPatient.Id);
+            else _plans.Remove(item);
         }
         else
         {
