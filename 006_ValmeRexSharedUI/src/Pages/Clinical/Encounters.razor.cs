@@ -37,6 +37,7 @@ public class Encounters : ComponentBase
 
     private List<ValmeRex.Services.DTOs.EncounterDto> _items = [];
     private EncounterDto? _editing;
+    private EncounterDto? _original;
     private bool _isLoading;
     private bool _showForm;
 
@@ -287,6 +288,7 @@ public class Encounters : ComponentBase
         // The form has no start-time field, so a new encounter keeps this UTC value as its start
         // time.
         _editing = new EncounterDto { StartTime = DateTime.UtcNow };
+        _original = null;
         _showForm = true;
     }
 
@@ -295,11 +297,28 @@ public class Encounters : ComponentBase
         // The form edits the listed instance itself, so typed changes show in the table row before
         // anything is saved.
         _editing = item;
+        _original = new EncounterDto
+        {
+            EncounterClass = item.EncounterClass,
+            Status = item.Status,
+            ReasonForVisit = item.ReasonForVisit,
+            EncounterType = item.EncounterType,
+            DischargeDisposition = item.DischargeDisposition
+        };
         _showForm = true;
     }
 
     private void Cancel()
     {
+        if (_original != null && _editing != null)
+        {
+            _editing.EncounterClass = _original.EncounterClass;
+            _editing.Status = _original.Status;
+            _editing.ReasonForVisit = _original.ReasonForVisit;
+            _editing.EncounterType = _original.EncounterType;
+            _editing.DischargeDisposition = _original.DischargeDisposition;
+        }
+        _original = null;
         _showForm = false;
         _editing = null;
     }
