@@ -8,6 +8,7 @@ using ValmeRex.Shared.UI.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
@@ -22,7 +23,7 @@ namespace ValmeRex.Shared.UI.Pages.Clinical;
 [Authorize]
 [Route("/examinations")]
 [Route("/examinations/new")]
-public class Examinations : ComponentBase
+public class Examinations : ComponentBase, IDisposable
 {
     private const string WorkspaceIcon =
         "<rect fill=\"none\" height=\"24\" width=\"24\"/><g><path d=\"M21,5v6.5H9.33V5H21z M14.67,19v-6.5H9.33V19H14.67z M15.67,12.5V19H21v-6.5H15.67z M8.33,19V5H3v14H8.33z\"/></g>";
@@ -155,6 +156,27 @@ public class Examinations : ComponentBase
         // list rather than failing.
         if (Guid.TryParse(query["bookingId"], out var bookingId))
             _bookingId = bookingId;
+        // A page with no parameters gets no new ones when the URL changes, so moves between the two
+        // routes are followed here.
+        NavigationManager.LocationChanged += OnLocationChanged;
+    }
+
+    private void OnLocationChanged(object? sender, LocationChangedEventArgs e)
+    {
+        // Leaving for another page loads nothing here.
+        if (NavigationManager.ToBaseRelativePath(e.Location).StartsWith("examinations", StringComparison.OrdinalIgnoreCase))
+            _ = InvokeAsync(async () => { await OnParametersSetAsync(); StateHasChanged(); });
+    }
+
+    public void Dispose() => NavigationManager.LocationChanged -= OnLocationChanged;
+
+    protected override async Task OnParametersSetAsync()
+    {
+        // Both routes reuse this instance, so the query is read again on every navigation.
+        var query = HttpUtility.ParseQueryString(new Uri(NavigationManager.Uri).Query);
+        _bookingId = Guid.TryParse(query["bookingId"], out var bookingId) ? (Guid?)bookingId : null;
+        if (_bookingId is null && _waiting is null)
+            await OnInitializedAsync();
     }
 
     protected override async Task OnInitializedAsync()
