@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
+using System.Text.Json;
 using MudBlazor;
 
 namespace ValmeRex.Shared.UI.Pages.Clinical
@@ -319,8 +320,8 @@ namespace ValmeRex.Shared.UI.Pages.Clinical
 
         private void Edit(MedicationStatementDto item)
         {
-            // The row object itself is bound, not a copy.
-            _editing = item;
+            // A copy of the row object is bound, so the row itself changes only after a reload.
+            _editing = JsonSerializer.Deserialize<MedicationStatementDto>(JsonSerializer.Serialize(item));
             _showForm = true;
         }
 
