@@ -478,8 +478,9 @@ public class ClinicalPathways : ComponentBase
     {
         // Only reached with a patient set: from OnPatientSelected after its null check, and from
         // SaveEnrollment after OpenEnroll. On a failed result the previous list stays on screen.
-        var result = await PathwayService.GetPatientPathwaysAsync(_selectedPatient!.Id);
-        if (result.Valid) _enrollments = result.Response!.ToList();
+        var patient = _selectedPatient!;
+        var result = await PathwayService.GetPatientPathwaysAsync(patient.Id);
+        if (result.Valid && ReferenceEquals(_selectedPatient, patient)) _enrollments = result.Response!.ToList();
     }
 
     // --- Pathway CRUD ---
