@@ -200,7 +200,13 @@ public class CommunicationPreferences : ComponentBase
         StateHasChanged();
 
         var result = await Service.GetPatientPreferencesAsync(patientId, CancellationToken.None);
-        if (result.Valid && result.Response is not null)
+        // A patient with no saved preferences comes back as not found; that one opens the defaults.
+        if (!result.Valid && !result.Errors.Contains("PatientCommunicationPreference not found."))
+        {
+            _editing = null;
+            Snackbar.Add(result.GetErrorMessage(), Severity.Error);
+        }
+        else if (result.Response is not null)
         {
             _editing = result.Response;
         }
@@ -221,13 +227,7 @@ public class CommunicationPreferences : ComponentBase
     {
         if (_editing is null) return;
 
-        // The saved PatientId follows the search field's current text when it parses as a GUID.
-        // Otherwise the ID from Load is kept.
-        if (Guid.TryParse(_filterPatientId, out var patientId))
-        {
-            _editing.PatientId = patientId;
-        }
-
+        // The saved PatientId is always the ID from Load, whatever the search field holds now.
         var result = await Service.SavePreferencesAsync(_editing, CancellationToken.None);
         if (result.Valid)
         {
