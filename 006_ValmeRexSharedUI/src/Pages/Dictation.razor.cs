@@ -298,7 +298,9 @@ public class Dictation : ComponentBase
             RawTranscript = s.RawTranscript,
             EditedTranscript = s.EditedTranscript
         };
-        _dialogPatient = _selectedPatient;
+        _dialogPatient = _selectedPatient?.Id == s.PatientId
+            ? _selectedPatient
+            : new PatientDto { Id = s.PatientId, Name = s.PatientName };
         _showDialog = true;
     }
     private async Task SaveSession()
