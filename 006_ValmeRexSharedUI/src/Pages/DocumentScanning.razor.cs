@@ -250,7 +250,17 @@ public class DocumentScanning : ComponentBase
         // number tells them apart. It uses local device time.
         var stamp = DateTime.Now.ToString("yyyyMMdd-HHmmss");
         // Choosing more than 20 files makes this call throw before any file is uploaded.
-        var files = e.GetMultipleFiles(maximumFileCount: 20);
+        IReadOnlyList<IBrowserFile> files;
+        try
+        {
+            files = e.GetMultipleFiles(maximumFileCount: 20);
+        }
+        catch (Exception ex)
+        {
+            _saving = false;
+            Snackbar.Add(L["ErrorUploadingDocument", ex.Message], Severity.Error);
+            return;
+        }
         // Page numbers are 1-based positions in the whole selection, PDFs included, so the image
         // names of a mixed batch can skip numbers: a PDF in second place leaves scan-<stamp>-1.jpg
         // and scan-<stamp>-3.jpg.
