@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 using ValmeRex.Data.Models;
 using ValmeRex.Services;
@@ -303,9 +304,9 @@ public class ConsentDirectives : ComponentBase
 
     private void Edit(ConsentDirectiveDto item)
     {
-        // The form binds to the same instance held in _items, so field changes appear in the table
-        // row straight away and Cancel does not undo them until the next Load.
-        _editing = item;
+        // The form binds to a copy of the instance held in _items, so the table row keeps the
+        // stored values until a successful save reloads the list.
+        _editing = JsonSerializer.Deserialize<ConsentDirectiveDto>(JsonSerializer.Serialize(item)) ?? item;
         _showForm = true;
     }
 
