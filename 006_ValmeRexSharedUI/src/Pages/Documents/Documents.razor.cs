@@ -279,6 +279,13 @@ public class Documents : ComponentBase
     {
         try { _categories = await DocumentService.GetDocumentCategoriesAsync(); }
         catch { _categories = []; }
+    }
+
+    protected override async Task OnParametersSetAsync()
+    {
+        if (PatientId == _routePatientId) return;
+        _routePatientId = PatientId;
+        _selectedPatient = null;
 
         // Deep-link: a /documents/{PatientId} route prefills the patient.
         if (PatientId is { } id)
@@ -351,6 +358,7 @@ public class Documents : ComponentBase
     private List<PatientDocumentDto> _documents = [];
     private List<string> _categories = [];
     private PatientDto? _selectedPatient;
+    private Guid? _routePatientId;
     private string _searchTerm = ""; private string? _selectedCategory;
     private bool _loading;
 }
