@@ -218,10 +218,13 @@ public class ReportPrintPage : ComponentBase
                 result.Valid ? L["SentToPrinter"] : L.ServerMessage(result.Errors.FirstOrDefault() ?? L["PrintFailed"]),
                 result.Valid ? Severity.Success : Severity.Error);
         }
+        catch (Exception)
+        {
+            Snackbar.Add(L["PrintFailed"], Severity.Error);
+        }
         finally
         {
-            // Exceptions are not caught here, but the flag still resets so the button is enabled
-            // again.
+            // The flag resets on every path so the button is enabled again.
             _printing = false;
         }
     }
