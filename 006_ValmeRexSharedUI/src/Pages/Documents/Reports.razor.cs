@@ -297,7 +297,7 @@ namespace ValmeRex.Shared.UI.Pages.Documents
 
             var parameters = new Dictionary<string, string>
             {
-                ["date"] = _selectedDate.Value.ToString("yyyy-MM-dd")
+                ["date"] = _selectedDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)
             };
             await DownloadParametricPdfAsync("DailyBookings", parameters);
         }
