@@ -574,6 +574,11 @@ public class EmployeeDetail : ComponentBase
     protected override async Task OnParametersSetAsync()
     {
         _isLoading = true;
+        _account = null;
+        _leaves = [];
+        _credentials = [];
+        _shifts = [];
+        _performance = null;
         try
         {
             var result = await EmployeeService.GetEmployeeByIdAsync(EmployeeId);
