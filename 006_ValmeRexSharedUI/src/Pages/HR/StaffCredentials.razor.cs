@@ -39,6 +39,7 @@ public class StaffCredentials : ComponentBase
     private Guid? _formEmployeeId;
     private DateTime? _issueDate;
     private DateTime? _expiryDate;
+    private Action? _restore;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -287,6 +288,7 @@ public class StaffCredentials : ComponentBase
 
     private void Add()
     {
+        Cancel();
         _editing = new StaffCredentialDto();
         // Adding while a filter is active preselects that employee. With no filter this is null,
         // and Save asks for an employee.
@@ -301,14 +303,26 @@ public class StaffCredentials : ComponentBase
     {
         // Text fields write straight into this instance, which is also the row in _items. The
         // dates are held apart in _issueDate and _expiryDate and are copied back only by Save.
+        Cancel();
         _editing = item;
+        var (type, number, authority, employeeId, issueDate, expiryDate) =
+            (item.CredentialType, item.CredentialNumber, item.IssuingAuthority, item.EmployeeId, item.IssueDate, item.ExpiryDate);
+        _restore = () =>
+        {
+            item.CredentialType = type;
+            item.CredentialNumber = number;
+            item.IssuingAuthority = authority;
+            item.EmployeeId = employeeId;
+            item.IssueDate = issueDate;
+            item.ExpiryDate = expiryDate;
+        };
         _formEmployeeId = item.EmployeeId;
         _issueDate = item.IssueDate;
         _expiryDate = item.ExpiryDate;
         _showForm = true;
     }
 
-    private void Cancel() { _editing = null; _showForm = false; }
+    private void Cancel() { _restore?.Invoke(); _restore = null; _editing = null; _showForm = false; }
 
     private async Task Save()
     {
@@ -333,6 +347,7 @@ public class StaffCredentials : ComponentBase
         if (result.Valid)
         {
             Snackbar.Add(L["Saved"], Severity.Success);
+            _restore = null;
             _showForm = false;
             // The list is reloaded after a successful save so that server-derived fields such as
             // Status and EmployeeName are refreshed.
