@@ -319,6 +319,11 @@ public class ImagingOrders : ComponentBase
         try
         {
             var result = await ImagingService.GetPendingOrdersAsync();
+            if (!result.Valid)
+            {
+                Snackbar.Add(result.GetErrorMessage(), Severity.Error);
+                return;
+            }
             // A null response yields an empty queue, which hides the tab badge.
             _pendingOrders = result.Response?.ToList() ?? [];
         }
