@@ -425,7 +425,7 @@ public class Index : ComponentBase
         builder.AddAttribute(21, "class", "status-bar__track");
         builder.OpenElement(22, "div");
         builder.AddAttribute(23, "class", "status-bar__fill " + fillModifier);
-        builder.AddAttribute(24, "style", $"width: {percentage}%");
+        builder.AddAttribute(24, "style", FormattableString.Invariant($"width: {percentage}%"));
         builder.CloseElement();
         builder.CloseElement();
 
