@@ -304,6 +304,7 @@ public class IntakeForms : ComponentBase
         // Clearing the selection drops the list rather than querying with no patient.
         if (p is null) { _forms = null; return; }
         var formsRes = await Service.GetPatientFormsAsync(p.Id);
+        if (!ReferenceEquals(_selectedPatient, p)) return;
         // A failed fetch shows an empty table for the selected patient rather than the previous
         // patient's forms.
         _forms = formsRes.Valid ? formsRes.Response!.ToList() : new();
