@@ -396,6 +396,11 @@ namespace ValmeRex.Shared.UI.Pages.Lab
             {
                 await LoadMeasurements(patient.Id);
             }
+            else
+            {
+                _measurements = new();
+                _showForm = false;
+            }
         }
 
         private async Task LoadMeasurements(Guid patientId)
