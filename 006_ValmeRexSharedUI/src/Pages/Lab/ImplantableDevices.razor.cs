@@ -303,10 +303,19 @@ namespace ValmeRex.Shared.UI.Pages.Lab
 
         private void Edit(ImplantableDeviceDto item)
         {
-            // The form edits the list's own object, not a copy, so every change typed into the
-            // form shows in the table row at once, before anything is saved.
-            _editing = item;
+            // The form edits a copy, so the table row keeps its saved values until a save
+            // succeeds and the list is reloaded.
+            _editing = Copy(item);
             _showForm = true;
+        }
+
+        private static ImplantableDeviceDto Copy(ImplantableDeviceDto source)
+        {
+            var copy = new ImplantableDeviceDto();
+            foreach(var property in typeof(ImplantableDeviceDto).GetProperties())
+                if(property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
+                    property.SetValue(copy, property.GetValue(source));
+            return copy;
         }
 
         private void Cancel() { _showForm = false; _editing = null; }
