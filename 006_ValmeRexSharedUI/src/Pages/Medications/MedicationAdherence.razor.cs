@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
+using System.Text.Json;
 using MudBlazor;
 
 namespace ValmeRex.Shared.UI.Pages.Medications;
@@ -58,9 +59,9 @@ public partial class MedicationAdherence : ComponentBase
 
     private void Edit(MedicationAdherenceDto item)
     {
-        // The form binds to this same instance, so edits show in the row straight away, before
-        // saving.
-        _editing = item;
+        // The form binds to a copy, so edits show in the row only after they are saved and the
+        // list is reloaded.
+        _editing = JsonSerializer.Deserialize<MedicationAdherenceDto>(JsonSerializer.Serialize(item))!;
         _scheduledDate = item.ScheduledDate;
         _showForm = true;
     }
