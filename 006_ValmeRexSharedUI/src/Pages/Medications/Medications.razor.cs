@@ -526,6 +526,7 @@ public class Medications : ComponentBase
         // While this flag is set, Add, Edit and Delete are disabled and the table shows as
         // loading.
         _isUpdating = true;
+        StateHasChanged();
 
         try
         {
