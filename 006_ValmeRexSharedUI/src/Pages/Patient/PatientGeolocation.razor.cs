@@ -26,6 +26,8 @@ public class PatientGeolocation : ComponentBase
 
     private PatientGeolocationDto? _editing;
 
+    private PatientGeolocationDto? _original;
+
     /// <summary>
     /// The search inputs start at 0, 0 with a 10 km radius. They are non-nullable, so Search always
     /// sends numbers.
@@ -321,13 +323,41 @@ public class PatientGeolocation : ComponentBase
         _isLoading = false;
     }
 
-    private void Add() { _editing = new PatientGeolocationDto(); _showForm = true; }
+    private void Add() { Cancel(); _editing = new PatientGeolocationDto(); _showForm = true; }
     /// <summary>
     /// The form is bound to the row object itself, so typed values show in the table at once,
-    /// before Save. Only Load replaces the list with server data.
+    /// before Save. Only Load replaces the list with server data. Cancel puts the original values back.
     /// </summary>
-    private void Edit(PatientGeolocationDto item) { _editing = item; _showForm = true; }
-    private void Cancel() { _showForm = false; _editing = null; }
+    private void Edit(PatientGeolocationDto item)
+    {
+        Cancel();
+        _editing = item;
+        _original = new PatientGeolocationDto
+        {
+            PatientId = item.PatientId,
+            FormattedAddress = item.FormattedAddress,
+            Latitude = item.Latitude,
+            Longitude = item.Longitude,
+            City = item.City,
+            Country = item.Country,
+            Region = item.Region
+        };
+        _showForm = true;
+    }
+    private void Cancel()
+    {
+        if (_editing is not null && _original is not null)
+        {
+            _editing.PatientId = _original.PatientId;
+            _editing.FormattedAddress = _original.FormattedAddress;
+            _editing.Latitude = _original.Latitude;
+            _editing.Longitude = _original.Longitude;
+            _editing.City = _original.City;
+            _editing.Country = _original.Country;
+            _editing.Region = _original.Region;
+        }
+        _showForm = false; _editing = null; _original = null;
+    }
 
     private async Task Save()
     {
@@ -340,6 +370,7 @@ public class PatientGeolocation : ComponentBase
             // _editing is left as it is, since the flag alone hides the form and the next Add or
             // Edit replaces it. On failure both stay set, so the form remains open for correction.
             _showForm = false;
+            _original = null;
             await Load();
         }
         else
