@@ -23,6 +23,7 @@ public class PatientPackages : ComponentBase
     [Parameter] public Guid? PatientId { get; set; }
 
     private PatientDto? _selectedPatient;
+    private Guid? _loadedPatientId;
 
     /// <summary>
     /// Sequence numbers are fixed literals so the render diff can match frames between renders.
@@ -93,6 +94,7 @@ public class PatientPackages : ComponentBase
     /// </summary>
     protected override async Task OnInitializedAsync()
     {
+        _loadedPatientId = PatientId;
         if (PatientId.HasValue)
         {
             var result = await PatientService.GetPatientByIdAsync(PatientId.Value);
@@ -101,6 +103,13 @@ public class PatientPackages : ComponentBase
                 _selectedPatient = result.Response;
             }
         }
+    }
+
+    protected override async Task OnParametersSetAsync()
+    {
+        if (PatientId == _loadedPatientId) return;
+        _selectedPatient = null;
+        await OnInitializedAsync();
     }
 
     private async Task<IEnumerable<PatientDto>> SearchPatients(string value, CancellationToken ct)
