@@ -434,6 +434,7 @@ public class PrescriptionRefills : ComponentBase
 
     private async Task RequestRefill()
     {
+        if (_selectedPatient is null) return;
         var result = await Service.RequestRefillAsync(_createDto);
 
         // On failure the dialog stays open and the typed notes are kept.
