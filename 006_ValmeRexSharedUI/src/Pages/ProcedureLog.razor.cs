@@ -299,6 +299,8 @@ public class ProcedureLog : ComponentBase
         _selectedPatient = patient;
         if (patient is not null)
             await LoadData();
+        else
+            _items = [];
     }
 
     private async Task LoadData()
