@@ -32,6 +32,7 @@ public partial class ReferralTracking
     private async Task OnPatientSelected(PatientDto? patient)
     {
         _selectedPatient = patient;
+        _items.Clear();
         if (patient is not null)
         {
             await LoadData();
@@ -46,8 +47,9 @@ public partial class ReferralTracking
     {
         _loading = true;
         var result = await ReferralService.GetByPatientAsync(_selectedPatient!.Id);
-        // A failed load keeps the previous list.
+        // A failed load keeps the previous list and shows the error.
         if (result.Valid) _items = result.Response!.ToList();
+        else Snackbar.Add(result.GetErrorMessage(), Severity.Error);
         _loading = false;
     }
 
