@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
+using System.Globalization;
 using System.Linq;
 
 namespace ValmeRex.Shared.UI.Pages.Scheduling;
@@ -764,7 +765,7 @@ public class Calendar : ComponentBase
         // A null lane id, the unassigned lane, adds no lane parameter, so only the start time is
         // passed. The format yields values such as start=…T09:30, with the T copied literally.
         var lane = laneId is Guid id ? (byChair ? $"&resourceId={id}" : $"&doctorId={id}") : string.Empty;
-        NavigationManager.NavigateTo($"/bookings/new?start={start:yyyy-MM-ddTHH:mm}{lane}");
+        NavigationManager.NavigateTo($"/bookings/new?start={start.ToString("yyyy-MM-ddTHH:mm", CultureInfo.InvariantCulture)}{lane}");
     }
 
     /// <summary>
