@@ -490,15 +490,16 @@ public class Scheduling : ComponentBase
     }
 
     /// <summary>
-    /// Only rooms are fetched here. The slot and shift tables stay empty until a date filter is
-    /// changed, even though their dates have defaults. A failed fetch leaves the list empty with no
-    /// message.
+    /// Rooms are fetched here, along with slots and shifts for the default dates. A failed fetch
+    /// leaves the list empty with no message.
     /// </summary>
     protected override async Task OnInitializedAsync()
     {
         var rooms = await SchedulingService.GetAllRoomsAsync();
         if (rooms.Valid && rooms.Response != null)
             _rooms = rooms.Response.ToList();
+        await LoadAvailableSlots();
+        await LoadShifts();
         _isLoading = false;
     }
 
