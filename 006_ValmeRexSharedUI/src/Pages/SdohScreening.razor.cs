@@ -353,7 +353,15 @@ public class SdohScreening : Microsoft.AspNetCore.Components.ComponentBase
         // The flag is set before the await, so the table shows its loading state during the render
         // that happens when the handler first yields.
         _loading = true;
-        var response = await SdohService.GetByPatientAsync(_selectedPatient!.Id);
+        var patient = _selectedPatient!;
+        var response = await SdohService.GetByPatientAsync(patient.Id);
+        if (!ReferenceEquals(patient, _selectedPatient))
+        {
+            // The selection changed while loading, so this response is discarded. A newer load
+            // clears the flag itself; with no patient selected it is cleared here.
+            if (_selectedPatient is null) _loading = false;
+            return;
+        }
         if (response.Valid)
         {
             _items = response.Response!.ToList();
