@@ -90,6 +90,7 @@ public class StaffScheduleDto
     public Guid? ResourceId { get; set; }
     public string? ResourceName { get; set; }
     public string? Notes { get; set; }
+    public double? BreakMinutes { get; set; }
 }
 
 public class StaffScheduleCreateUpdateDto

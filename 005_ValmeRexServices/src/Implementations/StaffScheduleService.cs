@@ -146,6 +146,7 @@ public class StaffScheduleService : IStaffScheduleService
         Status = s.Status,
         ResourceId = s.ResourceId,
         ResourceName = s.Resource?.Name,
-        Notes = s.Notes
+        Notes = s.Notes,
+        BreakMinutes = s.BreakMinutes
     };
 }

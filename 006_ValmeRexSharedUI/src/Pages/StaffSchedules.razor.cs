@@ -353,6 +353,7 @@ public class StaffSchedules : ComponentBase
             EndTime = s.EndTime,
             ShiftType = s.ShiftType,
             ResourceId = s.ResourceId,
+            BreakMinutes = s.BreakMinutes,
             Notes = s.Notes
         };
         _employeeId = s.EmployeeId;
