@@ -602,6 +602,11 @@ public class TeamChat : ComponentBase, IAsyncDisposable
 
         // The event subscription and the timer start only after the first load, so neither races
         // it.
+        if (_disposed)
+        {
+            return;
+        }
+
         ChatActivity.Changed += OnChatActivity;
         _refreshCancellation = new CancellationTokenSource();
         _ = RefreshPeriodicallyAsync(_refreshCancellation.Token);
@@ -609,6 +614,7 @@ public class TeamChat : ComponentBase, IAsyncDisposable
 
     // refreshes periodically so a message arriving lands without the page being left and re-entered.
     private CancellationTokenSource? _refreshCancellation;
+    private bool _disposed;
     private bool _busy;
     private ElementReference _composer;
     /// <summary>
@@ -790,6 +796,11 @@ public class TeamChat : ComponentBase, IAsyncDisposable
     private async Task LoadDetailAsync(Guid conversationId, bool markRead)
     {
         var result = await Gate.RunAsync(() => Chat.GetConversationAsync(conversationId, UserId));
+        if (_selectedId != conversationId)
+        {
+            return;
+        }
+
         if (!result.Valid || result.Response is null)
         {
             // A failed load also clears the selection. SelectAsync checks for this before writing
@@ -1162,6 +1173,7 @@ public class TeamChat : ComponentBase, IAsyncDisposable
         // The subscription is removed first so no event starts a refresh during teardown.
         // Cancelling then ends the timer loop.
         ChatActivity.Changed -= OnChatActivity;
+        _disposed = true;
         _refreshCancellation?.Cancel();
         _refreshCancellation?.Dispose();
 
