@@ -491,9 +491,10 @@ public class TreatmentSeries : ComponentBase
 		};
 		_startDate = series.StartDate;
 		_endDate = series.EndDate;
+		_selectedPatient = null;
 
 		var patientResult = await PatientService.GetPatientByIdAsync(series.PatientId);
-		// If the lookup is not valid, _selectedPatient is left as it was.
+		// If the lookup is not valid, _selectedPatient stays null.
 		if (patientResult.Valid)
 		{
 			_selectedPatient = patientResult.Response;
