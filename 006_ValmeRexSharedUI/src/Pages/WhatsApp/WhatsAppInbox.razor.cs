@@ -55,7 +55,7 @@ public partial class WhatsAppInbox : IDisposable
 
     private PeriodicTimer? _timer;
 
-    private CancellationTokenSource? _refreshCancellation;
+    private CancellationTokenSource? _refreshCancellation = new();
 
     [SupplyParameterFromQuery(Name = "contact")]
     public Guid? ContactId { get; set; }
@@ -82,7 +82,7 @@ public partial class WhatsAppInbox : IDisposable
         // _conversations.
         await LoadConversationsAsync();
         if (ContactId is { } selectedContact) await SelectAsync(selectedContact);
-        _refreshCancellation = new CancellationTokenSource();
+        if (_refreshCancellation!.IsCancellationRequested) return;
         // Runs detached from initialization. The loop ends only when Dispose cancels this token,
         // and the cancel and dispose exceptions are swallowed there.
         _ = RefreshPeriodicallyAsync(_refreshCancellation.Token);
