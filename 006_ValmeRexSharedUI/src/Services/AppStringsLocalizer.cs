@@ -106,6 +106,12 @@ public sealed class AppStringsLocalizer : IStringLocalizer<AppStrings>
     private static IReadOnlyDictionary<string, string> LoadResources(CultureInfo culture)
     {
         var assembly = ResolveAssembly(culture);
+        if (!string.IsNullOrWhiteSpace(culture.Name) && ReferenceEquals(assembly, MainAssembly))
+        {
+            // No satellite for this culture; parent cultures supply the strings.
+            return EmptyResources;
+        }
+
         using var stream = assembly.GetManifestResourceStream(ResourceName);
         if (stream is null)
         {
@@ -132,8 +138,8 @@ public sealed class AppStringsLocalizer : IStringLocalizer<AppStrings>
         {
             try
             {
-                // A culture with no satellite assembly gets the main assembly's strings loaded
-                // under its own cache key.
+                // A culture with no satellite assembly falls back to the main assembly here, and
+                // the caller treats that as having no strings of its own.
                 return MainAssembly.GetSatelliteAssembly(culture);
             }
             catch (FileNotFoundException)
