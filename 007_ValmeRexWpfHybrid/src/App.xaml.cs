@@ -66,7 +66,8 @@ public partial class App : Application
             var crashLog = ExceptionDisplay.BuildDetails("A fatal error occurred and the application must close.", ex);
             // Each error overwrites crash.log, so only the latest error is kept.
             File.WriteAllText(Path.Combine(DataDirectory, "crash.log"), crashLog);
-            ExceptionDisplay.Show("ValmeRex Fatal Error", "A fatal error occurred and the application must close.", ex);
+            Dispatcher.Invoke(() =>
+                ExceptionDisplay.Show("ValmeRex Fatal Error", "A fatal error occurred and the application must close.", ex));
         };
         DispatcherUnhandledException += (s, args) =>
         {
