@@ -184,6 +184,25 @@ public sealed class J17_StaffTests(ServerFixture server)
         }
     }
 
+    [Fact]
+    public void A_regional_arabic_culture_answers_in_arabic()
+    {
+        var (ui, format) = (CultureInfo.CurrentUICulture, CultureInfo.CurrentCulture);
+        var (defaultUi, defaultFormat) = (CultureInfo.DefaultThreadCurrentUICulture, CultureInfo.DefaultThreadCurrentCulture);
+        try
+        {
+            // A Windows set to Arabic (Egypt) starts the app in "ar-EG", which has no language assembly of its own.
+            var state = new CultureState();
+            state.SetCulture("ar-EG");
+            Assert.Equal("البريد الإلكتروني أو كلمة المرور غير صحيحة", ServerMessages.Translate(new AppStringsLocalizer(state), "Invalid email or password"));
+        }
+        finally
+        {
+            (CultureInfo.CurrentUICulture, CultureInfo.CurrentCulture) = (ui, format);
+            (CultureInfo.DefaultThreadCurrentUICulture, CultureInfo.DefaultThreadCurrentCulture) = (defaultUi, defaultFormat);
+        }
+    }
+
     /// <summary>The principal the server signs the user in with (cookie and bearer share these claims).</summary>
     private static ClaimsPrincipal SignedIn(UserDto user) =>
         new(new ClaimsIdentity(JwtClientAccessTokenIssuer.UserClaims(user), "Cookies"));
