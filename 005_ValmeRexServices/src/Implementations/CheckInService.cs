@@ -62,6 +62,7 @@ public class CheckInService : ICheckInService
                 ConsentVerified = dto.ConsentVerified,
                 InsuranceVerified = dto.InsuranceVerified,
                 DemographicsConfirmed = dto.DemographicsConfirmed,
+                QuestionnaireCompleted = dto.QuestionnaireCompleted,
                 Notes = dto.Notes
             };
             return OperationResult<CheckInSessionDto>.Success(MapToDto(await _repository.AddAsync(entity, ct)));
