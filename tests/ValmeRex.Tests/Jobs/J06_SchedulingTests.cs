@@ -110,6 +110,21 @@ public sealed class J06_SchedulingTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task A_booked_slot_is_not_offered_as_available()
+    {
+        var clinic = await server.CreateClinicAsync("Free Slots Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patient = await AddPatientAsync(sp, "Nadia Slots");
+            Assert.True((await sp.GetRequiredService<IBookingService>().CreateBookingAsync(At(patient, 10))).Valid);
+
+            var free = await sp.GetRequiredService<ICalendarService>().GetAvailableSlotsAsync(Day);
+            Assert.DoesNotContain(Day.Date.AddHours(10), free);
+            Assert.Contains(Day.Date.AddHours(10.5), free);
+        });
+    }
+
+    [Fact]
     public async Task Waiting_list_entries_stay_active_until_booked_or_cancelled()
     {
         var clinic = await server.CreateClinicAsync("Waiting List Clinic");
