@@ -61,6 +61,24 @@ public sealed class J11_LabImagingTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task A_cancelled_lab_order_stays_cancelled_when_its_result_is_verified()
+    {
+        var clinic = await server.CreateClinicAsync("J11 Lab Cancel");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var patientId = await CreatePatientAsync(sp, "J11 Cancel Patient");
+            var labs = sp.GetRequiredService<ILabService>();
+            var test = await labs.CreateTestTemplateAsync(new CreateLabTestTemplateDto { Code = "HB", Name = "Haemoglobin", Unit = "g/dL", Cost = 40 });
+            var doctor = Ok(await sp.GetRequiredService<IEmployeeService>().CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = "Dr J11 Lab", IsActive = true, IsClinician = true }));
+            var order = await labs.CreateOrderAsync(new CreateLabOrderDto { PatientId = patientId, TestIds = [test.Id], OrderedById = doctor.Id, Priority = "Routine" });
+            Assert.True(await labs.CancelOrderAsync(order.Id));
+
+            await labs.VerifyResultAsync(new VerifyLabResultDto { Id = Assert.Single(order.Results).Id });
+            Assert.Equal("Cancelled", (await labs.GetOrderAsync(order.Id)).Status);
+        });
+    }
+
+    [Fact]
     public async Task A_lab_case_is_validated_and_stamps_the_dates_of_its_stages()
     {
         var clinic = await server.CreateClinicAsync("J11 Lab");
