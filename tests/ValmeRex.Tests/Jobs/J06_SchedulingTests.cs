@@ -211,6 +211,36 @@ public sealed class J06_SchedulingTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task Picking_another_patient_in_the_booking_form_offers_that_patients_treatment_series()
+    {
+        var clinic = await server.CreateClinicAsync("Series Pick Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var first = await AddPatientAsync(sp, "Series First");
+            var second = await AddPatientAsync(sp, "Series Second");
+            var series = sp.GetRequiredService<ITreatmentSeriesService>();
+            var firstCourse = JobSteps.Ok(await series.CreateSeriesAsync(new TreatmentSeriesCreateUpdateDto { PatientId = first, Name = "First Course", TotalSessions = 5, StartDate = Day }));
+            var secondCourse = JobSteps.Ok(await series.CreateSeriesAsync(new TreatmentSeriesCreateUpdateDto { PatientId = second, Name = "Second Course", TotalSessions = 5, StartDate = Day }));
+            var secondPatient = JobSteps.Ok(await sp.GetRequiredService<IPatientService>().GetPatientByIdAsync(second));
+            await using var ui = JobSteps.Ui(sp);
+            ui.Services.AddScoped<BackNavigation>();
+            var form = ui.Render<BookingForm>(p => p.Add(f => f.PreselectedPatientId, first));
+            form.WaitForAssertion(() => Assert.Contains(form.FindComponents<MudSelectItem<Guid?>>(), i => i.Instance.Value == firstCourse.Id), TimeSpan.FromSeconds(15));
+
+            var patientPicker = form.FindComponent<MudAutocomplete<PatientDto>>();
+            await form.InvokeAsync(() => patientPicker.Instance.ValueChanged.InvokeAsync(secondPatient));
+            form.WaitForAssertion(() =>
+            {
+                var offered = form.FindComponents<MudSelectItem<Guid?>>().Select(i => i.Instance.Value).ToList();
+                Assert.Contains(secondCourse.Id, offered);
+                Assert.DoesNotContain(firstCourse.Id, offered);
+            }, TimeSpan.FromSeconds(15));
+            // The patient's alert banner loads at the gate after the form; the scope's context goes after it.
+            await ui.Services.GetRequiredService<CircuitDataGate>().RunAsync(() => Task.FromResult(true));
+        });
+    }
+
+    [Fact]
     public async Task A_recall_campaigns_type_reads_as_words()
     {
         var clinic = await server.CreateClinicAsync("Recall Words Clinic");
