@@ -538,7 +538,7 @@ public class Index : ComponentBase
                 builder.AddAttribute(337, "class", "sparkline-bar__track");
                 builder.OpenElement(338, "div");
                 builder.AddAttribute(339, "class", "sparkline-bar__fill");
-                builder.AddAttribute(340, "style", $"height: {Math.Max(height, 4.0):0.##}%");
+                builder.AddAttribute(340, "style", FormattableString.Invariant($"height: {Math.Max(height, 4.0):0.##}%"));
                 builder.CloseElement();
                 builder.CloseElement();
                 builder.AddMarkupContent(341, "\n                        ");
