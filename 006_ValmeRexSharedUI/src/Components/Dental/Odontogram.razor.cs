@@ -58,7 +58,7 @@ public partial class Odontogram : ComponentBase
         tb.AddAttribute(3, "viewBox", $"0 0 {width} 64");
         // Width is scaled to an eight-tooth quadrant, so five primary teeth take 62.5% and line up
         // with the permanent arch.
-        tb.AddAttribute(4, "style", $"width: {teeth.Count * 100.0 / 8}%");
+        tb.AddAttribute(4, "style", FormattableString.Invariant($"width: {teeth.Count * 100.0 / 8}%"));
         tb.AddAttribute(5, "role", "group");
         for (var i = 0; i < teeth.Count; i++)
         {
