@@ -641,7 +641,7 @@ public class RecallDue : ComponentBase
             new Dictionary<string, object?>
             {
                 ["patientId"] = followUp.PatientId,
-                ["start"] = start.ToString("yyyy-MM-dd"),
+                ["start"] = start.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture),
                 ["doctorId"] = followUp.DoctorEmployeeId,
                 ["type"] = (int)BookingType.FollowUp
             }));
