@@ -6,8 +6,13 @@ using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Services.Remoting;
+using ValmeRex.Shared.UI;
+using ValmeRex.Shared.UI.Pages;
 using ValmeRex.Shared.UI.Services;
+using Bunit;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Localization;
+using MudBlazor;
 using Xunit;
 
 namespace ValmeRex.Tests.Jobs;
@@ -129,6 +134,33 @@ public sealed class J17_StaffTests(ServerFixture server)
             var listed = Assert.Single(JobSteps.Ok(await handovers.GetHandoversAsync()));
             Assert.Equal(("Mona Hassan", "Omar Fathy"), (listed.OutgoingStaffName, listed.IncomingStaffName));
             Assert.Equal(ShiftHandoverStatus.Submitted, JobSteps.Ok(await handovers.SubmitHandoverAsync(saved.Id)).Status);
+        });
+    }
+
+    [Fact]
+    public async Task A_shift_saved_again_from_the_staff_schedules_page_keeps_its_break_minutes()
+    {
+        var clinic = await server.CreateClinicAsync("J17 Schedules");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
+            var employee = JobSteps.Ok(await sp.GetRequiredService<IEmployeeService>().CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = "Nora Shift", IsActive = true }));
+            var schedules = sp.GetRequiredService<IStaffScheduleService>();
+            var shift = JobSteps.Ok(await schedules.CreateOrUpdateAsync(new StaffScheduleCreateUpdateDto
+            {
+                EmployeeId = employee.Id, ShiftDate = DateTime.Today, StartTime = TimeSpan.FromHours(8), EndTime = TimeSpan.FromHours(16), BreakMinutes = 30
+            }));
+            await using var ui = JobSteps.Ui(sp);
+            ui.Render<MudPopoverProvider>();
+            var dialogs = ui.Render<MudDialogProvider>();
+            var page = ui.Render<StaffSchedules>();
+
+            // Edit on the shift's row, then Save with nothing changed.
+            page.WaitForAssertion(() => Assert.Contains("Nora Shift", page.Markup), TimeSpan.FromSeconds(15));
+            await page.InvokeAsync(() => page.Find($"button[aria-label='{l["Edit"].Value}']").ClickAsync(new()));
+            dialogs.WaitForAssertion(() => Assert.Contains(dialogs.FindAll("button"), b => b.TextContent.Trim() == l["Save"].Value), TimeSpan.FromSeconds(15));
+            await dialogs.InvokeAsync(() => dialogs.FindAll("button").Single(b => b.TextContent.Trim() == l["Save"].Value).ClickAsync(new()));
+            Assert.Equal(30, JobSteps.Ok(await schedules.GetByIdAsync(shift.Id)).BreakMinutes);
         });
     }
 
