@@ -390,6 +390,28 @@ public sealed class J09_BillingTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task Paying_every_installment_of_a_plan_pays_its_invoice()
+    {
+        var clinic = await server.CreateClinicAsync("J09 Plan Installments");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var billing = sp.GetRequiredService<IBillingService>();
+            var invoice = await billing.CreateInvoiceAsync(new InvoiceCreateDto
+            {
+                PatientId = await CreatePatientAsync(sp, "J09 Plan Patient"),
+                Items = [new() { Description = "Crown", Quantity = 1, UnitPrice = 250m }]
+            });
+            Assert.True(await billing.IssueInvoiceAsync(invoice.Id));
+            var plans = sp.GetRequiredService<IPaymentPlanService>();
+            var plan = Ok(await plans.CreatePlanAsync(new PaymentPlanDto { PatientId = invoice.PatientId, InvoiceId = invoice.Id, TotalAmount = 250m, NumberOfInstallments = 3, DaysBetweenInstallments = 30 }));
+            // Each installment is paid in its own amount, as the plan page does.
+            foreach (var installment in plan.Installments.OrderBy(i => i.InstallmentNumber))
+                Ok(await plans.RecordInstallmentPaymentAsync(plan.Id, installment.Id, installment.Amount, PaymentMethod.Cash, clinic.UserId));
+            Assert.Equal((InvoiceStatus.Paid, 0m), await StatusAndBalanceAsync(billing, invoice.Id));
+        });
+    }
+
+    [Fact]
     public async Task A_clinic_lists_only_its_own_insurance_providers()
     {
         var owner = await server.CreateClinicAsync("J09 Providers Owner");
