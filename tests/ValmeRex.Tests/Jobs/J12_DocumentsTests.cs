@@ -163,6 +163,34 @@ public sealed class J12_DocumentsTests(ServerFixture server)
             Assert.Equal(patient.Name, Assert.Single(await sp.GetRequiredService<IDocumentService>().SearchDocumentsAsync("x-ray")).PatientName));
     }
 
+    [Fact]
+    public async Task Renaming_a_survey_on_the_surveys_page_keeps_its_answers()
+    {
+        var clinic = await server.CreateClinicAsync("J12 Surveys");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var surveys = sp.GetRequiredService<ISurveyService>();
+            var created = JobSteps.Ok(await surveys.CreateSurveyAsync(new SurveyDto
+            {
+                Title = "Visit feedback", Description = "Asked after each visit",
+                Questions = [new SurveyQuestionDto { QuestionText = "How was the visit?", Type = "Rating", DisplayOrder = 1 }]
+            }));
+            var question = Assert.Single(created.Questions);
+            JobSteps.Ok(await surveys.SubmitResponseAsync(new SurveySubmitDto
+            {
+                SurveyId = created.Id, Answers = [new SurveyAnswerDto { SurveyQuestionId = question.Id, RatingValue = 4 }]
+            }));
+
+            // The /surveys page edits the listed row and saves it whole.
+            var row = Assert.Single(JobSteps.Ok(await surveys.GetAllSurveysAsync()), s => s.Id == created.Id);
+            row.Title = "Visit feedback 2026";
+            JobSteps.Ok(await surveys.UpdateSurveyAsync(row));
+
+            var answer = Assert.Single(Assert.Single(JobSteps.Ok(await surveys.GetSurveyResponsesAsync(created.Id))).Answers);
+            Assert.Equal((question.Id, 4), (answer.SurveyQuestionId, answer.RatingValue));
+        });
+    }
+
     internal static async Task<PatientDto> AddPatientAsync(IServiceProvider sp, string name)
     {
         var patients = sp.GetRequiredService<IPatientService>();
