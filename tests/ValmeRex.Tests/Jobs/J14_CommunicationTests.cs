@@ -117,4 +117,37 @@ public sealed class J14_CommunicationTests(ServerFixture server)
             Assert.Equal("en", saved.Language);
         });
     }
+
+    [Fact]
+    public async Task Preferences_saved_after_the_patient_id_box_changes_stay_with_the_loaded_patient()
+    {
+        var clinic = await server.CreateClinicAsync("J14 Preferences");
+        var second = Guid.Empty;
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var l = sp.GetRequiredService<IStringLocalizer<AppStrings>>();
+            var preferences = sp.GetRequiredService<IPatientCommunicationPreferenceService>();
+            var first = await JobSteps.CreatePatientAsync(sp, "Mona First");
+            second = await JobSteps.CreatePatientAsync(sp, "Sara Second");
+            JobSteps.Ok(await preferences.SavePreferencesAsync(new PatientCommunicationPreferenceDto { PatientId = first, PreferredChannel = "Email" }));
+            JobSteps.Ok(await preferences.SavePreferencesAsync(new PatientCommunicationPreferenceDto { PatientId = second, PreferredChannel = "WhatsApp" }));
+
+            // /communication-preferences: the first patient's id is loaded, the box then gets the
+            // second patient's id, and Save is pressed.
+            await using var ui = JobSteps.Ui(sp);
+            ui.Render<MudPopoverProvider>();
+            var page = ui.Render<ValmeRex.Shared.UI.Pages.Communication.CommunicationPreferences>();
+            MudTextField<string> IdBox() => page.FindComponents<MudTextField<string>>().Single(f => f.Instance.Label == l["PatientId"].Value).Instance;
+            await page.InvokeAsync(() => IdBox().ValueChanged.InvokeAsync(first.ToString()));
+            await page.InvokeAsync(() => IdBox().OnAdornmentClick.InvokeAsync(new()));
+            page.WaitForAssertion(() => Assert.Contains(l["Save"].Value, page.Markup), TimeSpan.FromSeconds(15));
+            await page.InvokeAsync(() => IdBox().ValueChanged.InvokeAsync(second.ToString()));
+            await page.InvokeAsync(() => page.FindComponents<MudButton>().Single(b => b.Markup.Contains(l["Save"].Value)).Instance.OnClick.InvokeAsync(new()));
+        });
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var preferences = sp.GetRequiredService<IPatientCommunicationPreferenceService>();
+            Assert.Equal("WhatsApp", JobSteps.Ok(await preferences.GetPatientPreferencesAsync(second)).PreferredChannel);
+        });
+    }
 }
