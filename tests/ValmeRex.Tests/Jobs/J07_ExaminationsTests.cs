@@ -257,4 +257,26 @@ public sealed class J07_ExaminationsTests(ServerFixture server)
         Assert.NotEmpty(ruleIds);
         Assert.Equal(ruleIds.Count, ruleIds.Distinct().Count());
     }
+
+    [Fact]
+    public async Task Going_back_from_a_started_examination_shows_the_waiting_list_again()
+    {
+        var clinic = await server.CreateClinicAsync("J07 Waiting Back");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var (booking, _, _) = await PrepareVisitAsync(sp, "Hoda Waiting");
+
+            // /examinations/new?bookingId=… opens the form; Back returns to /examinations on the same page.
+            await using var ui = await SignedInUiAsync(sp, clinic);
+            ui.Services.AddScoped(_ => sp.GetRequiredService<ValmeRexProfileService>());
+            ui.Services.AddScoped<ValmeRex.Shared.UI.Services.BackNavigation>();
+            var navigation = ui.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>();
+            navigation.NavigateTo($"/examinations/new?bookingId={booking.Id}");
+            var page = ui.Render<ValmeRex.Shared.UI.Pages.Clinical.Examinations>();
+            page.WaitForAssertion(() => Assert.Contains("General Appearance", page.FindComponent<ValmeRex.Shared.UI.Components.Examination.ExaminationForm>().Markup), TimeSpan.FromSeconds(15));
+            await page.InvokeAsync(() => navigation.NavigateTo("/examinations"));
+            page.WaitForAssertion(() => Assert.Empty(page.FindComponents<ValmeRex.Shared.UI.Components.Examination.ExaminationForm>()), TimeSpan.FromSeconds(15));
+            page.WaitForAssertion(() => Assert.Contains("Hoda Waiting", page.Markup), TimeSpan.FromSeconds(15));
+        });
+    }
 }
