@@ -172,6 +172,7 @@ public class InvoicePrintPage : ComponentBase
             if (r.Valid) Snackbar.Add(L["SentToPrinter"], Severity.Success);
             else Snackbar.Add(L.ServerMessage(r.Errors.FirstOrDefault() ?? L["PrintFailed"]), Severity.Error);
         }
+        catch (Exception) { Snackbar.Add(L["PrintFailed"], Severity.Error); }
         finally { _printing = false; }
     }
 }
