@@ -119,6 +119,10 @@ public partial class AllVisits : ComponentBase
                 print.Valid ? L["SentToPrinter"].Value : L.ServerMessage(print.Errors.FirstOrDefault() ?? L["PrintFailed"].Value),
                 print.Valid ? Severity.Success : Severity.Error);
         }
+        catch (Exception)
+        {
+            Snackbar.Add(L["PrintFailed"].Value, Severity.Error);
+        }
         finally
         {
             _printingId = null;
