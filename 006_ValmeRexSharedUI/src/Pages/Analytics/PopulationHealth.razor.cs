@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
+using System.Text.Json;
 
 namespace ValmeRex.Shared.UI.Pages.Analytics;
 
@@ -48,8 +49,9 @@ public partial class PopulationHealth : ComponentBase
 
     private void EditCohort(PopulationCohortDto item)
     {
-        // The form edits this row object itself, so the table shows each change as it is typed.
-        _editingCohort = item;
+        // The form edits a copy of this row object, so the table keeps the stored values until a
+        // save reloads the list.
+        _editingCohort = JsonSerializer.Deserialize<PopulationCohortDto>(JsonSerializer.Serialize(item));
         _showForm = true;
     }
 
