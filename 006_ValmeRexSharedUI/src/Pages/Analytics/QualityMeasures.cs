@@ -6,6 +6,7 @@ using MudBlazor;
 using ValmeRex.Shared.UI.Components.Layout;
 using ValmeRex.Shared.UI.Components.Primitives;
 using ValmeRex.Shared.UI.Services;
+using System.Text.Json;
 
 namespace ValmeRex.Shared.UI.Pages.Analytics;
 
@@ -35,9 +36,9 @@ public partial class QualityMeasures
 
     private void Add() { _editing = new() { IsActive = true }; _showForm = true; }
     /// <summary>
-    /// The form binds to the list item itself, so the table row shows edits as they are typed.
+    /// The form binds to a copy of the list item, so the table row keeps the stored values.
     /// </summary>
-    private void Edit(QualityMeasureDto item) { _editing = item; _showForm = true; }
+    private void Edit(QualityMeasureDto item) { _editing = JsonSerializer.Deserialize<QualityMeasureDto>(JsonSerializer.Serialize(item)); _showForm = true; }
     private void Cancel() { _showForm = false; _editing = null; }
 
     private async Task Save()
