@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
+using System.Text.Json;
 
 namespace ValmeRex.Shared.UI.Pages.Analytics;
 
@@ -37,9 +38,9 @@ public partial class ResearchStudies : ComponentBase
 
     private void Add() { _editing = new ResearchStudyDto { Status = ResearchStudyStatus.Draft }; _showForm = true; }
     /// <summary>
-    /// The form edits the row object itself, so typed changes show in the table before saving.
+    /// The form edits a copy of the row object, so the table keeps the stored values until a save.
     /// </summary>
-    private void Edit(ResearchStudyDto item) { _editing = item; _showForm = true; }
+    private void Edit(ResearchStudyDto item) { _editing = JsonSerializer.Deserialize<ResearchStudyDto>(JsonSerializer.Serialize(item)); _showForm = true; }
     private void Cancel() { _showForm = false; _editing = null; }
 
     private async Task Save()
