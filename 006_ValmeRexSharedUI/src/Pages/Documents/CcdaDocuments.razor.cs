@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
+using System.Text.Json;
 
 namespace ValmeRex.Shared.UI.Pages.Documents;
 
@@ -39,10 +40,10 @@ public partial class CcdaDocuments
 
     private void Add() { _editing = new CcdaDocumentDto(); _showForm = true; }
     /// <summary>
-    /// The row object itself is edited, so typed changes show in the list at once; Cancel leaves
-    /// them in place until a later Load replaces _items.
+    /// A copy of the row object is edited, so the list keeps the stored values until a save reloads
+    /// _items.
     /// </summary>
-    private void Edit(CcdaDocumentDto item) { _editing = item; _showForm = true; }
+    private void Edit(CcdaDocumentDto item) { _editing = JsonSerializer.Deserialize<CcdaDocumentDto>(JsonSerializer.Serialize(item)); _showForm = true; }
 
     private void Cancel()
     {
