@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
+using System.Text.Json;
 
 namespace ValmeRex.Shared.UI.Pages.Documents;
 
@@ -271,10 +272,10 @@ public class ContentTranslations : ComponentBase
 
     private void Add() { _editing = new ContentTranslationDto(); _showForm = true; }
     /// <summary>
-    /// The form is bound to the list item itself, not a copy. Typed changes show in the table row
-    /// before Save, and Cancel leaves them on screen until the next Load.
+    /// The form is bound to a copy of the list item. The table row keeps the stored values until a
+    /// save reloads the list.
     /// </summary>
-    private void Edit(ContentTranslationDto item) { _editing = item; _showForm = true; }
+    private void Edit(ContentTranslationDto item) { _editing = JsonSerializer.Deserialize<ContentTranslationDto>(JsonSerializer.Serialize(item)); _showForm = true; }
     private void Cancel() { _showForm = false; _editing = null; }
 
     private async Task Save()
