@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
+using System.Text.Json;
 
 namespace ValmeRex.Shared.UI.Pages.Inventory;
 
@@ -50,8 +51,8 @@ public partial class PurchaseApprovals : ComponentBase
 
     private void Edit(PurchaseRequisitionDto item)
     {
-        // The form binds to this listed instance itself, not to a copy.
-        _editing = item;
+        // The form binds to a copy of this listed instance, so Cancel leaves the row as stored.
+        _editing = JsonSerializer.Deserialize<PurchaseRequisitionDto>(JsonSerializer.Serialize(item));
         _showForm = true;
     }
 
