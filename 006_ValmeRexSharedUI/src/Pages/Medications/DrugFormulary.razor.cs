@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
+using System.Text.Json;
 
 namespace ValmeRex.Shared.UI.Pages.Medications;
 
@@ -50,7 +51,7 @@ public partial class DrugFormulary : ComponentBase
 
     private void Edit(DrugFormularyDto item)
     {
-        _editing = item;
+        _editing = JsonSerializer.Deserialize<DrugFormularyDto>(JsonSerializer.Serialize(item));
         _showForm = true;
     }
 
