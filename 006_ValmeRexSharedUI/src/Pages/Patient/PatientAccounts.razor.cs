@@ -12,6 +12,7 @@ using MudBlazor;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System;
+using System.Text.Json;
 
 namespace ValmeRex.Shared.UI.Pages.Patient;
 
@@ -325,9 +326,9 @@ public class PatientAccounts : ComponentBase
 
     private void EditAccount(PatientAccountDto item)
     {
-        // The form edits the row object itself, not a copy. Typed changes show in the table at
-        // once and remain after Cancel.
-        _editingAccount = item;
+        // The form edits a copy of the row object, so typed changes reach the table only after a
+        // save reloads the list.
+        _editingAccount = JsonSerializer.Deserialize<PatientAccountDto>(JsonSerializer.Serialize(item));
         _showForm = true;
     }
 
