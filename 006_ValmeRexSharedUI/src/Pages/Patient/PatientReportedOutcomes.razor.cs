@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
+using System.Text.Json;
 
 namespace ValmeRex.Shared.UI.Pages.Patient;
 
@@ -274,17 +275,16 @@ public class PatientReportedOutcomes : ComponentBase
 
     private void EditInstrument(ProInstrumentDto item)
     {
-        // The form binds to the same object the table lists, so edits show in the row as they are
-        // typed, before any save.
-        _editingInstrument = item;
+        // The form binds to a copy of the object the table lists, so the row keeps the stored
+        // values until a save reloads the list.
+        _editingInstrument = JsonSerializer.Deserialize<ProInstrumentDto>(JsonSerializer.Serialize(item));
         _showForm = true;
     }
 
     private void Cancel()
     {
         _showForm = false;
-        // Cancel only hides the form. Values already typed into a listed instrument stay in that
-        // object until the next Load replaces the list.
+        // Cancel only hides the form. Values typed into the copy are dropped with it.
         _editingInstrument = null;
     }
 
