@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
+using System.Text.Json;
 
 namespace ValmeRex.Shared.UI.Pages.Scheduling
 {
@@ -74,7 +75,7 @@ namespace ValmeRex.Shared.UI.Pages.Scheduling
         // Event handler - edit.
         private void Edit(PreVisitQuestionnaireDto item)
         {
-            _editing = item;
+            _editing = JsonSerializer.Deserialize<PreVisitQuestionnaireDto>(JsonSerializer.Serialize(item));
             _showForm = true;
         }
 
