@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
+using System.Text.Json;
 
 namespace ValmeRex.Shared.UI.Pages.Billing;
 
@@ -72,9 +73,9 @@ public partial class Discounts
 
     private void EditDiscount(DiscountDto d)
     {
-        // The form edits this same row object rather than a copy, so changes show in the table as
-        // typed. Only LoadDiscounts replaces the row.
-        _editingDiscount = d;
+        // The form edits a copy of this row object, so the table keeps the stored values until
+        // LoadDiscounts replaces the row.
+        _editingDiscount = JsonSerializer.Deserialize<DiscountDto>(JsonSerializer.Serialize(d));
         _startDate = d.StartDate;
         _endDate = d.EndDate;
         _showForm = true;
