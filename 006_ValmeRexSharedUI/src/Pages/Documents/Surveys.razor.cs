@@ -4,6 +4,7 @@ using ValmeRex.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
+using System.Text.Json;
 
 namespace ValmeRex.Shared.UI.Pages.Documents
 {
@@ -58,9 +59,9 @@ namespace ValmeRex.Shared.UI.Pages.Documents
 
         private void EditSurvey(SurveyDto s)
         {
-            // No copy is made: the form binds to this list row, so typed changes show in the table
-            // at once, and Cancel only hides the form.
-            _editingSurvey = s;
+            // The form binds to a copy of this list row, so the table keeps the stored values and
+            // Cancel only hides the form.
+            _editingSurvey = JsonSerializer.Deserialize<SurveyDto>(JsonSerializer.Serialize(s));
             _showForm = true;
         }
 
