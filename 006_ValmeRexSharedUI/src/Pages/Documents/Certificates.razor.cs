@@ -464,6 +464,8 @@ public class Certificates : ComponentBase
         }
 
         var result = await Service.GetByPatientAsync(patient.Id);
+        // A later selection made while this call ran owns the list.
+        if (!ReferenceEquals(_selectedPatient, patient)) return;
         _certificates = result.Valid ? result.Response.ToList() : [];
     }
 
