@@ -12,76 +12,76 @@ public partial class ServerDbContext : Microsoft.EntityFrameworkCore.DbContext
     public DbSet<InsuranceFeeSchedule> InsuranceFeeSchedules { get; set; }
     public DbSet<FeeScheduleItem> FeeScheduleItems { get; set; }
 
-    // Feature 3: Health Goals
+    // Health Goals
     public DbSet<PatientHealthGoal> PatientHealthGoals { get; set; }
     public DbSet<HealthGoalProgress> HealthGoalProgresses { get; set; }
 
-    // Feature 10: Pre-Visit Intake Forms
+    // Pre-Visit Intake Forms
     public DbSet<IntakeFormTemplate> IntakeFormTemplates { get; set; }
     public DbSet<PatientIntakeForm> PatientIntakeForms { get; set; }
 
-    // Feature 6: Loyalty Program
+    // Loyalty Program
     public DbSet<LoyaltyAccount> LoyaltyAccounts { get; set; }
     public DbSet<LoyaltyTransaction> LoyaltyTransactions { get; set; }
 
-    // Feature 8: Family Accounts
+    // Family Accounts
     public DbSet<FamilyAccount> FamilyAccounts { get; set; }
     public DbSet<FamilyAccountMember> FamilyAccountMembers { get; set; }
 
-    // Feature 3: Lab Integration
+    // Lab Integration
     public DbSet<LabIntegrationOrder> LabIntegrationOrders { get; set; }
     public DbSet<ExternalLabConfig> ExternalLabConfigs { get; set; }
 
-    // Feature 10: E-Prescribing / Pharmacy Integration
+    // E-Prescribing / Pharmacy Integration
     public DbSet<PharmacyTransmission> PharmacyTransmissions { get; set; }
     public DbSet<PharmacyDirectory> PharmacyDirectories { get; set; }
 
-    // Sprint 16: Voice Dictation
+    // Voice Dictation
     public DbSet<DictationSession> DictationSessions { get; set; }
 
-    // Sprint 16: Multi-Clinic Branch Management
+    // Multi-Clinic Branch Management
     public DbSet<ClinicBranch> ClinicBranches { get; set; }
     public DbSet<BranchTransfer> BranchTransfers { get; set; }
 
-    // Sprint 18: Custom Reports Builder
+    // Custom Reports Builder
     public DbSet<CustomReport> CustomReports { get; set; }
     public DbSet<ReportTemplate> ReportTemplates { get; set; }
 
-    // Sprint 19: Staff Handover & Procedure Logging
+    // Staff Handover & Procedure Logging
     public DbSet<ShiftHandover> ShiftHandovers { get; set; }
     public DbSet<HandoverItem> HandoverItems { get; set; }
     public DbSet<ProcedureLog> ProcedureLogs { get; set; }
 
-    // Sprint 20: Clinical Documentation Templates & Social Determinants
+    // Clinical Documentation Templates & Social Determinants
     public DbSet<ClinicalTemplate> ClinicalTemplates { get; set; }
     public DbSet<SdohScreening> SdohScreenings { get; set; }
     public DbSet<ReferralRecord> ReferralRecords { get; set; }
     public DbSet<PriorAuthorization> PriorAuthorizations { get; set; }
 
-    // Sprint 21: Room Utilization, Incident Reporting & Infection Control
+    // Room Utilization, Incident Reporting & Infection Control
     public DbSet<RoomUtilization> RoomUtilizations { get; set; }
     public DbSet<IncidentReport> IncidentReports { get; set; }
     public DbSet<InfectionRecord> InfectionRecords { get; set; }
 
-    // Sprint 22: Clinical Quality Measures & Care Pathways
+    // Clinical Quality Measures & Care Pathways
     public DbSet<QualityMeasure> QualityMeasures { get; set; }
     public DbSet<ClinicalPathway> ClinicalPathways { get; set; }
     public DbSet<PatientPathway> PatientPathways { get; set; }
 
-    // Sprint 23: Payment Plans, Procurement & Secure Messaging
+    // Payment Plans, Procurement & Secure Messaging
     public DbSet<PaymentPlan> PaymentPlans { get; set; }
     public DbSet<PlanInstallment> PlanInstallments { get; set; }
     public DbSet<ProcurementOrder> ProcurementOrders { get; set; }
     public DbSet<ProcurementOrderLine> ProcurementOrderLines { get; set; }
     public DbSet<SecureMessage> SecureMessages { get; set; }
 
-    // Sprint 24: Patient Recall Campaigns & Medical Equipment Registry
+    // Patient Recall Campaigns & Medical Equipment Registry
     public DbSet<RecallCampaign> RecallCampaigns { get; set; }
     public DbSet<PatientRecall> PatientRecalls { get; set; }
     public DbSet<MedicalEquipment> MedicalEquipments { get; set; }
     public DbSet<MaintenanceLog> MaintenanceLogs { get; set; }
 
-    // ── Sprint 25: External Lab Result Imports ──
+    // ── External Lab Result Imports ──
     public DbSet<ExternalResultImport> ExternalResultImports { get; set; }
 
     /// <summary>

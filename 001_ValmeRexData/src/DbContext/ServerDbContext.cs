@@ -245,7 +245,7 @@ public partial class ServerDbContext : Microsoft.EntityFrameworkCore.DbContext
     public DbSet<TenantSubscription> TenantSubscriptions { get; set; }
     public DbSet<SubscriptionInvoice> SubscriptionInvoices { get; set; }
 
-    // === Wave 3A: Invoicing (Tier A) ===
+    // === Invoicing ===
     public DbSet<Invoice> Invoices { get; set; }
     public DbSet<InvoiceItem> InvoiceItems { get; set; }
     public DbSet<Payment> Payments { get; set; }
@@ -253,42 +253,42 @@ public partial class ServerDbContext : Microsoft.EntityFrameworkCore.DbContext
     public DbSet<PatientPackage> PatientPackages { get; set; }
     public DbSet<CareEpisode> CareEpisodes { get; set; }
 
-    // === Wave 3D: Audit trail ===
+    // === Audit trail ===
     public DbSet<AuditLog> AuditLogs { get; set; }
 
-    // === Wave 2B: Communication ===
+    // === Communication ===
     public DbSet<Notification> Notifications { get; set; }
     public DbSet<AppointmentReminder> AppointmentReminders { get; set; }
 
-    // === Tier A: Lab Orders & Results ===
+    // === Lab Orders & Results ===
     public DbSet<LabOrder> LabOrders { get; set; }
     public DbSet<LabResult> LabResults { get; set; }
     public DbSet<LabTestTemplate> LabTestTemplates { get; set; }
 
-    // === Tier A: Inventory ===
+    // === Inventory ===
     public DbSet<InventoryItem> InventoryItems { get; set; }
     public DbSet<InventoryTransaction> InventoryTransactions { get; set; }
     public DbSet<PurchaseOrder> PurchaseOrders { get; set; }
     public DbSet<PurchaseOrderItem> PurchaseOrderItems { get; set; }
 
-    // === Tier A: Documents & Care Queue ===
+    // === Documents & Care Queue ===
     public DbSet<PatientDocument> PatientDocuments { get; set; }
     public DbSet<QueueEntry> QueueEntries { get; set; }
     public DbSet<QueueDisplaySettings> QueueDisplaySettings { get; set; }
 
-    // === Tier B: Insurance & Claims ===
+    // === Insurance & Claims ===
     public DbSet<InsuranceProvider> InsuranceProviders { get; set; }
     public DbSet<InsurancePolicy> InsurancePolicies { get; set; }
     public DbSet<InsuranceClaim> InsuranceClaims { get; set; }
 
-    // === Tier B: Communication Log & Referrals ===
+    // === Communication Log & Referrals ===
     public DbSet<CommunicationTemplate> CommunicationTemplates { get; set; }
     public DbSet<CommunicationLog> CommunicationLogs { get; set; }
     public DbSet<ScheduledCommunication> ScheduledCommunications { get; set; }
     public DbSet<Referral> Referrals { get; set; }
     public DbSet<BackupRecord> BackupRecords { get; set; }
 
-    // === Wave C: clinic-type modules + per-type clinical data ===
+    // === clinic-type modules + per-type clinical data ===
     public DbSet<ClinicTypeModuleConfiguration> ClinicTypeModuleConfigurations { get; set; }
     public DbSet<ClinicProfile> ClinicProfiles { get; set; }
     public DbSet<ExaminationTemplate> ExaminationTemplates { get; set; }
@@ -305,7 +305,7 @@ public partial class ServerDbContext : Microsoft.EntityFrameworkCore.DbContext
     public DbSet<Pregnancy> Pregnancies { get; set; }
     public DbSet<AntenatalVisit> AntenatalVisits { get; set; }
 
-    // === Wave D: parity frontier ===
+    // === parity frontier ===
     public DbSet<ImagingOrder> ImagingOrders { get; set; }
     public DbSet<ConsentFormTemplate> ConsentFormTemplates { get; set; }
     public DbSet<PatientConsent> PatientConsents { get; set; }
@@ -321,52 +321,52 @@ public partial class ServerDbContext : Microsoft.EntityFrameworkCore.DbContext
     public DbSet<PatientTimelineEvent> PatientTimelineEvents { get; set; }
     public DbSet<QueueDisplayConfig> QueueDisplayConfigs { get; set; }
 
-    // === Wave E: Patient-facing surfaces ===
+    // === Patient-facing surfaces ===
     public DbSet<PatientPortalAccount> PatientPortalAccounts { get; set; }
     public DbSet<PortalMessage> PortalMessages { get; set; }
     public DbSet<TelehealthSession> TelehealthSessions { get; set; }
     public DbSet<ReminderTemplate> ReminderTemplates { get; set; }
     public DbSet<ScannedDocument> ScannedDocuments { get; set; }
 
-    // === Wave F: Operations ===
+    // === Operations ===
     public DbSet<StaffSchedule> StaffSchedules { get; set; }
     public DbSet<MedicalCertificate> MedicalCertificates { get; set; }
 
-    // === Wave G: Registries ===
+    // === Registries ===
     public DbSet<ChronicDiseaseRegistry> ChronicDiseaseRegistries { get; set; }
 
-    // === Wave H: Insurance scrubbing ===
+    // === Insurance scrubbing ===
     public DbSet<ClaimScrubRule> ClaimScrubRules { get; set; }
     public DbSet<ClaimScrubLog> ClaimScrubLogs { get; set; }
 
-    // === Wave I: Online payments ===
+    // === Online payments ===
     public DbSet<OnlinePayment> OnlinePayments { get; set; }
     public DbSet<PaymentGatewayConfig> PaymentGatewayConfigs { get; set; }
 
-    // === Wave J: CDS rules engine ===
+    // === CDS rules engine ===
     public DbSet<CdsRule> CdsRules { get; set; }
     public DbSet<CdsAlert> CdsAlerts { get; set; }
 
-    // === Wave K: Translations ===
+    // === Translations ===
     public DbSet<ClinicalTranslation> ClinicalTranslations { get; set; }
 
-    // === Wave L: Intelligence ===
+    // === Intelligence ===
     public DbSet<LowStockAlert> LowStockAlerts { get; set; }
     public DbSet<FhirExportLog> FhirExportLogs { get; set; }
     public DbSet<AiDiagnosisSuggestion> AiDiagnosisSuggestions { get; set; }
 
-    // === Wave M: IoT ===
+    // === IoT ===
     public DbSet<WearableDevice> WearableDevices { get; set; }
     public DbSet<WearableReading> WearableReadings { get; set; }
     public DbSet<BarcodeRegistration> BarcodeRegistrations { get; set; }
 
-    // === Wave N: pharma ===
+    // === pharma ===
     public DbSet<PrescriptionRefill> PrescriptionRefills { get; set; }
     public DbSet<RefillRule> RefillRules { get; set; }
     public DbSet<OrderSet> OrderSets { get; set; }
     public DbSet<OrderSetItem> OrderSetItems { get; set; }
 
-    // === Wave O: sidecars ===
+    // === sidecars ===
     public DbSet<PatientMergeRequest> PatientMergeRequests { get; set; }
     public DbSet<BreakGlassAccess> BreakGlassAccesses { get; set; }
     public DbSet<ClinicalAlert> ClinicalAlerts { get; set; }
@@ -374,7 +374,7 @@ public partial class ServerDbContext : Microsoft.EntityFrameworkCore.DbContext
     public DbSet<EducationMaterial> EducationMaterials { get; set; }
     public DbSet<PatientEducationAssignment> PatientEducationAssignments { get; set; }
 
-    // === Wave P: ERP-lite ===
+    // === ERP-lite ===
     public DbSet<Expense> Expenses { get; set; }
 
 }

@@ -6,7 +6,7 @@ namespace ValmeRex.Data.Models;
 /// </summary>
 public static class ClinicModules
 {
-    // Core modules (Sprint 11) — available for ALL clinic types
+    // Core modules — available for ALL clinic types
     public const string Patients = "Patients";
     public const string Bookings = "Bookings";
     public const string Examinations = "Examinations";
@@ -28,7 +28,7 @@ public static class ClinicModules
     public const string AuditTrail = "AuditTrail";
     public const string InBody = "InBody";
 
-    // Specialty modules (Sprint 11)
+    // Specialty modules
     public const string Vaccinations = "Vaccinations";              // Pediatric
     public const string GrowthCharts = "GrowthCharts";             // Pediatric
     public const string DentalChart = "DentalChart";               // Dental
@@ -43,20 +43,20 @@ public static class ClinicModules
     public const string PregnancyTracking = "PregnancyTracking";   // ObGyn
     public const string ImagingOrders = "ImagingOrders";           // Radiology, Urology, Neurology, Pulmonology, GI, Rheumatology, Oncology
 
-    // Cross-cutting modules (Sprint 13)
+    // Cross-cutting modules
     public const string ConsentManagement = "ConsentManagement";   // Informed consent forms
     public const string SatisfactionSurveys = "SatisfactionSurveys"; // Post-visit patient feedback
     public const string CarePlans = "CarePlans";                   // Structured treatment plans
     public const string DrugInteractions = "DrugInteractions";     // Allergy & interaction alerts
 
-    // Advanced clinical modules (Sprint 14)
+    // Advanced clinical modules
     public const string VitalSigns = "VitalSigns";                 // Bedside BP, HR, Temp, SpO2
     public const string ClinicalNotes = "ClinicalNotes";           // Custom EMR notepad per patient
     public const string EPrescribing = "EPrescribing";             // Multi-drug prescriptions with dosage protocol
     public const string MedicalCoding = "MedicalCoding";           // ICD-10 / CDT code search
     public const string PatientTimeline = "PatientTimeline";       // Longitudinal patient summary
 
-    // Operations modules (Sprint 15)
+    // Operations modules
     public const string QueueDisplay = "QueueDisplay";             // TV tablet patient call
     public const string PatientPortal = "PatientPortal";           // Patient self-service
     public const string Telehealth = "Telehealth";                 // Video consultations
@@ -64,13 +64,13 @@ public static class ClinicModules
     public const string DocumentScanning = "DocumentScanning";     // Mobile doc scanner
     public const string StaffScheduling = "StaffScheduling";       // Shift rotas
 
-    // Specialty & admin modules (Sprint 16)
+    // Specialty & admin modules
     public const string MedicalCertificates = "MedicalCertificates"; // Fitness/sick/disability certs
     public const string ChronicDiseaseRegistry = "ChronicDiseaseRegistry"; // DM/HTN monitoring
     public const string ClaimsScrubbing = "ClaimsScrubbing";       // Pre-audit insurance checks
     public const string OnlinePayments = "OnlinePayments";         // Fawry/Paymob gateway
 
-    // AI-Powered modules (Sprint 17 — 2026 Modernization)
+    // AI-Powered modules
     public const string ClinicalDecisionSupport = "ClinicalDecisionSupport"; // AI chief complaint → DDx
     public const string ClinicalTranslation = "ClinicalTranslation"; // Real-time AR↔EN translation
     public const string LowStockAlerts = "LowStockAlerts"; // Predictive inventory burn-rate
@@ -79,7 +79,7 @@ public static class ClinicModules
     public const string WearableDevices = "WearableDevices"; // Apple Watch / Withings ingestion
     public const string BarcodeScanning = "BarcodeScanning"; // Insurance card OCR scan
 
-    // Day-to-day operations (Feature sprint 2)
+    // Day-to-day operations
     public const string PrescriptionRefills = "PrescriptionRefills"; // Refill requests & renewals
     public const string OrderSets = "OrderSets";                    // Tentative prescription templates
     public const string PatientMerge = "PatientMerge";              // Duplicate patient merge wizard
@@ -87,14 +87,14 @@ public static class ClinicModules
     public const string ClinicalAlerts = "ClinicalAlerts";          // Critical value + drug interaction banners
     public const string PatientEducation = "PatientEducation";      // Multilingual visit instruction sheets
 
-    // Analytics & financials (Feature sprint 3)
+    // Analytics & financials
     public const string ExpenseTracking = "ExpenseTracking";        // Clinic operating expenses
     public const string RevenueAnalytics = "RevenueAnalytics";      // Revenue trends & services breakdown
     public const string PatientStatements = "PatientStatements";     // Patient account statements
     public const string InsuranceFeeSchedules = "InsuranceFeeSchedules"; // Contracted payer pricing
     public const string StaffPerformance = "StaffPerformance";      // Doctor/nurse throughput analytics
 
-    // Engagement & booking coordination (Feature sprint 4)
+    // Engagement & booking coordination
     public const string HealthGoals = "HealthGoals";                // Patient wellness goals tracking
     public const string IntakeForms = "IntakeForms";                // Pre-visit intake & arrival check-in
     public const string AppointmentWaitlist = "AppointmentWaitlist"; // Slot cancellation waitlist auto-fill

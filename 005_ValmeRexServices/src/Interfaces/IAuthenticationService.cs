@@ -15,7 +15,7 @@ public interface IAuthenticationService
     /// <param name="password">User password</param>
     /// <param name="clientSurface">
     /// Client surface attempting sign-in (web browser vs native mobile build).
-    /// Staff accounts (Admin/Doctor/Assistant) are web-only per PHY-408.
+    /// Staff accounts (Admin/Doctor/Assistant) are web-only.
     /// </param>
     /// <returns>OperationResult containing LoginResponse with AccessToken and User data</returns>
     Task<OperationResult<LoginResponse>> LoginAsync(
@@ -65,8 +65,8 @@ public interface IAuthenticationService
 
     /// <summary>
     /// Registers a physician trial from the marketing landing.
-    /// Workspace is keyed off FreeZoneDomain (collision-safe variants, PHY-330).
-    /// Web host only enables this surface (PHY-408).
+    /// Workspace is keyed off FreeZoneDomain (collision-safe variants).
+    /// Web host only enables this surface.
     /// </summary>
     Task<OperationResult<RegisterResponse>> RegisterTrialAsync(
         string doctorName,
@@ -78,14 +78,14 @@ public interface IAuthenticationService
         CancellationToken cancellationToken = default);
 
     /// <summary>
-    /// Patient self-registration from the patient portal landing (PHY-88 / PHY-217).
+    /// Patient self-registration from the patient portal landing.
     /// Mirrors <see cref="RegisterTrialAsync"/> but for a richer payload — national ID,
     /// marital status, city, medical background. The server resolves
     /// <c>TenantId</c> from the supplied <paramref name="freeZoneDomain"/> and
     /// atomically <b>reactivates</b> any existing inactive <c>Patient</c> row that
     /// matches on tenant + email + phone + national ID (soft-deleted
-    /// clinic membership [IC-204]; PHY-88). Active duplicates are rejected.
-    /// Web host only enables this surface (PHY-408).
+    /// clinic membership). Active duplicates are rejected.
+    /// Web host only enables this surface.
     /// </summary>
     Task<OperationResult> RegisterPatientAsync(
         string name,
@@ -99,15 +99,15 @@ public interface IAuthenticationService
         CancellationToken cancellationToken = default);
 
     // ------------------------------------------------------------------
-    // Session persistence (IC-197 → IC-200 → PHY-255)
-    // API mints access + refresh together; buckets differ by client (PHY-379 / IC-437).
+    // Session persistence
+    // API mints access + refresh together; buckets differ by client.
     // ------------------------------------------------------------------
 
     /// <summary>Validated refresh token from <c>POST api/Account/refresh</c>, with the session family UUID.</summary>
     Task<RefreshTokenGrant?> ValidateRefreshTokenAsync(string plaintext, CancellationToken cancellationToken = default);
 
     /// <summary>
-    /// PHY-408 — staff onboarding handoff. Envelopes minted at tenant create /
+    /// Staff onboarding handoff. Envelopes minted at tenant create /
     /// directory invite can be redeemed from any host: web hands the caller back
     /// into the web SPA, mobile redeems to drive its first-login screen.
     /// </summary>
@@ -118,8 +118,8 @@ public interface IAuthenticationService
     /// <summary>
     /// Rotates a refresh token. On success, the presented row is atomically
     /// revoked and a fresh row in the same family is issued; the returned grant
-    /// carries the new plaintext that only this caller ever sees. PHY-327 —
-    /// rotating the credential used for renewal is the server-side trigger
+    /// carries the new plaintext that only this caller ever sees.
+    /// Rotating the credential used for renewal is the server-side trigger
     /// that bumps <c>User.SecurityStamp</c>, killing every access JWT other
     /// devices currently hold. The stamp swap must share the family
     /// transaction with refresh replacement and timestamp; see
@@ -148,17 +148,17 @@ public sealed record RefreshTokenGrant(
 /// </summary>
 public sealed record RefreshTokenRotation(RefreshTokenRotationStatus Status, RefreshTokenGrant? Grant = null);
 
-/// <summary>PHY-408 — staff onboarding handoff envelope (raw ticket + wall-clock expiry).</summary>
+/// <summary>Staff onboarding handoff envelope (raw ticket + wall-clock expiry).</summary>
 public sealed record WebHandoffGrant(string Ticket, System.DateTime ExpiresAt);
 
-/// <summary>PHY-408 — claims pulled out of a redeemed handoff ticket for cross-host staff entry.</summary>
+/// <summary>Claims pulled out of a redeemed handoff ticket for cross-host staff entry.</summary>
 public sealed record WebHandoffRedemption(
     System.Guid UserId,
     System.Guid TenantId,
     string ReturnPath);
 
 /// <summary>
-/// Client-facing <b>access</b> bearer minted after refresh rotation or sign-in (PHY-379 / IC-437).
+/// Client-facing <b>access</b> bearer minted after refresh rotation or sign-in.
 /// Audience and lifetime come from host Jwt client surfaces — NOT the innate staff web JWT.
 /// </summary>
 public interface IClientAccessTokenIssuer
@@ -172,7 +172,7 @@ public interface IClientAccessTokenIssuer
     /// Mint a pre-workspace token used to view invitations and accept a tenant
     /// invite. The session has no tenant claim, so the resulting principal is
     /// rejected by every tenant-scoped controller; only onboarding-restricted
-    /// endpoints accept it. PHY-408.
+    /// endpoints accept it.
     /// </summary>
     IssuedClientAccessToken IssueOnboarding(ValmeRex.Services.DTOs.UserDto user)
         => throw new System.NotSupportedException(

@@ -3,7 +3,7 @@ using ValmeRex.Services.DTOs;
 namespace ValmeRex.Services.Interfaces;
 
 /// <summary>
-/// Phase 2 offline-first: provides the ordered, chunked sync download used by
+/// Provides the ordered, chunked sync download used by
 /// /api/sync/pull/start, /pull/chunk and /pull/commit.
 /// </summary>
 public interface ISyncSnapshotDownloadService
