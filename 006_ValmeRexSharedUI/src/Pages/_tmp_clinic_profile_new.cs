@@ -105,8 +105,8 @@ namespace ValmeRex.Shared.UI.Pages
                 Session.SetClinicProfile(profile);
                 _isOnboarding = false;
                 var target = HostSessionBridge.GetPendingNavigationUrl("/");
-                // The second argument is replace. A pending URL replaces this history entry, while
-                // the "/" fallback pushes a normal entry.
+                // The second argument is forceLoad. A pending URL is the server's sign-in endpoint,
+                // which only a full page load reaches; the "/" fallback stays in the app.
                 Navigation.NavigateTo(target ?? "/", target != null);
             }
         }
