@@ -36,7 +36,7 @@ public sealed class J27_DesktopHostServicesTests(ServerFixture server)
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "ValmeRex.sln")))
             root = Path.GetDirectoryName(root)!;
-        var dll = Directory.GetFiles(Path.Combine(root, "007_ValmeRexWpfHybrid", "bin"), "ValmeRex.WpfHybrid.dll", SearchOption.AllDirectories)
+        var dll = Directory.GetFiles(Path.Combine(root, "ValmeRex.WpfHybrid", "bin"), "ValmeRex.WpfHybrid.dll", SearchOption.AllDirectories)
             .OrderByDescending(File.GetLastWriteTimeUtc).First();
         using var pe = new PEReader(File.OpenRead(dll));
         var metadata = pe.GetMetadataReader();
