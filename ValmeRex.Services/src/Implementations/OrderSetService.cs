@@ -169,7 +169,7 @@ public class OrderSetService : IOrderSetService
                     OrderNumber = $"OS-{DateTime.UtcNow:yyyyMMdd}-{Guid.NewGuid().ToString("N")[..6]}",
                     Category = item.Category,
                     Status = ServiceOrderStatus.Draft,
-                    Priority = Enum.TryParse<ServiceOrderPriority>(Convert.ToString(item.DefaultPriority), true, out var priority)
+                    Priority = Enum.TryParse<ServiceOrderPriority>(item.DefaultPriority, true, out var priority)
                         ? priority
                         : ServiceOrderPriority.Routine,
                     OrderCode = item.OrderCode,

@@ -37,10 +37,6 @@ public partial class ReferralTracking
         {
             await LoadData();
         }
-        else
-        {
-            _items.Clear();
-        }
     }
 
     private async Task LoadData()

@@ -174,7 +174,7 @@ public class Examinations : ComponentBase, IDisposable
     {
         // Both routes reuse this instance, so the query is read again on every navigation.
         var query = HttpUtility.ParseQueryString(new Uri(NavigationManager.Uri).Query);
-        _bookingId = Guid.TryParse(query["bookingId"], out var bookingId) ? (Guid?)bookingId : null;
+        _bookingId = Guid.TryParse(query["bookingId"], out var bookingId) ? bookingId : null;
         if (_bookingId is null && _waiting is null)
             await OnInitializedAsync();
     }
