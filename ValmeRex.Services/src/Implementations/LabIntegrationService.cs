@@ -3,6 +3,7 @@ using ValmeRex.Data.DbContext;
 using ValmeRex.Data.Models;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using Microsoft.AspNetCore.DataProtection;
 using Microsoft.EntityFrameworkCore;
 
 namespace ValmeRex.Services.Implementations;
@@ -10,10 +11,12 @@ namespace ValmeRex.Services.Implementations;
 public class LabIntegrationService : ILabIntegrationService
 {
     private readonly ServerDbContext _ctx;
+    private readonly IDataProtector _apiKeys;
 
-    public LabIntegrationService(ServerDbContext context)
+    public LabIntegrationService(ServerDbContext context, IDataProtectionProvider dataProtection)
     {
         _ctx = context;
+        _apiKeys = dataProtection.CreateProtector("ValmeRex.LabIntegration.ApiKey");
     }
 
     public async Task<OperationResult<IEnumerable<LabIntegrationOrderDto>>> GetAllOrdersAsync(CancellationToken ct = default)
@@ -176,7 +179,7 @@ public class LabIntegrationService : ILabIntegrationService
             entity.EndpointUrl = dto.EndpointUrl;
             if (!string.IsNullOrEmpty(dto.ApiKey))
             {
-                entity.ApiKeyEncrypted = dto.ApiKey;
+                entity.ApiKeyEncrypted = _apiKeys.Protect(dto.ApiKey);
             }
             entity.Protocol = dto.Protocol;
             entity.IsActive = dto.IsActive;

@@ -1,7 +1,10 @@
+using ValmeRex.Data.DbContext;
 using ValmeRex.Data.Models;
 using ValmeRex.Services;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using Microsoft.AspNetCore.DataProtection;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -75,6 +78,20 @@ public sealed class J11_LabImagingTests(ServerFixture server)
 
             await labs.VerifyResultAsync(new VerifyLabResultDto { Id = Assert.Single(order.Results).Id });
             Assert.Equal("Cancelled", (await labs.GetOrderAsync(order.Id)).Status);
+        });
+    }
+
+    [Fact]
+    public async Task An_outside_labs_api_key_is_stored_encrypted()
+    {
+        var clinic = await server.CreateClinicAsync("J11 Lab Key");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var saved = Ok(await sp.GetRequiredService<ILabIntegrationService>().CreateOrUpdateLabConfigAsync(
+                new ExternalLabConfigCreateUpdateDto { LabName = "Nile Lab", LabCode = "NL", ApiKey = "lab-secret-123", IsActive = true }));
+            var stored = await sp.GetRequiredService<ServerDbContext>().Set<ExternalLabConfig>().SingleAsync(c => c.Id == saved.Id);
+            Assert.NotEqual("lab-secret-123", stored.ApiKeyEncrypted);
+            Assert.Equal("lab-secret-123", sp.GetRequiredService<IDataProtectionProvider>().CreateProtector("ValmeRex.LabIntegration.ApiKey").Unprotect(stored.ApiKeyEncrypted!));
         });
     }
 
