@@ -70,9 +70,9 @@ public class NotificationService : INotificationService
         };
     }
 
-    public async Task MarkAsReadAsync(Guid notificationId)
+    public async Task MarkAsReadAsync(Guid notificationId, Guid userId)
     {
-        var notification = await _context.Notifications.FirstOrDefaultAsync(n => n.Id == notificationId);
+        var notification = await ForUser(userId).FirstOrDefaultAsync(n => n.Id == notificationId);
         if (notification == null || notification.IsRead) return;
         notification.IsRead = true;
         notification.ReadAt = DateTime.UtcNow;
@@ -91,9 +91,9 @@ public class NotificationService : INotificationService
         if (unread.Count > 0) await _context.SaveChangesAsync();
     }
 
-    public async Task DeleteAsync(Guid notificationId)
+    public async Task DeleteAsync(Guid notificationId, Guid userId)
     {
-        var notification = await _context.Notifications.FirstOrDefaultAsync(n => n.Id == notificationId);
+        var notification = await ForUser(userId).FirstOrDefaultAsync(n => n.Id == notificationId);
         if (notification == null) return;
         _context.Notifications.Remove(notification);
         await _context.SaveChangesAsync();

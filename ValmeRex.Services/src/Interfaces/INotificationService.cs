@@ -21,17 +21,17 @@ public interface INotificationService
     [RemoteAccess(RemoteAccess.AnyClinicUser)]
     Task<NotificationSummaryDto> GetUserSummaryAsync([RemoteCaller] Guid userId);
 
-    // Mark as read
+    // Mark as read (own or clinic-wide only)
     [RemoteAccess(RemoteAccess.AnyClinicUser)]
-    Task MarkAsReadAsync(Guid notificationId);
+    Task MarkAsReadAsync(Guid notificationId, [RemoteCaller] Guid userId);
 
     // Mark all as read (own user only)
     [RemoteAccess(RemoteAccess.AnyClinicUser)]
     Task MarkAllAsReadAsync([RemoteCaller] Guid userId);
 
-    // Delete notification
+    // Delete notification (own or clinic-wide only)
     [RemoteAccess(RemoteAccess.AnyClinicUser)]
-    Task DeleteAsync(Guid notificationId);
+    Task DeleteAsync(Guid notificationId, [RemoteCaller] Guid userId);
 
     // Delete expired notifications (Server only)
     [RemoteAccess(RemoteAccess.ServerOnly)]

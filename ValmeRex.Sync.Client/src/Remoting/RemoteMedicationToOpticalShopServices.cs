@@ -99,11 +99,11 @@ namespace ValmeRex.Sync.Client.Remoting
         /// <inheritdoc />
         public Task<global::ValmeRex.Services.DTOs.NotificationSummaryDto> GetUserSummaryAsync(global::System.Guid userId) => _invoker.InvokeValueAsync<global::ValmeRex.Services.DTOs.NotificationSummaryDto>(Service, "GetUserSummaryAsync", new System.Collections.Generic.Dictionary<string, object?> { ["userId"] = userId });
         /// <inheritdoc />
-        public Task MarkAsReadAsync(global::System.Guid notificationId) => _invoker.InvokeVoidAsync(Service, "MarkAsReadAsync", new System.Collections.Generic.Dictionary<string, object?> { ["notificationId"] = notificationId });
+        public Task MarkAsReadAsync(global::System.Guid notificationId, global::System.Guid userId) => _invoker.InvokeVoidAsync(Service, "MarkAsReadAsync", new System.Collections.Generic.Dictionary<string, object?> { ["notificationId"] = notificationId, ["userId"] = userId });
         /// <inheritdoc />
         public Task MarkAllAsReadAsync(global::System.Guid userId) => _invoker.InvokeVoidAsync(Service, "MarkAllAsReadAsync", new System.Collections.Generic.Dictionary<string, object?> { ["userId"] = userId });
         /// <inheritdoc />
-        public Task DeleteAsync(global::System.Guid notificationId) => _invoker.InvokeVoidAsync(Service, "DeleteAsync", new System.Collections.Generic.Dictionary<string, object?> { ["notificationId"] = notificationId });
+        public Task DeleteAsync(global::System.Guid notificationId, global::System.Guid userId) => _invoker.InvokeVoidAsync(Service, "DeleteAsync", new System.Collections.Generic.Dictionary<string, object?> { ["notificationId"] = notificationId, ["userId"] = userId });
         /// <inheritdoc />
         public Task DeleteExpiredAsync() => RemoteServiceInvoker.ServerOnlyVoid();
         /// <inheritdoc />
