@@ -35,7 +35,7 @@ public class BreakGlassService : IBreakGlassService
         catch (Exception ex) { return OperationResult<IEnumerable<BreakGlassAccessDto>>.Failure(ex.Message); }
     }
 
-    public async Task<OperationResult<BreakGlassAccessDto>> RequestAccessAsync(BreakGlassCreateDto dto, CancellationToken ct = default)
+    public async Task<OperationResult<BreakGlassAccessDto>> RequestAccessAsync(BreakGlassCreateDto dto, Guid? userId = null, CancellationToken ct = default)
     {
         try
         {
@@ -44,6 +44,7 @@ public class BreakGlassService : IBreakGlassService
             var entity = new BreakGlassAccess
             {
                 PatientId = dto.PatientId,
+                UserId = userId ?? Guid.Empty,
                 Reason = dto.Reason,
                 Justification = dto.Justification,
                 AccessTime = DateTime.UtcNow

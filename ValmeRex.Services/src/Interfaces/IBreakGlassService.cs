@@ -11,7 +11,7 @@ namespace ValmeRex.Services.Interfaces;
 public interface IBreakGlassService
 {
     Task<OperationResult<IEnumerable<BreakGlassAccessDto>>> GetAccessLogsAsync(DateTime? from = null, DateTime? to = null, CancellationToken ct = default);
-    Task<OperationResult<BreakGlassAccessDto>> RequestAccessAsync(BreakGlassCreateDto dto, CancellationToken ct = default);
+    Task<OperationResult<BreakGlassAccessDto>> RequestAccessAsync(BreakGlassCreateDto dto, [RemoteCaller] Guid? userId = null, CancellationToken ct = default);
     Task<OperationResult> RevokeAccessAsync(Guid id, CancellationToken ct = default);
     Task<OperationResult> ReviewAccessAsync(Guid id, string reviewNotes, CancellationToken ct = default);
 }

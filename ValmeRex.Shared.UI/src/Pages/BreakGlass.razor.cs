@@ -2,6 +2,7 @@ using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
 using ValmeRex.Shared.UI.Components.Layout;
 using ValmeRex.Shared.UI.Components.Primitives;
+using ValmeRex.Shared.UI.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
@@ -15,6 +16,7 @@ public partial class BreakGlass : ComponentBase
     [Inject] private IPatientService PatientService { get; set; } = null!;
     [Inject] private IBreakGlassService Service { get; set; } = null!;
     [Inject] private IStringLocalizer<AppStrings> L { get; set; } = null!;
+    [Inject] private AppSessionState Session { get; set; } = null!;
 
     private List<BreakGlassAccessDto> _logs = [];
     private BreakGlassCreateDto _dto = new();
@@ -50,7 +52,7 @@ public partial class BreakGlass : ComponentBase
 
     private async Task RequestAccess()
     {
-        var result = await Service.RequestAccessAsync(_dto);
+        var result = await Service.RequestAccessAsync(_dto, Session.CurrentUser?.Id);
         // Only a valid result closes the dialog and clears the form; on failure the entered reason
         // and justification stay for another try.
         if (result.Valid)

@@ -129,8 +129,8 @@ namespace ValmeRex.Sync.Client.Remoting
         public Task<OperationResult<IEnumerable<BreakGlassAccessDto>>> GetAccessLogsAsync(DateTime? from, DateTime? to, CancellationToken ct)
             => _invoker.InvokeAsync<IEnumerable<BreakGlassAccessDto>>(Service, nameof(IBreakGlassService.GetAccessLogsAsync), new Dictionary<string, object?> { ["from"] = from, ["to"] = to }, ct);
 
-        public Task<OperationResult<BreakGlassAccessDto>> RequestAccessAsync(BreakGlassCreateDto dto, CancellationToken ct)
-            => _invoker.InvokeAsync<BreakGlassAccessDto>(Service, nameof(IBreakGlassService.RequestAccessAsync), new Dictionary<string, object?> { ["dto"] = dto }, ct);
+        public Task<OperationResult<BreakGlassAccessDto>> RequestAccessAsync(BreakGlassCreateDto dto, Guid? userId, CancellationToken ct)
+            => _invoker.InvokeAsync<BreakGlassAccessDto>(Service, nameof(IBreakGlassService.RequestAccessAsync), new Dictionary<string, object?> { ["dto"] = dto, ["userId"] = userId }, ct);
 
         public Task<OperationResult> RevokeAccessAsync(Guid id, CancellationToken ct)
             => _invoker.InvokeAsync(Service, nameof(IBreakGlassService.RevokeAccessAsync), new Dictionary<string, object?> { ["id"] = id }, ct);

@@ -36,6 +36,16 @@ public sealed class J19_AdministrationTests(ServerFixture server)
             // Another clinic's audit trail, incident reports and notifications do not show this clinic's.
             Assert.True((await sp.GetRequiredService<IIncidentReportingService>().CreateOrUpdateAsync(new IncidentReportCreateUpdateDto { IncidentDate = DateTime.Today, Title = "Slip" })).Valid);
             await sp.GetRequiredService<INotificationService>().CreateAsync(new CreateNotificationDto { Title = "Fire drill", Message = "At noon", ExpiresAt = DateTime.UtcNow.AddDays(1) });
+            // A user cannot delete another user's notification, nor mark it read.
+            var notifications = sp.GetRequiredService<INotificationService>();
+            var payslip = await notifications.CreateAsync(new CreateNotificationDto { UserId = Guid.NewGuid(), Title = "Payslip", Message = "Yours", ExpiresAt = DateTime.UtcNow.AddDays(1) });
+            await notifications.MarkAsReadAsync(payslip.Id, clinic.UserId);
+            await notifications.DeleteAsync(payslip.Id, clinic.UserId);
+            Assert.False(Assert.Single(await notifications.GetUserNotificationsAsync(payslip.UserId!.Value), n => n.Id == payslip.Id).IsRead);
+            // An emergency access names the user who asked for it.
+            var patientId = await CreatePatientAsync(sp, "J19 Emergency");
+            var access = Ok(await sp.GetRequiredService<IBreakGlassService>().RequestAccessAsync(new BreakGlassCreateDto { PatientId = patientId, Justification = "Unconscious" }, clinic.UserId));
+            Assert.Equal(clinic.UserId, access.UserId);
             var neighbour = await server.CreateClinicAsync("J19 Neighbour");
             await server.InTenantAsync(neighbour.TenantId, async other =>
             {
