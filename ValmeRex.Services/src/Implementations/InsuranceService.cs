@@ -75,7 +75,7 @@ public class InsuranceService : IInsuranceService
                 IsActive = p.IsActive,
                 Notes = p.Notes,
                 PoliciesCount = p.Policies.Count,
-                ActiveClaimsCount = p.Claims.Count(c => c.Status != InsuranceClaimStatus.Closed)
+                ActiveClaimsCount = p.Claims.Count(c => c.Status != InsuranceClaimStatus.Closed && c.Status != InsuranceClaimStatus.Paid)
             })
             .FirstOrDefaultAsync();
     }
