@@ -120,7 +120,11 @@ public class PaymentPlanService : IPaymentPlanService
             if (payment == null)
                 return OperationResult<PaymentPlanDto>.Failure("The plan's invoice can't take payments (draft, cancelled or missing).");
             installment.PaymentId = payment.Id;
-            if (amount >= installment.Amount)
+            // Part payments of this installment carry its note on the plan's invoice, so they add up.
+            var paid = await _invoiceRepo.Query().Where(i => i.Id == invoiceId).SelectMany(i => i.Payments)
+                .Where(p => !p.IsDeleted && p.Notes == $"Installment {installment.InstallmentNumber}")
+                .SumAsync(p => p.Amount, cancellationToken);
+            if (paid >= installment.Amount)
             {
                 installment.PaidDate = DateTime.UtcNow;
                 installment.Status = InstallmentStatus.Paid;

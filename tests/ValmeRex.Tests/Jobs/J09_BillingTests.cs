@@ -111,7 +111,11 @@ public sealed class J09_BillingTests(ServerFixture server)
             Assert.False((await closing.CloseDayAsync(new CashClosingSaveDto { Date = DateTime.Today })).Valid);
             var insurance = sp.GetRequiredService<IInsuranceService>();
             var provider = await insurance.CreateProviderAsync(new InsuranceProviderDto { Name = "Nile Mutual", IsActive = true });
-            await insurance.CreatePolicyAsync(new InsurancePolicyDto { PolicyNumber = "POL-1", PatientId = invoice.PatientId, InsuranceProviderId = provider.Id, StartDate = DateTime.Today });
+            var policy = await insurance.CreatePolicyAsync(new InsurancePolicyDto { PolicyNumber = "POL-1", PatientId = invoice.PatientId, InsuranceProviderId = provider.Id, StartDate = DateTime.Today });
+            // A paid claim is no longer active on the provider's own page, as on the provider list.
+            var claim = await insurance.CreateClaimAsync(new InsuranceClaimDto { InsurancePolicyId = policy.Id, InsuranceProviderId = provider.Id, PatientId = invoice.PatientId, ServiceDate = DateTime.Today, ClaimedAmount = 100m });
+            await insurance.UpdateClaimStatusAsync(claim.Id, "Paid", 100m);
+            Assert.Equal(0, (await insurance.GetProviderByIdAsync(provider.Id))!.ActiveClaimsCount);
             var online = Ok(await sp.GetRequiredService<IOnlinePaymentService>().InitiatePaymentAsync(new OnlinePaymentDto { PatientId = invoice.PatientId, Amount = 5m, Gateway = "Stripe" }));
             var plan = Ok(await sp.GetRequiredService<IPaymentPlanService>().CreatePlanAsync(new PaymentPlanDto { PatientId = invoice.PatientId, InvoiceId = invoice.Id, TotalAmount = 570m, NumberOfInstallments = 2 }));
             Assert.Equal(invoice.InvoiceNumber, Assert.Single(Ok(await sp.GetRequiredService<IPaymentPlanService>().GetPatientPlansAsync(invoice.PatientId))).InvoiceNumber);
@@ -404,9 +408,14 @@ public sealed class J09_BillingTests(ServerFixture server)
             Assert.True(await billing.IssueInvoiceAsync(invoice.Id));
             var plans = sp.GetRequiredService<IPaymentPlanService>();
             var plan = Ok(await plans.CreatePlanAsync(new PaymentPlanDto { PatientId = invoice.PatientId, InvoiceId = invoice.Id, TotalAmount = 250m, NumberOfInstallments = 3, DaysBetweenInstallments = 30 }));
-            // Each installment is paid in its own amount, as the plan page does.
-            foreach (var installment in plan.Installments.OrderBy(i => i.InstallmentNumber))
-                Ok(await plans.RecordInstallmentPaymentAsync(plan.Id, installment.Id, installment.Amount, PaymentMethod.Cash, clinic.UserId));
+            // Each installment is paid in its own amount, as the plan page does; the first in two
+            // parts, which together pay it.
+            var first = plan.Installments.Single(i => i.InstallmentNumber == 1);
+            Ok(await plans.RecordInstallmentPaymentAsync(plan.Id, first.Id, 50m, PaymentMethod.Cash, clinic.UserId));
+            var updated = Ok(await plans.RecordInstallmentPaymentAsync(plan.Id, first.Id, first.Amount - 50m, PaymentMethod.Cash, clinic.UserId));
+            foreach (var installment in plan.Installments.Where(i => i.InstallmentNumber > 1))
+                updated = Ok(await plans.RecordInstallmentPaymentAsync(plan.Id, installment.Id, installment.Amount, PaymentMethod.Cash, clinic.UserId));
+            Assert.Equal(nameof(PaymentPlanStatus.Completed), updated!.Status);
             Assert.Equal((InvoiceStatus.Paid, 0m), await StatusAndBalanceAsync(billing, invoice.Id));
         });
     }
