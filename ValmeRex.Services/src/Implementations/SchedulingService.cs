@@ -342,12 +342,11 @@ public class SchedulingService : ISchedulingService
                 .Where(b => b.StartDateTime.Date <= date.Date && b.EndDateTime.Date >= date.Date)
                 .ToListAsync(cancellationToken);
 
-            // Count bookings for this date
-            var bookingCounts = await _context.Bookings
-                .Where(b => b.Date.Date == date.Date && !b.IsAbsent)
-                .GroupBy(b => b.PatientId)
-                .Select(g => g.Count())
-                .SumAsync(cancellationToken);
+            // Bookings of this date, counted below against the slots they overlap
+            var bookings = await _context.Bookings
+                .Where(b => b.Date.Date == date.Date && !b.IsAbsent && b.StartDate != null)
+                .Select(b => new { b.StartDate, b.EndDate, b.DurationMinutes, b.DoctorEmployeeId })
+                .ToListAsync(cancellationToken);
 
             // Generate available slots
             var availableSlots = new List<AvailableSlotDto>();
@@ -381,7 +380,9 @@ public class SchedulingService : ISchedulingService
                         EmployeeName = template.Employee?.Name,
                         RoomId = template.RoomId,
                         RoomName = template.Room?.Name,
-                        CurrentBookings = 0,
+                        // A booking with no doctor counts against every template's slot.
+                        CurrentBookings = bookings.Count(b => (b.DoctorEmployeeId == null || b.DoctorEmployeeId == template.EmployeeId)
+                            && b.StartDate < slotEnd && (b.EndDate ?? b.StartDate.Value.AddMinutes(b.DurationMinutes ?? 30)) > slotStart),
                         MaxBookings = template.MaxBookings
                     });
 
