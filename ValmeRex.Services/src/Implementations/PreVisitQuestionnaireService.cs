@@ -51,6 +51,17 @@ public class PreVisitQuestionnaireService : IPreVisitQuestionnaireService
     {
         try
         {
+            // A stored questionnaire's Id, as the edit form sends it, saves that questionnaire again.
+            if (dto.Id != Guid.Empty && await _questionnaireRepo.GetByIdAsync(dto.Id, cancellationToken) is { } stored)
+            {
+                stored.Name = dto.Name;
+                stored.Description = dto.Description;
+                stored.QuestionsJson = dto.QuestionsJson;
+                stored.VisitType = dto.VisitType;
+                stored.ModifiedAt = DateTime.UtcNow;
+                await _questionnaireRepo.UpdateAsync(stored, cancellationToken);
+                return OperationResult<PreVisitQuestionnaireDto>.Success(dto);
+            }
             // Id and IsActive are not copied from the DTO, so a caller cannot choose either when
             // creating a questionnaire.
             var entity = new PreVisitQuestionnaire
