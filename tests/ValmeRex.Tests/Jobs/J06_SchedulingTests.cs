@@ -121,6 +121,28 @@ public sealed class J06_SchedulingTests(ServerFixture server)
             var free = await sp.GetRequiredService<ICalendarService>().GetAvailableSlotsAsync(Day);
             Assert.DoesNotContain(Day.Date.AddHours(10), free);
             Assert.Contains(Day.Date.AddHours(10.5), free);
+
+            // The scheduling page's slots count the booking against the slot it falls in.
+            var scheduling = sp.GetRequiredService<ISchedulingService>();
+            var doctor = JobSteps.Ok(await sp.GetRequiredService<IEmployeeService>().CreateEmployeeAsync(new EmployeeCreateUpdateDto { Name = "Dr Slots", IsActive = true, IsClinician = true }));
+            JobSteps.Ok(await scheduling.CreateSlotTemplateAsync(new ScheduleSlotTemplateDto { EmployeeId = doctor.Id, DayOfWeek = Day.DayOfWeek, StartTime = TimeSpan.FromHours(9), EndTime = TimeSpan.FromHours(12), MaxBookings = 1 }));
+            var slots = JobSteps.Ok(await scheduling.GetAvailableSlotsAsync(Day)).ToList();
+            Assert.False(slots.Single(s => s.StartTime == TimeSpan.FromHours(10)).IsAvailable);
+            Assert.True(slots.Single(s => s.StartTime == TimeSpan.FromHours(10.5)).IsAvailable);
+        });
+    }
+
+    [Fact]
+    public async Task A_pre_visit_questionnaire_saved_from_its_edit_form_is_changed_not_copied()
+    {
+        var clinic = await server.CreateClinicAsync("Questionnaire Clinic");
+        await server.InTenantAsync(clinic.TenantId, async sp =>
+        {
+            var questionnaires = sp.GetRequiredService<IPreVisitQuestionnaireService>();
+            var made = JobSteps.Ok(await questionnaires.CreateQuestionnaireAsync(new PreVisitQuestionnaireDto { Name = "Intake", QuestionsJson = "[]" }))!;
+            made.Name = "Intake form";
+            JobSteps.Ok(await questionnaires.CreateQuestionnaireAsync(made));
+            Assert.Equal("Intake form", Assert.Single(JobSteps.Ok(await questionnaires.GetQuestionnairesAsync())).Name);
         });
     }
 
