@@ -57,6 +57,19 @@ public class PatientAccountService : IPatientAccountService
     {
         try
         {
+            // A stored account's Id, as the edit form sends it, saves that account again; its totals
+            // stay as they are.
+            if (dto.Id != Guid.Empty && await _accountRepo.GetByIdAsync(dto.Id, ct) is { } stored)
+            {
+                stored.PatientId = dto.PatientId;
+                stored.AccountNumber = dto.AccountNumber;
+                stored.Status = dto.Status;
+                stored.Currency = dto.Currency;
+                stored.Notes = dto.Notes;
+                stored.ModifiedAt = DateTime.UtcNow;
+                await _accountRepo.UpdateAsync(stored, ct);
+                return OperationResult<PatientAccountDto>.Success(MapAccountToDto(stored));
+            }
             // New accounts always start Active with every total at zero. In this class the totals
             // change only through AddTransactionAsync.
             var entity = new PatientAccount

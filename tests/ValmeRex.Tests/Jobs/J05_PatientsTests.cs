@@ -260,10 +260,15 @@ public sealed class J05_PatientsTests(ServerFixture server)
             var accounts = sp.GetRequiredService<IPatientAccountService>();
             foreach (var (name, number) in new[] { ("Amal Account", "ACC-1"), ("Omar Account", "ACC-2") })
                 JobSteps.Ok(await accounts.CreateAccountAsync(new PatientAccountDto { PatientId = await JobSteps.CreatePatientAsync(sp, name), AccountNumber = number }));
+            // The edit form saves a listed account back with its Id, which changes that account.
+            var edited = JobSteps.Ok(await accounts.GetAccountsAsync()).Single(a => a.AccountNumber == "ACC-1");
+            edited.AccountNumber = "ACC-1B";
+            JobSteps.Ok(await accounts.CreateAccountAsync(edited));
+            Assert.Equal(["ACC-1B", "ACC-2"], JobSteps.Ok(await accounts.GetAccountsAsync()).Select(a => a.AccountNumber).Order());
 
             await using var ui = JobSteps.Ui(sp);
             var page = ui.Render<ValmeRex.Shared.UI.Pages.Patient.PatientAccounts>();
-            page.WaitForAssertion(() => Assert.True(page.Markup.Contains("ACC-1") && page.Markup.Contains("ACC-2")), TimeSpan.FromSeconds(15));
+            page.WaitForAssertion(() => Assert.True(page.Markup.Contains("ACC-1B") && page.Markup.Contains("ACC-2")), TimeSpan.FromSeconds(15));
         });
     }
 
