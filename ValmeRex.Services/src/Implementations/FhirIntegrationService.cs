@@ -148,7 +148,7 @@ public class FhirIntegrationService : IFhirIntegrationService
 
     private async Task<string> BuildPatientResource(Guid resourceId, CancellationToken ct)
     {
-        var patient = await _context.Patients.FirstOrDefaultAsync(p => p.Id == resourceId, ct);
+        var patient = await _context.Patients.Include(p => p.Gender).FirstOrDefaultAsync(p => p.Id == resourceId, ct);
         // A missing patient yields "{}", and the export still goes on to be logged.
         if (patient == null) return "{}";
 
@@ -158,7 +158,7 @@ public class FhirIntegrationService : IFhirIntegrationService
             id = patient.Id,
             name = new[] { new { family = patient.Name, given = new[] { patient.Name } } },
             birthDate = patient.BirthDate.ToString("yyyy-MM-dd"),
-            gender = patient.Gender?.ToString()?.ToLower(),
+            gender = patient.Gender?.Name.ToLower(),
         };
         return JsonSerializer.Serialize(resource);
     }

@@ -1,10 +1,12 @@
 using System.Globalization;
 using System.Text;
+using ValmeRex.Data.DbContext;
 using ValmeRex.Data.Models;
 using ValmeRex.Reporting;
 using ValmeRex.Reporting.Interfaces;
 using ValmeRex.Services.DTOs;
 using ValmeRex.Services.Interfaces;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -98,6 +100,13 @@ public sealed class J12_DocumentsTests(ServerFixture server)
             JobSteps.Ok(await sp.GetRequiredService<IFhirService>().ExportPatientAsync(patient.Id));
             var log = Assert.Single(JobSteps.Ok(await sp.GetRequiredService<IFhirIntegrationService>().GetExportLogsAsync()));
             Assert.Equal(patient.Id, log.ResourceId);
+
+            // The integrations tab's own export names the patient's gender by its code.
+            var db = sp.GetRequiredService<ClinicDbContext>();
+            (await db.Patients.SingleAsync(p => p.Id == patient.Id)).GenderId = Guid.Parse("22222222-2222-2222-2222-222222222222");
+            await db.SaveChangesAsync();
+            var exported = JobSteps.Ok(await sp.GetRequiredService<IFhirIntegrationService>().ExportResourceAsync(new FhirExportRequestDto { ResourceType = "Patient", ResourceId = patient.Id }));
+            Assert.Contains("\"gender\":\"female\"", (await db.Set<FhirExportLog>().SingleAsync(l => l.Id == exported.Id)).RequestPayload);
         });
     }
 
