@@ -6,6 +6,5 @@ namespace ValmeRex.Services.Remoting;
 /// <summary>
 /// Has no members, so it only marks the parameter it sits on.
 /// </summary>
-[AttributeUsage(AttributeTargets.Parameter, Inherited = false)]
-public sealed class RemoteSessionAttribute : Attribute {
+public sealed partial class RemoteSessionAttribute : Attribute {
 }

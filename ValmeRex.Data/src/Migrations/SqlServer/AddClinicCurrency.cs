@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace ValmeRex.Data.Migrations.SqlServer;
 
 /// <inheritdoc />
-[DbContext(typeof(ServerDbContext))]
-[Migration("20261004095357_AddClinicCurrency")]
 public partial class AddClinicCurrency : Migration
 {
     /// <inheritdoc />

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace ValmeRex.Data.Migrations.SqlServer
 {
     /// <inheritdoc />
-    [Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(ServerDbContext))]
-    [Migration("20260813094430_AddPlanModulesAndFieldTemplates")]
     public partial class AddPlanModulesAndFieldTemplates : Migration
     {
         /// <inheritdoc />

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace ValmeRex.Data.Migrations.SqlServer
 {
     /// <inheritdoc />
-    [DbContextAttribute(typeof(global::ValmeRex.Data.DbContext.ServerDbContext))]
-    [Migration("20260901134828_AddSyncJournalRetentionFloors")]
     public partial class AddSyncJournalRetentionFloors : Migration
     {
         /// <inheritdoc />

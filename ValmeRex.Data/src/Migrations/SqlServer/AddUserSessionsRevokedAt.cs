@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace ValmeRex.Data.Migrations.SqlServer
 {
     /// <inheritdoc />
-    [DbContext(typeof(ValmeRex.Data.DbContext.ServerDbContext))]
-    [Migration("20261015121209_AddUserSessionsRevokedAt")]
     public partial class AddUserSessionsRevokedAt : Migration
     {
         /// <inheritdoc />

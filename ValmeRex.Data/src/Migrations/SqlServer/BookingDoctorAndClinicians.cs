@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace ValmeRex.Data.Migrations.SqlServer
 {
     /// <inheritdoc />
-    [DbContextAttribute(typeof(global::ValmeRex.Data.DbContext.ServerDbContext))]
-    [Migration("20261022224433_BookingDoctorAndClinicians")]
     public partial class BookingDoctorAndClinicians : Migration
     {
         /// <inheritdoc />

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace ValmeRex.Data.Migrations.SqlServer
 {
-    [DbContext(typeof(ValmeRex.Data.DbContext.ServerDbContext))]
-    [Migration("20261022220843_DentalChartProcedureLinks")]
     public partial class DentalChartProcedureLinks : Migration
     {
         /// <inheritdoc />

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace ValmeRex.Data.Migrations.SqlServer
 {
     /// <inheritdoc />
-    [DbContextAttribute(typeof(ValmeRex.Data.DbContext.ServerDbContext))]
-    [Migration("20261025144404_DentalProcedureExamination")]
     public partial class DentalProcedureExamination : Migration
     {
         /// <inheritdoc />

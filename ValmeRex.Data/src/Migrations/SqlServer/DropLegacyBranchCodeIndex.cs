@@ -11,8 +11,6 @@ namespace ValmeRex.Data.Migrations.SqlServer
     /// every environment that either (a) never created the index, or (b) has already had it
     /// dropped manually.
     /// </summary>
-    [Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(ValmeRex.Data.DbContext.ServerDbContext))]
-    [Microsoft.EntityFrameworkCore.Migrations.Migration("20261102072146_DropLegacyBranchCodeIndex")]
     public partial class DropLegacyBranchCodeIndex : Migration
     {
         /// <summary>

@@ -7,8 +7,6 @@ using ValmeRex.Data.DbContext;
 
 namespace ValmeRex.Data.Migrations.SqlServer
 {
-    [DbContext(typeof(ServerDbContext))]
-    [Migration("20261021142145_FixExaminationForeignKeys")]
     public partial class FixExaminationForeignKeys : Migration
     {
         /// <inheritdoc />

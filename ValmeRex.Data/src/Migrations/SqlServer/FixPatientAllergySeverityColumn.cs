@@ -23,8 +23,6 @@ namespace ValmeRex.Data.Migrations.SqlServer
     /// every text severity.</description></item>
     /// </list>
     /// </summary>
-    [DbContext(typeof(ServerDbContext))]
-    [Migration("20261022223749_FixPatientAllergySeverityColumn")]
     public partial class FixPatientAllergySeverityColumn : Migration
     {
         /// <summary>

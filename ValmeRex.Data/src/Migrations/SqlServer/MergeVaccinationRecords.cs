@@ -10,8 +10,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace ValmeRex.Data.Migrations.SqlServer
 {
     /// <inheritdoc />
-    [DbContextAttribute(typeof(ServerDbContext))]
-    [Migration("20261024155620_MergeVaccinationRecords")]
     public partial class MergeVaccinationRecords : Migration
     {
         /// <inheritdoc />

@@ -11,16 +11,6 @@ namespace ValmeRex.Data.Migrations.SqlServer
     [Migration("20261022063632_PairInverseNavigationForeignKeys")]
     public partial class PairInverseNavigationForeignKeys : Migration
     {
-        /// <summary>
-        /// Each pair is spliced unescaped into bracketed names and N'' literals in the T-SQL below,
-        /// so entries must be plain identifiers with no brackets or single quotes.
-        /// </summary>
-        private static readonly (string Table, string Column)[] ShadowColumns =
-        {
-            ("VaccinationSchedules", "VaccineId1"),
-            ("FeeScheduleItems", "FeeScheduleId1"),
-        };
-
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {

@@ -11,8 +11,6 @@ using ValmeRex.Data.DbContext;
 namespace ValmeRex.Data.Migrations.SqlServer
 {
     /// <inheritdoc />
-    [DbContext(typeof(ServerDbContext))]
-    [Migration("20261104092613_PaymobPrepaidSubscriptions")]
     public partial class PaymobPrepaidSubscriptions : Microsoft.EntityFrameworkCore.Migrations.Migration
     {
         /// <inheritdoc />

@@ -5,8 +5,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace ValmeRex.Data.Migrations.SqlServer
 {
-    [DbContext(typeof(ValmeRex.Data.DbContext.ServerDbContext))]
-    [Migration("20260713100209_ReconcileModelDrift")]
     public partial class ReconcileModelDrift : Migration
     {
         /// <summary>

@@ -5,8 +5,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace ValmeRex.Data.Migrations.SqlServer
 {
     /// <inheritdoc />
-    [Microsoft.EntityFrameworkCore.Infrastructure.DbContextAttribute(typeof(ValmeRex.Data.DbContext.ServerDbContext))]
-    [Migration("20261024170748_RetireClinicalNotes")]
     public partial class RetireClinicalNotes : Migration
     {
         /// <inheritdoc />

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 namespace ValmeRex.Data.Migrations.SqlServer
 {
     /// <inheritdoc />
-    [DbContext(typeof(ValmeRex.Data.DbContext.ServerDbContext))]
-    [Migration("20261024164114_RetireVitalSignTable")]
     public partial class RetireVitalSignTable : Migration
     {
         /// <inheritdoc />

@@ -5,8 +5,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace ValmeRex.Data.Migrations.SqlServer
 {
     /// <inheritdoc />
-    [Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(ValmeRex.Data.DbContext.ServerDbContext))]
-    [Migration("20261122124313_VisitOrderPriority")]
     public partial class VisitOrderPriority : Migration
     {
         /// <inheritdoc />

@@ -5,8 +5,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace ValmeRex.Data.Migrations.SqlServerClinic
 {
-    [Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(ValmeRex.Data.DbContext.SqlServerClinicSchemaDbContext))]
-    [Migration("20261023011424_BranchColumns")]
     public partial class BranchColumns : Migration
     {
         /// <inheritdoc />

@@ -9,8 +9,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace ValmeRex.Data.Migrations.SqlServerClinic
 {
-    [DbContext(typeof(SqlServerClinicSchemaDbContext))]
-    [Migration("20261024145641_MedicalHistoryDiseasesToProblemList")]
     public partial class MedicalHistoryDiseasesToProblemList : Migration
     {
         /// <inheritdoc />

@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace ValmeRex.Data.Migrations.SqlServerClinic
 {
     /// <inheritdoc />
-    [DbContext(typeof(DbContext.SqlServerClinicSchemaDbContext))]
-    [Migration("20261024155645_MergeVaccinationRecords")]
     public partial class MergeVaccinationRecords : Migration
     {
         /// <inheritdoc />

@@ -7,8 +7,6 @@ using ValmeRex.Data.DbContext;
 
 namespace ValmeRex.Data.Migrations.SqlServerClinic
 {
-    [DbContext(typeof(SqlServerClinicSchemaDbContext))]
-    [Migration("20261024172555_RetireDuplicateFeatureTables")]
     public partial class RetireDuplicateFeatureTables : Migration
     {
         /// <summary>
